@@ -1,0 +1,25 @@
+using System;
+
+namespace AM.SelreVel.Core.Msg.asapServerResp {
+	using BytePacker = AM.SelreVel.Core.Util.BytePacker;
+
+	/// <summary>
+	/// Server response to GetXTicker message.
+	/// </summary>
+	internal class GetXTickerResp : BaseServerSynchResp {
+
+		private const int ID_OFFSET = 17;
+		private const int ID_LEN = 2;
+
+		internal GetXTickerResp(byte[] msg) 
+            : base(msg) {
+		} // end Constructor
+	
+		internal Int32 XTickerID {
+			get {
+                return BytePacker.unpack2ByteNum(Bytes, ID_OFFSET);
+			}
+		} // end getXTickerID()
+
+	} // end GetXTickerResp
+} // end package

@@ -1,0 +1,20 @@
+using AM.SelreVel.Core.API.DTN_News.Base;
+using AM.SelreVel.Core.API.DTN_News.Sources;
+using AM.SelreVel.Core.Util;
+
+namespace AM.SelreVel.Core.Msg.asapClientRqst
+{
+	internal class GetDTNNewsCategoriesRqst : BaseClientSynchRqst {
+		internal GetDTNNewsCategoriesRqst(byte[] msg) : base(msg) { }
+
+		internal GetDTNNewsCategoriesRqst(int mySeqNum) : base(17, (byte)57, (byte)0, mySeqNum) { }
+
+		internal override bool sendIfNotValidated() {
+			return true;
+		}
+
+		public override string ToString() {
+			return ("GetDTNNewsCategoriesRqst [" + base.ToString() + "]");
+		}
+	}
+}

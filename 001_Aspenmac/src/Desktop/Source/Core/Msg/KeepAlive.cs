@@ -1,0 +1,21 @@
+using AM.SelreVel.Core.Util;
+
+namespace AM.SelreVel.Core.Msg
+{
+	internal class KeepAlive : AspenMsg
+	{
+		internal KeepAlive (byte[] msg) : base (msg)
+		{
+		}
+
+		internal KeepAlive () : base (2)
+		{
+			BytePacker.pack2ByteNum (Bytes, 0, 65534);
+		}
+
+		public override string ToString ()
+		{
+			return "KeepAlive [" + base.ToString () + "]";
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using AM.SelreVel.Core.Msg;
+using AM.SelreVel.Core.Msg.asapServerResp;
+using AM.SelreVel.Core.Adapter;
+using AM.SelreVel.Core.ConfigServices;
+using SelreVel.SQLite.Entity;
+
+namespace mellaRex
+{
+	public class Service1
+	{
+		#region Members
+
+		private const int MAX_INIT_MSG_RETRY_COUNT = 3;
+		private int serverInfoRetryCount;
+		private int serverTimeRetryCount;
+		private int serverTimeZoneTextRetryCount;
+		private int serverVersionRetryCount;
+		private int serverHolidaysRetryCount;
+		private int serverExchangeInfoRetryCount;
+
+		#endregion
+
+		#region Message Handlers
+
+		private void handleServerVersionResponse(GetServerVersionResp resp)
+		{
+			if (resp.wasSuccessful() == false)
+			{
+				serverVersionRetryCount++;
+			}
+		}
+
+		#endregion
+
+	}
+
+}

@@ -1,0 +1,4 @@
+namespace mellaRex
+{
+    public delegate void OnSendMailConnectServerError(string serverIP);
+}

@@ -1,0 +1,9 @@
+namespace Charts.MAC
+{
+    public class MyClass
+    {
+        public MyClass()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelreVel.Charts
+{
+	public class ChartTheme
+	{
+		public ChartTheme()
+		{
+		}
+	}
+}

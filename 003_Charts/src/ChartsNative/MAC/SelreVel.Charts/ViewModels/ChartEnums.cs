@@ -1,0 +1,10 @@
+namespace SelreVel.Charts.ViewModels
+{
+    public enum EditMode
+    {
+        None,
+        Zoom,
+        Pan,
+        Design
+    }
+}

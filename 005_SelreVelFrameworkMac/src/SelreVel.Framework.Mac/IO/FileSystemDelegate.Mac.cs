@@ -1,0 +1,4 @@
+namespace SelreVel.IO
+{
+    public delegate void FileSystemDelegate(IAspenFile file);
+}

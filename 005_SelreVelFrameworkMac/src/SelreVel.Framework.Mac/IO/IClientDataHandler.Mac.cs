@@ -1,0 +1,17 @@
+namespace SelreVel.IO
+{
+    /// <summary>
+    /// Represents an interface to handle file I/O requests from external clients such as
+    /// terminalScene scene script or Harmony appliance.
+    /// </summary>
+    public interface IClientDataHandler
+    {
+        ClientDataResponse ClientDataWriteFile(int branch, string path, byte[] data);
+        ClientDataResponse ClientDataGetFile(int branch, string path);
+        ClientDataResponse ClientDataGetFileInfo(int branch, string path);
+        ClientDataResponse ClientDataDelete(int branch, string path);
+        ClientDataResponse ClientDataRename(int branch, string sourcePath, string destPath);
+        ClientDataResponse ClientDataDir(int branch, string path, bool recursive);
+        ClientDataResponse ClientDataCreateDir(int branch, string path);
+    }
+}

@@ -1,0 +1,44 @@
+using SelreVel.Core.API.Price;
+using SelreVel.Windows.Media;
+
+namespace SelreVel.Studies
+{
+    public class FundamentalNNV : StudyFundamentalData
+    {
+        public FundamentalNNV()
+        {
+            Parameters = new FundamentalNNVParameters();
+            DefaultScale = AspenScale.AspenScaleDecimal2;
+            Lines.Add(new StudyLine(Properties.Resources.Line, 1.0, ThemeColor.BaseLine, PlotType.Histogram));
+            Lines[0].UseDownColor = true;
+            Lines[0].Color = ThemeColor.BaseLine;
+            Lines[0].DownColor = ThemeColor.Down;
+        }
+
+        public override void Calculate(StudyCache cache)
+        {
+            bool baseLineCalculated = BaseCalculation(cache);
+
+            string fundamentalLabel = ((FundamentalDataParameters)Parameters).FundamentalLabel;
+
+            if (!baseLineCalculated && DataReady(fundamentalLabel))
+            {
+                Line.DataArray = CalculateFundamental(cache, fundamentalLabel);
+
+                if (Line.DataArray != null)
+                {
+                    Function.SetDisplayColor(Line, true, 0);
+                }
+            }
+        }
+
+    }
+
+    public class FundamentalNNVParameters : FundamentalDataParameters
+    {
+        public FundamentalNNVParameters()
+        {
+            suffix = "NNV";
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelreVel.Studies
+{
+    public static class StudyFactory
+    {
+        private static Dictionary<Type, Study> _defaults = new Dictionary<Type, Study>();
+
+        public static Study CreateStudy(Type type)
+        {
+            if(_defaults.ContainsKey(type))
+            {
+                return _defaults[type].Copy();
+            }
+
+            return Activator.CreateInstance(type) as Study;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using SelreVel.Core.API.Price;
+using SelreVel.Windows.Media;
+
+namespace SelreVel.Studies
+{
+    public class FundamentalPBV : StudyFundamentalData
+    {
+        public FundamentalPBV()
+        {
+            Parameters = new FundamentalPBVParameters();
+            Lines.Add(new StudyLine(Properties.Resources.Line, 1.0, ThemeColor.BaseLine));
+            DefaultScale = AspenScale.AspenScaleDecimal2;
+        }
+
+        public override void Calculate(StudyCache cache)
+        {
+            bool baseLineCalculated = BaseCalculation(cache);
+
+            string fundamentalLabel = ((FundamentalDataParameters)Parameters).FundamentalLabel;
+
+            if (!baseLineCalculated && DataReady(fundamentalLabel))
+            {
+                Line.DataArray = CalculateFundamental(cache, fundamentalLabel);
+            }
+        }
+
+    }
+
+    public class FundamentalPBVParameters : FundamentalDataParameters
+    {
+        public FundamentalPBVParameters()
+        {
+            suffix = "PBV";
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.Price;
+
+namespace SelreVel.Studies
+{
+	[DataContract]
+	[Overlay(true)]
+	public class VolumeProfileRange : VolumeProfile
+	{
+		public VolumeProfileRange() : base("VolumeProfileRange")
+		{
+			this.DefaultScale = AspenScale.AspenScaleDecimal2;
+			this.Parameters = new VolumeProfileRangeParameters();
+			this.Lines.AddRange(new StudyLine[]
+		      	{
+		      		new StudyLine(Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_HistogramColor20, PlotType.NotDrawn),
+					new StudyLine(Properties.Resources.State, 1, Windows.Media.ThemeColor.ST_HistogramColor19, PlotType.NotDrawn),
+					new StudyLine(Properties.Resources.Close, 1, Windows.Media.ThemeColor.ST_SerieColor24, PlotType.NotDrawn)
+		      	});
+		}
+
+		public override void Calculate(StudyCache cache)
+		{
+			IList<double> open = cache.OpenSeries;
+			IList<double> close = cache.CloseSeries;
+			IList<DateTime> time = cache.TimeSeries;
+			if (open == null || close == null || time == null || open.Count == 0 || close.Count == 0 || time.Count == 0)
+			{
+				this.VolumeLine.DataArray = this.CandleStateLine.DataArray = null;
+				return;
+			}
+
+			var p = this.Parameters as VolumeProfileParameters;
+			if (p.NumberOfBar > VolumeProfile.ZONE_MAX)
+			{
+				p.NumberOfBar = VolumeProfile.ZONE_MAX;
+			}
+			else if (p.NumberOfBar < VolumeProfile.ZONE_MIN)
+			{
+				p.NumberOfBar = VolumeProfile.ZONE_MIN;
+			}
+
+			var count = open.Count;
+			var stateList = new List<double>();
+			for (var i = 0; i < count; i++)
+			{
+				if (double.IsNaN(open[i]) || double.IsNaN(close[i]))
+				{
+					stateList.Add(double.NaN);
+				}
+				else
+				{
+					if (close[i] > open[i])
+					{
+						stateList.Add(STATE_UP);
+					}
+					else if (close[i] < open[i])
+					{
+						stateList.Add(STATE_DOWN);
+					}
+					else
+					{
+						stateList.Add(STATE_UNCHANGED);
+					}
+				}
+			}
+
+			this.CandleStateLine.DataArray = stateList;
+			this.VolumeLine.DataArray = cache.VolumeSeries.ToList();
+			this.CloseLine.DataArray = cache.CloseSeries.ToList();
+		}
+	}
+}

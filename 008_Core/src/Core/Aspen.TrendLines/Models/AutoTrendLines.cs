@@ -1,0 +1,9 @@
+namespace SelreVel.TrendLines.Models
+{
+	public class AutoTrendLines : ChannelLines
+	{
+		public AutoTrendLines()
+		{
+		}
+	}
+}
