@@ -117,6 +117,14 @@ namespace SelreVel.Logging {
 		}
 
 
+		/// <summary>
+		/// Writes the log into logFolder, a file a day, and deletes the files older than logExpireInDay days.
+		/// </summary>
+		public static void SetupLogging(string logFolder, int logExpireInDay) {
+			IsolatedStorageLogger.SetLogFolder(logFolder, logExpireInDay);
+		}
+
+
 		static ILogManager logManager;
 		static LogLevel defaultLogLevel = LogLevel.Warn;
 	}

@@ -1,10 +1,4 @@
 using System;
-using Sparkle;
-using AM.SelreVel.Core.ConfigServices;
-using AM.SelreVel.Core.ServicesFactory;
-
-// Logging System
-using TQ.Logging;
 
 namespace mellaRex
 {

@@ -12,12 +12,14 @@ namespace SelreVel.Logging.AspenLog
 
 		public void Log (LogLevel level, object message, Exception exception)
 		{
-			if (store == null)
+			if (store == null && logFolder == null)
 				return;
 			
-			lock (store) {
+			lock (syncRoot) {
 				try {
-					IsolatedStorageFileStream file = new IsolatedStorageFileStream (logFileName, FileMode.OpenOrCreate, FileAccess.Write, store);
+					Stream file = logFolder != null
+						? new FileStream (Path.Combine (logFolder, LogFilePrefix + DateTime.Now.ToString ("yyyyMMdd") + ".log"), FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite)
+						: new IsolatedStorageFileStream (logFileName, FileMode.OpenOrCreate, FileAccess.Write, store);
 					file.Seek (0, SeekOrigin.End);
 					StreamWriter sw = new StreamWriter (file);
 					sw.Write (DateTime.Now.ToString ("M/dd/yyyy HH:mm:ss.ffff") + " ");
@@ -38,6 +40,29 @@ namespace SelreVel.Logging.AspenLog
 		
 		static IsolatedStorageFile store=null;
 		static string logFileName = "SelreVel.log";
+		static readonly object syncRoot = new object ();
+		static string logFolder;
+		const string LogFilePrefix = "SelreVel_";
+
+		/// <summary>
+		/// Writes the log into the folder instead of the isolated store, one file a day,
+		/// and deletes the day files older than expireInDay days (none when it is 0 or less).
+		/// </summary>
+		internal static void SetLogFolder (string folder, int expireInDay)
+		{
+			Directory.CreateDirectory (folder);
+			lock (syncRoot) {
+				logFolder = folder;
+				if (expireInDay <= 0)
+					return;
+				string oldest = DateTime.Now.AddDays (-expireInDay).ToString ("yyyyMMdd");
+				foreach (string path in Directory.GetFiles (folder, LogFilePrefix + "*.log")) {
+					string day = Path.GetFileNameWithoutExtension (path).Substring (LogFilePrefix.Length);
+					if (string.CompareOrdinal (day, oldest) < 0)
+						File.Delete (path);
+				}
+			}
+		}
 
 		static IsolatedStorageLogger ()
 		{

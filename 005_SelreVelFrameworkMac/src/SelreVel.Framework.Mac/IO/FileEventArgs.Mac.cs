@@ -1,0 +1,11 @@
+using System;
+
+namespace SelreVel.IO
+{
+    /// <summary>
+    /// Arguments of a <see cref="FileEventHandler"/> event.
+    /// </summary>
+    public class FileEventArgs : EventArgs
+    {
+    }
+}
