@@ -33,6 +33,10 @@ namespace SelreVel.Windows.Media
         LightYellow = 24,
         White = 25,
         LightPastelRed = 182,
-        LightPastelGreen = 194
+        LightPastelGreen = 194,
+        /// <summary>
+        /// The colour of text on the theme's background.
+        /// </summary>
+        TextForeground = Black
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Media;
 using System.Drawing;
 using SelreVel.Windows.Media;
 

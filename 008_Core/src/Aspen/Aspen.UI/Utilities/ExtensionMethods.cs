@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Media;
 using SelreVel.Windows.Media;
 
 namespace SelreVel.Utilities

@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Runtime.Serialization;
 
 namespace SelreVel.TrendLines.Models
