@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Reflection;
 
-namespace AM.SelreVel.Core.API.Instruments {
+namespace SelreVel.Core.API.Instruments {
 	/// <summary>
 	/// A class representing a top of book bid ask quote record, 
 	/// indicating an offset from last traded price, the bid or ask size, 

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Reflection;
 
-namespace AM.SelreVel.Core.API.Instruments {
+namespace SelreVel.Core.API.Instruments {
 	/// <summary>
 	/// A class representing a dividend for an indexed key date.
 	/// </summary>

@@ -4,9 +4,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Resources;
 using System.Text;
-using AM.SelreVel.Core.API.Util;
+using SelreVel.Core.API.Util;
 
-namespace AM.SelreVel.Core.API.Main {
+namespace SelreVel.Core.API.Main {
 
 	public sealed class AGError {
 		[FlagsAttribute]

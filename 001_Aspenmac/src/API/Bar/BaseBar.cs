@@ -1,8 +1,8 @@
 using System;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.TSC;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.TSC;
 
-namespace AM.SelreVel.Core.API.BarCaches
+namespace SelreVel.Core.API.BarCaches
 {
     public class BaseBar : IComparable
     {

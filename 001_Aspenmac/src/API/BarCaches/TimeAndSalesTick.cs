@@ -1,9 +1,9 @@
 using System;
 using System.Globalization;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
 
-namespace AM.SelreVel.Core.API.BarCaches
+namespace SelreVel.Core.API.BarCaches
 {
     /// <summary>
     /// Immutable

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.API.Exchange
+namespace SelreVel.Core.API.Exchange
 {
     public class ExchangeCollection
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.Msg.asapServerResp;
 
-namespace AM.SelreVel.Core.API.Exchange
+namespace SelreVel.Core.API.Exchange
 {
     public class ExchangeInfo : IComparable
     {

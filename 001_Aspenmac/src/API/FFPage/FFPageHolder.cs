@@ -1,10 +1,10 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.API.FFPage
+namespace SelreVel.Core.API.FFPage
 {
     /// <summary>
     /// Container class for a given page.

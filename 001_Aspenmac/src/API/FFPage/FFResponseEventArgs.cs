@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.API.FFPage
+namespace SelreVel.Core.API.FFPage
 {
 
     #region Event Args

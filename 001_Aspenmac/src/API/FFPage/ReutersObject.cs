@@ -1,7 +1,7 @@
 using System;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.API.FFPage
+namespace SelreVel.Core.API.FFPage
 {
     public class ReutersObject
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.Price;
-using AM.SelreVel.Core.API.TSC;
+using SelreVel.Core.API.Price;
+using SelreVel.Core.API.TSC;
 
-namespace AM.SelreVel.Core.BaseCache.TimeSeries.DataManagers
+namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
 {
     /// <summary>
     /// Corresponds to a single Series from the TSM.

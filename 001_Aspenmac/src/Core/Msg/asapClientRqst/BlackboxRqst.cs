@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API;
+using SelreVel.Core.API;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	///<summary> Class to process BlackboxRqst on the client side. </summary>
 	internal class BlackboxRqst:BaseClientSynchRqst

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary>Class to process GetBars request on the client side. </summary>
 	internal class GetBarsNativeRqst:BaseClientSynchRqst

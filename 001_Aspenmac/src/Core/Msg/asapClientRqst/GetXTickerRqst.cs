@@ -1,6 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to process GetXTicker requests on the client side. </summary>
 	internal class GetXTickerRqst:BaseClientSynchRqst
@@ -31,13 +31,13 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 
 	    internal GetXTickerRqst(int xtickerID, int flags, int cTimer, int iTimer, int rTimer, int type, String inlist, string RequestID):base(INLIST_OFFSET + inlist.Length + 1, 103, 0, 1)
 		{
-            AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, ID_OFFSET, xtickerID);
-            AM.SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, FLAGS_OFFSET, flags);
-            AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, CTIMER_OFFSET, cTimer);
-            AM.SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, ITIMER_OFFSET, iTimer);
-            AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, RTIMER_OFFSET, rTimer);
-            AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, TYPE_OFFSET, type);
-            AM.SelreVel.Core.Util.BytePacker.writeString(this.Bytes, inlist, INLIST_OFFSET, inlist.Length + 1);
+            SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, ID_OFFSET, xtickerID);
+            SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, FLAGS_OFFSET, flags);
+            SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, CTIMER_OFFSET, cTimer);
+            SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, ITIMER_OFFSET, iTimer);
+            SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, RTIMER_OFFSET, rTimer);
+            SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, TYPE_OFFSET, type);
+            SelreVel.Core.Util.BytePacker.writeString(this.Bytes, inlist, INLIST_OFFSET, inlist.Length + 1);
             this.requestID = RequestID;
 		}
 
@@ -45,7 +45,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 		{
 			get
 			{
-				return AM.SelreVel.Core.Util.BytePacker.unpack4ByteNum(this.Bytes, FLAGS_OFFSET);
+				return SelreVel.Core.Util.BytePacker.unpack4ByteNum(this.Bytes, FLAGS_OFFSET);
 			}
 			
 		}

@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg.asapClientRqst {
+namespace SelreVel.Core.Msg.asapClientRqst {
 	/// <summary>  Class to process Serial Keep Alive requests on the client side. </summary>
 	internal class SerialKeepAliveRqst:BaseClientSynchRqst {
 		private const int DATA_OFFSET = 17;
@@ -8,7 +8,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst {
 		}
 
         internal SerialKeepAliveRqst(int serialNo) : base(MSG_LEN, (byte) 100) {
-            AM.SelreVel.Core.Util.BytePacker.pack4ByteNum(Bytes, DATA_OFFSET, serialNo);
+            SelreVel.Core.Util.BytePacker.pack4ByteNum(Bytes, DATA_OFFSET, serialNo);
         }
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to enable and disable news watch from the client side  
 	/// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst 
+namespace SelreVel.Core.Msg.asapClientRqst 
 {
 	/// <summary> Class to process Stop Updates request 
 	/// </summary>
@@ -17,18 +17,18 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 			Count = inums.Length;
 			Inums = inums;
 			Bytes[8] = 1;//Hardcoding symbol count
-            AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(Bytes, 11, 3);//Hardcoding s_status
+            SelreVel.Core.Util.BytePacker.pack2ByteNum(Bytes, 11, 3);//Hardcoding s_status
 		}
 		
 		internal int Count
 		{
 			get
 			{
-				return AM.SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, COUNT_OFFSET);
+				return SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, COUNT_OFFSET);
 			}
 			set
 			{
-				AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, COUNT_OFFSET, value);
+				SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, COUNT_OFFSET, value);
 			}
 		}
 		
@@ -41,7 +41,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 				
 				for (int count = 0; count < inuSize; count++)
 				{
-                    inums[count] = AM.SelreVel.Core.Util.BytePacker.unpack4ByteNum(this.Bytes, INUMS_OFFSET + count * INUM_LEN);
+                    inums[count] = SelreVel.Core.Util.BytePacker.unpack4ByteNum(this.Bytes, INUMS_OFFSET + count * INUM_LEN);
 				}
 				return inums;
 			}
@@ -49,7 +49,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 			{
 				for (int count = 0; count < value.Length; count++)
 				{
-                    AM.SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, INUMS_OFFSET + count * INUM_LEN, value[count]);
+                    SelreVel.Core.Util.BytePacker.pack4ByteNum(this.Bytes, INUMS_OFFSET + count * INUM_LEN, value[count]);
 				}
 			}
 		}

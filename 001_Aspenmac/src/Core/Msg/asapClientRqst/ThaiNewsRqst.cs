@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.ThaiNews;
+using SelreVel.Core.API.ThaiNews;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to process Thai News requests on the client side. </summary>
 	internal sealed class ThaiNewsRqst:BaseClientSynchRqst

@@ -1,7 +1,7 @@
 using System;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to process ValidateLongUser requests on the client side<p>A ValidateLongUserRqst is used
 	/// authenticate a user.</p>

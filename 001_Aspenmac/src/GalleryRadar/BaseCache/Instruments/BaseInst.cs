@@ -1,21 +1,21 @@
-namespace AM.SelreVel.Core.BaseCache.Instruments
+namespace SelreVel.Core.BaseCache.Instruments
 {
-	using AM.SelreVel.Core.API.Instruments;
-	using AM.SelreVel.Core.BaseCache.Instruments.Legacy;
-	using AM.SelreVel.Core.API.Price;
+	using SelreVel.Core.API.Instruments;
+	using SelreVel.Core.BaseCache.Instruments.Legacy;
+	using SelreVel.Core.API.Price;
 
-	using AM.SelreVel.Core.API.TimeServices;
-	using AM.SelreVel.Core.API.Util;
+	using SelreVel.Core.API.TimeServices;
+	using SelreVel.Core.API.Util;
 
     using System;
-    using AM.SelreVel.Core.API.Converters.Hosted;
+    using SelreVel.Core.API.Converters.Hosted;
     using System.Collections.Generic;
     using System.Collections;
     using System.Text;
     using System.Threading;
     using System.Globalization;
-    using AM.SelreVel.Core.API.BarCaches;
-    using AM.SelreVel.Core.API.Exchange;
+    using SelreVel.Core.API.BarCaches;
+    using SelreVel.Core.API.Exchange;
     using System.Linq;
     public abstract class BaseInst : IInstrument
 	{

@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.API.TSC;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.BaseCache.Instruments.BaseInst;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.BaseCache;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.Instruments.BaseInst;
+using SelreVel.Core.Util;
+using SelreVel.Core.BaseCache;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler {
+namespace SelreVel.Core.BaseCache.BarCacheHandler {
 
     /// <summary>
     /// The default implementation of BaseCache.API.TSC.IBarCache. A 

@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg {
+namespace SelreVel.Core.Msg {
 
 	class ClientCloseSSL : BaseSSL {
 

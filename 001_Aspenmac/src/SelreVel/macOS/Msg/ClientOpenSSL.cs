@@ -1,8 +1,8 @@
 using System.Text;
 
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg {
+namespace SelreVel.Core.Msg {
 
 	class ClientOpenSSL : BaseSSL {
 		#region constants

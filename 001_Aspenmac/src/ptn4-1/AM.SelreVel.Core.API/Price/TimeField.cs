@@ -1,8 +1,8 @@
 using System;
-using AM.SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.TimeServices;
 using System.Globalization;
 
-namespace AM.SelreVel.Core.API.Price {
+namespace SelreVel.Core.API.Price {
 	public sealed class TimeField : BaseFieldUpdate {
 
 		private DateTime time;

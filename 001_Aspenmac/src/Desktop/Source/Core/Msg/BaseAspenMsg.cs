@@ -1,6 +1,6 @@
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg
+namespace SelreVel.Core.Msg
 {
 	public abstract class BaseAspenMsg
 	{

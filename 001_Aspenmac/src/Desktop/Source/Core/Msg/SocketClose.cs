@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg
+namespace SelreVel.Core.Msg
 {
 	internal class SocketClose : AspenMsg
 	{

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Msg.asapClientReq;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Msg.asapClientReq;
 
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
 	internal class QMacroBuilder
 	{

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.Instruments;
+using SelreVel.Core.API.Instruments;
 using System.Text;
 
-using AM.SelreVel.Core.API.Util;
+using SelreVel.Core.API.Util;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
 	internal class QMacroCollection
 	{

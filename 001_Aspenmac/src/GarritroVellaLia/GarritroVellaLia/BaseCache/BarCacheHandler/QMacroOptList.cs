@@ -1,8 +1,8 @@
 using System;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.API.Instruments;
+using SelreVel.Core.Util;
+using SelreVel.Core.API.Instruments;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
 
 	internal class QMacroOptList

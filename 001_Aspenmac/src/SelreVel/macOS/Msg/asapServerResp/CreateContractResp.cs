@@ -1,8 +1,8 @@
 using System;
 
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	class CreateContractResp : BaseServerSynchResp {
 
 		#region constants

@@ -1,10 +1,10 @@
 using System;
 using System.Text;
 
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 
 	class GetBarsResp : BaseServerSynchResp {
 

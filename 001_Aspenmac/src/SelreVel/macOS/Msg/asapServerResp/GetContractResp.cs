@@ -1,10 +1,10 @@
 using System.Text;
 
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.BaseCache.Instruments.Legacy;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.Instruments.Legacy;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	class GetContractResp : BaseServerSynchResp {
 
 		#region constants

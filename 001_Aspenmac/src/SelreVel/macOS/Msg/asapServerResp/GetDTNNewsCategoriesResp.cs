@@ -1,6 +1,6 @@
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	class GetDTNNewsCategoriesResp : BaseServerSynchResp {
 		#region constants
 		const int CATEGORY_OFFSET = 17;

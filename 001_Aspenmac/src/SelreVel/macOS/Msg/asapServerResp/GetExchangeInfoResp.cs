@@ -1,8 +1,8 @@
 using System.Text;
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 
 	class GetExchangeInfoResp : BaseServerSynchResp {
 		#region constants

@@ -1,7 +1,7 @@
 using System;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	class GetFFResp : BaseServerSynchResp {
 		#region constants
 		const int PAGE_OFFSET = 17;

@@ -6,7 +6,6 @@ using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.BaseCache.BarCacheHandler;
-using SelreVel.Core.BaseCache.TimeSeries.BarProvider;
 using SelreVel.Core.BaseCache.Instruments.VOCVBuilder;
 using SelreVel.Core.BaseCache.Instruments;
 

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.Instruments;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
     class InstrumentCollection
     {

@@ -1,12 +1,12 @@
 using System;
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapServerResp;
 
 
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
     class PlainBar : BaseBar
     {

@@ -1,18 +1,18 @@
-namespace AM.SelreVel.Core.BaseCache.Instruments.Legacy
+namespace SelreVel.Core.BaseCache.Instruments.Legacy
 {
 	using System;
-    using AM.SelreVel.Core.API.BarCaches;
-    using AM.SelreVel.Core.API.Instruments;
-    using AM.SelreVel.Core.API.TimeServices;
-    using AM.SelreVel.Core.API.Util;
-    using AM.SelreVel.Core.BaseCache.MktData.Legacy;
-    using AM.SelreVel.Core.BaseCache.MktData;
-    using AM.SelreVel.Core.Msg.FlexClient;
-    using AM.SelreVel.Core.Msg.FlexNetNotice;
-    using AM.SelreVel.Core.Util;
-    using AM.SelreVel.Core.Msg.Free;
-    using AM.SelreVel.Core.Io.Parser;
-    using static AM.SelreVel.Core.API.Util.InstEnums;
+    using SelreVel.Core.API.BarCaches;
+    using SelreVel.Core.API.Instruments;
+    using SelreVel.Core.API.TimeServices;
+    using SelreVel.Core.API.Util;
+    using SelreVel.Core.BaseCache.MktData.Legacy;
+    using SelreVel.Core.BaseCache.MktData;
+    using SelreVel.Core.Msg.FlexClient;
+    using SelreVel.Core.Msg.FlexNetNotice;
+    using SelreVel.Core.Util;
+    using SelreVel.Core.Msg.Free;
+    using SelreVel.Core.Io.Parser;
+    using static SelreVel.Core.API.Util.InstEnums;
 
 	internal class LegacyInstrument : InstrumentData
 	{
@@ -333,7 +333,7 @@ namespace AM.SelreVel.Core.BaseCache.Instruments.Legacy
 			tmpBuf = new byte[TICKBUFLEN * TICK_SIZE];
 		}
 
-		internal static AM.SelreVel.Core.API.Util.ByteArraySet myByteArraySet
+		internal static SelreVel.Core.API.Util.ByteArraySet myByteArraySet
 		{
 			get
 			{

@@ -1,17 +1,17 @@
 using System;
 using System.Linq;
 using System.Text;
-using AM.SelreVel.Core.API.TSC;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.API.TSC.TimeSeriesAccess;
+using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.API.TSC.TimeSeriesAccess;
 using mellaRex;
 using IIQInvestService;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
     internal class GetTickRespBatch
     {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AM.SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.Instruments;
 
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler
+namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
     class MultiFindBatchElement
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst {
+namespace SelreVel.Core.Msg.asapClientRqst {
     /// <summary> Quotemacros Client Request 
     /// </summary>
     internal class QMacrosRqst:BaseClientSynchRqst {
@@ -21,34 +21,34 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst {
 
         internal int AllSym {
             get {
-                return AM.SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, ALLSYM_OFFSET);
+                return SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, ALLSYM_OFFSET);
             }
             set {
-                AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, ALLSYM_OFFSET, value);
+                SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, ALLSYM_OFFSET, value);
             }
         }
 
         internal bool OptList {
             get {
-                return AM.SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, OPTLIST_OFFSET) != 0;
+                return SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, OPTLIST_OFFSET) != 0;
             }
             set {
-                AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, OPTLIST_OFFSET, value?1:0);
+                SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, OPTLIST_OFFSET, value?1:0);
             }
         }
 
         internal int SortMode {
             get {
-                return AM.SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, SORTMODE_OFFSET);
+                return SelreVel.Core.Util.BytePacker.unpack2ByteNum(this.Bytes, SORTMODE_OFFSET);
             }
             set {
-                AM.SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, SORTMODE_OFFSET, value);
+                SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, SORTMODE_OFFSET, value);
             }
         }
 
         internal String MacroSymbol {
             get {
-                return AM.SelreVel.Core.Util.BytePacker.unpackString(this.Bytes, MACRO_OFFSET);
+                return SelreVel.Core.Util.BytePacker.unpackString(this.Bytes, MACRO_OFFSET);
             }
             set {
                 byte[] tempByteArray = System.Text.Encoding.ASCII.GetBytes(value.ToCharArray());

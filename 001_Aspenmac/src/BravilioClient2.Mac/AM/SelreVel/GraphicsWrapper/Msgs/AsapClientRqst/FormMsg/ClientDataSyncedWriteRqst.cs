@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class ClientDataSyncedWriteRqst : BaseClientDataRqst {
 		private const int PATH_DATA_OFFSET = 19;

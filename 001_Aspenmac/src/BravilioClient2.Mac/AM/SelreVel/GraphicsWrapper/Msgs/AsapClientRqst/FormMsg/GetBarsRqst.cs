@@ -1,10 +1,10 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetBarsRqst : BaseClientSynchRqst {
 		internal const int MAX_BARS = 250;

@@ -1,7 +1,7 @@
 using System;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetContractRqst : BaseClientSynchRqst {
 		internal const int INUM_OFFSET = 17;

@@ -1,8 +1,8 @@
-using AM.SelreVel.Core.API.DTN_News.Base;
-using AM.SelreVel.Core.API.DTN_News.Sources;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.DTN_News.Base;
+using SelreVel.Core.API.DTN_News.Sources;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetDTNNewsCategoriesRqst : BaseClientSynchRqst {
 		internal GetDTNNewsCategoriesRqst(byte[] msg) : base(msg) { }

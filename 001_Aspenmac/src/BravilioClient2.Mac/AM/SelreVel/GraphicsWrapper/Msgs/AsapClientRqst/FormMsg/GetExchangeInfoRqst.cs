@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetExchangeInfoRqst : BaseClientSynchRqst {
 		private const int GET_EXCHANGE_INFO_RQST_LEN = 17;

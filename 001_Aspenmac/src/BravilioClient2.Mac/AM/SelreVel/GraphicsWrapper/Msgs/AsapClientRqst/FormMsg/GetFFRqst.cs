@@ -1,7 +1,7 @@
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst {
+namespace SelreVel.Core.Msg.asapClientRqst {
 	internal class GetFFRqst : BaseFFRqst {
 		private const int PAGE_OFFSET       = 17;
 		private const int PAGE_LEN          = 2;

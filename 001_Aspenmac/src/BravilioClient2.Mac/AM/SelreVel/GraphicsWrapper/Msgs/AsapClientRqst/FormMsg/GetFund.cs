@@ -1,7 +1,7 @@
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetFund : BaseClientSynchRqst {
 		private const int BTMODE_OFFSET = 17;

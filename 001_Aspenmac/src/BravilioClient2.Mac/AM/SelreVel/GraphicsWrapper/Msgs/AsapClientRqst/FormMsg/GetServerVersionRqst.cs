@@ -1,7 +1,7 @@
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.API.Events;
+using SelreVel.Core.Util;
+using SelreVel.Core.API.Events;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetServerVersionRqst : BaseClientSynchRqst {
 		internal GetServerVersionRqst(byte[] msg) : base(msg) {}

@@ -1,9 +1,9 @@
 using System;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 using System.Text;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetSymbolRqst : BaseClientSynchRqst {
 		internal const int SYMBOL_OFFSET = 17;

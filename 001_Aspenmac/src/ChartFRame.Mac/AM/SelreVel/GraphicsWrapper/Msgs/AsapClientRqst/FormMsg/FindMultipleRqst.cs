@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class FindMultipleRqst : BaseClientSynchRqst {
 		private const byte QDATA_FIND_INUM = 0x04;

@@ -1,6 +1,6 @@
-using AM.SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.TimeServices;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetHolidaysRqst : BaseClientSynchRqst {
 		private const int GET_HOLIDAYS_RQST_LEN = 17;

@@ -1,11 +1,11 @@
 using System;
 using System.Text;
 
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetTicksRqst : BaseClientSynchRqst {
         private const int INUM_OFFSET = 17;

@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg.asapClientRqst 
+namespace SelreVel.Core.Msg.asapClientRqst 
 {
     internal class InvalidateRqst : BaseClientSynchRqst
     {

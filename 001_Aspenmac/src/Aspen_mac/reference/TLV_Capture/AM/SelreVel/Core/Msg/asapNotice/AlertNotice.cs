@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
 
 	internal class AlertNotice : BaseServerNotice {

@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.Exceptions;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.Exceptions;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
 	
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>

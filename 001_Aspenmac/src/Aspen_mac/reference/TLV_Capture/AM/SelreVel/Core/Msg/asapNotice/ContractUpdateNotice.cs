@@ -1,7 +1,7 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
-	using Inum = AM.SelreVel.Core.Data.Contract.Inum;
+namespace SelreVel.Core.Msg.asapNotice {
+	using Inum = SelreVel.Core.Data.Contract.Inum;
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>

@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Msg.FlexNetNotice;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Msg.FlexNetNotice;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	/// <summary>
 	/// Notice carrying a set of flex contract updates.
 	/// </summary>

@@ -1,4 +1,4 @@
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	/// <summary>
 	/// Notice indicating that fund objects were updated.
 	/// </summary>

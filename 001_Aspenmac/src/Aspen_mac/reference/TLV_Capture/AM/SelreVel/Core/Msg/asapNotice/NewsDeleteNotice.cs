@@ -1,8 +1,8 @@
 using System;
 using System.Text;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
-	using StoryHandle = AM.SelreVel.Core.Data.Story.StoryHandle;
+namespace SelreVel.Core.Msg.asapNotice {
+	using StoryHandle = SelreVel.Core.Data.Story.StoryHandle;
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>

@@ -1,11 +1,11 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
-	using AspenDate = AM.SelreVel.Core.API.TimeServices.AspenDate;
+	using AspenDate = SelreVel.Core.API.TimeServices.AspenDate;
 
 	/// <summary>
 	/// Notice indicating that a News Story has been modified.

@@ -1,7 +1,7 @@
-namespace AM.SelreVel.Core.Msg.asapNotice {
+namespace SelreVel.Core.Msg.asapNotice {
 	using System;
 	
-	using BytePacker = AM.SelreVel.Core.Util.BytePacker;
+	using BytePacker = SelreVel.Core.Util.BytePacker;
 
 	/// <summary>
 	/// Notice indicating that a News Story has been modified.

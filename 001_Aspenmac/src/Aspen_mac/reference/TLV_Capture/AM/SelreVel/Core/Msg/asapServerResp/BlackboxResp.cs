@@ -1,7 +1,7 @@
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	using System;
 	using System.Text;
-	using BytePacker = AM.SelreVel.Core.Util.BytePacker;
+	using BytePacker = SelreVel.Core.Util.BytePacker;
 	
 	/// <summary>
 	/// Server response to a Blackbox service request.

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 using System.Text;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
+namespace SelreVel.Core.Msg.asapServerResp {
 	using BytePacker = Util.BytePacker;
 	using AspenDate = API.TimeServices.AspenDate;
 

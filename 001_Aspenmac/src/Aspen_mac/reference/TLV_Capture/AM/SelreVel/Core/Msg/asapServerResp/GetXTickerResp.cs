@@ -1,7 +1,7 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapServerResp {
-	using BytePacker = AM.SelreVel.Core.Util.BytePacker;
+namespace SelreVel.Core.Msg.asapServerResp {
+	using BytePacker = SelreVel.Core.Util.BytePacker;
 
 	/// <summary>
 	/// Server response to GetXTicker message.

@@ -1,5 +1,5 @@
-namespace AM.SelreVel.Core.Msg.asapServerResp {
-	using BytePacker = AM.SelreVel.Core.Util.BytePacker;
+namespace SelreVel.Core.Msg.asapServerResp {
+	using BytePacker = SelreVel.Core.Util.BytePacker;
 
 	/// <summary>
 	/// Server response after a Client validate message.

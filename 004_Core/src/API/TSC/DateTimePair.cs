@@ -1,0 +1,52 @@
+using System;
+
+namespace SelreVel.Core.API.TSC
+{
+    /// <summary>
+    /// A range of time, from StartDate to EndDate (both included).
+    /// </summary>
+    public class DateTimePair
+    {
+        private DateTime startDate;
+        private DateTime endDate;
+
+        public DateTimePair(DateTime startDate, DateTime endDate)
+        {
+            this.startDate = startDate;
+            this.endDate = endDate;
+        }
+
+        public DateTime StartDate
+        {
+            get { return startDate; }
+            set { startDate = value; }
+        }
+
+        public DateTime EndDate
+        {
+            get { return endDate; }
+            set { endDate = value; }
+        }
+
+        public bool Contains(DateTime time)
+        {
+            return time >= startDate && time <= endDate;
+        }
+
+        public override bool Equals(object obj)
+        {
+            DateTimePair other = obj as DateTimePair;
+            return other != null && other.startDate == startDate && other.endDate == endDate;
+        }
+
+        public override int GetHashCode()
+        {
+            return startDate.GetHashCode() ^ endDate.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return "[" + startDate.ToString("yyyy-MM-dd HH:mm:ss") + " - " + endDate.ToString("yyyy-MM-dd HH:mm:ss") + "]";
+        }
+    }
+}
