@@ -8,7 +8,6 @@ namespace SelreVel.Core.BaseCache.Instruments
 	using SelreVel.Core.API.Util;
 
     using System;
-    using SelreVel.Core.API.Converters.Hosted;
     using System.Collections.Generic;
     using System.Collections;
     using System.Text;

@@ -7,7 +7,7 @@ using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.BaseCache.Instruments;
-using SelreVel.Core.BaseCache.Instruments.BaseInst;
+using static SelreVel.Core.BaseCache.Instruments.BaseInst;
 using SelreVel.Core.Util;
 using SelreVel.Core.BaseCache;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using SelreVel.Framework;
 using SelreVel.Core.API;
 using SelreVel.Core.API.Util;
 using SelreVel.IO;

@@ -3,7 +3,6 @@ using System.Threading;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.Config;
 using SelreVel.Core.API.GlobalEvent;
-using SelreVel.Core.API.Scheduler;
 using SelreVel.Core.API.ClientData;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.ServerConnection;

@@ -7,7 +7,6 @@ using SelreVel.Core.API.ServerConnection;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.BaseCache.Exchanges;
 using SelreVel.Core.BaseCache.Instruments;
 using SelreVel.Core.BaseCache.TimeSeries.DataManagers;
 using SelreVel.Core.BaseCache.TimeSeries.TimeManagers;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Price;
-using SelreVel.Core.API.PriceComparison;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;

@@ -4,7 +4,6 @@ using System.Linq;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.BaseCache.BarCacheHandler;
 using SelreVel.Core.BaseCache.Instruments;
-using SelreVel.Core.BaseCache.TimeSeries.DataLoaders;
 using System.Collections.Concurrent;
 using System.Reflection;
 
