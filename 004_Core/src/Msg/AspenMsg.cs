@@ -9,7 +9,7 @@ namespace SelreVel.Core.Msg
     /// (two bytes, not counting themselves) and its type (two bytes); the synch messages and notices
     /// carry a command byte at 4 and a qualifier byte (QData) at 5.
     /// </summary>
-    internal class AspenMsg : BaseAspenMsg
+    public class AspenMsg : BaseAspenMsg
     {
         internal const int LEN_OFFSET = 0;
         internal const int MSG_TYPE_OFFSET = 2;

@@ -193,7 +193,8 @@ namespace SelreVel.Core.Msg.asapClientRqst
     /// <summary>What a client-data request does with the file on the server.</summary>
     internal enum ClientDataMsgType
     {
-        READ_FILE = 1, WRITE_FILE = 2, SYNCED_WRITE_FILE = 3, DELETE_FILE = 4, LIST_DIR = 5
+        READ_FILE = 1, WRITE_FILE = 2, SYNCED_WRITE_FILE = 3, DELETE_FILE = 4, LIST_DIR = 5, FILE_INFO = 6,
+        RENAME = 7, CREATE_DIR = 8
     }
 
     /// <summary>
@@ -233,6 +234,42 @@ namespace SelreVel.Core.Msg.asapClientRqst
         {
             get { return BytePacker.unpack4ByteNum(Bytes, EXPANSION_LONG_OFFSET); }
             set { BytePacker.pack4ByteNum(Bytes, EXPANSION_LONG_OFFSET, value); }
+        }
+    }
+
+    /// <summary>
+    /// A client-data request on a path (read, information, delete, list, create folder, rename): the path after the
+    /// branch (19-), and for a rename the new path after it.
+    /// </summary>
+    internal class ClientDataPathRqst : BaseClientDataRqst
+    {
+        internal const int PATH_DATA_OFFSET = 19;
+
+        internal ClientDataPathRqst(byte[] msg) : base(msg)
+        {
+        }
+
+        internal ClientDataPathRqst(int branch, ClientDataMsgType type, string path, string newPath)
+            : base(branch, PATH_DATA_OFFSET + path.Length + 1 + (newPath == null ? 0 : newPath.Length + 1), type)
+        {
+            QData = FIRST_REQ_SEQ | LAST_REQ_SEQ;
+            BytePacker.writeString(Bytes, path, PATH_DATA_OFFSET, path.Length + 1);
+            if (newPath != null)
+                BytePacker.writeString(Bytes, newPath, PATH_DATA_OFFSET + path.Length + 1, newPath.Length + 1);
+        }
+
+        internal string Path
+        {
+            get { return BytePacker.unpackString(Bytes, PATH_DATA_OFFSET); }
+        }
+
+        internal string NewPath
+        {
+            get
+            {
+                int offset = PATH_DATA_OFFSET + Path.Length + 1;
+                return offset < Bytes.Length ? BytePacker.unpackString(Bytes, offset) : null;
+            }
         }
     }
 

@@ -6,7 +6,7 @@ namespace SelreVel.Core.API.Price
     /// <summary>
     /// The scale of an instrument's feed prices: the server sends prices as whole numbers of 1/Units.
     /// </summary>
-    public class AspenScale
+    public class AspenScale : BaseFieldUpdate
     {
         public static readonly AspenScale AspenScaleInteger = new AspenScale(0);
         public static readonly AspenScale AspenScaleDecimal1 = new AspenScale(1);
@@ -26,7 +26,7 @@ namespace SelreVel.Core.API.Price
         private readonly int numDigits;
         private readonly int units;
 
-        private AspenScale(int numDigits)
+        private AspenScale(int numDigits) : base(FieldType.SCALE)
         {
             this.numDigits = numDigits;
             int u = 1;
@@ -51,6 +51,16 @@ namespace SelreVel.Core.API.Price
         public int Units
         {
             get { return units; }
+        }
+
+        public override bool IsGap
+        {
+            get { return false; }
+        }
+
+        public override object ToPrimitiveObject()
+        {
+            return numDigits;
         }
 
         public double ToDouble(int feedPrice)

@@ -46,19 +46,19 @@ namespace SelreVel.Core.API.TimeServices
             return (int)((time.Ticks - BASE_DATE.Ticks) / TimeSpan.TicksPerDay);
         }
 
-        public static DateTime TruncateToMinute(DateTime time)
+        public static DateTime TruncateToMinute(this DateTime time)
         {
             return new DateTime(time.Ticks - time.Ticks % TimeSpan.TicksPerMinute, time.Kind);
         }
 
         /// <summary>The count of the tick within its minute.</summary>
-        public static long TicksSinceMinute(DateTime time)
+        public static long TicksSinceMinute(this DateTime time)
         {
             return time.Ticks % TimeSpan.TicksPerMinute;
         }
 
         /// <summary>The minute of the time with the tick count set below it.</summary>
-        public static DateTime SetTickCount(DateTime time, long tickCount)
+        public static DateTime SetTickCount(this DateTime time, long tickCount)
         {
             return TruncateToMinute(time).AddTicks(tickCount);
         }

@@ -4,28 +4,33 @@ namespace SelreVel.Core.API.Util
 {
     /// <summary>
     /// The bate of a tick: what it is (trade, bid, ask, settle) and its extension bits, packed by the server
-    /// in one 16-bit value: the code in the low byte, the extension bits in the high byte (an exchange
-    /// character may stand above them).
+    /// (and the master table) in one 16-bit value: the code in the low three bits, the extension bits above
+    /// them (an exchange character may stand above the 16 bits).
     /// </summary>
     public class AspenBate
     {
+        private const int CODE_MASK = 0x0007;
+
         public enum BateCode
         {
-            TRADE = 0, BID = 1, ASK = 2, SETTLE = 3
+            NONE = 0, TRADE = 1, BID = 2, ASK = 3, SETTLE = 4
         }
 
         [Flags]
         public enum BateExtension
         {
             NONE = 0,
-            UPTICK = 0x01,
-            DNTICK = 0x02,
-            BUYSIDE = 0x04,
-            SELLSIDE = 0x08,
-            SPLIT = 0x10,
-            SPLIT_OVERFLOW = 0x20,
-            ROUND_UP = 0x40,
-            FILTERED = 0x80
+            SELLSIDE = 0x0008,
+            UPTICK = 0x0010,
+            DNTICK = 0x0020,
+            NEW_HIGH = 0x0040,
+            NEW_LOW = 0x0080,
+            FILTERED = 0x0100,
+            BUYSIDE = 0x0200,
+            DUPLICATE = 0x0400,
+            SPLIT = 0x0800,
+            SPLIT_OVERFLOW = 0x1000,
+            ROUND_UP = 0x2000
         }
 
         public static AspenBate LastBate
@@ -43,8 +48,8 @@ namespace SelreVel.Core.API.Util
 
         public AspenBate(int packedBate)
         {
-            this.bateCode = (BateCode)(packedBate & 0xFF);
-            this.bateExtension = (BateExtension)((packedBate >> 8) & 0xFF);
+            this.bateCode = (BateCode)(packedBate & CODE_MASK);
+            this.bateExtension = (BateExtension)(packedBate & 0xFFF8);
         }
 
         public AspenBate(BateCode bateCode, BateExtension bateExtension)
@@ -67,7 +72,7 @@ namespace SelreVel.Core.API.Util
 
         public int PackedBate
         {
-            get { return ((int)bateExtension << 8) | (int)bateCode; }
+            get { return (int)bateExtension | (int)bateCode; }
         }
 
         public bool IsFiltered

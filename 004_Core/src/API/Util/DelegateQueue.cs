@@ -46,6 +46,12 @@ namespace SelreVel.Core.API.Util
             get { return name; }
         }
 
+        /// <summary>The name of the queue's thread.</summary>
+        public string ThreadName
+        {
+            get { return thread.Name; }
+        }
+
         /// <summary>
         /// True when called from the queue's own thread.
         /// </summary>

@@ -44,5 +44,11 @@ namespace SelreVel.Logging {
 		/// Don't log any messages.
 		/// </summary>
 		None,
+
+		/// <summary>
+		/// The names the core's settings and consoles use for the levels above.
+		/// </summary>
+		DUMP = All, DEBUG = Debug, INFO = Info, WARN = Warn, ERROR = Error,
+		DefaultLevel = Warn, AuditLevel = Info,
 	}
 }

@@ -16,7 +16,7 @@ namespace SelreVel.Core.BaseCache.Instruments
     using SelreVel.Core.API.BarCaches;
     using SelreVel.Core.API.Exchange;
     using System.Linq;
-    public abstract class BaseInst : IInstrument
+    public abstract partial class BaseInst : IInstrument
 	{
 		volatile protected String lookupSymbol = String.Empty;
 		volatile protected String notFoundReason = String.Empty;

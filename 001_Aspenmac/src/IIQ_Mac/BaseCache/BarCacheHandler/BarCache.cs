@@ -23,7 +23,7 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler {
     /// 15 May 08 QE09.0 - Intraday BarCaches show all 1440 minutes each day. Need to get only those that 
     ///           are received from the server (0, 5, or 15)
     /// </history>
-    internal class BarCache: IBarCache{
+    internal partial class BarCache: IBarCache{
         /// see BarCacheHandler.BarCache.EarliestPruneTime property for variable explanation
         internal const int PRUNE_DELAY_MINUTES = 20;
         // the user identifier for a particular bar width. Text values are stored here, 

@@ -9,7 +9,6 @@ using SelreVel.Core.API.Util;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapServerResp;
-using SelreVel.Core.Msg.asapServerBroadcast;
 
 namespace SelreVel.Core.API.Holiday
 {   

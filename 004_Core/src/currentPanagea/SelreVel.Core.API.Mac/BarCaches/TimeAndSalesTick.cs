@@ -7,7 +7,7 @@ namespace SelreVel.Core.API.BarCaches {
 	/// <summary>
 	/// Implements a time and sales tick DataBar class.
 	/// </summary>
-	public class TimeAndSalesTick : BaseBar {
+	public partial class TimeAndSalesTick : BaseBar {
 
 		private int price;
 

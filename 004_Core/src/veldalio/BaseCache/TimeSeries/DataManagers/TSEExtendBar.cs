@@ -6,7 +6,7 @@ using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.BaseCache.BarCacheHandler;
-using SelreVel.Core.BaseCache.Instruments.VOCVBuilder;
+using static SelreVel.Core.BaseCache.Instruments.VOCVBuilder;
 using SelreVel.Core.BaseCache.Instruments;
 
 

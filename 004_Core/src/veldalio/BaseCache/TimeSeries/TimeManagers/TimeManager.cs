@@ -6,7 +6,7 @@ using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.BaseCache.Instruments;
-using SelreVel.Core.BaseCache.Instruments.VOCVBuilder;
+using static SelreVel.Core.BaseCache.Instruments.VOCVBuilder;
 using SelreVel.Logging;
 
 namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers

@@ -5,13 +5,9 @@ namespace SelreVel.Core.BaseCache.Instruments.Legacy
     using SelreVel.Core.API.Instruments;
     using SelreVel.Core.API.TimeServices;
     using SelreVel.Core.API.Util;
-    using SelreVel.Core.BaseCache.MktData.Legacy;
     using SelreVel.Core.BaseCache.MktData;
-    using SelreVel.Core.Msg.FlexClient;
     using SelreVel.Core.Msg.FlexNetNotice;
     using SelreVel.Core.Util;
-    using SelreVel.Core.Msg.Free;
-    using SelreVel.Core.Io.Parser;
     using static SelreVel.Core.API.Util.InstEnums;
 
 	internal class LegacyInstrument : InstrumentData

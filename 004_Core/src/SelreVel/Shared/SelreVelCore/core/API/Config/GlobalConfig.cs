@@ -895,7 +895,7 @@ namespace SelreVel.Core.API.Config
 
                         byte[] buff = new byte[ms.Position];
                         Array.Copy(bytes, 0, buff, 0, buff.Length);
-                        if (!fileHandler.WriteBytes(buff, ref err))
+                        if (!fileHandler.WriteBytes(buff, out err))
                         {
                             log.Error("Failed to write <" + fileName + "> : " + err);
                             return;

@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.Main;
+using SelreVel.Core.API.TSC;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapNotice;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Logging;
+
+namespace SelreVel.Core.BaseCache.BarCacheHandler
+{
+    /// <summary>
+    /// Between the instruments and the server: keeps the instruments of the core, turns their bar requests into
+    /// GetBarsRqst messages and the GetBarsResp answers back into bar caches spliced into the instruments, and
+    /// hands the other responses and notices to the handlers registered for them.
+    /// </summary>
+    internal class CacheMsgHandler
+    {
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>What is being read of the answer of one bar request, field after field.</summary>
+        private class BarBatch
+        {
+            internal RequestBarArgs Args;
+            internal int Field;
+            internal uint Count;
+            internal DateTime NextStartTime;
+            internal int[] Open, Close, High, Low, OpenInt, TicksOrVol;
+            internal DateTime[] Times;
+            internal BarCache Cache;
+        }
+
+        /// <summary>How the bar updates of the instruments are paced.</summary>
+        internal class BarMonitor
+        {
+            /// <summary>When on, several updates of one bar that come close together reach the watchers as one.</summary>
+            internal bool EnableConflate { get; set; }
+        }
+
+        private readonly CoreMain coreMain;
+        private readonly InstrumentCollection instruments = new InstrumentCollection();
+        private readonly ConcurrentDictionary<int, BarBatch> barBatches = new ConcurrentDictionary<int, BarBatch>();
+        private readonly List<object> newsHandlers = new List<object>();
+        private readonly List<object> xtickerHandlers = new List<object>();
+        private readonly BarMonitor barMon = new BarMonitor();
+
+        internal CacheMsgHandler(CoreMain coreMain)
+        {
+            this.coreMain = coreMain;
+        }
+
+        internal BarMonitor BarMon
+        {
+            get { return barMon; }
+        }
+
+        internal InstrumentCollection Instruments
+        {
+            get { return instruments; }
+        }
+
+        #region bars
+
+        /// <summary>The server's bar width for a primitive bar width (minutes; 1440 for days).</summary>
+        internal uint ServerBarWidth(BaseInst.PrimitiveBarWidth barWidth)
+        {
+            switch (barWidth)
+            {
+                case BaseInst.PrimitiveBarWidth.DAILY:
+                    return GetBarsRqst.SERVER_DAILY_BAR;
+                case BaseInst.PrimitiveBarWidth.INTRADAY:
+                    return (uint)coreMain.ServerIntradayBarWidth;
+                case BaseInst.PrimitiveBarWidth.ONE_MINUTE:
+                    return 1;
+                default:
+                    return 0;
+            }
+        }
+
+        /// <summary>Asks the server for the bars of the request; the answer is spliced into the instrument's cache.</summary>
+        internal void RequestHistorical(RequestBarArgs args)
+        {
+            if (!coreMain.Connected || args.Inst.LookupInum == 0)
+            {
+                if (log.IsDebugEnabled) log.Debug("Not asking the server for " + args);
+                args.Inst.BarRequestFulfilled(args.MessageID);
+                return;
+            }
+            DateTime start = args.StartTime, end = args.EndTime;
+            uint maxBars = 0;
+            if (args.Type == RequestBarArgs.RqstType.BarsBack)
+            {
+                start = DateTime.MinValue;
+                maxBars = (uint)args.NumBars;
+            }
+            else if (args.Type == RequestBarArgs.RqstType.BarsFwd)
+            {
+                end = DateTime.MaxValue;
+                maxBars = (uint)args.NumBars;
+            }
+            SendBarsRqst(args, start, end, maxBars);
+        }
+
+        private void SendBarsRqst(RequestBarArgs args, DateTime start, DateTime end, uint maxBars)
+        {
+            GetBarsRqst rqst = new GetBarsRqst(args.Inst.LookupInum, maxBars, start, end, ServerBarWidth(args.BarWidth), args.Inst.Id, args.MessageID.ToString());
+            coreMain.MsgSender.SendMsgToServer(rqst);
+            BarBatch batch = new BarBatch();
+            batch.Args = args;
+            batch.Cache = new BarCache(coreMain, BarCache.BarWidthValOf(args.BarWidth));
+            barBatches[rqst.SeqNum] = batch;
+        }
+
+        /// <summary>Reads one GetBarsResp of a batch: the header, then opens, closes, highs, lows, open interests, ticks or volumes and times.</summary>
+        private void AddBarsResp(GetBarsResp resp)
+        {
+            BarBatch batch;
+            if (!barBatches.TryGetValue(resp.Seqnum, out batch))
+                return;
+            bool useDays = batch.Args.BarWidth == BaseInst.PrimitiveBarWidth.DAILY;
+            switch (batch.Field++)
+            {
+                case 0:
+                    batch.Count = resp.Count;
+                    batch.NextStartTime = resp.NextStartTime;
+                    if (batch.Count == 0)
+                        batch.Field = 8;
+                    break;
+                case 1: batch.Open = resp.getDataInt(); break;
+                case 2: batch.Close = resp.getDataInt(); break;
+                case 3: batch.High = resp.getDataInt(); break;
+                case 4: batch.Low = resp.getDataInt(); break;
+                case 5: batch.OpenInt = resp.getDataInt(); break;
+                case 6: batch.TicksOrVol = resp.getDataInt(); break;
+                case 7:
+                    batch.Times = resp.getTimes(useDays);
+                    for (int i = 0; i < batch.Count && i < batch.Times.Length; i++)
+                    {
+                        PlainBar bar = new PlainBar(batch.Times[i]);
+                        bar.Open = batch.Open[i];
+                        bar.High = batch.High[i];
+                        bar.Low = batch.Low[i];
+                        bar.Close = batch.Close[i];
+                        bar.TicksOrVol = batch.TicksOrVol[i];
+                        if (batch.OpenInt != null && batch.OpenInt.Length > i)
+                            bar.OpenInterest = batch.OpenInt[i];
+                        batch.Cache.AddBar(bar);
+                    }
+                    break;
+            }
+            if (batch.Field < 8 || !resp.IsLastResponse)
+                return;
+
+            BarBatch done;
+            barBatches.TryRemove(resp.Seqnum, out done);
+            RequestBarArgs args = batch.Args;
+            if (batch.NextStartTime != DateTime.MinValue && batch.NextStartTime <= args.EndTime
+                && args.Type == RequestBarArgs.RqstType.StartEnd)
+            {
+                // more on the server: splice what came and ask for the rest
+                args.Inst.SpliceBarCache(batch.Cache, args.StartTime, batch.NextStartTime, -1);
+                SendBarsRqst(new RequestBarArgs(args.Inst, batch.NextStartTime, args.EndTime, args.BarWidth, args.MessageID, args.Type),
+                    batch.NextStartTime, args.EndTime, 0);
+                return;
+            }
+            DateTime start = args.StartTime, end = args.EndTime;
+            if (batch.Cache.Count > 0)
+            {
+                if (args.Type == RequestBarArgs.RqstType.BarsBack)
+                    start = batch.Cache.OldestBar.Time;
+                if (args.Type == RequestBarArgs.RqstType.BarsFwd)
+                    end = batch.Cache.NewestBar.Time;
+            }
+            args.Inst.SpliceBarCache(batch.Cache, start, end, args.MessageID);
+            args.Inst.BarRequestFulfilled(args.MessageID);
+        }
+
+        #endregion
+
+        #region responses and notices
+
+        internal void HandleResponse(BaseServerSynchResp resp)
+        {
+            try
+            {
+                if (resp is GetBarsResp)
+                    AddBarsResp((GetBarsResp)resp);
+            }
+            catch (Exception e)
+            {
+                log.Error("Can't handle " + resp + ": " + e, e);
+            }
+        }
+
+        internal void HandleNotice(BaseServerNotice notice)
+        {
+            if (notice is ClosureNotice)
+            {
+                log.Info("Server closes the connection: " + notice);
+                coreMain.ConInfo.SetConnectionStr(((ClosureNotice)notice).Text);
+            }
+        }
+
+        internal void RegisterNewsHandler(object handler)
+        {
+            lock (newsHandlers) newsHandlers.Add(handler);
+        }
+
+        internal void DeregisterNewsHandler(object handler)
+        {
+            lock (newsHandlers) newsHandlers.Remove(handler);
+        }
+
+        internal void RegisterXTickerHandler(object handler)
+        {
+            lock (xtickerHandlers) xtickerHandlers.Add(handler);
+        }
+
+        internal void DeregisterXTickerHandler(object handler)
+        {
+            lock (xtickerHandlers) xtickerHandlers.Remove(handler);
+        }
+
+        /// <summary>The time-series service: no such service on this server; the answer says so.</summary>
+        internal void SendTimeSeriesSvcRqst(string jsonData)
+        {
+            if (coreMain.TimeSeriesRespCB != null)
+                coreMain.TimeSeriesRespCB(jsonData, "", true);
+        }
+
+        #endregion
+
+        #region instruments
+
+        /// <summary>Stops the server's updates of the instruments nobody watches any more.</summary>
+        internal void FlushStopUnwatchedSymbols()
+        {
+            List<int> inums = new List<int>();
+            foreach (Instrument inst in instruments.GetAllInsts())
+            {
+                if (!inst.StillWatching && inst.LookupInum != 0)
+                    inums.Add(inst.LookupInum);
+            }
+            if (inums.Count > 0 && coreMain.Connected)
+                coreMain.MsgSender.SendMsgToServer(new StopUpdatesRqst(inums.ToArray()));
+        }
+
+        internal void SendStopUpdatesAll()
+        {
+            List<int> inums = new List<int>();
+            foreach (Instrument inst in instruments.GetAllInsts())
+            {
+                if (inst.LookupInum != 0)
+                    inums.Add(inst.LookupInum);
+            }
+            if (inums.Count > 0 && coreMain.Connected)
+                coreMain.MsgSender.SendMsgToServer(new StopUpdatesRqst(inums.ToArray()));
+        }
+
+        /// <summary>After the connection was lost: the instruments wait to be found again.</summary>
+        internal void ResetInsts()
+        {
+            barBatches.Clear();
+            foreach (Instrument inst in instruments.GetAllInsts())
+                inst.SetPending(inst.LookupSymbol);
+        }
+
+        internal bool doAudit()
+        {
+            return instruments.auditSymbolsAndInums();
+        }
+
+        internal void dumpTables()
+        {
+            instruments.dumpTables();
+        }
+
+        #endregion
+    }
+}
