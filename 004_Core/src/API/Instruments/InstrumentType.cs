@@ -14,9 +14,9 @@ namespace SelreVel.Core.API.Instruments
         public static readonly InstrumentType IX = new InstrumentType(4, "Index");
         public static readonly InstrumentType FX = new InstrumentType(5, "Forex");
         public static readonly InstrumentType SPREAD = new InstrumentType(6, "Spread");
-        public static readonly InstrumentType BOND = new InstrumentType(7, "Bond");
+        public static readonly InstrumentType BOND = new InstrumentType(8, "Bond");
 
-        private static readonly InstrumentType[] all = { UNKNOWN, STOCK, FUTURE, OPTION, IX, FX, SPREAD, BOND };
+        private static readonly InstrumentType[] all = { UNKNOWN, STOCK, FUTURE, OPTION, IX, FX, SPREAD, UNKNOWN, BOND };
 
         private readonly int type;
         private readonly string name;
