@@ -3,10 +3,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Currencies;
 using SelreVel.Core.API.Holiday;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
+using SelreVel.Core.API.Price;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
@@ -29,6 +31,7 @@ namespace Aspen.Tests
     {
         private const int NYSE_HOLIDAYS = 7;
         private static readonly DateTime HOLIDAY = new DateTime(2024, 7, 4);   // a Thursday
+        private static readonly DateTime LABOR_DAY = new DateTime(2024, 9, 2); // a Monday
 
         private static CoreMain Core()
         {
@@ -81,9 +84,9 @@ namespace Aspen.Tests
         private static List<PlainBar> DailyBars()
         {
             List<PlainBar> bars = new List<PlainBar>();
-            for (DateTime d = new DateTime(2024, 6, 3); d <= new DateTime(2024, 8, 30); d = d.AddDays(1))
+            for (DateTime d = new DateTime(2024, 6, 3); d <= new DateTime(2024, 9, 6); d = d.AddDays(1))
             {
-                if (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday || d == HOLIDAY)
+                if (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday || d == HOLIDAY || d == LABOR_DAY)
                     continue;
                 int p = (100 + d.DayOfYear) * 100;
                 bars.Add(Bar(d, p, p + 500, p - 500, p + 100, 1000));
@@ -148,6 +151,167 @@ namespace Aspen.Tests
 
             DataEventArgs day = Series(inst, BarWidthVal.DailyBarWidth, new DateTime(2024, 7, 5), 3, ohlcv);
             Assert.Equal(new[] { new DateTime(2024, 7, 2), new DateTime(2024, 7, 3), new DateTime(2024, 7, 5) }, day.TimeArray);
+        }
+
+        [Fact]
+        public void FiveMinuteBarsFromOneMinuteDataWithinTheSession()
+        {
+            // session 9:30 to 16:00 in Aspen time zone 11 (UTC); trades from 9:25 to 10:04, the first five minutes before the open.
+            // The server answers one-minute requests with the trades; the instrument's cache makes the one-minute bars.
+            Instrument inst = MakeInstrument("INTRA", 0, 570, 960, 11);
+            DateTime day = new DateTime(2024, 7, 8);
+            BarCache ticks = new BarCache(BarWidthVal.OneMinuteBarWidth);
+            for (int m = 0; m < 40; m++)
+            {
+                DateTime minute = day.AddMinutes(565 + m);
+                int p = 10000 + m;
+                ticks.AddBar(new TimeAndSalesTick(minute, p, 1, AspenBate.TradeBate));
+                ticks.AddBar(new TimeAndSalesTick(minute.AddSeconds(20), p + 50, 1, AspenBate.TradeBate));
+                ticks.AddBar(new TimeAndSalesTick(minute.AddSeconds(40), p - 50, 1, AspenBate.TradeBate));
+                ticks.AddBar(new TimeAndSalesTick(minute.AddSeconds(50), p + 10, 1, AspenBate.TradeBate));
+            }
+            inst.SpliceBarCache(ticks, day, day.AddDays(1), 0);
+
+            DataEventArgs e = Series(inst, new BarWidthVal(BarWidthVal.BarWidthType.MINUTE, 5), day.AddMinutes(595), 6,
+                TSCDescriptor.OPEN, TSCDescriptor.HIGH, TSCDescriptor.LOW, TSCDescriptor.LAST, TSCDescriptor.VOLUME);
+
+            Assert.Equal(day.AddMinutes(570), e.TimeArray[0]);
+            Assert.Equal(day.AddMinutes(595), e.TimeArray[5]);
+            InstUpdate u = e.InstUpdates[0];
+            // 9:30-9:34: the open of 9:30, the close of 9:34, the highest and lowest trades, five minutes' trades
+            Assert.Equal(100.05, u.OpenSeries[0], 6);
+            Assert.Equal(100.19, u.CloseSeries[0], 6);
+            Assert.Equal(100.59, u.HighSeries[0], 6);
+            Assert.Equal(99.55, u.LowSeries[0], 6);
+            Assert.Equal(20, u.VolumeSeries[0]);
+        }
+
+        // Price-unit series of daily closes 100, 101, ... 106, 104, 103, 102, 105 (two decimals).
+        private static DataEventArgs PriceUnitSeries(BarWidthVal.BarWidthType type, decimal boxSize, int reversal)
+        {
+            Instrument inst = MakeInstrument("UNITS" + type, 0, 570, 960, 11);
+            int[] closes = { 100, 101, 102, 103, 104, 105, 106, 104, 103, 102, 105 };
+            List<PlainBar> bars = new List<PlainBar>();
+            DateTime d = new DateTime(2024, 3, 4);
+            foreach (int c in closes)
+            {
+                bars.Add(Bar(d, c * 100, c * 100, c * 100, c * 100, 10));
+                d = d.AddDays(d.DayOfWeek == DayOfWeek.Friday ? 3 : 1);
+            }
+            Splice(inst, BarWidthVal.DailyBarWidth, bars, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31));
+            BarWidthVal width = new BarWidthVal(type, 1, BarWidthVal.PointAndFigureMethod.DAILY, boxSize, reversal);
+            return Series(inst, width, new DateTime(2024, 3, 29), 50, TSCDescriptor.OPEN, TSCDescriptor.HIGH, TSCDescriptor.LOW,
+                TSCDescriptor.LAST, TSCDescriptor.PF_DIRECTION);
+        }
+
+        [Fact]
+        public void PriceUnitSeriesFromDailyCloses()
+        {
+            // Point and figure, box 1, reversal 3: an X column 100-106, an O column 105-102 (from 103, three boxes down),
+            // an X column 103-105 (105 is three boxes above 102)
+            InstUpdate pf = PriceUnitSeries(BarWidthVal.BarWidthType.POINT_AND_FIGURE, 1m, 3).InstUpdates[0];
+            Assert.Equal(new[] { 106.0, 105.0, 105.0 }, pf.HighSeries);
+            Assert.Equal(new[] { 100.0, 102.0, 103.0 }, pf.LowSeries);
+            Assert.Equal(DirectionField.Direction.DOWN, pf.DirectionSeries[1].Dir);
+
+            // Renko, box 2, reversal 200% (two boxes): bricks 100-102, 102-104, 104-106, then 102-104 down, nothing more
+            InstUpdate renko = PriceUnitSeries(BarWidthVal.BarWidthType.RENKO, 2m, 200).InstUpdates[0];
+            Assert.Equal(new[] { 100.0, 102.0, 104.0, 106.0, 104.0 }, renko.HighSeries);
+            Assert.Equal(DirectionField.Direction.DOWN, renko.DirectionSeries[4].Dir);
+
+            // Kagi, reversal 2: up to 106, down to 102 (a fall of 4 > 2), then up to 105 (a rise of 3 > 2)
+            InstUpdate kagi = PriceUnitSeries(BarWidthVal.BarWidthType.KAGI, 1m, 2).InstUpdates[0];
+            Assert.Equal(new[] { 106.0, 102.0, 105.0 }, kagi.CloseSeries);
+
+            // Three-line break: lines up to 106; 104 and 103 do not go below the low of the third line back (103),
+            // 102 does: a line down from 105 to 102; 105 does not pass its top
+            InstUpdate lb = PriceUnitSeries(BarWidthVal.BarWidthType.LINE_BREAK, 1m, 3).InstUpdates[0];
+            int last = lb.CloseSeries.Count - 1;
+            Assert.Equal(DirectionField.Direction.DOWN, lb.DirectionSeries[last].Dir);
+            Assert.Equal(105.0, lb.OpenSeries[last]);
+            Assert.Equal(102.0, lb.CloseSeries[last]);
+            Assert.Equal(DirectionField.Direction.UP, lb.DirectionSeries[last - 1].Dir);
+        }
+
+        [Fact]
+        public void TradingDaysSkipWeekendsAndHolidays()
+        {
+            LoadHolidays(HOLIDAY, new DateTime(2024, 12, 25));
+            Assert.True(HolidayCollection.Instance.isHoliday(NYSE_HOLIDAYS, new DateTime(2024, 12, 25)));
+            Assert.False(HolidayCollection.Instance.isHoliday(NYSE_HOLIDAYS, new DateTime(2024, 12, 24)));
+            Assert.False(HolidayCollection.Instance.isHoliday(1, new DateTime(2024, 12, 25)));
+        }
+
+        [Fact]
+        public void TimeZonesFromTheServersTextConvertWithSummerTime()
+        {
+            // zone 29: six hours behind UTC (bias 600 - 360), summer time (rule 1) from March 10 to November 3, 2024
+            TimeZoneInfoCollection.Instance.AppendTimeZoneTextInfo(1, "29 240 CST 1 CDT\r\nSUMMER 1\r\n03/10/24 02:00 11/03/24 02:00\r\n");
+            TimeZoneInfoCollection.Instance.CompleteTimeZoneTextInfo();
+            AspenTimeZoneInfo chicago = AspenTimeZoneInfo.GetAspenTimeZone(AspenTimeZoneInfo.AspenTZ.America__Chicago);
+
+            Assert.Equal(new DateTime(2024, 1, 15, 15, 30, 0), AspenTimeZoneInfo.ConvertToUTC(chicago, new DateTime(2024, 1, 15, 9, 30, 0)));
+            Assert.Equal(new DateTime(2024, 7, 15, 14, 30, 0), AspenTimeZoneInfo.ConvertToUTC(chicago, new DateTime(2024, 7, 15, 9, 30, 0)));
+            Assert.Equal(new DateTime(2024, 7, 15, 9, 30, 0), AspenTimeZoneInfo.ConvertFromUTC(chicago, new DateTime(2024, 7, 15, 14, 30, 0)));
+            Assert.Equal(-300, AspenTimeZoneInfo.GetUtcOffset(29, new DateTime(2024, 7, 15)));
+        }
+
+        [Fact]
+        public void CurrenciesAreFoundByIdAndName()
+        {
+            Currency.BuildLocalizedDescriptors();
+            Assert.Same(Currency.YenCurrency, Currency.FindCurrencyByID(Currency.CurrencyID.YEN));
+            Assert.Same(Currency.EuroCurrency, Currency.FindCurrencyByFullName("Euro"));
+            Assert.Equal("EUR", Currency.EuroCurrency.ShortName);
+            Assert.Same(Currency.UnknownCurrency, Currency.FindCurrencyByID((Currency.CurrencyID)9999));
+        }
+
+        [Fact]
+        public void ABarThatBeginsOnAHolidayIsDatedByItsFirstTradingDay()
+        {
+            LoadHolidays(HOLIDAY, LABOR_DAY);
+            Instrument inst = MakeInstrument("HOLIDAYS", NYSE_HOLIDAYS, 570, 960, 11);
+            Splice(inst, BarWidthVal.DailyBarWidth, DailyBars(), new DateTime(2024, 1, 1), new DateTime(2024, 12, 31));
+
+            DataEventArgs week = Series(inst, new BarWidthVal(BarWidthVal.BarWidthType.WEEKLY, 1), new DateTime(2024, 9, 6), 2, TSCDescriptor.VOLUME);
+            Assert.Equal(new[] { new DateTime(2024, 8, 26), new DateTime(2024, 9, 3) }, week.TimeArray);
+            Assert.Equal(4000, week.InstUpdates[0].VolumeSeries[1]);
+
+            DataEventArgs day = Series(inst, BarWidthVal.DailyBarWidth, new DateTime(2024, 9, 3), 2, TSCDescriptor.VOLUME);
+            Assert.Equal(new[] { new DateTime(2024, 8, 30), new DateTime(2024, 9, 3) }, day.TimeArray);
+        }
+
+        [Fact]
+        public void TradesAfterTheSessionCloseFallInNoBar()
+        {
+            // session 9:30 to 10:00; trades every minute from 9:30 to 10:09
+            Instrument inst = MakeInstrument("CLOSE", 0, 570, 600, 11);
+            DateTime day = new DateTime(2024, 7, 8);
+            BarCache ticks = new BarCache(BarWidthVal.OneMinuteBarWidth);
+            for (int m = 0; m < 40; m++)
+                ticks.AddBar(new TimeAndSalesTick(day.AddMinutes(570 + m), 10000, 1, AspenBate.TradeBate));
+            inst.SpliceBarCache(ticks, day, day.AddDays(1), 0);
+
+            DataEventArgs e = Series(inst, new BarWidthVal(BarWidthVal.BarWidthType.MINUTE, 5), day.AddMinutes(609), 2, TSCDescriptor.VOLUME);
+            Assert.Equal(day.AddMinutes(595), e.TimeArray[e.RefBar]);
+            Assert.Equal(5, e.InstUpdates[0].VolumeSeries[e.RefBar]);
+        }
+
+        [Fact]
+        public void ARenkoBrickTurnsExactlyAtTheReversal()
+        {
+            SelreVel.Core.BaseCache.TimeSeries.DataManagers.RenkoMgr renko = new SelreVel.Core.BaseCache.TimeSeries.DataManagers.RenkoMgr();
+            PriceUnitBar brick = null;
+            DateTime t = new DateTime(2024, 3, 4);
+            Func<int, int> add = price => (int)renko.AddTick(ref brick, Bar(t = t.AddDays(1), price, price, price, price, 1),
+                BarWidthVal.PointAndFigureMethod.DAILY, 100, 100, 0);
+
+            add(1000);
+            Assert.Equal(1, add(1100));          // one box up: a brick 1000-1100
+            Assert.Equal(64, add(1001));         // 99 below its top: no brick
+            Assert.Equal(1, add(1000));          // the reversal (one box) below its top: a brick down to 1000
+            Assert.Equal(DirectionField.Direction.DOWN, brick.Dir);
+            Assert.Equal(1000, brick.Close);
         }
     }
 }
