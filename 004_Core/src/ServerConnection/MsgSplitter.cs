@@ -31,6 +31,7 @@ namespace SelreVel.Core.ServerConnection
             { 57, b => new GetDTNNewsCategoriesRqst(b) },
             { 75, b => new ValidateLongUserRqst(b) },
             { 100, b => new SerialKeepAliveRqst(b) },
+            { GetPredefXTicker.GET_PREDEF_XTICKER, b => new GetPredefXTicker(b) },
             { 144, b => new GetBarsNativeRqst(b) },
         };
 
@@ -46,6 +47,7 @@ namespace SelreVel.Core.ServerConnection
             { 57, b => new GetDTNNewsCategoriesResp(b) },
             { 75, b => new ValidateResponse(b) },
             { 103, b => new GetXTickerResp(b) },
+            { GetPredefXTicker.GET_PREDEF_XTICKER, b => new GetPredefXTickerResp(b) },
             { 144, b => new GetBarsNativeResp(b) },
             { 145, b => new BlackboxResp(b) },
         };
@@ -61,6 +63,7 @@ namespace SelreVel.Core.ServerConnection
             { AspenMsg.Notice.ALERT_NOTICE, b => new AlertNotice(b) },
             { AspenMsg.Notice.CLOSURE_NOTICE, b => new ClosureNotice(b) },
             { AspenMsg.Notice.FUND_UPDATE_NOTICE, b => new FundNotice(b) },
+            { AspenMsg.Notice.XTICKER_NOTICE, b => new SelreVel.Core.Msg.asapNotice.XTickerNotice.XTickerNotice(b) },
         };
 
         private readonly bool serverSide;

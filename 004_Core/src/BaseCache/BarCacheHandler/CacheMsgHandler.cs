@@ -5,10 +5,12 @@ using System.Reflection;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.XTicker;
 using SelreVel.Core.BaseCache.Instruments;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapNotice;
+using SelreVel.Core.Msg.asapNotice.XTickerNotice;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Logging;
 
@@ -190,6 +192,16 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
+                {
+                    XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
+                    coreMain.CoreDQ.Enqueue(handler.XTickerResponseDelegate, handler, resp);
+                }
+                else if (resp.Rqst is GetPredefXTicker && ((GetPredefXTicker)resp.Rqst).Handler != null)
+                {
+                    XTickerHandler handler = ((GetPredefXTicker)resp.Rqst).Handler;
+                    coreMain.CoreDQ.Enqueue(handler.PredefXTickerResponseDelegate, handler, resp);
+                }
             }
             catch (Exception e)
             {
@@ -199,6 +211,14 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         internal void HandleNotice(BaseServerNotice notice)
         {
+            if (notice is XTickerNotice)
+            {
+                List<object> handlers;
+                lock (xtickerHandlers) handlers = new List<object>(xtickerHandlers);
+                foreach (XTickerHandler handler in handlers)
+                    coreMain.CoreDQ.Enqueue(handler.XTickerNoticeDelegate, handler, notice);
+                return;
+            }
             if (notice is ClosureNotice)
             {
                 log.Info("Server closes the connection: " + notice);

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Threading;
 
 namespace SelreVel.Core.API.XTicker {
 

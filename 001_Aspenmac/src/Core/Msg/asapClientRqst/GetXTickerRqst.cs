@@ -3,7 +3,7 @@ using System;
 namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to process GetXTicker requests on the client side. </summary>
-	internal class GetXTickerRqst:BaseClientSynchRqst
+	internal partial class GetXTickerRqst:BaseClientSynchRqst
 	{
 		private const int ID_OFFSET = 17;
 		private const int ID_LEN = 2;
