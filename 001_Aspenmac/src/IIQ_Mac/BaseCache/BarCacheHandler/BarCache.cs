@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.API.TSC;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.BaseCache.Instruments.BaseInst;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.BaseCache;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.Instruments;
+using static SelreVel.Core.BaseCache.Instruments.BaseInst;
+using SelreVel.Core.Util;
+using SelreVel.Core.BaseCache;
 
-namespace AM.SelreVel.Core.BaseCache.BarCacheHandler {
+namespace SelreVel.Core.BaseCache.BarCacheHandler {
 
     /// <summary>
     /// The default implementation of BaseCache.API.TSC.IBarCache. A 
@@ -23,7 +23,7 @@ namespace AM.SelreVel.Core.BaseCache.BarCacheHandler {
     /// 15 May 08 QE09.0 - Intraday BarCaches show all 1440 minutes each day. Need to get only those that 
     ///           are received from the server (0, 5, or 15)
     /// </history>
-    internal class BarCache: IBarCache{
+    internal partial class BarCache: IBarCache{
         /// see BarCacheHandler.BarCache.EarliestPruneTime property for variable explanation
         internal const int PRUNE_DELAY_MINUTES = 20;
         // the user identifier for a particular bar width. Text values are stored here, 

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class FindMultipleRqst : BaseClientSynchRqst {
 		private const byte QDATA_FIND_INUM = 0x04;
@@ -83,7 +83,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 			int index = SYMBOL_INUM_OFFSET;
 			foreach (string symbol in symbols) {
 				string sym = symbol;
-				if (BravilioSymbol.IsQuoted(sym) == false && BravilioSymbol.IsMixedCase(sym) == false)
+				if (AspenSymbol.IsQuoted(sym) == false && AspenSymbol.IsMixedCase(sym) == false)
 					sym = sym.ToUpper();
 				
 				BytePacker.writeString(Bytes, sym, index, sym.Length + 1);

@@ -1,7 +1,6 @@
 using System;
 
-namespace AM.SelreVel.Core.Msg.asapNotice {
-	using Inum = AM.SelreVel.Core.Data.Contract.Inum;
+namespace SelreVel.Core.Msg.asapNotice {
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>
