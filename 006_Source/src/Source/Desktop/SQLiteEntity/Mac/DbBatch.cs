@@ -1,4 +1,5 @@
 using SQLite;
+using SQLiteEntity.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
