@@ -13,12 +13,12 @@ namespace SQLiteEntity
 	}
 
 	/// <summary>
-	/// Bar type of a GetBars request, as the core's bar width type (minute is 3).
+	/// Bar type of a GetBars request: the values of the core's BarWidthVal.BarWidthType.
 	/// </summary>
 	public enum DbBarType
 	{
-		MINUTE = 3,
-		DAILY,
+		MINUTE = 1,
+		DAILY = 3,
 		WEEKLY,
 		MONTHLY,
 		QUARTERLY,
