@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API;
+using SelreVel.Core.API;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	///<summary> Class to process BlackboxRqst on the client side. </summary>
 	internal class BlackboxRqst:BaseClientSynchRqst
@@ -76,7 +76,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 	    {
 	        StringBuilder buf = new StringBuilder();
 	        for (int x = 0; x <= b.GetUpperBound(0); x++)
-	            buf.Append(AM.SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[(int)b[x]]);
+	            buf.Append(SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[(int)b[x]]);
 
             return buf.ToString();
 	    }
@@ -90,7 +90,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
         {
             th = str.Substring(x, 1);
             for (int y = 0; y <= 0xff; y++)
-                if (String.Compare(AM.SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[y], th) == 0)
+                if (String.Compare(SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[y], th) == 0)
                 {
                     b[x] = (byte) y;
                     break;

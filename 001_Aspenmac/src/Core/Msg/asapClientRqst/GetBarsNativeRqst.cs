@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary>Class to process GetBars request on the client side. </summary>
 	internal class GetBarsNativeRqst:BaseClientSynchRqst
@@ -131,12 +131,12 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 	    {
 		    get
 		    {
-		        return BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, START_TIME_OFFSET));
+		        return AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, START_TIME_OFFSET));
 		    }
 		    set
 		    {
 		        int tempInt;
-		        tempInt = (int) BravilioDate.getMinsSince1900(value);
+		        tempInt = (int) AspenDate.getMinsSince1900(value);
 		        BytePacker.pack4ByteNum(this.Bytes, START_TIME_OFFSET, tempInt);
 		    }
 		}
@@ -157,12 +157,12 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 	    {
 		    get
 		    {
-		        return BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, END_TIME_OFFSET));
+		        return AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, END_TIME_OFFSET));
 		    }
 		    set
 		    {
 		        int tempInt;
-		        tempInt = (int) BravilioDate.getMinsSince1900(value);
+		        tempInt = (int) AspenDate.getMinsSince1900(value);
 		        BytePacker.pack4ByteNum(this.Bytes, END_TIME_OFFSET, tempInt);
 		    }
 		}

@@ -1,7 +1,6 @@
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.API.Events;
+using SelreVel.Core.Util;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetServerVersionRqst : BaseClientSynchRqst {
 		internal GetServerVersionRqst(byte[] msg) : base(msg) {}

@@ -1,9 +1,9 @@
 using System;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Util;
 using System.Text;
 
-namespace AM.SelreVel.Core.Msg.asapClientRqst
+namespace SelreVel.Core.Msg.asapClientRqst
 {
 	internal class GetSymbolRqst : BaseClientSynchRqst {
 		internal const int SYMBOL_OFFSET = 17;
@@ -14,7 +14,7 @@ namespace AM.SelreVel.Core.Msg.asapClientRqst
 		public GetSymbolRqst(byte[] data) : base(data) { }
 
 		internal GetSymbolRqst(String symbol, int instId, bool isSendResponseToClient, String rqstID) : base(17 + symbol.Length + 1, (byte)16) {
-			if (BravilioSymbol.IsQuoted(symbol) == false && BravilioSymbol.IsMixedCase(symbol) == false) {
+			if (AspenSymbol.IsQuoted(symbol) == false && AspenSymbol.IsMixedCase(symbol) == false) {
 				symbol = symbol.ToUpper();
 			}
 			Symbol = symbol;
