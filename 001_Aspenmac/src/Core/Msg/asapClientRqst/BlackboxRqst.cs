@@ -76,7 +76,7 @@ namespace SelreVel.Core.Msg.asapClientRqst
 	    {
 	        StringBuilder buf = new StringBuilder();
 	        for (int x = 0; x <= b.GetUpperBound(0); x++)
-	            buf.Append(AM.SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[(int)b[x]]);
+	            buf.Append(SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[(int)b[x]]);
 
             return buf.ToString();
 	    }
@@ -90,7 +90,7 @@ namespace SelreVel.Core.Msg.asapClientRqst
         {
             th = str.Substring(x, 1);
             for (int y = 0; y <= 0xff; y++)
-                if (String.Compare(AM.SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[y], th) == 0)
+                if (String.Compare(SelreVel.ThaiCharacter.Silverlight.ThaiCharacter.ThaiCharacterTable[y], th) == 0)
                 {
                     b[x] = (byte) y;
                     break;

@@ -131,12 +131,12 @@ namespace SelreVel.Core.Msg.asapClientRqst
 	    {
 		    get
 		    {
-		        return BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, START_TIME_OFFSET));
+		        return AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, START_TIME_OFFSET));
 		    }
 		    set
 		    {
 		        int tempInt;
-		        tempInt = (int) BravilioDate.getMinsSince1900(value);
+		        tempInt = (int) AspenDate.getMinsSince1900(value);
 		        BytePacker.pack4ByteNum(this.Bytes, START_TIME_OFFSET, tempInt);
 		    }
 		}
@@ -157,12 +157,12 @@ namespace SelreVel.Core.Msg.asapClientRqst
 	    {
 		    get
 		    {
-		        return BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, END_TIME_OFFSET));
+		        return AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(this.Bytes, END_TIME_OFFSET));
 		    }
 		    set
 		    {
 		        int tempInt;
-		        tempInt = (int) BravilioDate.getMinsSince1900(value);
+		        tempInt = (int) AspenDate.getMinsSince1900(value);
 		        BytePacker.pack4ByteNum(this.Bytes, END_TIME_OFFSET, tempInt);
 		    }
 		}

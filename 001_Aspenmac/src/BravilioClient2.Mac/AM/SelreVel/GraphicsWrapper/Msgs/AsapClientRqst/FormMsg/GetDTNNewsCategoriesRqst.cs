@@ -1,5 +1,3 @@
-using SelreVel.Core.API.DTN_News.Base;
-using SelreVel.Core.API.DTN_News.Sources;
 using SelreVel.Core.Util;
 
 namespace SelreVel.Core.Msg.asapClientRqst

@@ -1,5 +1,4 @@
 using SelreVel.Core.Util;
-using SelreVel.Core.API.Events;
 
 namespace SelreVel.Core.Msg.asapClientRqst
 {

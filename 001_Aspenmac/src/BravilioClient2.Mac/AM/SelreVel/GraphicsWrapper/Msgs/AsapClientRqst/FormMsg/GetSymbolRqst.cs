@@ -14,7 +14,7 @@ namespace SelreVel.Core.Msg.asapClientRqst
 		public GetSymbolRqst(byte[] data) : base(data) { }
 
 		internal GetSymbolRqst(String symbol, int instId, bool isSendResponseToClient, String rqstID) : base(17 + symbol.Length + 1, (byte)16) {
-			if (BravilioSymbol.IsQuoted(symbol) == false && BravilioSymbol.IsMixedCase(symbol) == false) {
+			if (AspenSymbol.IsQuoted(symbol) == false && AspenSymbol.IsMixedCase(symbol) == false) {
 				symbol = symbol.ToUpper();
 			}
 			Symbol = symbol;

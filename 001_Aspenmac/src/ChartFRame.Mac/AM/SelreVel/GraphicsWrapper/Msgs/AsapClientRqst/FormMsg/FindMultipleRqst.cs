@@ -83,7 +83,7 @@ namespace SelreVel.Core.Msg.asapClientRqst
 			int index = SYMBOL_INUM_OFFSET;
 			foreach (string symbol in symbols) {
 				string sym = symbol;
-				if (BravilioSymbol.IsQuoted(sym) == false && BravilioSymbol.IsMixedCase(sym) == false)
+				if (AspenSymbol.IsQuoted(sym) == false && AspenSymbol.IsMixedCase(sym) == false)
 					sym = sym.ToUpper();
 				
 				BytePacker.writeString(Bytes, sym, index, sym.Length + 1);

@@ -86,17 +86,17 @@ namespace SelreVel.Core.Msg.asapClientRqst
 		}
 
 		internal DateTime StartTime {
-			get { return (BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(Bytes, START_TIME_OFFSET))); }
+			get { return (AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(Bytes, START_TIME_OFFSET))); }
 			set {
-				uint minsFrom1900 = (uint)BravilioDate.getMinsSince1900(value);
+				uint minsFrom1900 = (uint)AspenDate.getMinsSince1900(value);
 				BytePacker.pack4ByteNum(Bytes, START_TIME_OFFSET, minsFrom1900);
 			}
 		}
 
 		internal DateTime EndTime {
-			get {return (BravilioDate.minsSince1900Factory(BytePacker.unpack4ByteNum(Bytes, END_TIME_OFFSET))); }
+			get {return (AspenDate.minsSince1900Factory(BytePacker.unpack4ByteNum(Bytes, END_TIME_OFFSET))); }
 			set {
-				uint minsFrom1900 = (uint)BravilioDate.getMinsSince1900(value);
+				uint minsFrom1900 = (uint)AspenDate.getMinsSince1900(value);
 				BytePacker.pack4ByteNum(Bytes, END_TIME_OFFSET, minsFrom1900);
 			}
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using SelreVel.Core.Exceptions;
 using SelreVel.Core.Util;
 
 namespace SelreVel.Core.Msg.asapNotice {

@@ -1,7 +1,6 @@
 using System;
 
 namespace SelreVel.Core.Msg.asapNotice {
-	using Inum = SelreVel.Core.Data.Contract.Inum;
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 
 namespace SelreVel.Core.Msg.asapNotice {
-	using StoryHandle = SelreVel.Core.Data.Story.StoryHandle;
 	using BytePacker = Util.BytePacker;
 
 	/// <summary>
