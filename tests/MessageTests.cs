@@ -28,7 +28,7 @@ namespace Aspen.Tests
             var rqst = new GetBarsRqst(1234, 900, start, start.AddDays(2), 5, 7, "r1") { Seqnum = 42 };
 
             var read = Assert.IsType<BaseClientSynchRqst>(ReadBack(rqst));
-            Assert.Equal(Service.GET_BARS, read.Service);
+            Assert.Equal(ServiceCode.GET_BARS, read.Service);
             Assert.Equal(42, read.Seqnum);
             var bars = new GetBarsRqst(read.Bytes);
             Assert.Equal(1234, bars.Inum);
@@ -52,7 +52,7 @@ namespace Aspen.Tests
         public void ResponseRoundTripTakesItsRequestsClass()
         {
             var resp = new BlackboxResp("{\"q\":1}", 77, 1, 1);
-            ((BaseServerSynchResp)resp).Service = Service.BLACKBOX;
+            ((BaseServerSynchResp)resp).Service = ServiceCode.BLACKBOX;
 
             var read = Assert.IsType<BaseServerSynchResp>(ReadBack(resp));
             Assert.Equal(77, read.Seqnum);
@@ -67,7 +67,7 @@ namespace Aspen.Tests
         public void FailedResponseKeepsItsReturnCode()
         {
             var resp = new ValidateResponse(3, 0, "") { ServiceRetCode = 117 };
-            var read = (ValidateResponse)ServerSynchRespFactory.create((BaseServerSynchResp)ReadBack(resp), Service.VALIDATE);
+            var read = (ValidateResponse)ServerSynchRespFactory.create((BaseServerSynchResp)ReadBack(resp), ServiceCode.VALIDATE);
             Assert.False(read.wasSuccessful());
             Assert.Equal(117, read.ServiceRetCode);
         }
@@ -113,7 +113,7 @@ namespace Aspen.Tests
             splitter.addBytes(bytes, 0, 10);
             Assert.Null(splitter.nextMsg());
             splitter.addBytes(bytes, 10, bytes.Length - 10);
-            Assert.Equal(Service.GET_SERVER_TIME, Assert.IsType<BaseClientSynchRqst>(splitter.nextMsg()).Service);
+            Assert.Equal(ServiceCode.GET_SERVER_TIME, Assert.IsType<BaseClientSynchRqst>(splitter.nextMsg()).Service);
         }
 
         [Fact]

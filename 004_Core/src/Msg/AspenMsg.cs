@@ -12,7 +12,7 @@ namespace SelreVel.Core.Msg
 	///  2      2   MsgType (see Msg)
 	///  4      1   Service of a request and its responses, NoticeType of a notice
 	///  5      1   QData
-	///  6      2   Reserved
+	///  6      2   Reserved of a notice, SystemRetCode of a response (0 = the server handled it)
 	///  8      1   expansion flags: 0x80 SignalBit, 0x01 ExpFlag0, other bits per message
 	///  9      2   Seqnum of a request and its responses; 0 on a notice
 	/// 11      2   status of a request, ServiceRetCode of a response (0 = success)
@@ -25,6 +25,7 @@ namespace SelreVel.Core.Msg
 		internal const int MSG_TYPE_OFFSET = 2;
 		internal const int SERVICE_OFFSET = 4;
 		internal const int QDATA_OFFSET = 5;
+		internal const int RESERVED_OFFSET = 6;
 		internal const int FLAGS_OFFSET = 8;
 		internal const int SEQNUM_OFFSET = 9;
 		internal const int STATUS_OFFSET = 11;

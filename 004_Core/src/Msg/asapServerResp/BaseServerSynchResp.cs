@@ -58,6 +58,12 @@ namespace SelreVel.Core.Msg.asapServerResp
 			}
 		}
 
+		/// <summary>a failure of the server itself rather than of the service, 0 when none</summary>
+		internal int SystemRetCode {
+			get { return BytePacker.unpack2ByteNum (Bytes, RESERVED_OFFSET); }
+			set { BytePacker.pack2ByteNum (Bytes, RESERVED_OFFSET, value); }
+		}
+
 		internal int ServiceRetCode {
 			get { return BytePacker.unpack2ByteNum (Bytes, STATUS_OFFSET); }
 			set { BytePacker.pack2ByteNum (Bytes, STATUS_OFFSET, value); }
@@ -71,7 +77,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 
 		internal bool wasSuccessful ()
 		{
-			return ServiceRetCode == 0;
+			return SystemRetCode == 0 && ServiceRetCode == 0;
 		}
 
 		public override string ToString ()

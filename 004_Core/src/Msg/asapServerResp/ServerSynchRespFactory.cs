@@ -12,25 +12,43 @@ namespace SelreVel.Core.Msg.asapServerResp
 			byte [] msg = resp.Bytes;
 			BaseServerSynchResp typed;
 			switch (service) {
-			case Service.VALIDATE:
+			case ServiceCode.VALIDATE:
 				typed = new ValidateResponse (msg);
 				break;
-			case Service.GET_BARS:
+			case ServiceCode.GET_BARS:
 				typed = new GetBarsResp (msg);
 				break;
-			case Service.GET_BARS_NATIVE:
+			case ServiceCode.GET_BARS_NATIVE:
 				typed = new GetBarsNativeResp (msg);
 				break;
-			case Service.BLACKBOX:
+			case ServiceCode.BLACKBOX:
 				typed = new BlackboxResp (msg);
 				break;
-			case Service.GET_XTICKER:
+			case ServiceCode.GET_XTICKER:
 				typed = new GetXTickerResp (msg);
 				break;
-			case Service.GET_FF:
+			case ServiceCode.GET_TICKS:
+				typed = new GetTicksResp (msg);
+				break;
+			case ServiceCode.GET_SERVER_INFO:
+				typed = new GetServerInfoResp (msg);
+				break;
+			case ServiceCode.GET_SERVER_VERSION:
+				typed = new GetServerVersionResp (msg);
+				break;
+			case ServiceCode.GET_SERVER_TIME:
+				typed = new GetServerTimeResp (msg);
+				break;
+			case ServiceCode.GET_SERVER_TIME_ZONE_TEXT:
+				typed = new GetServerTimeZoneTextResp (msg);
+				break;
+			case ServiceCode.GET_HOLIDAYS:
+				typed = new GetHolidaysResp (msg);
+				break;
+			case ServiceCode.GET_FF:
 				typed = new GetFFResp (msg);
 				break;
-			case Service.GET_DTN_NEWS_CATEGORIES:
+			case ServiceCode.GET_DTN_NEWS_CATEGORIES:
 				typed = new GetDTNNewsCategoriesResp (msg);
 				break;
 			default:

@@ -1,7 +1,7 @@
 namespace SelreVel.Core.Msg
 {
 	/// <summary>The service codes (header offset 4) of the requests, as the request classes write them.</summary>
-	internal static class Service
+	internal static class ServiceCode
 	{
 		internal const int GET_SERVER_VERSION = 0;
 		internal const int INVALIDATE = 2;
