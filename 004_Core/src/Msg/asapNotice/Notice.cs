@@ -59,6 +59,8 @@ namespace SelreVel.Core.Msg.asapNotice
 				return new FundNotice (msg);
 			case FLEX_CONTRACT_NOTICE:
 				return new FlexContractUpdateNotice (msg);
+			case XTICKER_NOTICE:
+				return new XTickerNotice (msg);
 			default:
 				return new BaseServerNotice (msg);
 			}

@@ -1,4 +1,4 @@
-using SelreVel.Core.Msg.asapNotice.XTickerNotice;
+using static SelreVel.Core.Msg.asapNotice.XTickerNotice;
 using System.Collections.Generic;
 
 namespace SelreVel.Core.API.XTicker {

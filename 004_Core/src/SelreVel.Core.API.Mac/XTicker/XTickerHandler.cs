@@ -1,7 +1,7 @@
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.Msg.asapClientRqst;
-using SelreVel.Core.Msg.asapNotice.XTickerNotice;
+using static SelreVel.Core.Msg.asapNotice.XTickerNotice;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Logging;
 using System;
