@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading;
 using SelreVel.Core.Util;
 
 namespace SelreVel.Core.Msg.asapClientRqst
@@ -10,6 +11,12 @@ namespace SelreVel.Core.Msg.asapClientRqst
 	/// </summary>
 	internal class BaseClientSynchRqst : AspenMsg
 	{
+		/// <summary>how long a request that expects a response waits for it</summary>
+		internal static int ResponseTimeoutMs = 120000;
+
+		private Timer timer;
+		private volatile bool timedOut;
+
 		internal BaseClientSynchRqst (byte [] msg) : base (msg)
 		{
 		}
@@ -49,6 +56,29 @@ namespace SelreVel.Core.Msg.asapClientRqst
 		/// <summary>true: the server answers this request with one or more responses</summary>
 		internal virtual bool ResponseExpected {
 			get { return false; }
+		}
+
+		/// <summary>starts the wait for the response of a request that expects one</summary>
+		internal void CheckSetTimer ()
+		{
+			if (!ResponseExpected)
+				return;
+			CancelTimer ();
+			timedOut = false;
+			timer = new Timer (delegate { timedOut = true; }, null, ResponseTimeoutMs, Timeout.Infinite);
+		}
+
+		internal void CancelTimer ()
+		{
+			Timer t = timer;
+			timer = null;
+			if (t != null)
+				t.Dispose ();
+		}
+
+		/// <summary>true when the response came later than ResponseTimeoutMs after CheckSetTimer</summary>
+		internal bool IsTimedOut {
+			get { return timedOut; }
 		}
 
 		public override string ToString ()
