@@ -27,6 +27,18 @@ namespace SelreVel.Core.Msg.asapServerResp {
 
 		#region constructors
 		internal GetBarsResp (byte [] msg) : base (msg) { }
+
+		// the server's header response: where the next block starts (MinValue: none) and the number of bars
+		internal GetBarsResp (int seqNum, DateTime nextStartTime, uint count) : base (GET_BARS_RESP_LEN, seqNum) {
+			if (nextStartTime != DateTime.MinValue)
+				BytePacker.pack4ByteNum (Bytes, NEXT_START_TIME_OFFSET, (int) AspenDate.getMinsSince1900 (nextStartTime));
+			BytePacker.pack2ByteNum (Bytes, COUNT_OFFSET, count);
+		}
+
+		// the server's data response: one field of the bars (or their times, minutes since 1900), compressed
+		internal GetBarsResp (int seqNum, byte [] compressedData) : base (DATA_OFFSET + compressedData.Length, seqNum) {
+			Array.Copy (compressedData, 0, Bytes, DATA_OFFSET, compressedData.Length);
+		}
 		#endregion
 
 		#region properties

@@ -14,6 +14,10 @@ namespace SelreVel.Core.Msg.asapServerResp {
 		internal GetXTickerResp(byte[] msg) 
             : base(msg) {
 		} // end Constructor
+
+		internal GetXTickerResp(int seqNum, int xtickerID) : base(ID_OFFSET + ID_LEN, seqNum) {
+			BytePacker.pack2ByteNum(Bytes, ID_OFFSET, xtickerID);
+		}
 	
 		internal Int32 XTickerID {
 			get {
