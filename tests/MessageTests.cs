@@ -1,4 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using AspenServer;
+using SelreVel.Core.API.Util;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapNotice;
@@ -122,6 +128,155 @@ namespace Aspen.Tests
             var splitter = new MsgSplitter(false);
             splitter.addBytes(new byte[] { 0, 4, 0, (byte)Msg.ServerSynch, 0, 0 }, 0, 6);
             Assert.Throws<MsgException>(() => splitter.nextMsg());
+        }
+    }
+
+    // The core's messages against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
+    public class AspenServerTests : IDisposable
+    {
+        private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+        private readonly AsapServer server = new AsapServer(data);
+        private readonly TcpClient client = new TcpClient();
+        private readonly MsgSplitter splitter = new MsgSplitter(false);
+        private int seqNum = 1;
+
+        public AspenServerTests()
+        {
+            server.Start(0);
+            client.Connect("127.0.0.1", server.Port);
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+            server.Stop();
+        }
+
+        private void Send(BaseClientSynchRqst rqst)
+        {
+            rqst.Seqnum = ++seqNum;
+            client.GetStream().Write(rqst.Bytes, 0, rqst.Bytes.Length);
+        }
+
+        private AspenMsg Read()
+        {
+            var buffer = new byte[4096];
+            AspenMsg msg;
+            client.ReceiveTimeout = 5000;
+            while ((msg = splitter.nextMsg()) == null)
+                splitter.addBytes(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length));
+            return msg;
+        }
+
+        private T Answer<T>(BaseClientSynchRqst rqst) where T : BaseServerSynchResp
+        {
+            var resp = (BaseServerSynchResp)Read();
+            Assert.Equal(rqst.Seqnum, resp.Seqnum);
+            resp.Rqst = rqst;
+            return (T)ServerSynchRespFactory.create(resp, rqst.Service);
+        }
+
+        private ValidateResponse Login(string login, string password, string newPassword = null)
+        {
+            var rqst = new ValidateLongUserRqst(login, password, newPassword, 0);
+            Send(rqst);
+            return Answer<ValidateResponse>(rqst);
+        }
+
+        [Fact]
+        public void LoginAndWrongPasswordRefused()
+        {
+            ValidateResponse refused = Login("demo", "wrong");
+            Assert.Equal((int)RetCodes.BadLogin, refused.ServiceRetCode);
+            Assert.True(Login("demo", "demo1234").wasSuccessful());
+        }
+
+        [Fact]
+        public void PasswordChangeIsKept()
+        {
+            Assert.True(Login("trader", "secret", "n3wpass").wasSuccessful());
+            Assert.False(Login("trader", "secret").wasSuccessful());
+            Assert.True(Login("trader", "n3wpass").wasSuccessful());
+        }
+
+        [Fact]
+        public void RequestBeforeLoginIsRefused()
+        {
+            var rqst = new GetHolidaysRqst(0);
+            Send(rqst);
+            Assert.Equal((int)RetCodes.NotAuthorized, Answer<BaseServerSynchResp>(rqst).ServiceRetCode);
+        }
+
+        [Fact]
+        public void BarsAggregatedForWidthAndRange()
+        {
+            Login("demo", "demo1234");
+            var day = new DateTime(2024, 3, 5);
+            var rqst = new GetBarsRqst(1001, 250, day, day.AddDays(1).AddMinutes(-1), 30, 1, "b");
+            Send(rqst);
+            GetBarsResp header = Answer<GetBarsResp>(rqst);
+            Assert.Equal(13u, header.Count);
+            Assert.Equal(DateTime.MinValue, header.NextStartTime);
+            int[][] fields = Enumerable.Range(0, 6).Select(i => Answer<GetBarsResp>(rqst).getDataInt()).ToArray();
+            DateTime[] times = Answer<GetBarsResp>(rqst).getTimes(false);
+
+            List<Bar> minutes = data.Bars["IBM"].Where(b => b.Time >= day.AddHours(10) && b.Time < day.AddHours(10.5)).ToList();
+            Assert.Equal(day.AddHours(10), times[1]);
+            Assert.Equal(minutes.First().Open, fields[0][1]);
+            Assert.Equal(minutes.Last().Close, fields[1][1]);
+            Assert.Equal(minutes.Max(b => b.High), fields[2][1]);
+            Assert.Equal(minutes.Min(b => b.Low), fields[3][1]);
+            Assert.Equal(minutes.Sum(b => b.Volume), fields[5][1]);
+        }
+
+        [Fact]
+        public void DailyBarsPageWhenMoreThanAsked()
+        {
+            Login("demo", "demo1234");
+            var rqst = new GetBarsRqst(1002, 2, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), 1440, 1, "d");
+            Send(rqst);
+            GetBarsResp header = Answer<GetBarsResp>(rqst);
+            Assert.Equal(2u, header.Count);
+            Assert.Equal(new DateTime(2024, 3, 6), header.NextStartTime);
+        }
+
+        [Fact]
+        public void TicksAndTimeAndSales()
+        {
+            Login("demo", "demo1234");
+            var day = new DateTime(2024, 3, 6);
+            byte selects = GetTicksRqst.PRICE_SELECT | GetTicksRqst.VOLUME_SELECT | GetTicksRqst.TIME_SELECT | GetTicksRqst.BATE_SELECT;
+            var rqst = new GetTicksRqst(1001, day.AddHours(9.5), day.AddHours(10), 5000, selects, GetTicksRqst.EXCLUDE_BID | GetTicksRqst.EXCLUDE_ASK, 1, "t");
+            Send(rqst);
+            GetTicksResp header = Answer<GetTicksResp>(rqst);
+            uint count = header.Count;
+            Assert.True(header.isFinal);
+            int[] prices = Answer<GetTicksResp>(rqst).getPrices(count);
+            long[] volumes = Answer<GetTicksResp>(rqst).getVolumes(count);
+            DateTime[] times = Answer<GetTicksResp>(rqst).getTimes(count);
+            AspenBate[] bates = Answer<GetTicksResp>(rqst).getBates(count);
+
+            List<Tick> trades = data.Ticks["IBM"].Where(t => t.Bate == 'T').ToList();
+            Assert.Equal(trades.Count, (int)count);
+            Assert.Equal(trades[5].Price, prices[5]);
+            Assert.Equal(trades[5].Volume, volumes[5]);
+            Assert.Equal(trades[5].Time, times[5]);
+            Assert.All(bates, b => Assert.Equal(AspenBate.BateCode.TRADE, b.MyBateCode));
+        }
+
+        [Fact]
+        public void XTickerSendsTheSymbolsFields()
+        {
+            Login("demo", "demo1234");
+            var rqst = new GetXTickerRqst(0, 0, 0, 0, 0, 0, "IBM,MSFT", "x");
+            Send(rqst);
+            int id = Answer<GetXTickerResp>(rqst).XTickerID;
+            var notice = Assert.IsType<XTickerNotice>(Read());
+            List<XTickerNotice.TickerPacket> packets = notice.getData();
+            Assert.Equal(new[] { 1001, 1002 }, packets.Select(p => p.inum));
+            Assert.All(packets, p => Assert.Equal(id, p.xtickerID));
+            var trade = (XTickerNotice.IntTickerData)packets[0].tickerDataCollection.First(d => d.fid == 1);
+            Assert.Equal(data.Bars["IBM"].Last().Close, trade.intVal);
         }
     }
 }

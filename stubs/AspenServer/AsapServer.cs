@@ -1,0 +1,605 @@
+// Stand-in for the Aspen data server: the loopback listener and one session per client, reading the
+// client's asap requests with SelreVel.Core's MsgSplitter and message classes and answering each from
+// ServerData in the layout the message classes define.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapNotice;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.ServerConnection;
+using SelreVel.Core.Util;
+
+namespace AspenServer
+{
+    public sealed class AsapServer
+    {
+        private readonly ServerData data;
+        private readonly Dictionary<string, byte[]> changedPasswords = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        private TcpListener listener;
+        private volatile bool running;
+
+        public AsapServer(ServerData data)
+        {
+            this.data = data;
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+        }
+
+        internal ServerData Data
+        {
+            get { return data; }
+        }
+
+        /// <summary>listens on 127.0.0.1:port (0: a free port, see Port)</summary>
+        public void Start(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            running = true;
+            var accept = new Thread(AcceptLoop) { IsBackground = true, Name = "AspenServer accept" };
+            accept.Start();
+        }
+
+        public void Stop()
+        {
+            running = false;
+            listener.Stop();
+        }
+
+        private void AcceptLoop()
+        {
+            while (running)
+            {
+                TcpClient client;
+                try
+                {
+                    client = listener.AcceptTcpClient();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                var session = new Session(this, client);
+                new Thread(session.Run) { IsBackground = true, Name = "AspenServer session" }.Start();
+            }
+        }
+
+        /// <summary>the mangled password an account logs in with: the changed one if any, else the data file's</summary>
+        internal byte[] MangledPassword(Account account)
+        {
+            lock (changedPasswords)
+            {
+                byte[] changed;
+                if (changedPasswords.TryGetValue(account.Login, out changed))
+                    return changed;
+            }
+            return HexUtils.convert(new Protect().mangle_pw(account.Password));
+        }
+
+        internal void ChangePassword(Account account, byte[] mangled)
+        {
+            lock (changedPasswords)
+            {
+                changedPasswords[account.Login] = mangled;
+            }
+        }
+    }
+
+    internal sealed class Session
+    {
+        // ValidateLongUserRqst's layout: the mangled password and the new one, 12 bytes each
+        private const int PASSWORD_OFFSET = 145;
+        private const int NEW_PASSWORD_OFFSET = 157;
+        private const int PASSWORD_LEN = Protect.PASSWORD_LEN;
+        // GetXTickerRqst's layout: XTicker id, flags, symbol list
+        private const int XTICKER_ID_OFFSET = 17;
+        private const int XTICKER_FLAGS_OFFSET = 19;
+        private const int XTICKER_INLIST_OFFSET = 41;
+        private const int XTICKER_DELETE_FLAG = 0x01;
+        // ClientDataResp's layout: type info, modification date (low, high), size; or the data length and data
+        private const int CD_TYPE_INFO_OFFSET = 17;
+        private const int CD_LEN_OFFSET = 17;
+        private const int CD_MOD_DATE_LOW_OFFSET = 18;
+        private const int CD_MOD_DATE_HIGH_OFFSET = 22;
+        private const int CD_FILE_SIZE_OFFSET = 26;
+        private const int CD_INFO_LEN = 30;
+        private const int CD_DATA_OFFSET = 19;
+        private const int CD_MAX_DATA = 8192;
+
+        private readonly AsapServer server;
+        private readonly TcpClient client;
+        private readonly NetworkStream stream;
+        private readonly object sendLock = new object();
+        private readonly Dictionary<int, string[]> xtickers = new Dictionary<int, string[]>();
+        private readonly Dictionary<int, MemoryStream> writes = new Dictionary<int, MemoryStream>();
+        private readonly Dictionary<int, string> writePaths = new Dictionary<int, string>();
+        private Account account;
+        private int nextXTickerID = 1;
+
+        internal Session(AsapServer server, TcpClient client)
+        {
+            this.server = server;
+            this.client = client;
+            this.stream = client.GetStream();
+        }
+
+        internal void Run()
+        {
+            var splitter = new MsgSplitter(false);
+            var buffer = new byte[MsgReader.MAX_BUFFER_SIZE];
+            try
+            {
+                while (true)
+                {
+                    int n = stream.Read(buffer, 0, buffer.Length);
+                    if (n <= 0)
+                        break;
+                    splitter.addBytes(buffer, 0, n);
+                    AspenMsg msg;
+                    while ((msg = splitter.nextMsg()) != null)
+                    {
+                        if (!Handle(msg))
+                        {
+                            client.Close();
+                            return;
+                        }
+                    }
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+            catch (MsgException e)
+            {
+                Console.Error.WriteLine("AspenServer: " + e.Message);
+            }
+            client.Close();
+        }
+
+        private void Send(AspenMsg msg)
+        {
+            lock (sendLock)
+            {
+                stream.Write(msg.Bytes, 0, msg.Bytes.Length);
+            }
+        }
+
+        private static BaseServerSynchResp Answer(BaseClientSynchRqst rqst, BaseServerSynchResp resp)
+        {
+            resp.Service = rqst.Service;
+            resp.Seqnum = rqst.Seqnum;
+            return resp;
+        }
+
+        private static BaseServerSynchResp Failure(BaseClientSynchRqst rqst, RetCodes code)
+        {
+            var resp = Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN));
+            resp.ServiceRetCode = (int)code;
+            return resp;
+        }
+
+        /// <returns>false when the session ends</returns>
+        private bool Handle(AspenMsg msg)
+        {
+            if (msg is KeepAlive)
+            {
+                Send(new KeepAlive());
+                return true;
+            }
+            if (msg is SocketClose)
+                return false;
+            if (msg is BaseSSL)
+            {
+                if (((BaseSSL)msg).SubType == 6)
+                {
+                    Send(new ServerCloseSSL());
+                    return false;
+                }
+                return true;
+            }
+            var rqst = msg as BaseClientSynchRqst;
+            if (rqst == null)
+                return true;
+            if (account == null && !MayAskBeforeLogin(rqst.Service))
+            {
+                Send(Failure(rqst, RetCodes.NotAuthorized));
+                return true;
+            }
+            switch (rqst.Service)
+            {
+                case ServiceCode.VALIDATE:
+                    Validate(new ValidateLongUserRqst(rqst.Bytes));
+                    break;
+                case ServiceCode.GET_SERVER_INFO:
+                    ServerInfo(rqst);
+                    break;
+                case ServiceCode.GET_SERVER_TIME:
+                    Send(Answer(rqst, new GetServerTimeResp(rqst.Seqnum, DateTime.Now)));
+                    break;
+                case ServiceCode.GET_SERVER_VERSION:
+                    ServerVersion(rqst);
+                    break;
+                case ServiceCode.GET_SERVER_TIME_ZONE_TEXT:
+                    string[] lines = server.Data.Server.GetProperty("timeZoneText").EnumerateArray().Select(e => e.GetString()).ToArray();
+                    for (int i = 0; i < lines.Length; i++)
+                        Send(Answer(rqst, new GetServerTimeZoneTextResp(rqst.Seqnum, lines[i], i == lines.Length - 1)));
+                    break;
+                case ServiceCode.GET_HOLIDAYS:
+                    Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, server.Data.Holidays.Count, server.Data.Holidays.Count == 1 ? 1 : 0)));
+                    for (int i = 0; i < server.Data.Holidays.Count; i++)
+                    {
+                        HolidayList h = server.Data.Holidays[i];
+                        Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Dates, h.Name)));
+                    }
+                    break;
+                case ServiceCode.GET_BARS:
+                    Bars(new GetBarsRqst(rqst.Bytes));
+                    break;
+                case ServiceCode.GET_TICKS:
+                    Ticks(new GetTicksRqst(rqst.Bytes));
+                    break;
+                case ServiceCode.GET_XTICKER:
+                    XTicker(rqst);
+                    break;
+                case ServiceCode.BLACKBOX:
+                    Blackbox(new BlackboxRqst(rqst.Bytes));
+                    break;
+                case ServiceCode.SERIAL_KEEP_ALIVE:
+                    var ack = Answer(rqst, new BaseServerSynchResp(rqst.Bytes.Length));
+                    Array.Copy(rqst.Bytes, AspenMsg.HEADER_LEN, ack.Bytes, AspenMsg.HEADER_LEN, rqst.Bytes.Length - AspenMsg.HEADER_LEN);
+                    Send(ack);
+                    break;
+                case ServiceCode.INVALIDATE:
+                    Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                    account = null;
+                    return false;
+                default:
+                    ClientDataMsgType cdType = ClientDataMsgType.ofService(rqst.Service);
+                    if (cdType != null)
+                        ClientData(rqst, cdType);
+                    else
+                        Send(Failure(rqst, RetCodes.ServerUnavailable));
+                    break;
+            }
+            return true;
+        }
+
+        private static bool MayAskBeforeLogin(int service)
+        {
+            return service == ServiceCode.VALIDATE || service == ServiceCode.GET_SERVER_INFO || service == ServiceCode.GET_SERVER_TIME
+                || service == ServiceCode.GET_SERVER_VERSION || service == ServiceCode.GET_SERVER_TIME_ZONE_TEXT;
+        }
+
+        private void Validate(ValidateLongUserRqst rqst)
+        {
+            Account a = server.Data.FindAccount(rqst.Login);
+            byte[] given = rqst.Bytes.AsSpan(PASSWORD_OFFSET, PASSWORD_LEN).ToArray();
+            if (a == null || !given.SequenceEqual(server.MangledPassword(a)))
+            {
+                Send(Failure(rqst, RetCodes.BadLogin));
+                return;
+            }
+            byte[] newPassword = rqst.Bytes.AsSpan(NEW_PASSWORD_OFFSET, PASSWORD_LEN).ToArray();
+            if (newPassword.Any(b => b != 0))
+                server.ChangePassword(a, newPassword);
+            account = a;
+            Send(Answer(rqst, new ValidateResponse(rqst.Seqnum, a.Features, " " + a.Profile)));
+        }
+
+        private void ServerInfo(BaseClientSynchRqst rqst)
+        {
+            JsonElement s = server.Data.Server;
+            var resp = new GetServerInfoResp(rqst.Seqnum, s.GetProperty("name").GetString());
+            resp.Feed = s.GetProperty("feed").GetInt32();
+            resp.IDayBarWidth = s.GetProperty("intradayBarWidth").GetInt32();
+            resp.TZ = s.GetProperty("timeZoneMinutes").GetInt32();
+            resp.TZTextSize = s.GetProperty("timeZoneText").EnumerateArray().Sum(e => e.GetString().Length + 1);
+            resp.ServiceMap = s.GetProperty("serviceMap").GetInt32();
+            resp.Time = DateTime.Now;
+            resp.MaxUserConnections = 1;
+            resp.WatchListLimit = s.GetProperty("watchListLimit").GetInt32();
+            Send(Answer(rqst, resp));
+        }
+
+        private void ServerVersion(BaseClientSynchRqst rqst)
+        {
+            JsonElement s = server.Data.Server;
+            var resp = new GetServerVersionResp(rqst.Seqnum, s.GetProperty("buildId").GetString());
+            resp.BuildNumber = s.GetProperty("buildNumber").GetInt32();
+            resp.MtabVersion = s.GetProperty("mtabVersion").GetInt32();
+            resp.Platform = s.GetProperty("platform").GetString()[0];
+            resp.Version = s.GetProperty("version").GetInt32();
+            resp.MaintRevision = s.GetProperty("maintRevision").GetString()[0];
+            Send(Answer(rqst, resp));
+        }
+
+        /// <summary>a header, then open, close, high, low, open interest, volume and times, each compressed</summary>
+        private void Bars(GetBarsRqst rqst)
+        {
+            SymbolInfo symbol = server.Data.FindInum(rqst.Inum);
+            if (symbol == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            List<Bar> bars = server.Data.Aggregate(symbol.Symbol, (int)rqst.BarWidth, rqst.StartTime, rqst.EndTime);
+            DateTime next = DateTime.MinValue;
+            if (bars.Count > rqst.MaxCount)
+            {
+                next = bars[(int)rqst.MaxCount].Time;
+                bars = bars.GetRange(0, (int)rqst.MaxCount);
+            }
+            Send(Answer(rqst, new GetBarsResp(rqst.Seqnum, next, (uint)bars.Count)));
+            if (bars.Count == 0)
+                return;
+            SendBarField(rqst, bars.Select(b => b.Open));
+            SendBarField(rqst, bars.Select(b => b.Close));
+            SendBarField(rqst, bars.Select(b => b.High));
+            SendBarField(rqst, bars.Select(b => b.Low));
+            SendBarField(rqst, bars.Select(b => 0));
+            SendBarField(rqst, bars.Select(b => (int)b.Volume));
+            SendBarField(rqst, bars.Select(b => (int)AspenDate.getMinsSince1900(b.Time)));
+        }
+
+        private void SendBarField(GetBarsRqst rqst, IEnumerable<int> values)
+        {
+            int[] v = values.ToArray();
+            var raw = new byte[v.Length * 4];
+            for (int i = 0; i < v.Length; i++)
+                BytePacker.pack4ByteNum(raw, i * 4, v[i]);
+            Send(Answer(rqst, new GetBarsResp(rqst.Seqnum, new Compression().compressedData(raw))));
+        }
+
+        /// <summary>a header, then one response for each selected item in the order of the select bits</summary>
+        private void Ticks(GetTicksRqst rqst)
+        {
+            SymbolInfo symbol = server.Data.FindInum(rqst.Inum);
+            if (symbol == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            List<Tick> all;
+            server.Data.Ticks.TryGetValue(symbol.Symbol, out all);
+            uint exclude = rqst.ExcludeMask;
+            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => t.Time >= rqst.StartTime && t.Time <= rqst.EndTime
+                && !(t.Bate == 'T' && (exclude & GetTicksRqst.EXCLUDE_TRADE) != 0)
+                && !(t.Bate == 'B' && (exclude & GetTicksRqst.EXCLUDE_BID) != 0)
+                && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)).ToList();
+            DateTime next = DateTime.MinValue;
+            if (ticks.Count > rqst.MaxCount)
+            {
+                next = ticks[(int)rqst.MaxCount].Time;
+                ticks = ticks.GetRange(0, (int)rqst.MaxCount);
+            }
+            Send(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)));
+            for (int bit = 1; bit <= 32; bit <<= 1)
+            {
+                if ((rqst.Selects & bit) == 0)
+                    continue;
+                GetTicksResp resp;
+                if (bit == GetTicksRqst.PRICE_SELECT)
+                    resp = GetTicksResp.values(rqst.Seqnum, ticks.Select(t => (long)t.Price).ToArray());
+                else if (bit == GetTicksRqst.VOLUME_SELECT)
+                    resp = GetTicksResp.values(rqst.Seqnum, ticks.Select(t => t.Volume).ToArray());
+                else if (bit == GetTicksRqst.TIME_SELECT)
+                    resp = GetTicksResp.times(rqst.Seqnum, ticks.Select(t => t.Time).ToArray());
+                else if (bit == GetTicksRqst.BATE_SELECT)
+                    resp = GetTicksResp.values(rqst.Seqnum, ticks.Select(t => (long)new AspenBate(BateCode(t.Bate), AspenBate.BateExtension.NONE).PackedBate).ToArray());
+                else
+                    resp = GetTicksResp.values(rqst.Seqnum, new long[0]);
+                Send(Answer(rqst, resp));
+            }
+        }
+
+        private static AspenBate.BateCode BateCode(char bate)
+        {
+            return bate == 'B' ? AspenBate.BateCode.BID : bate == 'A' ? AspenBate.BateCode.ASK : AspenBate.BateCode.TRADE;
+        }
+
+        /// <summary>sets up (or deletes) an XTicker on the listed symbols and sends their fields at once</summary>
+        private void XTicker(BaseClientSynchRqst rqst)
+        {
+            int id = BytePacker.unpack2ByteNum(rqst.Bytes, XTICKER_ID_OFFSET);
+            int flags = BytePacker.unpack4ByteNum(rqst.Bytes, XTICKER_FLAGS_OFFSET);
+            if ((flags & XTICKER_DELETE_FLAG) != 0)
+            {
+                xtickers.Remove(id);
+                Send(Answer(rqst, new GetXTickerResp(rqst.Seqnum, id)));
+                return;
+            }
+            if (id == 0)
+                id = nextXTickerID++;
+            string[] symbols = BytePacker.unpackString(rqst.Bytes, XTICKER_INLIST_OFFSET).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            xtickers[id] = symbols;
+            Send(Answer(rqst, new GetXTickerResp(rqst.Seqnum, id)));
+
+            var packets = new List<XTickerNotice.TickerPacket>();
+            foreach (string s in symbols)
+            {
+                SymbolInfo symbol = server.Data.FindSymbol(s);
+                if (symbol == null)
+                    continue;
+                var packet = new XTickerNotice.TickerPacket(id, symbol.Inum);
+                Dictionary<string, long> f = server.Data.Fields(symbol);
+                packet.tickerDataCollection.Add(new XTickerNotice.StringTickerData(XTickerFieldID.GTFID_SYMBOL, symbol.Symbol));
+                AddInt(packet, XTickerFieldID.GTFID_TRADE, f, "trade");
+                AddInt(packet, XTickerFieldID.GTFID_PREV, f, "prev");
+                packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_UNITS, symbol.Units));
+                AddInt(packet, XTickerFieldID.GTFID_HIGH, f, "high");
+                AddInt(packet, XTickerFieldID.GTFID_LOW, f, "low");
+                AddInt(packet, XTickerFieldID.GTFID_OPEN, f, "open");
+                AddInt(packet, XTickerFieldID.GTFID_VOLUME, f, "volume");
+                AddInt(packet, XTickerFieldID.GTFID_TIME, f, "time");
+                AddInt(packet, XTickerFieldID.GTFID_BID, f, "bid");
+                AddInt(packet, XTickerFieldID.GTFID_ASK, f, "ask");
+                packets.Add(packet);
+            }
+            if (packets.Count > 0)
+                Send(new XTickerNotice(packets));
+        }
+
+        private static void AddInt(XTickerNotice.TickerPacket packet, int fid, Dictionary<string, long> fields, string name)
+        {
+            long value;
+            if (fields.TryGetValue(name, out value))
+                packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(fid, (int)value));
+        }
+
+        /// <summary>type 1 (extended quote): the JSON of the named symbol's fields</summary>
+        private void Blackbox(BlackboxRqst rqst)
+        {
+            string query = rqst.Service.Trim();
+            SymbolInfo symbol = server.Data.FindSymbol(query);
+            if (rqst.Type_Service != 1 || symbol == null)
+            {
+                Send(Failure(rqst, symbol == null ? RetCodes.SubscriptionCCy : RetCodes.ServerUnavailable));
+                return;
+            }
+            var quote = new Dictionary<string, object> { { "symbol", symbol.Symbol }, { "name", symbol.Name }, { "exchange", symbol.Exchange }, { "units", symbol.Units } };
+            foreach (KeyValuePair<string, long> f in server.Data.Fields(symbol))
+                quote[f.Key] = f.Value;
+            Send(Answer(rqst, new BlackboxResp(JsonSerializer.Serialize(quote), rqst.Seqnum, 1, rqst.Type_Service)));
+        }
+
+        /// <summary>the users' files under clientdata/branch/, written in segments, read back in segments</summary>
+        private void ClientData(BaseClientSynchRqst rqst, ClientDataMsgType type)
+        {
+            int branch = BytePacker.unpack2ByteNum(rqst.Bytes, BaseClientDataRqst.BRANCH_OFFSET);
+            string root = Path.GetFullPath(Path.Combine(server.Data.ClientDataFolder, branch.ToString()));
+            Func<string, string> pathOf = p =>
+            {
+                string full = Path.GetFullPath(Path.Combine(root, p.TrimStart('/', '\\')));
+                if (!full.StartsWith(root, StringComparison.Ordinal))
+                    throw new UnauthorizedAccessException(p);
+                return full;
+            };
+            try
+            {
+                if (type == ClientDataMsgType.WRITE_FILE || type == ClientDataMsgType.SYNCED_WRITE_FILE)
+                {
+                    WriteSegment(rqst, pathOf);
+                    return;
+                }
+                string path = pathOf(BytePacker.unpackString(rqst.Bytes, BaseClientDataRqst.DATA_OFFSET));
+                if (type == ClientDataMsgType.GET_FILE)
+                    SendData(rqst, File.ReadAllBytes(path));
+                else if (type == ClientDataMsgType.DIR)
+                {
+                    bool recursive = (rqst.QData & ClientDataRequest.QDATA_RECURSIVE) != 0;
+                    IEnumerable<string> names = Directory.EnumerateFileSystemEntries(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
+                        .Select(e => Path.GetRelativePath(path, e).Replace('\\', '/') + (Directory.Exists(e) ? "/" : ""));
+                    SendData(rqst, Encoding.UTF8.GetBytes(string.Join("\n", names)));
+                }
+                else if (type == ClientDataMsgType.GET_FILE_INFO)
+                {
+                    var resp = Answer(rqst, new BaseServerSynchResp(CD_INFO_LEN));
+                    bool isDir = Directory.Exists(path);
+                    if (isDir || File.Exists(path))
+                    {
+                        DateTime modified = isDir ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path);
+                        long seconds = (long)(modified - DateTime.UnixEpoch).TotalSeconds;
+                        resp.Bytes[CD_TYPE_INFO_OFFSET] = (byte)(0x01 | (isDir ? 0x02 : 0));
+                        BytePacker.pack4ByteNum(resp.Bytes, CD_MOD_DATE_LOW_OFFSET, (int)((seconds % 86400) * 1000 / 256));
+                        BytePacker.pack4ByteNum(resp.Bytes, CD_MOD_DATE_HIGH_OFFSET, (int)(seconds / 86400));
+                        BytePacker.pack4ByteNum(resp.Bytes, CD_FILE_SIZE_OFFSET, isDir ? 0 : (int)new FileInfo(path).Length);
+                    }
+                    Send(resp);
+                }
+                else
+                {
+                    if (type == ClientDataMsgType.CREATE_DIR)
+                        Directory.CreateDirectory(path);
+                    else if (type == ClientDataMsgType.DELETE)
+                    {
+                        if (Directory.Exists(path))
+                            Directory.Delete(path, true);
+                        else
+                            File.Delete(path);
+                    }
+                    else if (type == ClientDataMsgType.RENAME)
+                    {
+                        var rename = new ClientDataRenameRqst(rqst.Bytes);
+                        string dest = pathOf(rename.DestPath);
+                        if (Directory.Exists(path))
+                            Directory.Move(path, dest);
+                        else
+                            File.Move(path, dest);
+                    }
+                    Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                Send(Failure(rqst, RetCodes.NotAuthorized));
+            }
+        }
+
+        /// <summary>the first request of a write names the file, the next carry its data, the last (QData) ends it</summary>
+        private void WriteSegment(BaseClientSynchRqst rqst, Func<string, string> pathOf)
+        {
+            int seq = rqst.Seqnum;
+            if ((rqst.QData & ClientDataRequest.FIRST_REQ_SEQ) != 0)
+            {
+                writePaths[seq] = pathOf(BytePacker.unpackString(rqst.Bytes, BaseClientDataRqst.DATA_OFFSET));
+                writes[seq] = new MemoryStream();
+                Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                return;
+            }
+            MemoryStream file;
+            if (!writes.TryGetValue(seq, out file))
+            {
+                Send(Failure(rqst, RetCodes.NotAuthorized));
+                return;
+            }
+            file.Write(rqst.Bytes, BaseClientDataRqst.DATA_OFFSET, rqst.Bytes.Length - BaseClientDataRqst.DATA_OFFSET);
+            if ((rqst.QData & ClientDataRequest.LAST_REQ_SEQ) != 0)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(writePaths[seq]));
+                File.WriteAllBytes(writePaths[seq], file.ToArray());
+                writes.Remove(seq);
+                writePaths.Remove(seq);
+            }
+            Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+        }
+
+        /// <summary>data in segments; the SignalBit says "not final" on all but the last</summary>
+        private void SendData(BaseClientSynchRqst rqst, byte[] bytes)
+        {
+            int offset = 0;
+            do
+            {
+                int len = Math.Min(CD_MAX_DATA, bytes.Length - offset);
+                var resp = Answer(rqst, new BaseServerSynchResp(CD_DATA_OFFSET + len));
+                BytePacker.pack2ByteNum(resp.Bytes, CD_LEN_OFFSET, len);
+                Array.Copy(bytes, offset, resp.Bytes, CD_DATA_OFFSET, len);
+                offset += len;
+                resp.SignalBit = offset < bytes.Length;
+                Send(resp);
+            } while (offset < bytes.Length);
+        }
+    }
+
+    /// <summary>the XTicker field ids (XTickerData.XTickerFieldID of SelreVel.Core)</summary>
+    internal static class XTickerFieldID
+    {
+        internal const int GTFID_SYMBOL = 0, GTFID_TRADE = 1, GTFID_PREV = 2, GTFID_UNITS = 3, GTFID_BID = 5, GTFID_ASK = 6,
+            GTFID_HIGH = 7, GTFID_LOW = 8, GTFID_OPEN = 9, GTFID_VOLUME = 13, GTFID_TIME = 14;
+    }
+}
