@@ -278,5 +278,42 @@ namespace Aspen.Tests
             var trade = (XTickerNotice.IntTickerData)packets[0].tickerDataCollection.First(d => d.fid == 1);
             Assert.Equal(data.Bars["IBM"].Last().Close, trade.intVal);
         }
+
+        [Fact]
+        public void SymbolLookupAndUnknownSymbol()
+        {
+            Login("demo", "demo1234");
+            var rqst = new GetSymbolRqst("msft", 1, true, "s");
+            Send(rqst);
+            Assert.Equal(1002, Answer<GetSymbolResp>(rqst).Inum);
+            var unknown = new GetSymbolRqst("NOPE", 2, true, "u");
+            Send(unknown);
+            Assert.Equal((int)RetCodes.SubscriptionCCy, Answer<GetSymbolResp>(unknown).ServiceRetCode);
+        }
+
+        [Fact]
+        public void NewsHeadlinesAndAStory()
+        {
+            Login("demo", "demo1234");
+            var index = new GetNewsIndexRqst(0, -1, GetNewsIndexRqst.MODE_ALL, null);
+            Send(index);
+            Assert.Equal(2, Answer<GetNewsIndexResp>(index).TotalCount);
+            GetNewsIndexResp ids = Answer<GetNewsIndexResp>(index);
+            Assert.True(ids.IsLast);
+            Assert.Equal(new[] { 5002, 5001 }, new[] { ids.getStoryID(0), ids.getStoryID(1) });
+
+            var info = new GetStoryInfoRqst(new[] { 5001 }, null);
+            Send(info);
+            GetStoryInfoResp headline = Answer<GetStoryInfoResp>(info);
+            Assert.Equal("IBM wins cloud contract", headline.Title);
+            Assert.Equal(new DateTime(2024, 3, 6, 9, 45, 0), headline.StoryTime);
+
+            var story = new GetNewsStoryRqst(5001, null);
+            Send(story);
+            int size = Answer<GetNewsStoryResp>(story).CompressedStorySize;
+            byte[] compressed = Answer<GetNewsStoryResp>(story).CompressedDataSegment;
+            Assert.Equal(size, compressed.Length);
+            Assert.EndsWith("multi-year cloud contract.", System.Text.Encoding.Latin1.GetString(new SelreVel.Core.Util.Compression().uncompressedData(compressed)));
+        }
     }
 }

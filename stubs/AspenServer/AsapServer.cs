@@ -248,6 +248,29 @@ namespace AspenServer
                         Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Dates, h.Name)));
                     }
                     break;
+                case ServiceCode.GET_SYMBOL:
+                    SymbolInfo found = server.Data.FindSymbol(new GetSymbolRqst(rqst.Bytes).Symbol);
+                    Send(found == null ? Failure(rqst, RetCodes.SubscriptionCCy) : Answer(rqst, new GetSymbolResp(rqst.Seqnum, found.Inum)));
+                    break;
+                case ServiceCode.GET_NEWS_INDEX:
+                    NewsIndex(new GetNewsIndexRqst(rqst.Bytes));
+                    break;
+                case ServiceCode.GET_STORY_INFO:
+                    foreach (int id in new GetStoryInfoRqst(rqst.Bytes).StoryIDs)
+                    {
+                        NewsStory story = server.Data.News.FirstOrDefault(n => n.Id == id);
+                        Send(story == null ? Failure(rqst, RetCodes.SubscriptionCCy) : Answer(rqst, new GetStoryInfoResp(rqst.Seqnum, story.Id, story.Feed, story.Time, 0, story.Title)));
+                    }
+                    break;
+                case ServiceCode.GET_NEWS_STORY:
+                    int storyID = new GetNewsStoryRqst(rqst.Bytes).StoryID;
+                    Story(rqst, server.Data.News.FirstOrDefault(n => n.Id == storyID), (seq, size) => new GetNewsStoryResp(seq, size), (seq, segment) => new GetNewsStoryResp(seq, segment));
+                    break;
+                case ServiceCode.GET_NUMBERED_STORY:
+                    var numbered = new GetNumberedStoryRqst(rqst.Bytes);
+                    NewsStory byNumber = server.Data.News.FirstOrDefault(n => numbered.FeedID != 0 ? n.Feed == numbered.FeedID : n.Title == numbered.StoryName);
+                    Story(rqst, byNumber, (seq, size) => new GetNumberedStoryResp(seq, size), (seq, segment) => new GetNumberedStoryResp(seq, segment));
+                    break;
                 case ServiceCode.GET_BARS:
                     Bars(new GetBarsRqst(rqst.Bytes));
                     break;
@@ -406,6 +429,35 @@ namespace AspenServer
                     resp = GetTicksResp.values(rqst.Seqnum, new long[0]);
                 Send(Answer(rqst, resp));
             }
+        }
+
+        /// <summary>the stories matching the filter (mode 2: words of the headline), newest first, 50 to a response</summary>
+        private void NewsIndex(GetNewsIndexRqst rqst)
+        {
+            List<NewsStory> stories = server.Data.News
+                .Where(n => rqst.Mode != GetNewsIndexRqst.MODE_FILTERED || n.Title.IndexOf(rqst.Filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Where(n => rqst.StartID < 0 || n.Id <= rqst.StartID)
+                .OrderByDescending(n => n.Time).ToList();
+            Send(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, stories.Count)));
+            for (int i = 0; i < stories.Count; i += 50)
+            {
+                List<NewsStory> part = stories.Skip(i).Take(50).ToList();
+                Send(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, part.Select(n => n.Id).ToArray(), new byte[part.Count], i + 50 >= stories.Count)));
+            }
+        }
+
+        /// <summary>the size of the compressed story, then the compressed story in segments</summary>
+        private void Story(BaseClientSynchRqst rqst, NewsStory story, Func<int, int, BaseServerSynchResp> first, Func<int, byte[], BaseServerSynchResp> segment)
+        {
+            if (story == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            byte[] compressed = new Compression().compressedData(Encoding.Latin1.GetBytes(story.Title + "\n\n" + story.Story));
+            Send(Answer(rqst, first(rqst.Seqnum, compressed.Length)));
+            for (int offset = 0; offset < compressed.Length; offset += CD_MAX_DATA)
+                Send(Answer(rqst, segment(rqst.Seqnum, compressed.Skip(offset).Take(CD_MAX_DATA).ToArray())));
         }
 
         private static AspenBate.BateCode BateCode(char bate)

@@ -42,6 +42,15 @@ namespace AspenServer
         public char Bate;
     }
 
+    public sealed class NewsStory
+    {
+        public int Id;
+        public int Feed;
+        public DateTime Time;
+        public string Title;
+        public string Story;
+    }
+
     public sealed class HolidayList
     {
         public int Id;
@@ -55,6 +64,7 @@ namespace AspenServer
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<SymbolInfo> Symbols = new List<SymbolInfo>();
         public readonly List<HolidayList> Holidays = new List<HolidayList>();
+        public readonly List<NewsStory> News = new List<NewsStory>();
         public readonly Dictionary<string, List<Bar>> Bars = new Dictionary<string, List<Bar>>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, List<Tick>> Ticks = new Dictionary<string, List<Tick>>(StringComparer.OrdinalIgnoreCase);
         public string ClientDataFolder;
@@ -70,6 +80,8 @@ namespace AspenServer
                 data.Symbols.Add(new SymbolInfo { Symbol = s.GetProperty("symbol").GetString(), Inum = s.GetProperty("inum").GetInt32(), Name = s.GetProperty("name").GetString(), Exchange = s.GetProperty("exchange").GetString(), Units = s.GetProperty("units").GetInt32(), HolidayId = s.GetProperty("holidayId").GetInt32() });
             foreach (JsonElement h in root.GetProperty("holidays").EnumerateArray())
                 data.Holidays.Add(new HolidayList { Id = h.GetProperty("id").GetInt32(), Name = h.GetProperty("name").GetString(), Dates = h.GetProperty("dates").EnumerateArray().Select(d => DateTime.ParseExact(d.GetString(), "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray() });
+            foreach (JsonElement n in root.GetProperty("news").EnumerateArray())
+                data.News.Add(new NewsStory { Id = n.GetProperty("id").GetInt32(), Feed = n.GetProperty("feed").GetInt32(), Time = DateTime.ParseExact(n.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Title = n.GetProperty("title").GetString(), Story = n.GetProperty("story").GetString() });
             foreach (string[] f in ReadCsv(Path.Combine(folder, "bars-1min.csv")))
                 Add(data.Bars, f[0], new Bar { Time = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = int.Parse(f[2]), High = int.Parse(f[3]), Low = int.Parse(f[4]), Close = int.Parse(f[5]), Volume = long.Parse(f[6]) });
             foreach (string[] f in ReadCsv(Path.Combine(folder, "ticks.csv")))

@@ -17,6 +17,10 @@ namespace SelreVel.Core.Msg
 		internal const int GET_TICKS = 18;
 		internal const int GET_BARS = 19;
 		internal const int SET_NEWS_WATCH = 20;
+		internal const int GET_NEWS_INDEX = 21;
+		internal const int GET_STORY_INFO = 22;
+		internal const int GET_NEWS_STORY = 24;
+		internal const int GET_NUMBERED_STORY = 25;
 		internal const int GET_FF = 26;
 		internal const int GET_DTN_NEWS_CATEGORIES = 57;
 		internal const int VALIDATE = 75;

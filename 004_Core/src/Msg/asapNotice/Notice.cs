@@ -59,6 +59,14 @@ namespace SelreVel.Core.Msg.asapNotice
 				return new FundNotice (msg);
 			case FLEX_CONTRACT_NOTICE:
 				return new FlexContractUpdateNotice (msg);
+			case SYMBOL_CHANGE_NOTICE:
+				return new SymbolChangeNotice (msg);
+			case TIME_SET_NOTICE:
+				return new TimeSetNotice (msg);
+			case OBJECT_NOTICE:
+				return new ObjectNotice (msg);
+			case BLACK_BOX_NOTICE:
+				return new BlackboxNotice (msg);
 			case XTICKER_NOTICE:
 				return new XTickerNotice (msg);
 			default:

@@ -45,6 +45,24 @@ namespace SelreVel.Core.Msg.asapServerResp
 			case ServiceCode.GET_HOLIDAYS:
 				typed = new GetHolidaysResp (msg);
 				break;
+			case ServiceCode.GET_SYMBOL:
+				typed = new GetSymbolResp (msg);
+				break;
+			case ServiceCode.GET_FUND:
+				typed = new GetFundResp (msg);
+				break;
+			case ServiceCode.GET_NEWS_INDEX:
+				typed = new GetNewsIndexResp (msg);
+				break;
+			case ServiceCode.GET_STORY_INFO:
+				typed = new GetStoryInfoResp (msg);
+				break;
+			case ServiceCode.GET_NEWS_STORY:
+				typed = new GetNewsStoryResp (msg);
+				break;
+			case ServiceCode.GET_NUMBERED_STORY:
+				typed = new GetNumberedStoryResp (msg);
+				break;
 			case ServiceCode.GET_FF:
 				typed = new GetFFResp (msg);
 				break;
