@@ -142,6 +142,7 @@ namespace Aspen.Tests
 
         public AspenServerTests()
         {
+            server.ReplayIntervalMs = 1;
             server.Start(0);
             client.Connect("127.0.0.1", server.Port);
         }
@@ -277,6 +278,11 @@ namespace Aspen.Tests
             Assert.All(packets, p => Assert.Equal(id, p.xtickerID));
             var trade = (XTickerNotice.IntTickerData)packets[0].tickerDataCollection.First(d => d.fid == 1);
             Assert.Equal(data.Bars["IBM"].Last().Close, trade.intVal);
+
+            // then the prices change: the first trade of the data comes as an update
+            Tick first = data.Ticks.Values.SelectMany(t => t).Where(t => t.Bate == 'T').OrderBy(t => t.Time).First();
+            XTickerNotice.TickerPacket update = Assert.IsType<XTickerNotice>(Read()).getData().Single();
+            Assert.Equal(first.Price, ((XTickerNotice.IntTickerData)update.tickerDataCollection.First(d => d.fid == 1)).intVal);
         }
 
         [Fact]
@@ -289,6 +295,17 @@ namespace Aspen.Tests
             var unknown = new GetSymbolRqst("NOPE", 2, true, "u");
             Send(unknown);
             Assert.Equal((int)RetCodes.SubscriptionCCy, Answer<GetSymbolResp>(unknown).ServiceRetCode);
+        }
+
+        [Fact]
+        public void FixFormatPageAndTheNextOne()
+        {
+            Login("demo", "demo1234");
+            var rqst = new GetFFRqst(100, FFSnapshot.KEY_PAGE, new BTSearchType(BTSearchType.ScanType.GREATER), 100, FFSnapshot.KEY_PAGE);
+            Send(rqst);
+            GetFFResp resp = Answer<GetFFResp>(rqst);
+            Assert.Equal(200, resp.Page);
+            Assert.StartsWith("FX RATES", System.Text.Encoding.Latin1.GetString(resp.Data, 154, 80));
         }
 
         [Fact]

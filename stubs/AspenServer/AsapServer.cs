@@ -28,6 +28,9 @@ namespace AspenServer
         private TcpListener listener;
         private volatile bool running;
 
+        /// <summary>the pause between two ticks replayed to the XTickers of a session</summary>
+        public int ReplayIntervalMs = 1000;
+
         public AsapServer(ServerData data)
         {
             this.data = data;
@@ -118,6 +121,17 @@ namespace AspenServer
         private const int CD_INFO_LEN = 30;
         private const int CD_DATA_OFFSET = 19;
         private const int CD_MAX_DATA = 8192;
+        // GetFFRqst's and GetFFResp's layout: page, search mode, page type bit in the flags byte; a page (FFPageHolder's layout):
+        // page number (2), time (6), tag count (24), tags (26), body of 80-column rows (154)
+        private const int FF_PAGE_OFFSET = 17;
+        private const int FF_MODE_OFFSET = 19;
+        private const int FF_COMPRESSED_SIZE_OFFSET = 19;
+        private const int FF_DATA_OFFSET = 21;
+        private const int FF_PAGE_TYPE_MASK = 0x01;
+        private const int PAGE_NUMBER_OFFSET = 2;
+        private const int PAGE_TIME_OFFSET = 6;
+        private const int PAGE_BODY_OFFSET = 154;
+        private const int PAGE_COLUMNS = 80;
 
         private readonly AsapServer server;
         private readonly TcpClient client;
@@ -128,6 +142,7 @@ namespace AspenServer
         private readonly Dictionary<int, string> writePaths = new Dictionary<int, string>();
         private Account account;
         private int nextXTickerID = 1;
+        private Thread replay;
 
         internal Session(AsapServer server, TcpClient client)
         {
@@ -270,6 +285,9 @@ namespace AspenServer
                     var numbered = new GetNumberedStoryRqst(rqst.Bytes);
                     NewsStory byNumber = server.Data.News.FirstOrDefault(n => numbered.FeedID != 0 ? n.Feed == numbered.FeedID : n.Title == numbered.StoryName);
                     Story(rqst, byNumber, (seq, size) => new GetNumberedStoryResp(seq, size), (seq, segment) => new GetNumberedStoryResp(seq, segment));
+                    break;
+                case ServiceCode.GET_FF:
+                    FixFormatPage(rqst);
                     break;
                 case ServiceCode.GET_BARS:
                     Bars(new GetBarsRqst(rqst.Bytes));
@@ -460,6 +478,42 @@ namespace AspenServer
                 Send(Answer(rqst, segment(rqst.Seqnum, compressed.Skip(offset).Take(CD_MAX_DATA).ToArray())));
         }
 
+        /// <summary>the page asked (or the one after or before it, by the search mode), compressed</summary>
+        private void FixFormatPage(BaseClientSynchRqst rqst)
+        {
+            int asked = BytePacker.unpack2ByteNum(rqst.Bytes, FF_PAGE_OFFSET);
+            var scan = (BTSearchType.ScanType)BytePacker.unpack2ByteNum(rqst.Bytes, FF_MODE_OFFSET);
+            List<FFPage> pages = server.Data.Pages;
+            FFPage page;
+            switch (scan)
+            {
+                case BTSearchType.ScanType.GREATER_EQUAL: page = pages.FirstOrDefault(p => p.Page >= asked); break;
+                case BTSearchType.ScanType.GREATER: page = pages.FirstOrDefault(p => p.Page > asked); break;
+                case BTSearchType.ScanType.LESS_EQUAL: page = pages.LastOrDefault(p => p.Page <= asked); break;
+                case BTSearchType.ScanType.LESS: page = pages.LastOrDefault(p => p.Page < asked); break;
+                case BTSearchType.ScanType.FIRST: page = pages.FirstOrDefault(); break;
+                case BTSearchType.ScanType.LAST: page = pages.LastOrDefault(); break;
+                default: page = pages.FirstOrDefault(p => p.Page == asked); break;
+            }
+            if (page == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            var raw = new byte[PAGE_BODY_OFFSET + page.Rows.Length * PAGE_COLUMNS];
+            BytePacker.pack2ByteNum(raw, PAGE_NUMBER_OFFSET, page.Page);
+            BytePacker.pack4ByteNum(raw, PAGE_TIME_OFFSET, (int)AspenDate.getMinsSince1900(page.Time));
+            for (int r = 0; r < page.Rows.Length; r++)
+                Encoding.Latin1.GetBytes(page.Rows[r].PadRight(PAGE_COLUMNS).Substring(0, PAGE_COLUMNS), 0, PAGE_COLUMNS, raw, PAGE_BODY_OFFSET + r * PAGE_COLUMNS);
+            byte[] compressed = new Compression().compressedData(raw);
+            var resp = Answer(rqst, new BaseServerSynchResp(FF_DATA_OFFSET + compressed.Length));
+            BytePacker.pack2ByteNum(resp.Bytes, FF_PAGE_OFFSET, page.Page);
+            BytePacker.pack2ByteNum(resp.Bytes, FF_COMPRESSED_SIZE_OFFSET, compressed.Length);
+            resp.Bytes[AspenMsg.FLAGS_OFFSET] = (byte)(rqst.Bytes[AspenMsg.FLAGS_OFFSET] & FF_PAGE_TYPE_MASK);
+            Array.Copy(compressed, 0, resp.Bytes, FF_DATA_OFFSET, compressed.Length);
+            Send(resp);
+        }
+
         private static AspenBate.BateCode BateCode(char bate)
         {
             return bate == 'B' ? AspenBate.BateCode.BID : bate == 'A' ? AspenBate.BateCode.ASK : AspenBate.BateCode.TRADE;
@@ -472,14 +526,16 @@ namespace AspenServer
             int flags = BytePacker.unpack4ByteNum(rqst.Bytes, XTICKER_FLAGS_OFFSET);
             if ((flags & XTICKER_DELETE_FLAG) != 0)
             {
-                xtickers.Remove(id);
+                lock (xtickers)
+                    xtickers.Remove(id);
                 Send(Answer(rqst, new GetXTickerResp(rqst.Seqnum, id)));
                 return;
             }
             if (id == 0)
                 id = nextXTickerID++;
             string[] symbols = BytePacker.unpackString(rqst.Bytes, XTICKER_INLIST_OFFSET).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            xtickers[id] = symbols;
+            lock (xtickers)
+                xtickers[id] = symbols;
             Send(Answer(rqst, new GetXTickerResp(rqst.Seqnum, id)));
 
             var packets = new List<XTickerNotice.TickerPacket>();
@@ -505,6 +561,48 @@ namespace AspenServer
             }
             if (packets.Count > 0)
                 Send(new XTickerNotice(packets));
+            if (replay == null)
+            {
+                replay = new Thread(ReplayTrades) { IsBackground = true, Name = "AspenServer replay" };
+                replay.Start();
+            }
+        }
+
+        /// <summary>
+        /// The prices change: the trades of ticks.csv, in time order, one every ReplayIntervalMs, each sent to
+        /// the XTickers listing its symbol as its new trade price, size and time.
+        /// </summary>
+        private void ReplayTrades()
+        {
+            var trades = server.Data.Ticks.SelectMany(kv => kv.Value.Where(t => t.Bate == 'T').Select(t => new KeyValuePair<string, Tick>(kv.Key, t)))
+                .OrderBy(kv => kv.Value.Time).ToList();
+            try
+            {
+                foreach (KeyValuePair<string, Tick> trade in trades)
+                {
+                    Thread.Sleep(server.ReplayIntervalMs);
+                    SymbolInfo symbol = server.Data.FindSymbol(trade.Key);
+                    var packets = new List<XTickerNotice.TickerPacket>();
+                    lock (xtickers)
+                    {
+                        foreach (KeyValuePair<int, string[]> x in xtickers)
+                        {
+                            if (!x.Value.Contains(symbol.Symbol, StringComparer.OrdinalIgnoreCase))
+                                continue;
+                            var packet = new XTickerNotice.TickerPacket(x.Key, symbol.Inum);
+                            packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_TRADE, trade.Value.Price));
+                            packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_TRADESIZE, (int)trade.Value.Volume));
+                            packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_TIME, (int)trade.Value.Time.TimeOfDay.TotalMinutes));
+                            packets.Add(packet);
+                        }
+                    }
+                    if (packets.Count > 0)
+                        Send(new XTickerNotice(packets));
+                }
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+            }
         }
 
         private static void AddInt(XTickerNotice.TickerPacket packet, int fid, Dictionary<string, long> fields, string name)
@@ -652,6 +750,6 @@ namespace AspenServer
     internal static class XTickerFieldID
     {
         internal const int GTFID_SYMBOL = 0, GTFID_TRADE = 1, GTFID_PREV = 2, GTFID_UNITS = 3, GTFID_BID = 5, GTFID_ASK = 6,
-            GTFID_HIGH = 7, GTFID_LOW = 8, GTFID_OPEN = 9, GTFID_VOLUME = 13, GTFID_TIME = 14;
+            GTFID_HIGH = 7, GTFID_LOW = 8, GTFID_OPEN = 9, GTFID_TRADESIZE = 10, GTFID_VOLUME = 13, GTFID_TIME = 14;
     }
 }

@@ -14,12 +14,14 @@ namespace AspenServer
         {
             string settingsFile = Path.Combine(AppContext.BaseDirectory, "AspenServer.settings.json");
             int port = 4300;
+            int replayIntervalMs = 1000;
             string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
             if (File.Exists(settingsFile))
             {
                 using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(settingsFile)))
                 {
                     port = doc.RootElement.GetProperty("Port").GetInt32();
+                    replayIntervalMs = doc.RootElement.GetProperty("ReplayIntervalMs").GetInt32();
                     dataFolder = Path.Combine(Path.GetDirectoryName(settingsFile), doc.RootElement.GetProperty("DataFolder").GetString());
                 }
             }
@@ -31,7 +33,7 @@ namespace AspenServer
                     dataFolder = args[i + 1];
             }
 
-            var server = new AsapServer(ServerData.Load(dataFolder));
+            var server = new AsapServer(ServerData.Load(dataFolder)) { ReplayIntervalMs = replayIntervalMs };
             server.Start(port);
             Console.WriteLine("Aspen server stand-in listening on 127.0.0.1:" + server.Port + " (data: " + dataFolder + "); Ctrl+C stops it.");
             var stop = new ManualResetEvent(false);

@@ -51,6 +51,13 @@ namespace AspenServer
         public string Story;
     }
 
+    public sealed class FFPage
+    {
+        public int Page;
+        public DateTime Time;
+        public string[] Rows;
+    }
+
     public sealed class HolidayList
     {
         public int Id;
@@ -65,6 +72,7 @@ namespace AspenServer
         public readonly List<SymbolInfo> Symbols = new List<SymbolInfo>();
         public readonly List<HolidayList> Holidays = new List<HolidayList>();
         public readonly List<NewsStory> News = new List<NewsStory>();
+        public readonly List<FFPage> Pages = new List<FFPage>();
         public readonly Dictionary<string, List<Bar>> Bars = new Dictionary<string, List<Bar>>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, List<Tick>> Ticks = new Dictionary<string, List<Tick>>(StringComparer.OrdinalIgnoreCase);
         public string ClientDataFolder;
@@ -82,6 +90,9 @@ namespace AspenServer
                 data.Holidays.Add(new HolidayList { Id = h.GetProperty("id").GetInt32(), Name = h.GetProperty("name").GetString(), Dates = h.GetProperty("dates").EnumerateArray().Select(d => DateTime.ParseExact(d.GetString(), "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray() });
             foreach (JsonElement n in root.GetProperty("news").EnumerateArray())
                 data.News.Add(new NewsStory { Id = n.GetProperty("id").GetInt32(), Feed = n.GetProperty("feed").GetInt32(), Time = DateTime.ParseExact(n.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Title = n.GetProperty("title").GetString(), Story = n.GetProperty("story").GetString() });
+            foreach (JsonElement pg in root.GetProperty("pages").EnumerateArray())
+                data.Pages.Add(new FFPage { Page = pg.GetProperty("page").GetInt32(), Time = DateTime.ParseExact(pg.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Rows = pg.GetProperty("rows").EnumerateArray().Select(r => r.GetString()).ToArray() });
+            data.Pages.Sort((a, b) => a.Page.CompareTo(b.Page));
             foreach (string[] f in ReadCsv(Path.Combine(folder, "bars-1min.csv")))
                 Add(data.Bars, f[0], new Bar { Time = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = int.Parse(f[2]), High = int.Parse(f[3]), Low = int.Parse(f[4]), Close = int.Parse(f[5]), Volume = long.Parse(f[6]) });
             foreach (string[] f in ReadCsv(Path.Combine(folder, "ticks.csv")))
