@@ -63,6 +63,9 @@ namespace SelreVel.Core.Msg.asapServerResp
 			case ServiceCode.GET_NUMBERED_STORY:
 				typed = new GetNumberedStoryResp (msg);
 				break;
+			case ServiceCode.QMACROS:
+				typed = new QMacroResp (msg);
+				break;
 			case ServiceCode.GET_FF:
 				typed = new GetFFResp (msg);
 				break;
