@@ -20,7 +20,7 @@ namespace SelreVel.Core.Msg
 	/// 17          message data
 	/// </code>
 	/// </summary>
-	internal class AspenMsg : BaseAspenMsg
+	public class AspenMsg : BaseAspenMsg
 	{
 		internal const int MSG_TYPE_OFFSET = 2;
 		internal const int SERVICE_OFFSET = 4;

@@ -3,12 +3,9 @@ using System.Reflection;
 using System.Threading;
 
 using SelreVel.Logging;
-using SelreVel.Core.Context;
 using SelreVel.Core.API;
-using SelreVel.Framework.API.Context;
 using SelreVel.Core.Util;
 using SelreVel.Core.API.Util;
-using System.ServiceModel;
 
 namespace SelreVel.Core.ServerConnection
 {
