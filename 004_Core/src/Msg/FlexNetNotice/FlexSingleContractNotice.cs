@@ -54,6 +54,8 @@ namespace SelreVel.Core.Msg.FlexNetNotice
 			case NOTICE_TYPE.R_BID:
 			case NOTICE_TYPE.R_ASK:
 				return new FlexPriceNotice (msg, inum, type);
+			case NOTICE_TYPE.EXTENDED:
+				return new FlexExtendedNotice (msg, inum, type);
 			default:
 				return new FlexSingleContractNotice (inum, type);
 			}
