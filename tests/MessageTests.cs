@@ -9,6 +9,7 @@ using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapNotice;
 using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.Msg.FlexNetNotice;
 using SelreVel.Core.ServerConnection;
 using SelreVel.Core.Util;
 using Xunit;
@@ -89,6 +90,22 @@ namespace Aspen.Tests
             var read = Assert.IsType<ClosureNotice>(ReadBack(notice));
             Assert.Equal(text, read.Text);
             Assert.True(read.AllowReconnect);
+        }
+
+        [Fact]
+        public void FlexContractNoticeSplitsIntoItsContractsUpdates()
+        {
+            byte[] price = { 11, 1, 0, 0x03, 0xE9, 4, 0x47, 0x4A, 0, 0, 0x01, 0xF4, 7, 0, 0, 0, 0 };      // trade of inum 1001: 4 nybbles 0x474A, volume 500, exchange 7
+            byte[] extended = { 4, 7, 0, 0x03, 0xEA, (byte)FlexMTabField.MTabField.MTAB_high, 0, 0, 0x47, 0x4B }; // high of inum 1002
+            var notice = new BaseServerNotice(17 + price.Length + extended.Length) { NoticeType = Notice.FLEX_CONTRACT_NOTICE };
+            price.CopyTo(notice.Bytes, 17);
+            extended.CopyTo(notice.Bytes, 17 + price.Length);
+
+            List<FlexSingleContractNotice> updates = Assert.IsType<FlexContractUpdateNotice>(ReadBack(notice)).getNotices();
+            var trade = Assert.IsType<FlexPriceNotice>(updates[0]);
+            Assert.Equal((1001, FlexSingleContractNotice.NOTICE_TYPE.TRADE, 4, 0x474A, 500, 7), (trade.Inum, trade.getType(), trade.PriceCnt, trade.Price, trade.Volume, trade.Exch));
+            var high = (FlexMTabField.High)Assert.IsType<FlexExtendedNotice>(updates[1]).Fields.Single();
+            Assert.Equal((1002, 0x474B), (updates[1].Inum, high.Value));
         }
 
         [Fact]

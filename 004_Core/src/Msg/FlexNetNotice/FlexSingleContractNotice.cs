@@ -45,7 +45,7 @@ namespace SelreVel.Core.Msg.FlexNetNotice
 		internal static FlexSingleContractNotice factory (byte [] msg)
 		{
 			var type = (NOTICE_TYPE) msg [TYPE_OFFSET];
-			int inum = BytePacker.unpack4ByteNum (msg, LEN_OFFSET) & 0xFFFFFF;
+			int inum = BytePacker.unpack4ByteNum (msg, TYPE_OFFSET) & 0xFFFFFF;
 			switch (type) {
 			case NOTICE_TYPE.TRADE:
 			case NOTICE_TYPE.BID:
