@@ -132,6 +132,18 @@ namespace AspenServer
         private const int PAGE_TIME_OFFSET = 6;
         private const int PAGE_BODY_OFFSET = 154;
         private const int PAGE_COLUMNS = 80;
+        // GetExchangeInfoResp's layout: the main response (count, name and description block sizes), then one per exchange:
+        // index, holiday table, zone, filter, type, 4 open/close/duration sets, name and description
+        private const int EX_COUNT_OFFSET = 17;
+        private const int EX_NAME_BLOCK_OFFSET = 19;
+        private const int EX_DESCRIPTION_BLOCK_OFFSET = 21;
+        private const int EX_MAIN_LEN = 23;
+        private const int EX_INDEX_OFFSET = 17;
+        private const int EX_EXCHANGE_OFFSET = 19;
+        private const int EX_HOLIDAY_ID_OFFSET = 21;
+        private const int EX_TYPE_OFFSET = 23;
+        private const int EX_OCA_OFFSET = 25;
+        private const int EX_NAME_OFFSET = 49;
 
         private readonly AsapServer server;
         private readonly TcpClient client;
@@ -262,6 +274,9 @@ namespace AspenServer
                         HolidayList h = server.Data.Holidays[i];
                         Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Dates, h.Name)));
                     }
+                    break;
+                case ServiceCode.GET_EXCHANGE_INFO:
+                    ExchangeInfo(rqst);
                     break;
                 case ServiceCode.GET_SYMBOL:
                     SymbolInfo found = server.Data.FindSymbol(new GetSymbolRqst(rqst.Bytes).Symbol);
@@ -446,6 +461,36 @@ namespace AspenServer
                 else
                     resp = GetTicksResp.values(rqst.Seqnum, new long[0]);
                 Send(Answer(rqst, resp));
+            }
+        }
+
+        /// <summary>the main response, then each exchange with its trading sessions (minutes of the day)</summary>
+        private void ExchangeInfo(BaseClientSynchRqst rqst)
+        {
+            List<Exchange> exchanges = server.Data.Exchanges;
+            var main = Answer(rqst, new BaseServerSynchResp(EX_MAIN_LEN));
+            BytePacker.pack2ByteNum(main.Bytes, EX_COUNT_OFFSET, exchanges.Count);
+            BytePacker.pack2ByteNum(main.Bytes, EX_NAME_BLOCK_OFFSET, exchanges.Sum(e => e.Name.Length + 1));
+            BytePacker.pack2ByteNum(main.Bytes, EX_DESCRIPTION_BLOCK_OFFSET, exchanges.Sum(e => e.Description.Length + 1));
+            Send(main);
+            for (int i = 0; i < exchanges.Count; i++)
+            {
+                Exchange e = exchanges[i];
+                var resp = Answer(rqst, new BaseServerSynchResp(EX_NAME_OFFSET + e.Name.Length + 1 + e.Description.Length + 1));
+                BytePacker.pack2ByteNum(resp.Bytes, EX_INDEX_OFFSET, i);
+                BytePacker.pack2ByteNum(resp.Bytes, EX_EXCHANGE_OFFSET, e.HolidayId);
+                resp.Bytes[EX_HOLIDAY_ID_OFFSET] = (byte)i;
+                BytePacker.pack2ByteNum(resp.Bytes, EX_TYPE_OFFSET, e.Type);
+                for (int k = 0; k < 4; k++)
+                {
+                    int[] session = k < e.Sessions.Length ? e.Sessions[k] : new[] { -1, -1 };
+                    BytePacker.pack2ByteNum(resp.Bytes, EX_OCA_OFFSET + k * 6, session[0]);
+                    BytePacker.pack2ByteNum(resp.Bytes, EX_OCA_OFFSET + k * 6 + 2, session[1]);
+                    BytePacker.pack2ByteNum(resp.Bytes, EX_OCA_OFFSET + k * 6 + 4, session[0] < 0 ? 0 : session[1] - session[0]);
+                }
+                BytePacker.writeString(resp.Bytes, e.Name, EX_NAME_OFFSET, e.Name.Length + 1);
+                BytePacker.writeString(resp.Bytes, e.Description, EX_NAME_OFFSET + e.Name.Length + 1, e.Description.Length + 1);
+                Send(resp);
             }
         }
 

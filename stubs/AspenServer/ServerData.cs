@@ -58,6 +58,15 @@ namespace AspenServer
         public string[] Rows;
     }
 
+    public sealed class Exchange
+    {
+        public string Name;
+        public string Description;
+        public int HolidayId;
+        public int Type;
+        public int[][] Sessions;
+    }
+
     public sealed class HolidayList
     {
         public int Id;
@@ -73,6 +82,7 @@ namespace AspenServer
         public readonly List<HolidayList> Holidays = new List<HolidayList>();
         public readonly List<NewsStory> News = new List<NewsStory>();
         public readonly List<FFPage> Pages = new List<FFPage>();
+        public readonly List<Exchange> Exchanges = new List<Exchange>();
         public readonly Dictionary<string, List<Bar>> Bars = new Dictionary<string, List<Bar>>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, List<Tick>> Ticks = new Dictionary<string, List<Tick>>(StringComparer.OrdinalIgnoreCase);
         public string ClientDataFolder;
@@ -90,6 +100,8 @@ namespace AspenServer
                 data.Holidays.Add(new HolidayList { Id = h.GetProperty("id").GetInt32(), Name = h.GetProperty("name").GetString(), Dates = h.GetProperty("dates").EnumerateArray().Select(d => DateTime.ParseExact(d.GetString(), "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray() });
             foreach (JsonElement n in root.GetProperty("news").EnumerateArray())
                 data.News.Add(new NewsStory { Id = n.GetProperty("id").GetInt32(), Feed = n.GetProperty("feed").GetInt32(), Time = DateTime.ParseExact(n.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Title = n.GetProperty("title").GetString(), Story = n.GetProperty("story").GetString() });
+            foreach (JsonElement e in root.GetProperty("exchanges").EnumerateArray())
+                data.Exchanges.Add(new Exchange { Name = e.GetProperty("name").GetString(), Description = e.GetProperty("description").GetString(), HolidayId = e.GetProperty("holidayId").GetInt32(), Type = e.GetProperty("type").GetInt32(), Sessions = e.GetProperty("sessions").EnumerateArray().Select(x => x.EnumerateArray().Select(v => v.GetInt32()).ToArray()).ToArray() });
             foreach (JsonElement pg in root.GetProperty("pages").EnumerateArray())
                 data.Pages.Add(new FFPage { Page = pg.GetProperty("page").GetInt32(), Time = DateTime.ParseExact(pg.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Rows = pg.GetProperty("rows").EnumerateArray().Select(r => r.GetString()).ToArray() });
             data.Pages.Sort((a, b) => a.Page.CompareTo(b.Page));
