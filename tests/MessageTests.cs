@@ -315,6 +315,42 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void ClientDataWrittenInSegmentsAndReadBack()
+        {
+            Login("demo", "demo1234");
+            data.ClientDataFolder = Path.Combine(Path.GetTempPath(), "aspen-cd-" + Guid.NewGuid().ToString("N"));
+            byte[] content = System.Text.Encoding.UTF8.GetBytes(new string('x', 30000));
+            List<ClientDataWriteFileRqst> writes = ClientDataWriteFileRqst.factory(1, "notes/a.txt", content);
+            Assert.Equal(3, writes.Count);
+            Send(writes[0]);
+            foreach (ClientDataWriteFileRqst w in writes)
+            {
+                w.Seqnum = writes[0].Seqnum;
+                if (w != writes[0])
+                    client.GetStream().Write(w.Bytes, 0, w.Bytes.Length);
+                Assert.True(Answer<ClientDataResp>(w).wasSuccessful());
+            }
+
+            var info = new ClientDataGetFileInfoRqst(1, "notes/a.txt");
+            Send(info);
+            ClientDataResp fileInfo = Answer<ClientDataResp>(info);
+            Assert.True(fileInfo.fileExists() && !fileInfo.isDirectory());
+            Assert.Equal(content.Length, fileInfo.fileSize());
+
+            var get = new ClientDataGetFileRqst(1, "notes/a.txt");
+            Send(get);
+            var read = new List<byte>();
+            ClientDataResp part;
+            do
+            {
+                part = Answer<ClientDataResp>(get);
+                read.AddRange(part.Data);
+            } while (!part.isFinal());
+            Assert.Equal(content, read.ToArray());
+            Directory.Delete(data.ClientDataFolder, true);
+        }
+
+        [Fact]
         public void FixFormatPageAndTheNextOne()
         {
             Login("demo", "demo1234");
