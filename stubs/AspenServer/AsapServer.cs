@@ -321,6 +321,10 @@ namespace AspenServer
                     Array.Copy(rqst.Bytes, AspenMsg.HEADER_LEN, ack.Bytes, AspenMsg.HEADER_LEN, rqst.Bytes.Length - AspenMsg.HEADER_LEN);
                     Send(ack);
                     break;
+                case ServiceCode.STOP_UPDATES:
+                case ServiceCode.SET_NEWS_WATCH:
+                    Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                    break;
                 case ServiceCode.INVALIDATE:
                     Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
                     account = null;
