@@ -384,6 +384,12 @@ namespace Aspen.Tests
             byte[] compressed = Answer<GetNewsStoryResp>(story).CompressedDataSegment;
             Assert.Equal(size, compressed.Length);
             Assert.EndsWith("multi-year cloud contract.", System.Text.Encoding.Latin1.GetString(new SelreVel.Core.Util.Compression().uncompressedData(compressed)));
+
+            var watch = new SetNewsWatchRqst(true);
+            Send(watch);
+            Answer<BaseServerSynchResp>(watch);
+            var headlineNotice = Assert.IsType<NewsNotice>(Read());
+            Assert.Equal((5001, "IBM wins cloud contract", "IBM"), (headlineNotice.StoryID, headlineNotice.Title, headlineNotice.Keywords.Single()));
         }
     }
 }

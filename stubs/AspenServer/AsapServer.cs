@@ -144,6 +144,14 @@ namespace AspenServer
         private const int EX_TYPE_OFFSET = 23;
         private const int EX_OCA_OFFSET = 25;
         private const int EX_NAME_OFFSET = 49;
+        // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
+        private const int NEWS_HANDLE_OFFSET = 17;
+        private const int NEWS_NUMBER_OFFSET = 21;
+        private const int NEWS_TIME_OFFSET = 25;
+        private const int NEWS_SIZE_OFFSET = 29;
+        private const int NEWS_CATEGORY_COUNT_OFFSET = 33;
+        private const int NEWS_KEYWORD_COUNT_OFFSET = 37;
+        private const int NEWS_PACKED_OFFSET = 39;
 
         private readonly AsapServer server;
         private readonly TcpClient client;
@@ -322,8 +330,13 @@ namespace AspenServer
                     Send(ack);
                     break;
                 case ServiceCode.STOP_UPDATES:
+                    Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                    break;
                 case ServiceCode.SET_NEWS_WATCH:
                     Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                    if (new SetNewsWatchRqst(rqst.Bytes).Enabled)
+                        foreach (NewsStory story in server.Data.News.OrderBy(n => n.Time))
+                            Send(Headline(story));
                     break;
                 case ServiceCode.INVALIDATE:
                     Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
@@ -511,6 +524,27 @@ namespace AspenServer
                 List<NewsStory> part = stories.Skip(i).Take(50).ToList();
                 Send(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, part.Select(n => n.Id).ToArray(), new byte[part.Count], i + 50 >= stories.Count)));
             }
+        }
+
+        /// <summary>a news notice of a story: its id, feed number, time, size, categories, headline and keywords</summary>
+        private static BaseServerNotice Headline(NewsStory story)
+        {
+            int len = NEWS_PACKED_OFFSET + story.Categories.Length + story.Title.Length + 1 + story.Keywords.Sum(k => k.Length + 1);
+            var notice = new BaseServerNotice(len) { NoticeType = Notice.NEWS_NOTICE };
+            BytePacker.pack4ByteNum(notice.Bytes, NEWS_HANDLE_OFFSET, story.Id);
+            BytePacker.pack4ByteNum(notice.Bytes, NEWS_NUMBER_OFFSET, story.Feed);
+            BytePacker.pack4ByteNum(notice.Bytes, NEWS_TIME_OFFSET, (int)AspenDate.getMinsSince1900(story.Time));
+            BytePacker.pack2ByteNum(notice.Bytes, NEWS_SIZE_OFFSET, story.Story.Length);
+            BytePacker.pack2ByteNum(notice.Bytes, NEWS_CATEGORY_COUNT_OFFSET, story.Categories.Length);
+            BytePacker.pack2ByteNum(notice.Bytes, NEWS_KEYWORD_COUNT_OFFSET, story.Keywords.Length);
+            Encoding.Latin1.GetBytes(story.Categories, 0, story.Categories.Length, notice.Bytes, NEWS_PACKED_OFFSET);
+            int offset = NEWS_PACKED_OFFSET + story.Categories.Length;
+            foreach (string text in new[] { story.Title }.Concat(story.Keywords))
+            {
+                BytePacker.writeString(notice.Bytes, text, offset, text.Length + 1);
+                offset += text.Length + 1;
+            }
+            return notice;
         }
 
         /// <summary>the size of the compressed story, then the compressed story in segments</summary>

@@ -49,6 +49,8 @@ namespace AspenServer
         public DateTime Time;
         public string Title;
         public string Story;
+        public string Categories;
+        public string[] Keywords;
     }
 
     public sealed class FFPage
@@ -99,7 +101,7 @@ namespace AspenServer
             foreach (JsonElement h in root.GetProperty("holidays").EnumerateArray())
                 data.Holidays.Add(new HolidayList { Id = h.GetProperty("id").GetInt32(), Name = h.GetProperty("name").GetString(), Dates = h.GetProperty("dates").EnumerateArray().Select(d => DateTime.ParseExact(d.GetString(), "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray() });
             foreach (JsonElement n in root.GetProperty("news").EnumerateArray())
-                data.News.Add(new NewsStory { Id = n.GetProperty("id").GetInt32(), Feed = n.GetProperty("feed").GetInt32(), Time = DateTime.ParseExact(n.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Title = n.GetProperty("title").GetString(), Story = n.GetProperty("story").GetString() });
+                data.News.Add(new NewsStory { Id = n.GetProperty("id").GetInt32(), Feed = n.GetProperty("feed").GetInt32(), Time = DateTime.ParseExact(n.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Title = n.GetProperty("title").GetString(), Story = n.GetProperty("story").GetString(), Categories = n.GetProperty("categories").GetString(), Keywords = n.GetProperty("keywords").EnumerateArray().Select(k => k.GetString()).ToArray() });
             foreach (JsonElement e in root.GetProperty("exchanges").EnumerateArray())
                 data.Exchanges.Add(new Exchange { Name = e.GetProperty("name").GetString(), Description = e.GetProperty("description").GetString(), HolidayId = e.GetProperty("holidayId").GetInt32(), Type = e.GetProperty("type").GetInt32(), Sessions = e.GetProperty("sessions").EnumerateArray().Select(x => x.EnumerateArray().Select(v => v.GetInt32()).ToArray()).ToArray() });
             foreach (JsonElement pg in root.GetProperty("pages").EnumerateArray())
