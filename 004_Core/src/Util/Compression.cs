@@ -1,37 +1,27 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 
 namespace SelreVel.Core.Util
 {
-    /// <summary>
-    /// The zlib compression of the data segments of some asap responses (bars, fix-format pages, macros).
-    /// </summary>
-    public class Compression
-    {
-        public byte[] uncompressedData(byte[] data)
-        {
-            if (data == null || data.Length == 0)
-                return new byte[0];
-            using (MemoryStream input = new MemoryStream(data))
-            using (ZLibStream zlib = new ZLibStream(input, CompressionMode.Decompress))
-            using (MemoryStream output = new MemoryStream())
-            {
-                zlib.CopyTo(output);
-                return output.ToArray();
-            }
-        }
+	/// <summary>The zlib compression of the data of bar and fixed-format page responses.</summary>
+	public class Compression
+	{
+		public byte [] uncompressedData (byte [] cData)
+		{
+			using (var input = new ZLibStream (new MemoryStream (cData), CompressionMode.Decompress))
+			using (var output = new MemoryStream ()) {
+				input.CopyTo (output);
+				return output.ToArray ();
+			}
+		}
 
-        public byte[] compressedData(byte[] data)
-        {
-            using (MemoryStream output = new MemoryStream())
-            {
-                using (ZLibStream zlib = new ZLibStream(output, CompressionLevel.Optimal, true))
-                {
-                    zlib.Write(data, 0, data.Length);
-                }
-                return output.ToArray();
-            }
-        }
-    }
+		public byte [] compressedData (byte [] data)
+		{
+			using (var output = new MemoryStream ()) {
+				using (var zlib = new ZLibStream (output, CompressionLevel.Optimal))
+					zlib.Write (data, 0, data.Length);
+				return output.ToArray ();
+			}
+		}
+	}
 }
