@@ -9,6 +9,7 @@ using SelreVel.Core.API.Holiday;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.Price;
+using SelreVel.Core.API.TimeAndSales;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
@@ -312,6 +313,33 @@ namespace Aspen.Tests
             Assert.Equal(1, add(1000));          // the reversal (one box) below its top: a brick down to 1000
             Assert.Equal(DirectionField.Direction.DOWN, brick.Dir);
             Assert.Equal(1000, brick.Close);
+        }
+        [Fact]
+        public void TimeAndSalesLinesHoldAMinuteEachUpToTheirTickCountAndTheFilterLeavesOutBids()
+        {
+            DateTime t = new DateTime(2024, 3, 5, 14, 30, 0);
+            AspenBate trade = new AspenBate(AspenBate.BateCode.TRADE, AspenBate.BateExtension.NONE);
+            AspenBate bid = new AspenBate(AspenBate.BateCode.BID, AspenBate.BateExtension.NONE);
+            FilterState tradesOnly = new FilterState(true, false, true, true, 0);
+            LineList lines = new LineList(new LineWindowState(DateTime.MaxValue, 10, 0, 2));
+            TimeAndSalesTick[] ticks =
+            {
+                new TimeAndSalesTick(t, 10100, 100, trade), new TimeAndSalesTick(t.AddSeconds(1), 10050, 5, bid),
+                new TimeAndSalesTick(t.AddSeconds(2), 10105, 200, trade), new TimeAndSalesTick(t.AddSeconds(3), 10110, 300, trade),
+                new TimeAndSalesTick(t.AddMinutes(1), 10120, 400, trade),
+            };
+            foreach (TimeAndSalesTick tick in ticks)
+                if (tradesOnly.BarPassesFilter(tick))
+                    Assert.True(lines.AddTick(new ScaledTSTick(tick, AspenScale.AspenScaleDecimal2), true));
+
+            // 14:30 holds two trades, its third starts a line of the same minute, 14:31 has its own line
+            Assert.True(tradesOnly.IsFilterOn);
+            Assert.Equal(3, lines.LineCount);
+            Assert.Equal(101.05, ((ScaledTSTick)lines.GetTick(0, 1)).Price.DoubleValue, 6);
+            Assert.Equal(300, ((ScaledTSTick)lines.GetTick(1, 0)).Size);
+            Assert.Null(lines.GetTick(2, 1));
+            Assert.Equal(2, lines.RefLineIndex);
+            Assert.False(lines.AddTick(new ScaledTSTick(ticks[0], AspenScale.AspenScaleDecimal2), true));
         }
     }
 }

@@ -101,6 +101,49 @@ namespace SelreVel.Core.BaseCache.Instruments
             watcher.OwnQueue.Enqueue(watcher.BarCacheChangedDelegate, this, args);
         }
 
+        /// <summary>
+        /// Corrects ticks of the time and sales: each tick given takes the place of the cached tick of its time (the
+        /// one of its bate, else the first of that time) and the watchers get the cache again (REPLACE). The
+        /// server's protocol has no tick-correction service, so the correction stays in this client's cache.
+        /// </summary>
+        internal void SendApplyTicksRqst(List<BaseBar> ticks)
+        {
+            BarCache cache = TimeAndSalesCache;
+            if (cache == null || ticks == null)
+                return;
+            bool changed = false;
+            foreach (BaseBar bar in ticks)
+            {
+                TimeAndSalesTick tick = bar as TimeAndSalesTick;
+                if (tick == null)
+                    continue;
+                int index = cache.IndexExactlyOnDate(tick.Time);
+                if (index < 0)
+                    continue;
+                while (index > 0 && cache[index - 1].Time == tick.Time)
+                    index--;
+                int found = index;
+                for (int i = index; i < cache.Count && cache[i].Time == tick.Time; i++)
+                {
+                    if (((TimeAndSalesTick)cache[i]).Bate.MyBateCode == tick.Bate.MyBateCode)
+                    {
+                        found = i;
+                        break;
+                    }
+                }
+                cache.ReplaceBar(tick, found);
+                changed = true;
+            }
+            if (changed)
+                NotifyBarCacheWatchers(new BarCacheEventArgs(cache.NewestIndex, BarCacheEventArgs.ChangedVals.REPLACE, cache),
+                    PrimitiveBarWidth.TIME_AND_SALES);
+        }
+
+        internal void SendApplyTickRqst(TimeAndSalesTick tick)
+        {
+            SendApplyTicksRqst(new List<BaseBar> { tick });
+        }
+
         /// <summary>Sends the change of the cache of the width to every watcher that needs that width.</summary>
         internal void NotifyBarCacheWatchers(BarCacheEventArgs args, PrimitiveBarWidth barWidth)
         {

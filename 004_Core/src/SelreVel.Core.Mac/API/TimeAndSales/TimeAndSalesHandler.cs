@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.GlobalEvent;
