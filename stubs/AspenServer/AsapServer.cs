@@ -222,6 +222,13 @@ namespace AspenServer
             return resp;
         }
 
+        /// <summary>marks a response that more responses to its request follow (the SignalBit)</summary>
+        private static BaseServerSynchResp More(BaseServerSynchResp resp, bool more)
+        {
+            resp.SignalBit = more;
+            return resp;
+        }
+
         private static BaseServerSynchResp Failure(BaseClientSynchRqst rqst, RetCodes code)
         {
             var resp = Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN));
@@ -276,11 +283,11 @@ namespace AspenServer
                         Send(Answer(rqst, new GetServerTimeZoneTextResp(rqst.Seqnum, lines[i], i == lines.Length - 1)));
                     break;
                 case ServiceCode.GET_HOLIDAYS:
-                    Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, server.Data.Holidays.Count, server.Data.Holidays.Count == 1 ? 1 : 0)));
+                    Send(More(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, server.Data.Holidays.Count, server.Data.Holidays.Count == 1 ? 1 : 0)), server.Data.Holidays.Count > 0));
                     for (int i = 0; i < server.Data.Holidays.Count; i++)
                     {
                         HolidayList h = server.Data.Holidays[i];
-                        Send(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Dates, h.Name)));
+                        Send(More(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Name, h.Dates)), i < server.Data.Holidays.Count - 1));
                     }
                     break;
                 case ServiceCode.GET_EXCHANGE_INFO:
@@ -294,10 +301,11 @@ namespace AspenServer
                     NewsIndex(new GetNewsIndexRqst(rqst.Bytes));
                     break;
                 case ServiceCode.GET_STORY_INFO:
-                    foreach (int id in new GetStoryInfoRqst(rqst.Bytes).StoryIDs)
+                    int[] ids = new GetStoryInfoRqst(rqst.Bytes).StoryIDs;
+                    for (int i = 0; i < ids.Length; i++)
                     {
-                        NewsStory story = server.Data.News.FirstOrDefault(n => n.Id == id);
-                        Send(story == null ? Failure(rqst, RetCodes.SubscriptionCCy) : Answer(rqst, new GetStoryInfoResp(rqst.Seqnum, story.Id, story.Feed, story.Time, 0, story.Title)));
+                        NewsStory story = server.Data.News.FirstOrDefault(n => n.Id == ids[i]);
+                        Send(More(story == null ? Failure(rqst, RetCodes.SubscriptionCCy) : Answer(rqst, new GetStoryInfoResp(rqst.Seqnum, story.Id, story.Feed, story.Time, 0, story.Title)), i < ids.Length - 1));
                     }
                     break;
                 case ServiceCode.GET_NEWS_STORY:
@@ -418,25 +426,25 @@ namespace AspenServer
                 next = bars[(int)rqst.MaxCount].Time;
                 bars = bars.GetRange(0, (int)rqst.MaxCount);
             }
-            Send(Answer(rqst, new GetBarsResp(rqst.Seqnum, next, (uint)bars.Count)));
+            Send(More(Answer(rqst, new GetBarsResp(rqst.Seqnum, next, (uint)bars.Count)), bars.Count > 0));
             if (bars.Count == 0)
                 return;
-            SendBarField(rqst, bars.Select(b => b.Open));
-            SendBarField(rqst, bars.Select(b => b.Close));
-            SendBarField(rqst, bars.Select(b => b.High));
-            SendBarField(rqst, bars.Select(b => b.Low));
-            SendBarField(rqst, bars.Select(b => 0));
-            SendBarField(rqst, bars.Select(b => (int)b.Volume));
-            SendBarField(rqst, bars.Select(b => (int)AspenDate.getMinsSince1900(b.Time)));
+            SendBarField(rqst, bars.Select(b => b.Open), true);
+            SendBarField(rqst, bars.Select(b => b.Close), true);
+            SendBarField(rqst, bars.Select(b => b.High), true);
+            SendBarField(rqst, bars.Select(b => b.Low), true);
+            SendBarField(rqst, bars.Select(b => 0), true);
+            SendBarField(rqst, bars.Select(b => (int)b.Volume), true);
+            SendBarField(rqst, bars.Select(b => (int)AspenDate.getMinsSince1900(b.Time)), false);
         }
 
-        private void SendBarField(GetBarsRqst rqst, IEnumerable<int> values)
+        private void SendBarField(GetBarsRqst rqst, IEnumerable<int> values, bool more)
         {
             int[] v = values.ToArray();
             var raw = new byte[v.Length * 4];
             for (int i = 0; i < v.Length; i++)
                 BytePacker.pack4ByteNum(raw, i * 4, v[i]);
-            Send(Answer(rqst, new GetBarsResp(rqst.Seqnum, new Compression().compressedData(raw))));
+            Send(More(Answer(rqst, new GetBarsResp(rqst.Seqnum, new Compression().compressedData(raw))), more));
         }
 
         /// <summary>a header, then one response for each selected item in the order of the select bits</summary>
@@ -461,7 +469,7 @@ namespace AspenServer
                 next = ticks[(int)rqst.MaxCount].Time;
                 ticks = ticks.GetRange(0, (int)rqst.MaxCount);
             }
-            Send(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)));
+            Send(More(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)), rqst.Selects != 0));
             for (int bit = 1; bit <= 32; bit <<= 1)
             {
                 if ((rqst.Selects & bit) == 0)
@@ -477,7 +485,7 @@ namespace AspenServer
                     resp = GetTicksResp.values(rqst.Seqnum, ticks.Select(t => (long)new AspenBate(BateCode(t.Bate), AspenBate.BateExtension.NONE).PackedBate).ToArray());
                 else
                     resp = GetTicksResp.values(rqst.Seqnum, new long[0]);
-                Send(Answer(rqst, resp));
+                Send(More(Answer(rqst, resp), (rqst.Selects & ~((bit << 1) - 1)) != 0));
             }
         }
 
@@ -489,7 +497,7 @@ namespace AspenServer
             BytePacker.pack2ByteNum(main.Bytes, EX_COUNT_OFFSET, exchanges.Count);
             BytePacker.pack2ByteNum(main.Bytes, EX_NAME_BLOCK_OFFSET, exchanges.Sum(e => e.Name.Length + 1));
             BytePacker.pack2ByteNum(main.Bytes, EX_DESCRIPTION_BLOCK_OFFSET, exchanges.Sum(e => e.Description.Length + 1));
-            Send(main);
+            Send(More(main, exchanges.Count > 0));
             for (int i = 0; i < exchanges.Count; i++)
             {
                 Exchange e = exchanges[i];
@@ -507,7 +515,7 @@ namespace AspenServer
                 }
                 BytePacker.writeString(resp.Bytes, e.Name, EX_NAME_OFFSET, e.Name.Length + 1);
                 BytePacker.writeString(resp.Bytes, e.Description, EX_NAME_OFFSET + e.Name.Length + 1, e.Description.Length + 1);
-                Send(resp);
+                Send(More(resp, i < exchanges.Count - 1));
             }
         }
 
@@ -518,7 +526,7 @@ namespace AspenServer
                 .Where(n => rqst.Mode != GetNewsIndexRqst.MODE_FILTERED || n.Title.IndexOf(rqst.Filter, StringComparison.OrdinalIgnoreCase) >= 0)
                 .Where(n => rqst.StartID < 0 || n.Id <= rqst.StartID)
                 .OrderByDescending(n => n.Time).ToList();
-            Send(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, stories.Count)));
+            Send(More(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, stories.Count)), stories.Count > 0));
             for (int i = 0; i < stories.Count; i += 50)
             {
                 List<NewsStory> part = stories.Skip(i).Take(50).ToList();
@@ -556,9 +564,9 @@ namespace AspenServer
                 return;
             }
             byte[] compressed = new Compression().compressedData(Encoding.Latin1.GetBytes(story.Title + "\n\n" + story.Story));
-            Send(Answer(rqst, first(rqst.Seqnum, compressed.Length)));
+            Send(More(Answer(rqst, first(rqst.Seqnum, compressed.Length)), true));
             for (int offset = 0; offset < compressed.Length; offset += CD_MAX_DATA)
-                Send(Answer(rqst, segment(rqst.Seqnum, compressed.Skip(offset).Take(CD_MAX_DATA).ToArray())));
+                Send(More(Answer(rqst, segment(rqst.Seqnum, compressed.Skip(offset).Take(CD_MAX_DATA).ToArray())), offset + CD_MAX_DATA < compressed.Length));
         }
 
         /// <summary>the page asked (or the one after or before it, by the search mode), compressed</summary>

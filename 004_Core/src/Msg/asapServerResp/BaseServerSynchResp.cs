@@ -6,8 +6,8 @@ namespace SelreVel.Core.Msg.asapServerResp
 {
 	/// <summary>
 	/// A response of the server (MsgType ServerSynch) to the request of the same Seqnum.
-	/// ServiceRetCode 0 is success, else the server's error code; SignalBit marks a response
-	/// of a series (its meaning, last or not last, is the message's).
+	/// ServiceRetCode 0 is success, else the server's error code. The SignalBit is set on every response
+	/// of a request but its last (a blackbox response, its constructor's lastResp, uses it the other way).
 	/// </summary>
 	internal class BaseServerSynchResp : AspenMsg
 	{
@@ -62,6 +62,11 @@ namespace SelreVel.Core.Msg.asapServerResp
 		internal int SystemRetCode {
 			get { return BytePacker.unpack2ByteNum (Bytes, RESERVED_OFFSET); }
 			set { BytePacker.pack2ByteNum (Bytes, RESERVED_OFFSET, value); }
+		}
+
+		/// <summary>the last response to the request: no more follow under its Seqnum</summary>
+		internal virtual bool IsLastResponse {
+			get { return !SignalBit; }
 		}
 
 		internal int ServiceRetCode {

@@ -3,7 +3,7 @@ using SelreVel.Core.Util;
 namespace SelreVel.Core.Msg.asapServerResp
 {
 	/// <summary>
-	/// Server response to GetServerTimeZoneTextRqst: one piece of the time-zone text; the SignalBit marks the last.
+	/// Server response to GetServerTimeZoneTextRqst: one piece of the time-zone text; the SignalBit is set on all but the last.
 	/// </summary>
 	internal class GetServerTimeZoneTextResp : BaseServerSynchResp
 	{
@@ -13,7 +13,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 		{
 		}
 
-		internal GetServerTimeZoneTextResp (int seqNum, string text, bool isLast) : base (TEXT_OFFSET + text.Length + 1, seqNum, isLast ? 1 : 0)
+		internal GetServerTimeZoneTextResp (int seqNum, string text, bool isLast) : base (TEXT_OFFSET + text.Length + 1, seqNum, isLast ? 0 : 1)
 		{
 			Service = ServiceCode.GET_SERVER_TIME_ZONE_TEXT;
 			BytePacker.writeString (Bytes, text, TEXT_OFFSET, text.Length + 1);
@@ -24,7 +24,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 		}
 
 		internal bool IsLast {
-			get { return SignalBit; }
+			get { return !SignalBit; }
 		}
 	}
 }

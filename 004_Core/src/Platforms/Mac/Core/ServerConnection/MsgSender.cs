@@ -19,7 +19,8 @@ namespace SelreVel.Core.ServerConnection
 	/// external connection through ExtConGateway), the login (ValidateLongUserRqst, then server info,
 	/// version and time), the sequence numbers of the requests, keep-alives, and the hand-over of every
 	/// response (matched to its request) and notice to the core's CacheMsgHandler on the core thread.
-	/// Messages that may not go before the login is validated wait until it is.
+	/// Messages that may not go before the login is validated wait until it is. A request has its sequence
+	/// number from the moment it is handed over; the data segments of a file write share their first request's.
 	/// </summary>
 	internal sealed class MsgSender : IAspenDisposable
 	{
@@ -32,6 +33,7 @@ namespace SelreVel.Core.ServerConnection
 		private readonly DQDelegate proceedDelegate;
 		private readonly DQDelegate reconnectDelegate;
 		private readonly Queue<AspenMsg> waitingForValidation = new Queue<AspenMsg> ();
+		private readonly Dictionary<BaseClientSynchRqst, Waiter> waiters = new Dictionary<BaseClientSynchRqst, Waiter> ();
 		private readonly object sendLock = new object ();
 		private SeqNumHandler seqNumHandler = SeqNumHandler.ForChartCore ();
 		private ExtConGateway conGateway;
@@ -210,7 +212,57 @@ namespace SelreVel.Core.ServerConnection
 		/// <summary>sends msg from the core thread</summary>
 		internal void SendMsgToServer (BaseAspenMsg msg)
 		{
+			var rqst = msg as BaseClientSynchRqst;
+			if (rqst != null)
+				giveSeqNum (rqst);
 			coreMain.CoreDQ.Enqueue (sendDelegate, this, msg);
+		}
+
+		private void giveSeqNum (BaseClientSynchRqst rqst)
+		{
+			lock (sendLock) {
+				BaseClientSynchRqst init = initRqstOf (rqst);
+				if (init != null && init != rqst) {
+					rqst.Seqnum = init.Seqnum;
+					return;
+				}
+				if (rqst.Seqnum == 0 || seqNumHandler.getOutSeqNum (rqst.Seqnum) != rqst)
+					seqNumHandler.addNewSeqNum (rqst);
+			}
+		}
+
+		private static BaseClientSynchRqst initRqstOf (BaseClientSynchRqst rqst)
+		{
+			if (rqst is ClientDataWriteFileRqst)
+				return ((ClientDataWriteFileRqst) rqst).InitRqst;
+			if (rqst is ClientDataSyncedWriteRqst)
+				return ((ClientDataSyncedWriteRqst) rqst).InitRqst;
+			return null;
+		}
+
+		private sealed class Waiter
+		{
+			internal readonly List<BaseServerSynchResp> Responses = new List<BaseServerSynchResp> ();
+			internal readonly ManualResetEventSlim Done = new ManualResetEventSlim (false);
+		}
+
+		/// <summary>
+		/// sends rqst and waits (not on the core thread, which hands the responses over) until its last
+		/// response came or the timeout passed; the responses that came
+		/// </summary>
+		internal List<BaseServerSynchResp> SendAndWait (BaseClientSynchRqst rqst, TimeSpan timeout)
+		{
+			var waiter = new Waiter ();
+			if (coreMain.CoreDQ.IsQueueThread)
+				return waiter.Responses;
+			lock (waiters)
+				waiters [rqst] = waiter;
+			SendMsgToServer (rqst);
+			waiter.Done.Wait (timeout);
+			lock (waiters) {
+				waiters.Remove (rqst);
+				return new List<BaseServerSynchResp> (waiter.Responses);
+			}
 		}
 
 		private void doSendMsg (IAspenDisposable sender, object parms)
@@ -228,7 +280,7 @@ namespace SelreVel.Core.ServerConnection
 				}
 				var rqst = msg as BaseClientSynchRqst;
 				if (rqst != null) {
-					seqNumHandler.addNewSeqNum (rqst);
+					giveSeqNum (rqst);
 					rqst.CheckSetTimer ();
 				}
 				try {
@@ -273,7 +325,7 @@ namespace SelreVel.Core.ServerConnection
 			if (notice != null) {
 				if (notice is ClosureNotice)
 					sendFailureCallback (((ClosureNotice) notice).Text);
-				coreMain.MyCacheMsgHandler.HandleServerMsg (notice);
+				coreMain.MyCacheMsgHandler.HandleNotice (notice);
 				return;
 			}
 			var resp = msg as BaseServerSynchResp;
@@ -287,8 +339,20 @@ namespace SelreVel.Core.ServerConnection
 			rqst.CancelTimer ();
 			resp.Rqst = rqst;
 			BaseServerSynchResp typed = ServerSynchRespFactory.create (resp, rqst.Service);
-			if (!typed.SignalBit || !rqst.ResponseExpected)
+			if (typed.IsLastResponse)
 				seqNumHandler.clearSeqNum (resp.Seqnum);
+			Waiter waiter = null;
+			lock (waiters) {
+				foreach (KeyValuePair<BaseClientSynchRqst, Waiter> w in waiters)
+					if (w.Key.Seqnum == resp.Seqnum)
+						waiter = w.Value;
+			}
+			if (waiter != null) {
+				waiter.Responses.Add (typed);
+				if (typed.IsLastResponse)
+					waiter.Done.Set ();
+				return;
+			}
 			if (typed is ValidateResponse)
 				validateCompleted ((ValidateResponse) typed);
 			else if (typed is GetServerInfoResp) {
@@ -299,7 +363,7 @@ namespace SelreVel.Core.ServerConnection
 			else if (typed is GetServerTimeResp)
 				conInfo.SetServerTime (((GetServerTimeResp) typed).Time);
 			else
-				coreMain.MyCacheMsgHandler.HandleServerMsg (typed);
+				coreMain.MyCacheMsgHandler.HandleResponse (typed);
 		}
 
 		/// <summary>the external connection logged in: bresp is the bytes of the server's ValidateResponse</summary>
