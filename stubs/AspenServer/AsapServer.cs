@@ -111,7 +111,9 @@ namespace AspenServer
         private const int XTICKER_ID_OFFSET = 17;
         private const int XTICKER_FLAGS_OFFSET = 19;
         private const int XTICKER_INLIST_OFFSET = 41;
-        private const int XTICKER_DELETE_FLAG = 0x01;
+        // XTickerFields.xtickerFlags: the fields asked for (none: all), and the deletion of the XTicker
+        private const int GT_TRADE = 1 << 1, GT_BIDASK = 1 << 2, GT_PREV = 1 << 3, GT_VOLUME = 1 << 5, GT_SYMBOL = 1 << 6,
+            GT_TRADETIME = 1 << 7, GT_UNITS = 1 << 12, GT_OPEN = 1 << 13, XTICKER_DELETE_FLAG = 1 << 14;
         // ClientDataResp's layout: type info, modification date (low, high), size; or the data length and data
         private const int CD_TYPE_INFO_OFFSET = 17;
         private const int CD_LEN_OFFSET = 17;
@@ -637,17 +639,30 @@ namespace AspenServer
                     continue;
                 var packet = new XTickerNotice.TickerPacket(id, symbol.Inum);
                 Dictionary<string, long> f = server.Data.Fields(symbol);
-                packet.tickerDataCollection.Add(new XTickerNotice.StringTickerData(XTickerFieldID.GTFID_SYMBOL, symbol.Symbol));
-                AddInt(packet, XTickerFieldID.GTFID_TRADE, f, "trade");
-                AddInt(packet, XTickerFieldID.GTFID_PREV, f, "prev");
-                packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_UNITS, symbol.Units));
-                AddInt(packet, XTickerFieldID.GTFID_HIGH, f, "high");
-                AddInt(packet, XTickerFieldID.GTFID_LOW, f, "low");
-                AddInt(packet, XTickerFieldID.GTFID_OPEN, f, "open");
-                AddInt(packet, XTickerFieldID.GTFID_VOLUME, f, "volume");
-                AddInt(packet, XTickerFieldID.GTFID_TIME, f, "time");
-                AddInt(packet, XTickerFieldID.GTFID_BID, f, "bid");
-                AddInt(packet, XTickerFieldID.GTFID_ASK, f, "ask");
+                Func<int, bool> asked = bit => (flags & ~XTICKER_DELETE_FLAG & ~1) == 0 || (flags & bit) != 0;
+                if (asked(GT_SYMBOL))
+                    packet.tickerDataCollection.Add(new XTickerNotice.StringTickerData(XTickerFieldID.GTFID_SYMBOL, symbol.Symbol));
+                if (asked(GT_TRADE))
+                {
+                    AddInt(packet, XTickerFieldID.GTFID_TRADE, f, "trade");
+                    AddInt(packet, XTickerFieldID.GTFID_HIGH, f, "high");
+                    AddInt(packet, XTickerFieldID.GTFID_LOW, f, "low");
+                }
+                if (asked(GT_PREV))
+                    AddInt(packet, XTickerFieldID.GTFID_PREV, f, "prev");
+                if (asked(GT_UNITS))
+                    packet.tickerDataCollection.Add(new XTickerNotice.IntTickerData(XTickerFieldID.GTFID_UNITS, symbol.Units));
+                if (asked(GT_OPEN))
+                    AddInt(packet, XTickerFieldID.GTFID_OPEN, f, "open");
+                if (asked(GT_VOLUME))
+                    AddInt(packet, XTickerFieldID.GTFID_VOLUME, f, "volume");
+                if (asked(GT_TRADETIME))
+                    AddInt(packet, XTickerFieldID.GTFID_TIME, f, "time");
+                if (asked(GT_BIDASK))
+                {
+                    AddInt(packet, XTickerFieldID.GTFID_BID, f, "bid");
+                    AddInt(packet, XTickerFieldID.GTFID_ASK, f, "ask");
+                }
                 packets.Add(packet);
             }
             if (packets.Count > 0)

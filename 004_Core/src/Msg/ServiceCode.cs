@@ -29,6 +29,7 @@ namespace SelreVel.Core.Msg
 		internal const int SERIAL_KEEP_ALIVE = 100;
 		internal const int FIND_MULTIPLE = 101;
 		internal const int GET_XTICKER = 103;
+		internal const int GET_PREDEF_XTICKER = 104;
 		internal const int GET_BARS_NATIVE = 144;
 		internal const int BLACKBOX = 145;
 	}

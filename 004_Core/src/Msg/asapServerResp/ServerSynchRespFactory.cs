@@ -66,6 +66,9 @@ namespace SelreVel.Core.Msg.asapServerResp
 			case ServiceCode.QMACROS:
 				typed = new QMacroResp (msg);
 				break;
+			case ServiceCode.GET_PREDEF_XTICKER:
+				typed = new GetPredefXTickerResp (msg);
+				break;
 			case ServiceCode.GET_FF:
 				typed = new GetFFResp (msg);
 				break;

@@ -1,6 +1,7 @@
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapNotice;
 using static SelreVel.Core.Msg.asapNotice.XTickerNotice;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Logging;
@@ -8,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
-using System.Windows.Threading;
 
 namespace SelreVel.Core.API.XTicker {
 

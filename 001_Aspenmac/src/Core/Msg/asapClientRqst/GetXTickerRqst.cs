@@ -41,6 +41,22 @@ namespace SelreVel.Core.Msg.asapClientRqst
             this.requestID = RequestID;
 		}
 
+		// the core's XTicker handler asks: no list (null) when it deletes its XTicker
+		internal GetXTickerRqst(int xtickerID, int flags, int cTimer, int iTimer, int rTimer, int type, String inlist, SelreVel.Core.API.Util.IAspenDisposable handler) : this(xtickerID, flags, cTimer, iTimer, rTimer, type, inlist ?? "", (string)null)
+		{
+			this.handler = handler;
+		}
+
+		private SelreVel.Core.API.Util.IAspenDisposable handler;
+
+		internal SelreVel.Core.API.Util.IAspenDisposable Handler
+		{
+			get
+			{
+				return this.handler;
+			}
+		}
+
 		internal int Flags
 		{
 			get
