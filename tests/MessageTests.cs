@@ -210,6 +210,22 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void CoreLogsInThroughItsOwnConnection()
+        {
+            var core = new SelreVel.Core.API.Main.CoreMain(false);
+            core.Init();
+            core.InitComplete = true;
+            core.OpenConnection("127.0.0.1:" + server.Port, "demo", "demo1234", null, false);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => core.ConInfo.Ready, 5000));
+            Assert.Equal("AspenServer stand-in", core.ConInfo.ConnectedServerInfo.ServerName);
+
+            core.OpenConnection("127.0.0.1:" + server.Port, "demo", "wrong", null, false);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => core.ConInfo.ValidatedStr.Contains("117"), 5000));
+            Assert.False(core.ConInfo.Validated);
+            core.Dispose();
+        }
+
+        [Fact]
         public void PasswordChangeIsKept()
         {
             Assert.True(Login("trader", "secret", "n3wpass").wasSuccessful());
