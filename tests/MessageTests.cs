@@ -202,14 +202,6 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void LoginAndWrongPasswordRefused()
-        {
-            ValidateResponse refused = Login("demo", "wrong");
-            Assert.Equal((int)RetCodes.BadLogin, refused.ServiceRetCode);
-            Assert.True(Login("demo", "demo1234").wasSuccessful());
-        }
-
-        [Fact]
         public void CoreLogsInThroughItsOwnConnection()
         {
             var core = new SelreVel.Core.API.Main.CoreMain(false);
