@@ -123,7 +123,7 @@ namespace Aspen.Tests
         private static void LoadHolidays(params DateTime[] dates)
         {
             HolidayCollection.Instance.Parse(new GetHolidaysResp(1, 1, 0));
-            HolidayCollection.Instance.Parse(new GetHolidaysResp(1, 0, NYSE_HOLIDAYS, "NYSE", dates));
+            HolidayCollection.Instance.Parse(new GetHolidaysResp(1, 0, NYSE_HOLIDAYS, dates, "NYSE"));
         }
 
         [Fact]

@@ -289,7 +289,7 @@ namespace AspenServer
                     for (int i = 0; i < server.Data.Holidays.Count; i++)
                     {
                         HolidayList h = server.Data.Holidays[i];
-                        Send(More(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Name, h.Dates)), i < server.Data.Holidays.Count - 1));
+                        Send(More(Answer(rqst, new GetHolidaysResp(rqst.Seqnum, i, h.Id, h.Dates, h.Name)), i < server.Data.Holidays.Count - 1));
                     }
                     break;
                 case ServiceCode.GET_EXCHANGE_INFO:

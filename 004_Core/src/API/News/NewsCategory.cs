@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SelreVel.Core.API.Util;
 
 namespace SelreVel.Core.API.News
 {
@@ -12,6 +11,8 @@ namespace SelreVel.Core.API.News
     {
         /// <summary>The code of the category that takes every story.</summary>
         public const int ALL_CODE = -1;
+        /// <summary>The feed of the all-stories category when the file names none: the real-time feed.</summary>
+        public const int REAL_TIME_FEED = 1;
 
         private readonly AspenFeed feed;
         private readonly string name;
@@ -92,7 +93,7 @@ namespace SelreVel.Core.API.News
         public void FinishLoad()
         {
             if (categories.Find(c => c.IsAll) == null)
-                categories.Insert(0, new NewsCategory(AspenFeed.REAL_TIME, "All", NewsCategory.ALL_CODE, null));
+                categories.Insert(0, new NewsCategory(AspenFeed.getFeed(NewsCategory.REAL_TIME_FEED), "All", NewsCategory.ALL_CODE, null));
             all = categories.Find(c => c.IsAll);
             finished = true;
         }

@@ -34,7 +34,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 		}
 
 		/// <summary>the response of one holiday list</summary>
-		internal GetHolidaysResp (int seqNum, int index, int id, string name, DateTime [] dates)
+		internal GetHolidaysResp (int seqNum, int index, int id, DateTime [] dates, string name)
 			: base (DATES_OFFSET + dates.Length * DATE_LEN + name.Length + 1, seqNum)
 		{
 			Service = ServiceCode.GET_HOLIDAYS;

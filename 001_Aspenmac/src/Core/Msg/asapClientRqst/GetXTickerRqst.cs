@@ -3,7 +3,7 @@ using System;
 namespace SelreVel.Core.Msg.asapClientRqst
 {
 	/// <summary> Class to process GetXTicker requests on the client side. </summary>
-	internal class GetXTickerRqst:BaseClientSynchRqst
+	internal partial class GetXTickerRqst:BaseClientSynchRqst
 	{
 		private const int ID_OFFSET = 17;
 		private const int ID_LEN = 2;
@@ -39,22 +39,6 @@ namespace SelreVel.Core.Msg.asapClientRqst
             SelreVel.Core.Util.BytePacker.pack2ByteNum(this.Bytes, TYPE_OFFSET, type);
             SelreVel.Core.Util.BytePacker.writeString(this.Bytes, inlist, INLIST_OFFSET, inlist.Length + 1);
             this.requestID = RequestID;
-		}
-
-		// the core's XTicker handler asks: no list (null) when it deletes its XTicker
-		internal GetXTickerRqst(int xtickerID, int flags, int cTimer, int iTimer, int rTimer, int type, String inlist, SelreVel.Core.API.Util.IAspenDisposable handler) : this(xtickerID, flags, cTimer, iTimer, rTimer, type, inlist ?? "", (string)null)
-		{
-			this.handler = handler;
-		}
-
-		private SelreVel.Core.API.Util.IAspenDisposable handler;
-
-		internal SelreVel.Core.API.Util.IAspenDisposable Handler
-		{
-			get
-			{
-				return this.handler;
-			}
 		}
 
 		internal int Flags
