@@ -202,11 +202,19 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void LoginAndWrongPasswordRefused()
+        public void CoreLogsInThroughItsOwnConnection()
         {
-            ValidateResponse refused = Login("demo", "wrong");
-            Assert.Equal((int)RetCodes.BadLogin, refused.ServiceRetCode);
-            Assert.True(Login("demo", "demo1234").wasSuccessful());
+            var core = new SelreVel.Core.API.Main.CoreMain(false);
+            core.Init();
+            core.InitComplete = true;
+            core.OpenConnection("127.0.0.1:" + server.Port, "demo", "demo1234", null, false);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => core.ConInfo.Ready, 5000));
+            Assert.Equal("AspenServer stand-in", core.ConInfo.ConnectedServerInfo.ServerName);
+
+            core.OpenConnection("127.0.0.1:" + server.Port, "demo", "wrong", null, false);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => core.ConInfo.ValidatedStr.Contains("117"), 5000));
+            Assert.False(core.ConInfo.Validated);
+            core.Dispose();
         }
 
         [Fact]

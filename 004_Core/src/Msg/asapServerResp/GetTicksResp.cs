@@ -7,7 +7,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 {
 	/// <summary>
 	/// Server responses to GetTicksRqst. The first (header) response gives the time to ask from next
-	/// (0: none), the number of ticks and the next block; the SignalBit is set while more blocks follow.
+	/// (0: none), the number of ticks and the next block, and in QData whether this block is the final one.
 	/// Then one response for each selected item, in the order of the select bits: prices (4 bytes each),
 	/// volumes (4 bytes), times (4 bytes minutes since 1900 and 2 bytes milliseconds in the minute), bates (4 bytes).
 	/// </summary>
@@ -18,6 +18,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 		private const int NEXT_BLOCK_OFFSET = 23;
 		internal const int GET_TICKS_HEADER_LEN = 27;
 		private const int DATA_OFFSET = 17;
+		private const int FINAL_BLOCK = 0x01;
 		private const int INT_LEN = 4;
 		private const int TIME_LEN = 6;
 
@@ -38,7 +39,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 				BytePacker.pack4ByteNum (resp.Bytes, NEXT_START_TIME_OFFSET, (int) AspenDate.getMinsSince1900 (nextStartTime));
 			BytePacker.pack2ByteNum (resp.Bytes, COUNT_OFFSET, count);
 			BytePacker.pack4ByteNum (resp.Bytes, NEXT_BLOCK_OFFSET, nextBlock);
-			resp.SignalBit = !isFinal;
+			resp.QData = isFinal ? FINAL_BLOCK : 0;
 			return resp;
 		}
 
@@ -64,7 +65,7 @@ namespace SelreVel.Core.Msg.asapServerResp
 		}
 
 		internal bool isFinal {
-			get { return !SignalBit; }
+			get { return (QData & FINAL_BLOCK) != 0; }
 		}
 
 		internal uint Count {
