@@ -341,5 +341,35 @@ namespace Aspen.Tests
             Assert.Equal(2, lines.RefLineIndex);
             Assert.False(lines.AddTick(new ScaledTSTick(ticks[0], AspenScale.AspenScaleDecimal2), true));
         }
+        [Fact]
+        public void AnInstrumentHandlerFindsASymbolOnTheServerAndTellsOfAnUnknownOne()
+        {
+            var server = new AspenServer.AsapServer(AspenServer.ServerData.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "data")));
+            server.Start(0);
+            var core = new CoreMain(false);
+            try
+            {
+                core.Init();
+                core.InitComplete = true;
+                core.OpenConnection("127.0.0.1:" + server.Port, "demo", "demo1234", null, false);
+                Assert.True(SpinWait.SpinUntil(() => core.ConInfo.Ready, 5000));
+
+                var events = new ConcurrentQueue<InstEventArgs>();
+                var handler = new InstrumentHandler(core, (sender, e) => events.Enqueue(e), null);
+                IInstrument msft = handler.FindInstrument("msft");
+                IInstrument nope = handler.FindInstrument("NOPE");
+                Assert.Same(msft, handler.FindInstrument("MSFT"));
+                Assert.True(SpinWait.SpinUntil(() => msft.State == InstState.FOUND && nope.State == InstState.NOT_FOUND, 5000));
+                Assert.Equal(1002, ((Instrument)msft).LookupInum);
+                Assert.True(SpinWait.SpinUntil(() => events.Count >= 2, 5000));
+                Assert.Contains(events, e => e.BaseInst == nope && e.WhatChanged == InstEventArgs.ChangedVals.INST_STATE && e.Message.Contains("NOPE"));
+                handler.Dispose();
+            }
+            finally
+            {
+                core.Dispose();
+                server.Stop();
+            }
+        }
     }
 }

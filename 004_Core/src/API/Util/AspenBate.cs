@@ -30,7 +30,15 @@ namespace SelreVel.Core.API.Util
             DUPLICATE = 0x0400,
             SPLIT = 0x0800,
             SPLIT_OVERFLOW = 0x1000,
-            ROUND_UP = 0x2000
+            ROUND_UP = 0x2000,
+            /// <summary>A trade of less than a lot (its size is counted in lots, rounded up).</summary>
+            ODD_LOT = 0x4000
+        }
+
+        /// <summary>Which ticks a time-and-sales study takes: all, or those of one bate.</summary>
+        public enum BateFilter
+        {
+            ALL, TRADE, BID, ASK, SETTLE
         }
 
         public static AspenBate LastBate
@@ -68,6 +76,19 @@ namespace SelreVel.Core.API.Util
         {
             get { return bateExtension; }
             set { bateExtension = value; }
+        }
+
+        /// <summary>The bate is one the filter takes.</summary>
+        public bool PassesFilter(BateFilter filter)
+        {
+            switch (filter)
+            {
+                case BateFilter.TRADE: return bateCode == BateCode.TRADE;
+                case BateFilter.BID: return bateCode == BateCode.BID;
+                case BateFilter.ASK: return bateCode == BateCode.ASK;
+                case BateFilter.SETTLE: return bateCode == BateCode.SETTLE;
+                default: return true;
+            }
         }
 
         public int PackedBate

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Holiday;
+using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.XTicker;
@@ -244,6 +245,10 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp.Rqst is GetSymbolRqst)
+                    OnSymbolResp((GetSymbolRqst)resp.Rqst, resp);
+                else if (resp.Rqst is GetContractRqst)
+                    OnContractResp((GetContractRqst)resp.Rqst, resp);
                 else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
                 {
                     XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
@@ -309,6 +314,124 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         #endregion
 
         #region instruments
+
+        private readonly List<InstrumentHandler> instHandlers = new List<InstrumentHandler>();
+        // the real-time updates asked for an instrument not found yet: original, flex
+        private readonly ConcurrentDictionary<int, bool[]> pendingWatches = new ConcurrentDictionary<int, bool[]>();
+
+        internal void RegisterInstrumentHandler(InstrumentHandler handler)
+        {
+            lock (instHandlers) instHandlers.Add(handler);
+        }
+
+        internal void DeregisterInstrumentHandler(InstrumentHandler handler)
+        {
+            lock (instHandlers) instHandlers.Remove(handler);
+        }
+
+        /// <summary>
+        /// The core's instrument of a symbol; a new one is kept and looked up on the server (its symbol, then its
+        /// contract), its handlers told when it is found or not and when its data comes.
+        /// </summary>
+        internal Instrument FindOrLookUpInstrument(string symbol)
+        {
+            Instrument inst;
+            lock (instruments)
+            {
+                inst = instruments.FindSymbol(symbol);
+                if (inst != null)
+                    return inst;
+                inst = new Instrument(coreMain, symbol);
+                instruments.Update(inst);
+            }
+            LookUp(inst);
+            return inst;
+        }
+
+        /// <summary>Asks the server for the instrument's number (when connected and not asked already).</summary>
+        internal void LookUp(Instrument inst)
+        {
+            if (!coreMain.Connected || inst.FindInstRqstOutstanding || inst.LookupInum != 0)
+                return;
+            inst.FindInstRqstOutstanding = true;
+            coreMain.MsgSender.SendMsgToServer(new GetSymbolRqst(inst.LookupSymbol, inst.Id, false, null));
+        }
+
+        /// <summary>Asks for the instrument's real-time updates: now when it is found, else once it is.</summary>
+        internal void WatchInstrument(BaseInst baseInst, bool originalRealTime, bool flexRealTime)
+        {
+            Instrument inst = baseInst as Instrument;
+            if (inst == null)
+                return;
+            if (inst.LookupInum == 0)
+            {
+                pendingWatches[inst.Id] = new[] { originalRealTime, flexRealTime };
+                LookUp(inst);
+                return;
+            }
+            SendContractRqst(inst, originalRealTime, flexRealTime);
+        }
+
+        private void SendContractRqst(Instrument inst, bool originalRealTime, bool flexRealTime)
+        {
+            if (!coreMain.Connected)
+                return;
+            inst.GetConRqstOutstanding = true;
+            coreMain.MsgSender.SendMsgToServer(new GetContractRqst(inst.LookupInum, originalRealTime, flexRealTime, inst.Id, false, null));
+        }
+
+        private void OnSymbolResp(GetSymbolRqst rqst, BaseServerSynchResp resp)
+        {
+            Instrument inst = instruments.Find(rqst.InstId);
+            if (inst == null)
+                return;
+            inst.FindInstRqstOutstanding = false;
+            GetSymbolResp symbolResp = resp as GetSymbolResp ?? new GetSymbolResp(resp.Bytes);
+            if (!resp.wasSuccessful() || symbolResp.Inum == 0)
+            {
+                string reason = "Symbol " + rqst.Symbol + " not found (" + resp.ServiceRetCode + ")";
+                inst.SetNotFound(inst.LookupSymbol, reason);
+                NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_STATE, reason);
+                return;
+            }
+            lock (instruments)
+            {
+                instruments.SwitchInums(inst, symbolResp.Inum);
+                inst.SetFound(symbolResp.Inum);
+                instruments.Update(inst);
+            }
+            NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_STATE, null);
+            bool[] watch;
+            pendingWatches.TryRemove(inst.Id, out watch);
+            SendContractRqst(inst, watch != null && watch[0], watch != null && watch[1]);
+        }
+
+        private void OnContractResp(GetContractRqst rqst, BaseServerSynchResp resp)
+        {
+            Instrument inst = instruments.Find(rqst.InstId);
+            if (inst == null)
+                return;
+            inst.GetConRqstOutstanding = false;
+            if (!resp.wasSuccessful())
+            {
+                log.Warn("No contract of " + inst.LookupSymbol + " (" + resp.ServiceRetCode + ")");
+                return;
+            }
+            GetContractResp contract = resp as GetContractResp ?? new GetContractResp(resp.Bytes);
+            InstrumentData data = contract.BuildInstrument();
+            if (data == null)
+                return;
+            inst.ApplyInstrumentData(data, inst.InstData == null, 0);
+            NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_DATA, null);
+        }
+
+        private void NotifyInstChanged(BaseInst inst, InstEventArgs.ChangedVals what, string message)
+        {
+            List<InstrumentHandler> handlers;
+            lock (instHandlers) handlers = new List<InstrumentHandler>(instHandlers);
+            foreach (InstrumentHandler handler in handlers)
+                handler.OnInstChanged(inst, what, message);
+        }
 
         /// <summary>Stops the server's updates of the instruments nobody watches any more.</summary>
         internal void FlushStopUnwatchedSymbols()
