@@ -31,7 +31,7 @@ namespace SelreVel.Core.API.ClientData
             List<ClientDataResp> resps = new List<ClientDataResp>();
             if (coreMain.MsgSender == null || !coreMain.Connected)
                 return resps;
-            foreach (BaseServerSynchResp resp in coreMain.MyCacheMsgHandler.SendAndWait(rqst, TIMEOUT))
+            foreach (BaseServerSynchResp resp in coreMain.MsgSender.SendAndWait(rqst, TIMEOUT))
             {
                 ClientDataResp cdr = resp as ClientDataResp;
                 if (cdr != null)

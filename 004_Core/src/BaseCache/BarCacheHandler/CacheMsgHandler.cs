@@ -50,8 +50,6 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         // by request: the sender gives a request its sequence number only when it goes out
         private readonly ConcurrentDictionary<BaseClientSynchRqst, BarBatch> barBatches =
             new ConcurrentDictionary<BaseClientSynchRqst, BarBatch>(ReferenceEqualityComparer.Instance);
-        private readonly ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>> waiters =
-            new ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>>(ReferenceEqualityComparer.Instance);
         private readonly List<object> newsHandlers = new List<object>();
         private readonly List<object> xtickerHandlers = new List<object>();
         private readonly BarMonitor barMon = new BarMonitor();
@@ -191,60 +189,14 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         #region responses and notices
 
-        /// <summary>A message of the server the connection passes on: a notice, or the (typed) response of a request.</summary>
-        internal void HandleServerMsg(AspenMsg msg)
-        {
-            if (msg is BaseServerNotice)
-            {
-                HandleNotice((BaseServerNotice)msg);
-                return;
-            }
-            BaseServerSynchResp resp = msg as BaseServerSynchResp;
-            if (resp == null)
-                return;
-            BlockingCollection<BaseServerSynchResp> waiter;
-            if (resp.Rqst != null && waiters.TryGetValue(resp.Rqst, out waiter))
-                waiter.Add(resp);
-            if (resp is GetHolidaysResp)
-                HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
-            HandleResponse(resp);
-        }
-
-        /// <summary>
-        /// Sends a request and waits for its answers, up to the last one (the one without the signal bit) or the
-        /// timeout; the answers also go their usual way. Not to be called on the core's queue, which delivers them.
-        /// </summary>
-        internal List<BaseServerSynchResp> SendAndWait(BaseClientSynchRqst rqst, TimeSpan timeout)
-        {
-            List<BaseServerSynchResp> resps = new List<BaseServerSynchResp>();
-            BlockingCollection<BaseServerSynchResp> queue = new BlockingCollection<BaseServerSynchResp>();
-            waiters[rqst] = queue;
-            try
-            {
-                coreMain.MsgSender.SendMsgToServer(rqst);
-                DateTime end = DateTime.UtcNow + timeout;
-                BaseServerSynchResp resp;
-                while (queue.TryTake(out resp, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
-                {
-                    resps.Add(resp);
-                    if (!resp.SignalBit)
-                        break;
-                }
-            }
-            finally
-            {
-                BlockingCollection<BaseServerSynchResp> removed;
-                waiters.TryRemove(rqst, out removed);
-            }
-            return resps;
-        }
-
         internal void HandleResponse(BaseServerSynchResp resp)
         {
             try
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp is GetHolidaysResp)
+                    HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
                 else if (resp.Rqst is GetSymbolRqst)
                     OnSymbolResp((GetSymbolRqst)resp.Rqst, resp);
                 else if (resp.Rqst is GetContractRqst)
