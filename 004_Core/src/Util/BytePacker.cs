@@ -3,72 +3,75 @@ using System.Text;
 
 namespace SelreVel.Core.Util
 {
-    /// <summary>
-    /// Packs numbers and strings into the asap messages and unpacks them: numbers in network order
-    /// (most significant byte first), strings as ASCII ended by a zero byte.
-    /// </summary>
-    public static class BytePacker
-    {
-        public static int unpack2ByteNum(byte[] data, int offset)
-        {
-            return (data[offset] << 8) | data[offset + 1];
-        }
+	/// <summary>
+	/// Packs and unpacks the numbers and strings of the asap messages.
+	/// Numbers are sent in network order (most significant byte first),
+	/// strings as single-byte characters ended by a zero byte.
+	/// </summary>
+	public static class BytePacker
+	{
+		public static void pack2ByteNum (byte [] msg, int offset, int value)
+		{
+			msg [offset] = (byte) (value >> 8);
+			msg [offset + 1] = (byte) value;
+		}
 
-        public static int unpack2ByteSigned(byte[] data, int offset)
-        {
-            return (short)unpack2ByteNum(data, offset);
-        }
+		public static void pack2ByteNum (byte [] msg, int offset, uint value)
+		{
+			pack2ByteNum (msg, offset, (int) value);
+		}
 
-        public static int unpack4ByteNum(byte[] data, int offset)
-        {
-            return (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
-        }
+		public static void pack4ByteNum (byte [] msg, int offset, int value)
+		{
+			msg [offset] = (byte) (value >> 24);
+			msg [offset + 1] = (byte) (value >> 16);
+			msg [offset + 2] = (byte) (value >> 8);
+			msg [offset + 3] = (byte) value;
+		}
 
-        public static long unpack8ByteNum(byte[] data, int offset)
-        {
-            return ((long)(uint)unpack4ByteNum(data, offset) << 32) | (uint)unpack4ByteNum(data, offset + 4);
-        }
+		public static void pack4ByteNum (byte [] msg, int offset, uint value)
+		{
+			pack4ByteNum (msg, offset, (int) value);
+		}
 
-        public static void pack2ByteNum(byte[] data, int offset, long value)
-        {
-            data[offset] = (byte)(value >> 8);
-            data[offset + 1] = (byte)value;
-        }
+		public static int unpack2ByteNum (byte [] msg, int offset)
+		{
+			return (msg [offset] << 8) | msg [offset + 1];
+		}
 
-        public static void pack4ByteNum(byte[] data, int offset, long value)
-        {
-            data[offset] = (byte)(value >> 24);
-            data[offset + 1] = (byte)(value >> 16);
-            data[offset + 2] = (byte)(value >> 8);
-            data[offset + 3] = (byte)value;
-        }
+		public static int unpack2ByteSigned (byte [] msg, int offset)
+		{
+			return (short) unpack2ByteNum (msg, offset);
+		}
 
-        public static void pack8ByteNum(byte[] data, int offset, long value)
-        {
-            pack4ByteNum(data, offset, value >> 32);
-            pack4ByteNum(data, offset + 4, value);
-        }
+		public static int unpack4ByteNum (byte [] msg, int offset)
+		{
+			return (msg [offset] << 24) | (msg [offset + 1] << 16) | (msg [offset + 2] << 8) | msg [offset + 3];
+		}
 
-        /// <summary>The string from offset up to its zero byte (or the end of the data).</summary>
-        public static string unpackString(byte[] data, int offset)
-        {
-            if (data == null || offset >= data.Length)
-                return String.Empty;
-            int end = Array.IndexOf(data, (byte)0, offset);
-            if (end < 0)
-                end = data.Length;
-            return Encoding.ASCII.GetString(data, offset, end - offset);
-        }
+		public static long unpack8ByteNum (byte [] msg, int offset)
+		{
+			return ((long) unpack4ByteNum (msg, offset) << 32) | (uint) unpack4ByteNum (msg, offset + 4);
+		}
 
-        /// <summary>Writes the string at offset, in at most maxLen bytes of which the last is its zero byte.</summary>
-        public static void writeString(byte[] data, string value, int offset, int maxLen)
-        {
-            if (value == null)
-                value = String.Empty;
-            int len = Math.Min(value.Length, Math.Max(0, Math.Min(maxLen, data.Length - offset) - 1));
-            Encoding.ASCII.GetBytes(value, 0, len, data, offset);
-            if (offset + len < data.Length)
-                data[offset + len] = 0;
-        }
-    }
+		/// <summary>Reads the string that starts at offset and ends at the first zero byte or at the end of msg.</summary>
+		public static string unpackString (byte [] msg, int offset)
+		{
+			if (offset >= msg.Length)
+				return String.Empty;
+			int end = Array.IndexOf (msg, (byte) 0, offset);
+			if (end < 0)
+				end = msg.Length;
+			return Encoding.Latin1.GetString (msg, offset, end - offset);
+		}
+
+		/// <summary>Writes value at offset into a field of maxLen bytes: at most maxLen - 1 characters and a zero byte.</summary>
+		public static void writeString (byte [] msg, string value, int offset, int maxLen)
+		{
+			int len = Math.Min (value.Length, Math.Min (maxLen - 1, msg.Length - offset - 1));
+			if (len > 0)
+				Encoding.Latin1.GetBytes (value, 0, len, msg, offset);
+			msg [offset + Math.Max (len, 0)] = 0;
+		}
+	}
 }

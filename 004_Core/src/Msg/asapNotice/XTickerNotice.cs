@@ -3,156 +3,192 @@ using System.Collections.Generic;
 using System.Text;
 using SelreVel.Core.Util;
 
-namespace SelreVel.Core.Msg.asapNotice.XTickerNotice
+namespace SelreVel.Core.Msg.asapNotice
 {
-    /// <summary>One field of one instrument in an XTicker notice: its field id and its value.</summary>
-    internal abstract class TickerData
-    {
-        internal int fid;
+	/// <summary>
+	/// Notice carrying the updates of the XTickers the client has set up. From offset 17, packets:
+	/// xtickerID (2), inum (4), field count (1), then each field: field id (1), kind (1: int, 2: double,
+	/// 3: string) and its value (4 bytes, 8 bytes of the double's bits, or a string ended by a zero byte).
+	/// </summary>
+	internal class XTickerNotice : BaseServerNotice
+	{
+		internal const int DATA_OFFSET = 17;
+		internal const int INT_KIND = 1;
+		internal const int DOUBLE_KIND = 2;
+		internal const int STRING_KIND = 3;
 
-        protected TickerData(int fid)
-        {
-            this.fid = fid;
-        }
-    }
+		private List<TickerPacket> packets;
 
-    internal class IntTickerData : TickerData
-    {
-        internal int intVal;
+		internal XTickerNotice (byte [] msg) : base (msg)
+		{
+		}
 
-        internal IntTickerData(int fid, int intVal) : base(fid)
-        {
-            this.intVal = intVal;
-        }
-    }
+		/// <summary>writes the packets into a new notice</summary>
+		internal XTickerNotice (ICollection<TickerPacket> packets) : base (DATA_OFFSET + packedLength (packets))
+		{
+			NoticeType = Notice.XTICKER_NOTICE;
+			int offset = DATA_OFFSET;
+			foreach (TickerPacket packet in packets) {
+				BytePacker.pack2ByteNum (Bytes, offset, packet.xtickerID);
+				BytePacker.pack4ByteNum (Bytes, offset + 2, packet.inum);
+				Bytes [offset + 6] = (byte) packet.tickerDataCollection.Count;
+				offset += 7;
+				foreach (TickerData td in packet.tickerDataCollection)
+					offset = td.pack (Bytes, offset);
+			}
+		}
 
-    internal class DoubleTickerData : TickerData
-    {
-        internal double doubleVal;
+		private static int packedLength (ICollection<TickerPacket> packets)
+		{
+			int len = 0;
+			foreach (TickerPacket packet in packets) {
+				len += 7;
+				foreach (TickerData td in packet.tickerDataCollection)
+					len += td.PackedLength;
+			}
+			return len;
+		}
 
-        internal DoubleTickerData(int fid, double doubleVal) : base(fid)
-        {
-            this.doubleVal = doubleVal;
-        }
-    }
+		internal List<TickerPacket> getData ()
+		{
+			if (packets != null)
+				return packets;
+			packets = new List<TickerPacket> ();
+			int offset = DATA_OFFSET;
+			while (offset + 7 <= Bytes.Length) {
+				var packet = new TickerPacket (BytePacker.unpack2ByteNum (Bytes, offset), BytePacker.unpack4ByteNum (Bytes, offset + 2));
+				int count = Bytes [offset + 6];
+				offset += 7;
+				for (int i = 0; i < count; i++) {
+					int fid = Bytes [offset];
+					int kind = Bytes [offset + 1];
+					offset += 2;
+					switch (kind) {
+					case INT_KIND:
+						packet.tickerDataCollection.Add (new IntTickerData (fid, BytePacker.unpack4ByteNum (Bytes, offset)));
+						offset += 4;
+						break;
+					case DOUBLE_KIND:
+						packet.tickerDataCollection.Add (new DoubleTickerData (fid, BitConverter.Int64BitsToDouble (BytePacker.unpack8ByteNum (Bytes, offset))));
+						offset += 8;
+						break;
+					case STRING_KIND:
+						string s = BytePacker.unpackString (Bytes, offset);
+						packet.tickerDataCollection.Add (new StringTickerData (fid, s));
+						offset += s.Length + 1;
+						break;
+					default:
+						throw new MsgException ("XTickerNotice: unknown field kind " + kind);
+					}
+				}
+				packets.Add (packet);
+			}
+			return packets;
+		}
 
-    internal class StringTickerData : TickerData
-    {
-        internal string stringVal;
+		public override string ToDebugString ()
+		{
+			var sb = new StringBuilder (base.ToString ());
+			foreach (TickerPacket packet in getData ())
+				sb.Append (" [xticker " + packet.xtickerID + ", inum " + packet.inum + ", " + packet.tickerDataCollection.Count + " fields]");
+			return sb.ToString ();
+		}
 
-        internal StringTickerData(int fid, string stringVal) : base(fid)
-        {
-            this.stringVal = stringVal;
-        }
-    }
+		/// <summary>the fields updated for one instrument of one XTicker</summary>
+		internal class TickerPacket
+		{
+			internal readonly int xtickerID;
+			internal readonly int inum;
+			internal readonly List<TickerData> tickerDataCollection = new List<TickerData> ();
 
-    /// <summary>The fields of one instrument of one XTicker in a notice.</summary>
-    internal class TickerPacket
-    {
-        internal int xtickerID;
-        internal int inum;
-        internal List<TickerData> tickerDataCollection = new List<TickerData>();
-    }
+			internal TickerPacket (int xtickerID, int inum)
+			{
+				this.xtickerID = xtickerID;
+				this.inum = inum;
+			}
+		}
 
-    /// <summary>
-    /// The updates of XTickers: after the notice header, packets of the XTicker id (2 bytes), the instrument
-    /// number (4) and the field count (1), each field its id (1), its kind (1: int, 2: double, 3: text) and value
-    /// (4 bytes, 8 bytes, or a length byte and the text).
-    /// </summary>
-    internal class XTickerNotice : BaseServerNotice
-    {
-        internal const int DATA_OFFSET = 17;
-        internal const byte INT_FIELD = 1, DOUBLE_FIELD = 2, STRING_FIELD = 3;
+		internal abstract class TickerData
+		{
+			internal readonly int fid;
 
-        internal XTickerNotice(byte[] msg) : base(msg)
-        {
-        }
+			protected TickerData (int fid)
+			{
+				this.fid = fid;
+			}
 
-        /// <summary>A notice of the packets (what the server writes).</summary>
-        internal XTickerNotice(IList<TickerPacket> packets) : base(Length(packets))
-        {
-            NoticeType = Notice.XTICKER_NOTICE;
-            int offset = DATA_OFFSET;
-            foreach (TickerPacket p in packets)
-            {
-                BytePacker.pack2ByteNum(Bytes, offset, p.xtickerID);
-                BytePacker.pack4ByteNum(Bytes, offset + 2, p.inum);
-                Bytes[offset + 6] = (byte)p.tickerDataCollection.Count;
-                offset += 7;
-                foreach (TickerData td in p.tickerDataCollection)
-                {
-                    Bytes[offset++] = (byte)td.fid;
-                    if (td is IntTickerData)
-                    {
-                        Bytes[offset++] = INT_FIELD;
-                        BytePacker.pack4ByteNum(Bytes, offset, ((IntTickerData)td).intVal);
-                        offset += 4;
-                    }
-                    else if (td is DoubleTickerData)
-                    {
-                        Bytes[offset++] = DOUBLE_FIELD;
-                        BytePacker.pack8ByteNum(Bytes, offset, BitConverter.DoubleToInt64Bits(((DoubleTickerData)td).doubleVal));
-                        offset += 8;
-                    }
-                    else
-                    {
-                        byte[] text = Encoding.ASCII.GetBytes(((StringTickerData)td).stringVal ?? "");
-                        Bytes[offset++] = STRING_FIELD;
-                        Bytes[offset++] = (byte)text.Length;
-                        Array.Copy(text, 0, Bytes, offset, text.Length);
-                        offset += text.Length;
-                    }
-                }
-            }
-        }
+			internal abstract int PackedLength { get; }
 
-        private static int Length(IList<TickerPacket> packets)
-        {
-            int len = DATA_OFFSET;
-            foreach (TickerPacket p in packets)
-            {
-                len += 7;
-                foreach (TickerData td in p.tickerDataCollection)
-                    len += 2 + (td is IntTickerData ? 4 : td is DoubleTickerData ? 8 : 1 + Encoding.ASCII.GetByteCount(((StringTickerData)td).stringVal ?? ""));
-            }
-            return len;
-        }
+			/// <summary>writes the field at offset, returns the offset after it</summary>
+			internal abstract int pack (byte [] msg, int offset);
+		}
 
-        internal List<TickerPacket> getData()
-        {
-            List<TickerPacket> packets = new List<TickerPacket>();
-            int offset = DATA_OFFSET;
-            while (offset + 7 <= Bytes.Length)
-            {
-                TickerPacket p = new TickerPacket();
-                p.xtickerID = BytePacker.unpack2ByteNum(Bytes, offset);
-                p.inum = BytePacker.unpack4ByteNum(Bytes, offset + 2);
-                int count = Bytes[offset + 6];
-                offset += 7;
-                for (int i = 0; i < count && offset + 2 <= Bytes.Length; i++)
-                {
-                    int fid = Bytes[offset++];
-                    byte kind = Bytes[offset++];
-                    if (kind == INT_FIELD)
-                    {
-                        p.tickerDataCollection.Add(new IntTickerData(fid, BytePacker.unpack4ByteNum(Bytes, offset)));
-                        offset += 4;
-                    }
-                    else if (kind == DOUBLE_FIELD)
-                    {
-                        p.tickerDataCollection.Add(new DoubleTickerData(fid, BitConverter.Int64BitsToDouble(BytePacker.unpack8ByteNum(Bytes, offset))));
-                        offset += 8;
-                    }
-                    else
-                    {
-                        int len = Bytes[offset++];
-                        p.tickerDataCollection.Add(new StringTickerData(fid, Encoding.ASCII.GetString(Bytes, offset, len)));
-                        offset += len;
-                    }
-                }
-                packets.Add(p);
-            }
-            return packets;
-        }
-    }
+		internal class IntTickerData : TickerData
+		{
+			internal readonly int intVal;
+
+			internal IntTickerData (int fid, int intVal) : base (fid)
+			{
+				this.intVal = intVal;
+			}
+
+			internal override int PackedLength {
+				get { return 6; }
+			}
+
+			internal override int pack (byte [] msg, int offset)
+			{
+				msg [offset] = (byte) fid;
+				msg [offset + 1] = INT_KIND;
+				BytePacker.pack4ByteNum (msg, offset + 2, intVal);
+				return offset + 6;
+			}
+		}
+
+		internal class DoubleTickerData : TickerData
+		{
+			internal readonly double doubleVal;
+
+			internal DoubleTickerData (int fid, double doubleVal) : base (fid)
+			{
+				this.doubleVal = doubleVal;
+			}
+
+			internal override int PackedLength {
+				get { return 10; }
+			}
+
+			internal override int pack (byte [] msg, int offset)
+			{
+				msg [offset] = (byte) fid;
+				msg [offset + 1] = DOUBLE_KIND;
+				long bits = BitConverter.DoubleToInt64Bits (doubleVal);
+				BytePacker.pack4ByteNum (msg, offset + 2, (int) (bits >> 32));
+				BytePacker.pack4ByteNum (msg, offset + 6, (int) bits);
+				return offset + 10;
+			}
+		}
+
+		internal class StringTickerData : TickerData
+		{
+			internal readonly string stringVal;
+
+			internal StringTickerData (int fid, string stringVal) : base (fid)
+			{
+				this.stringVal = stringVal;
+			}
+
+			internal override int PackedLength {
+				get { return 2 + stringVal.Length + 1; }
+			}
+
+			internal override int pack (byte [] msg, int offset)
+			{
+				msg [offset] = (byte) fid;
+				msg [offset + 1] = STRING_KIND;
+				BytePacker.writeString (msg, stringVal, offset + 2, stringVal.Length + 1);
+				return offset + PackedLength;
+			}
+		}
+	}
 }

@@ -54,6 +54,12 @@ namespace SelreVel.Core.Msg.asapServerResp {
 				return this.SignalBit;
 			}
 		}
+
+		internal override bool IsLastResponse {
+			get {
+				return IsLast;
+			}
+		}
 		
 		/// <summary>
 		///  type of service requested
