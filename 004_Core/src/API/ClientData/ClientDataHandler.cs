@@ -31,7 +31,7 @@ namespace SelreVel.Core.API.ClientData
             List<ClientDataResp> resps = new List<ClientDataResp>();
             if (coreMain.MsgSender == null || !coreMain.Connected)
                 return resps;
-            foreach (BaseServerSynchResp resp in coreMain.MsgSender.SendAndWait(rqst, TIMEOUT))
+            foreach (BaseServerSynchResp resp in coreMain.MyCacheMsgHandler.SendAndWait(rqst, TIMEOUT))
             {
                 ClientDataResp cdr = resp as ClientDataResp;
                 if (cdr != null)
@@ -40,9 +40,9 @@ namespace SelreVel.Core.API.ClientData
             return resps;
         }
 
-        private ClientDataResponse Simple(ClientDataMsgType type, int branch, string path, string newPath)
+        private ClientDataResponse Simple(BaseClientSynchRqst rqst)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataPathRqst(branch, type, path, newPath));
+            List<ClientDataResp> resps = Ask(rqst);
             return new ClientDataResponse(resps.Count > 0 && resps.TrueForAll(r => r.wasSuccessful()));
         }
 
@@ -59,7 +59,7 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataGetFile(int branch, string path)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataPathRqst(branch, ClientDataMsgType.READ_FILE, path, null));
+            List<ClientDataResp> resps = Ask(new ClientDataGetFileRqst(branch, path));
             if (resps.Count == 0 || !resps.TrueForAll(r => r.wasSuccessful()))
                 return new ClientDataResponse(false);
             using (MemoryStream ms = new MemoryStream())
@@ -72,7 +72,7 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataGetFileInfo(int branch, string path)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataPathRqst(branch, ClientDataMsgType.FILE_INFO, path, null));
+            List<ClientDataResp> resps = Ask(new ClientDataGetFileInfoRqst(branch, path));
             if (resps.Count == 0 || !resps[0].wasSuccessful())
                 return new ClientDataResponse(false);
             ClientDataResp r = resps[0];
@@ -81,17 +81,17 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataDelete(int branch, string path)
         {
-            return Simple(ClientDataMsgType.DELETE_FILE, branch, path, null);
+            return Simple(new ClientDataDeleteRqst(branch, path));
         }
 
         public ClientDataResponse ClientDataRename(int branch, string sourcePath, string destPath)
         {
-            return Simple(ClientDataMsgType.RENAME, branch, sourcePath, destPath);
+            return Simple(new ClientDataRenameRqst(branch, sourcePath, destPath));
         }
 
         public ClientDataResponse ClientDataDir(int branch, string path, bool recursive)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataPathRqst(branch, ClientDataMsgType.LIST_DIR, path, null));
+            List<ClientDataResp> resps = Ask(new ClientDataDirRqst(branch, path, recursive));
             if (resps.Count == 0 || !resps.TrueForAll(r => r.wasSuccessful()))
                 return new ClientDataResponse(false);
             using (MemoryStream ms = new MemoryStream())
@@ -104,7 +104,7 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataCreateDir(int branch, string path)
         {
-            return Simple(ClientDataMsgType.CREATE_DIR, branch, path, null);
+            return Simple(new ClientDataCreateDirRqst(branch, path));
         }
     }
 }

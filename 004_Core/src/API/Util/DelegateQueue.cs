@@ -75,6 +75,12 @@ namespace SelreVel.Core.API.Util
             get { lock (queue) { return queue.Count; } }
         }
 
+        /// <summary>Nothing waits in the queue.</summary>
+        public bool Empty
+        {
+            get { return Count == 0; }
+        }
+
         public void Clear()
         {
             lock (queue)
