@@ -3,10 +3,9 @@ using System.Text;
 using System.Collections.Generic;
 using System.Diagnostics;
 using SelreVel.Core.API.Instruments;
-using System.Windows.Threading;
+using SelreVel.Core.API.Util;
 using SelreVel.Core.API.GlobalEvent;
 using SelreVel.Core.API.Main;
-using SelreVel.Core.API.Tools;
 
 namespace SelreVel.Quotes
 {
