@@ -5,7 +5,6 @@ using System.Reflection;
 
 using SelreVel.Windows;
 using SelreVel.Ribbon;
-using SelreVel.Framework;
 
 namespace SelreVel.Charts
 {

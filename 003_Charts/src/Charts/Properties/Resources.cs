@@ -18,7 +18,7 @@ namespace SelreVel.Charts.Properties
 			{
 				if ((resourceMan == null))
 				{
-					resourceMan = new global::System.Resources.ResourceManager(Master.Instance.Context);
+					resourceMan = new global::System.Resources.ResourceManager(typeof(Resources));
 				}
 				return resourceMan;
 			}

@@ -35,6 +35,23 @@ namespace SelreVel.Windows.Media
         LightPastelRed = 182,
         LightPastelGreen = 194,
         /// <summary>
+        /// The colours of chart bars and study lines: shades of the palette's hues (26 + hue * 12 + shade).
+        /// </summary>
+        BarRed = 31,
+        BarRedLight = 34,
+        BarMaroon = 27,
+        BarOrange = 43,
+        BarOrangeLight = 46,
+        BarGreen = 91,
+        BarGreenLight = 94,
+        BarTealDark = 124,
+        BarTealLight = 130,
+        BarBlue = 151,
+        BarPurple = 175,
+        BarPurpleLight = 178,
+        BarPink = 201,
+        BarPinkLight = 203,
+        /// <summary>
         /// The colour of text on the theme's background.
         /// </summary>
         TextForeground = Black

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using System.Windows.Media;
+using SelreVel.Windows.Media;
 
 namespace SelreVel.Charts.Models {
 	[DataContract]
