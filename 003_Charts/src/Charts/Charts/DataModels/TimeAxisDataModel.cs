@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using SelreVel.Windows.Media;
+using System.Windows.Media;
 
 namespace SelreVel.Charts.Models {
 	[DataContract]
