@@ -14,7 +14,7 @@ namespace SelreVel.Studies
         {
             Parameters = new MovingAverageParameters();
 
-            Lines.Add(new StudyLine(Properties.Resources.Avg, 1, Windows.Media.ThemeColor.Orange, PlotType.Line));
+            Lines.Add(new StudyLine(Studies.Properties.Resources.Avg, 1, Windows.Media.ThemeColor.Orange, PlotType.Line));
         }
 
 

@@ -53,7 +53,7 @@ namespace SelreVel.Studies
         public MovingAverageCross()
         {
             Parameters = new MovingAverageCrossParameters(5, 10, MovingAverageType.Exponential, MovingAverageType.Exponential);
-            Lines.Add(new TextLine(Properties.Resources.MavCross_Label));
+            Lines.Add(new TextLine(Studies.Properties.Resources.MavCross_Label));
 
             GenerateSubStudy();
 
@@ -63,7 +63,7 @@ namespace SelreVel.Studies
         public MovingAverageCross(MovingAverageType type1, MovingAverageType type2, int period1, int period2)
         {
             Parameters = new MovingAverageCrossParameters(period1, period2, type1, type2);
-            Lines.Add(new TextLine(Properties.Resources.MavCross_Label));
+            Lines.Add(new TextLine(Studies.Properties.Resources.MavCross_Label));
 
             GenerateSubStudy();
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace SelreVel.Studies
 {
-    using System.Windows.Media;
     using System.Runtime.Serialization;
     using Core.API.Price;
 
@@ -18,8 +17,8 @@ namespace SelreVel.Studies
 
             Lines.AddRange(new StudyLine[]
                                 {
-                                    new StudyLine(Properties.Resources.AvgMtm, 1, ThemeColor.Purple, PlotType.Line),
-                                    new HorizontalLine(Properties.Resources.Zero, 0, ThemeColor.Black, SelreVel.Windows.Media.DashStyles.Dash),
+                                    new StudyLine(Studies.Properties.Resources.AvgMtm, 1, ThemeColor.Purple, PlotType.Line),
+                                    new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColor.Black, SelreVel.Windows.Media.DashStyles.Dash),
                                 });
             Lines[0].UseDownColor = true;
             Lines[0].Color = ThemeColor.Blue;

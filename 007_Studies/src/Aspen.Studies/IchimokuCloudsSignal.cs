@@ -122,7 +122,7 @@ namespace SelreVel.Studies
             int count = tSen.Count;
             var textArray = new List<StudyText>(count);
             var crosses = new List<StudyText>(count);
-            IList<double> times = cache.TimeSeries;
+            var times = cache.TimeSeries;
             IList<double> close = cache.CloseSeries;
             for (int i = 0; i < count; i++)
             {

@@ -14,7 +14,7 @@ namespace SelreVel.Studies
 		public NegativeVolumeIndex()
 		{
 		    DefaultScale = SelreVel.Core.API.Price.AspenScale.AspenScaleDecimal2;
-			Lines.Add(new StudyLine(Properties.Resources.Nvi, 1, ThemeColor.ApenDarkRed, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Nvi, 1, ThemeColor.ApenDarkRed, PlotType.Line));
 		}
 		public override int Delay { get { return 1; } }
 		public override void Calculate(StudyCache cache)

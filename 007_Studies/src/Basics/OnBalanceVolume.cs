@@ -14,7 +14,7 @@ namespace SelreVel.Studies
 		public OnBalanceVolume()
 		{
 		    DefaultScale = SelreVel.Core.API.Price.AspenScale.AspenScaleInteger;
-			Lines.Add(new StudyLine(Properties.Resources.Obv, 1, ThemeColor.ApenDarkRed, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Obv, 1, ThemeColor.ApenDarkRed, PlotType.Line));
 		}
 		public override void Calculate(StudyCache cache)
 		{

@@ -10,8 +10,8 @@ namespace SelreVel.Studies
 		public OpenInterestStudy()
 		{
 			DefaultScale = AspenScale.AspenScaleInteger;
-			Name = Properties.Resources.ValueOpenInterest;
-			Lines.Add(new StudyLine(Properties.Resources.ValueOpenInt, 1, ThemeColor.ApenDarkRed, PlotType.Line));
+			Name = Studies.Properties.Resources.ValueOpenInterest;
+			Lines.Add(new StudyLine(Studies.Properties.Resources.ValueOpenInt, 1, ThemeColor.ApenDarkRed, PlotType.Line));
 			Lines[0].UseDownColor = true;
 			Lines[0].Color = ThemeColor.Navy;
 			Lines[0].DownColor = ThemeColor.Red;
@@ -26,7 +26,7 @@ namespace SelreVel.Studies
 		{
 			get
 			{
-				return Properties.Resources.ValueOpenInterest;
+				return Studies.Properties.Resources.ValueOpenInterest;
 			}
 		}
 	}

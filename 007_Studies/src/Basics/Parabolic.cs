@@ -16,7 +16,7 @@ namespace SelreVel.Studies
 		public Parabolic()
 		{
 			Parameters = new ParabolicParameters();
-			Lines.Add(new StudyLine(Properties.Resources.Parab, 1, ThemeColor.Navy, PlotType.Dots));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Parab, 1, ThemeColor.Navy, PlotType.Dots));
 		}
         public void Calculate(StudyCache cache, StudyParameters par)
         {

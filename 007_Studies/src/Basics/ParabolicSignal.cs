@@ -21,7 +21,7 @@ namespace SelreVel.Studies
 		{
 			Parameters = new ParabolicSignalParameters();
 			DefaultScale = AspenScale.AspenScaleDecimal4;
-			Lines.Add(new TextLine(Properties.Resources.ParabolicSignal_Label));
+			Lines.Add(new TextLine(Studies.Properties.Resources.ParabolicSignal_Label));
 			GenerateSubStudy();
 			IsExpertAdvisor = true;
 		}

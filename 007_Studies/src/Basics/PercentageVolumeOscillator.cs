@@ -16,8 +16,8 @@ namespace SelreVel.Studies
 			Parameters = new PercentageVolumeOscillatorParameters();
 			DefaultScale = AspenScale.AspenScaleDecimal2;
 			Lines.AddRange(new StudyLine[] {
-				new StudyLine(Properties.Resources.Pvo, 1, ThemeColor.ApenDarkRed, PlotType.Line),
-				new HorizontalLine(Properties.Resources.Zero, 0, ThemeColor.BlueViolet, DashStyles.Dash)
+				new StudyLine(Studies.Properties.Resources.Pvo, 1, ThemeColor.ApenDarkRed, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColor.BlueViolet, DashStyles.Dash)
 			});
 		}
 		

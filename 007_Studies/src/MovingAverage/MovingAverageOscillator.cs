@@ -14,8 +14,8 @@ namespace SelreVel.Studies
 			DefaultScale = AspenScale.AspenScaleDecimal3;
 			Parameters = new MovingAverageOscillatorParameters();
 			Lines.AddRange(new StudyLine[] {
-				new StudyLine(Properties.Resources.Osc, 1, ThemeColor.ApenDarkRed, PlotType.Line),
-				new HorizontalLine(Properties.Resources.Zero, 0, ThemeColor.BlueViolet, DashStyles.Dash)
+				new StudyLine(Studies.Properties.Resources.Osc, 1, ThemeColor.ApenDarkRed, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColor.BlueViolet, DashStyles.Dash)
 			});
 			Lines[0].UseDownColor = true;
 			Lines[0].Color = ThemeColor.Green;

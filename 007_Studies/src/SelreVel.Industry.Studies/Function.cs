@@ -813,11 +813,11 @@ namespace SelreVel.Studies
                         {
                             if (nextValue >= 0)
                             {
-                                color = nextValue > previousValue ? StudyLineModel.AltColorType.COLOR_UP : StudyLineModel.AltColorType.COLOR_FLAT;
+                                color = nextValue > previousValue ? StudyLineModel.AltColorType.COLOR_UP : StudyLineModel.AltColorType.COLOR_LIGHT_UP;
                             }
                             else
                             {
-                                color = nextValue > previousValue ? StudyLineModel.AltColorType.COLOR_DOWN_LIGHT : StudyLineModel.AltColorType.COLOR_DOWN;
+                                color = nextValue > previousValue ? StudyLineModel.AltColorType.COLOR_LIGHT_DOWN : StudyLineModel.AltColorType.COLOR_DOWN;
                             }
                         }
                         else

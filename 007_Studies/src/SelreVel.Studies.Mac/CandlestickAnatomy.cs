@@ -1,6 +1,5 @@
 namespace SelreVel.Studies
 {
-	using SelreVel.Localization;
 	using SelreVel.Core.API.Price;
 	using SelreVel.Studies.Properties;
 	using SelreVel.Windows.Media;

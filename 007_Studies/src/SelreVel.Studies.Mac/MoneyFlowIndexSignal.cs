@@ -152,7 +152,7 @@ namespace SelreVel.Studies
             IList<double> high = cache.HighSeries;
             IList<double> low = cache.LowSeries;
             IList<double> close = cache.CloseSeries;
-            IList<long> dtimeSeries = cache.TimeSeries;
+            var dtimeSeries = cache.TimeSeries;
 
             MFI.Calculate(cache, par);
             IList<double> CMOArray = MFI.Line.DataArray;

@@ -65,11 +65,11 @@ namespace SelreVel.Studies
                     {
                         if (line is HorizontalLine)
                         {
-                            if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                            if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parameter.OverboughtLevel;
                             }
-                            else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                            else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parameter.OversoldLevel;
                             }
@@ -98,11 +98,11 @@ namespace SelreVel.Studies
             {
                 if (line is HorizontalLine)
                 {
-                    if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                    if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                     {
                         ((HorizontalLine)line).Model.Value = rmiSignalParam.OverboughtLevel;
                     }
-                    else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                    else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                     {
                         ((HorizontalLine)line).Model.Value = rmiSignalParam.OversoldLevel;
                     }

@@ -5,7 +5,6 @@ namespace SelreVel.Studies
 	using System.Collections.Generic;
 	using System.Runtime.Serialization;
 	using SelreVel.Core.API.Price;
-	using SelreVel.Localization;
 	using SelreVel.Studies.Properties;
 	using SelreVel.Windows.Media;
 

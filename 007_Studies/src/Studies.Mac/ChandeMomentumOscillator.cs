@@ -4,7 +4,6 @@ namespace SelreVel.Studies
 	using System.ComponentModel;
 	using System.Runtime.Serialization;
 	using SelreVel.Core.API.Price;
-	using SelreVel.Localization;
 	using SelreVel.Studies.Properties;
 	using SelreVel.Windows.Media;
 

@@ -50,9 +50,9 @@ namespace SelreVel.Studies
 
       Lines.AddRange(new StudyLine[]
       {
-        new StudyLine(Properties.Resources.CurrentHABars,  1, Windows.Media.ThemeColor.StudyColor1, PlotType.Dots),
-        new StudyLine(Properties.Resources.AverageHABars,  1, Windows.Media.ThemeColor.StudyColor5, PlotType.Dots),
-        new StudyLine(Properties.Resources.SignalCrossCount, 1, Windows.Media.ThemeColor.StudyColor3, PlotType.Dots),
+        new StudyLine(Studies.Properties.Resources.CurrentHABars,  1, Windows.Media.ThemeColor.StudyColor1, PlotType.Dots),
+        new StudyLine(Studies.Properties.Resources.AverageHABars,  1, Windows.Media.ThemeColor.StudyColor5, PlotType.Dots),
+        new StudyLine(Studies.Properties.Resources.SignalCrossCount, 1, Windows.Media.ThemeColor.StudyColor3, PlotType.Dots),
       });
     }
 

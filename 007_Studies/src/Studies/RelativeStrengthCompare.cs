@@ -27,7 +27,7 @@ namespace SelreVel.Studies
       this.Parameters = new RelativeStrengthCompareParameters();
       this.DefaultScale = Core.API.Price.AspenScale.AspenScaleDecimal5;
 
-      Lines.Add(new StudyLine(Properties.Resources.Rsl,
+      Lines.Add(new StudyLine(Studies.Properties.Resources.Rsl,
         1d, ThemeColor.StudyColor10, PlotType.Line));
     }
 

@@ -162,7 +162,7 @@ namespace SelreVel.Studies
 
 			List<StudyText> textList = new List<StudyText>(count);
 
-			IList<double> timeData = cache.TimeSeries;
+			var timeData = cache.TimeSeries;
 			IList<double> closeData = cache.CloseSeries;
 
 			for (int i = 0; i < count; i++)

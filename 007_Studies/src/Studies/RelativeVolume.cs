@@ -30,7 +30,7 @@ namespace SelreVel.Studies
     public RelativeVolume() : base()
     {
       Parameters = new RelativeVolumeParameters();
-      Lines.Add(new StudyLine(Properties.Resources.Rvol,
+      Lines.Add(new StudyLine(Studies.Properties.Resources.Rvol,
         1.0, Windows.Media.ThemeColor.StudyColor16, PlotType.Histogram));
       Lines[0].UseDownColor = true;
       Lines[0].Color = Windows.Media.ThemeColor.GainLossColor1;

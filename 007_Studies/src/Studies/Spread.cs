@@ -28,9 +28,9 @@ namespace SelreVel.Studies
 
       Lines.AddRange(new StudyLine[]
       {
-        new StudyLine(Properties.Resources.Sprd, 1.0, ThemeColor.StudyColor10,
+        new StudyLine(Studies.Properties.Resources.Sprd, 1.0, ThemeColor.StudyColor10,
           PlotType.Line),
-        new HorizontalLine(Properties.Resources.Zero, 0.0,
+        new HorizontalLine(Studies.Properties.Resources.Zero, 0.0,
           ThemeColor.StudyColor11, DashStyles.Dash)
       });
 

@@ -22,6 +22,20 @@ namespace SelreVel.Windows.Media
     {
         public const int Count = 208;
 
+        // The named colours the studies (007) take from the palette.
+        public const ThemeColor Line = ThemeColor.Line1;
+        public const ThemeColor Line2 = ThemeColor.Line2;
+        public const ThemeColor Line3 = ThemeColor.Line3;
+        public const ThemeColor Line4 = ThemeColor.Line4;
+        public const ThemeColor Line5 = ThemeColor.Line5;
+        public const ThemeColor Line6 = ThemeColor.Line6;
+        public const ThemeColor Gray1 = ThemeColor.LightGray;
+        public const ThemeColor Orange4 = ThemeColor.Orange;
+        public const ThemeColor Cyan4 = ThemeColor.Cyan;
+        public const ThemeColor Blue4 = ThemeColor.Blue;
+        public const ThemeColor Red8 = ThemeColor.Red;
+        public const ThemeColor Green8 = ThemeColor.Green;
+
         public ThemeColors()
         {
             Colors = new Color[Count];

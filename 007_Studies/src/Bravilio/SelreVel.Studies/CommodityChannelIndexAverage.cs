@@ -11,7 +11,7 @@ namespace SelreVel.Studies
         public CommodityChannelIndexAverage()
         {
             this.Parameters = new CciAvgParameters();
-            this.Lines.Add(new StudyLine(Properties.Resources.CciAvg, 1, (ThemeColor)12, PlotType.Line));
+            this.Lines.Add(new StudyLine(Studies.Properties.Resources.CciAvg, 1, (ThemeColor)12, PlotType.Line));
         }
 
         #region implementation

@@ -15,7 +15,7 @@ namespace SelreVel.Studies
         {
             this.Parameters = new CommoditySelectionIndexDIParameters();
 
-            this.DefaultScale = BravilioScale.BravilioScaleDecimal4;
+            this.DefaultScale = AspenScale.AspenScaleDecimal4;
 
             this.Lines.Add(new StudyLine(Studies.Properties.Resources.Csi, 1, (ThemeColor)12, PlotType.Line));
         }

@@ -11,7 +11,7 @@ namespace SelreVel.Studies
     {
         public CumulativeVolume()
         {
-            this.DefaultScale = BravilioScale.BravilioScaleInteger;
+            this.DefaultScale = AspenScale.AspenScaleInteger;
             this.Lines.Add(new StudyLine(Studies.Properties.Resources.Cvl, 1, (ThemeColor)16, PlotType.Line));
         }
 

@@ -17,7 +17,7 @@ namespace SelreVel.Studies
         public CutlersRsi()            
         {          
             this.Parameters = new CutlersRsiParameters();
-            this.DefaultScale = BravilioScale.BravilioScaleDecimal2;
+            this.DefaultScale = AspenScale.AspenScaleDecimal2;
 
             this.Lines.AddRange(new StudyLine[]
 				{

@@ -14,7 +14,7 @@ namespace SelreVel.Studies
         public DetrendedPriceOscillator()            
         {
             this.Parameters = new DetrendedPriceOscillatorParameters();
-            this.DefaultScale = BravilioScale.BravilioScaleDecimal4;
+            this.DefaultScale = AspenScale.AspenScaleDecimal4;
 
             this.Lines.AddRange(new StudyLine[]
 				{

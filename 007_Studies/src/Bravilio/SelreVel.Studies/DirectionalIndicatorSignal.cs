@@ -18,7 +18,7 @@ namespace SelreVel.Studies
         [Browsable(false)]
         [TypeConverter(typeof(StudyScaleConverter))]
         [IgnoreDataMember]
-        public override BravilioScale Scale
+        public override AspenScale Scale
         {
             get
             {
@@ -64,7 +64,7 @@ namespace SelreVel.Studies
         public DirectionalIndicatorSignal()         
         {
             this.Parameters = new DirectionalIndicatorSignalParameters();
-            DefaultScale = BravilioScale.BravilioScaleDecimal4;
+            DefaultScale = AspenScale.AspenScaleDecimal4;
             Lines.Add(new TextLine(Studies.Properties.Resources.DirectionalIndicatorSignal_Label));
             GenerateSubStudy();
             this.IsExpertAdvisor = true;

@@ -6,9 +6,6 @@ namespace SelreVel.Studies
     using System.Runtime.Serialization;
     using Core.API.Price;
     using Core.API.TSC;
-    using Framework.API;
-    using Framework.API.Drawing;
-    using Framework.API.TSC;
     using Properties;
     using Windows.Media;
 

@@ -3,9 +3,6 @@ namespace SelreVel.Studies
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
-    using Framework.API;
-    using Framework.API.Drawing;
-    using Framework.API.TSC;
     using Properties;
     using Windows.Media;
 

@@ -5,9 +5,6 @@ namespace SelreVel.Studies
 	using System.ComponentModel;
 	using System.Runtime.Serialization;
 	using Core.API.Price;
-	using Framework.API;
-	using Framework.API.Drawing;
-	using Framework.API.TSC;
 	using Properties;
 	using Windows.Media;
 

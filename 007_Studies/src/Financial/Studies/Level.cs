@@ -1,8 +1,6 @@
 namespace SelreVel.Studies
 {
     using System.Collections.Generic;
-	using Framework.API;
-	using Framework.API.Drawing;
     using System.Runtime.Serialization;
     using Windows.Media;
 
@@ -12,7 +10,7 @@ namespace SelreVel.Studies
     {
 		public Level()
 		{
-            this.Lines.Add(new HorizontalLine(Properties.Resources.Level, 0, ThemeColor.Line1, DashStyles.Dash));
+            this.Lines.Add(new HorizontalLine(Studies.Properties.Resources.Level, 0, ThemeColor.Line1, DashStyles.Dash));
 		}
 		
 		public override void Calculate(StudyCache cache)

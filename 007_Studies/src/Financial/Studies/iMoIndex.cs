@@ -2,9 +2,6 @@ namespace SelreVel.Studies
 {
     using System.Collections.Generic;
     using Core.API.Price;
-    using Framework.API;
-    using Framework.API.Drawing;
-    using Framework.API.TSC;
     using Properties;
     using System.Runtime.Serialization;
     using Windows.Media;

@@ -14,7 +14,7 @@ namespace SelreVel.Studies
     /// <summary>
     /// Line Break price bar calculation.
     /// </summary>
-    [DataContract, Primitive]
+    [DataContract, Primitive(true)]
     public class LineBreakStudy : Study
     {
 

@@ -7,7 +7,7 @@ namespace SelreVel.Studies
     /// <summary>
     /// Line Study Indicator
     /// </summary>
-    [DataContract, Primitive]
+    [DataContract, Primitive(true)]
     public class LineStudy : Study
     {
         /// <summary>

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 
 namespace SelreVel.Studies
 {
-    [DataContract, Overlay]
+    [DataContract, Overlay(true)]
     public class MacdCross : Study
     {
         [Browsable(false), IgnoreDataMember, TypeConverter(typeof(StudyScaleConverter))]

@@ -21,9 +21,9 @@ namespace SelreVel.Studies
 			DefaultScale = SelreVel.Core.API.Price.AspenScale.AspenScaleDecimal4;
 			Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.RSquared, 1, ThemeColor.Black, PlotType.Line),
-				new HorizontalLine(Properties.Resources.UpperLimit, 0.7, ThemeColor.Dark_Green, SelreVel.Windows.Media.DashStyles.Dash),
-                new HorizontalLine(Properties.Resources.LowerLimit, 0.3, ThemeColor.Dark_Green, SelreVel.Windows.Media.DashStyles.Dash)
+				new StudyLine(Studies.Properties.Resources.RSquared, 1, ThemeColor.Black, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.UpperLimit, 0.7, ThemeColor.Dark_Green, SelreVel.Windows.Media.DashStyles.Dash),
+                new HorizontalLine(Studies.Properties.Resources.LowerLimit, 0.3, ThemeColor.Dark_Green, SelreVel.Windows.Media.DashStyles.Dash)
 			});
 		}
 

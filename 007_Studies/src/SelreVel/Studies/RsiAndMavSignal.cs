@@ -60,7 +60,7 @@ namespace SelreVel.Studies
 			Parameters = new RsiAndMavSignalParameters();
 			
 			DefaultScale = Core.API.Price.AspenScale.AspenScaleDecimal4;
-			Lines.Add(new TextLine(Properties.Resources.RsiAndMavSignal_Label));
+			Lines.Add(new TextLine(Studies.Properties.Resources.RsiAndMavSignal_Label));
 
             GenerateSubStudy();
             IsExpertAdvisor = true;

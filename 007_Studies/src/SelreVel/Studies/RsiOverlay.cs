@@ -47,11 +47,11 @@ namespace SelreVel.Studies
                     {
                         if (line is HorizontalLine)
                         {
-                            if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                            if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parms.OverboughtLevel;
                             }
-                            else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                            else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parms.OversoldLevel;
                             }
@@ -67,7 +67,7 @@ namespace SelreVel.Studies
             Parameters = new RsiOverlayParameters();
 
             DefaultScale = Core.API.Price.AspenScale.AspenScaleDecimal4;
-            Lines.Add(new TextLine(Properties.Resources.RsiOverlay_Label));
+            Lines.Add(new TextLine(Studies.Properties.Resources.RsiOverlay_Label));
 
             GenerateSubStudy();
             IsExpertAdvisor = true;
@@ -94,11 +94,11 @@ namespace SelreVel.Studies
             {
                 if (line is HorizontalLine)
                 {
-                    if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                    if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                     {
                         ((HorizontalLine)line).Model.Value = parameters.OverboughtLevel;
                     }
-                    else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                    else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                     {
                         ((HorizontalLine)line).Model.Value = parameters.OversoldLevel;
                     }

@@ -17,7 +17,7 @@ namespace SelreVel.Studies
 		public StandardDeviation()
 		{
 			Parameters = new StandardDeviationParameters();
-			Lines.Add(new StudyLine(Properties.Resources.StdDev, 1, ThemeColor.Black, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.StdDev, 1, ThemeColor.Black, PlotType.Line));
         }
 
         public override void Calculate(StudyCache cache)

@@ -18,7 +18,7 @@ namespace SelreVel.Studies
 		{
 			Parameters = new StandardErrorParameters();
 			DefaultScale = SelreVel.Core.API.Price.AspenScale.AspenScaleDecimal4;
-			Lines.Add(new StudyLine(Properties.Resources.StdErr, 1, ThemeColor.Black, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.StdErr, 1, ThemeColor.Black, PlotType.Line));
 		}
 
         public override void Calculate(StudyCache cache)

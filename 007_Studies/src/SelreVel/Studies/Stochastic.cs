@@ -22,10 +22,10 @@ namespace SelreVel.Studies
 
 			Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.PercK, 1, ThemeColor.Dark_Orange, PlotType.Line),
-				new StudyLine(Properties.Resources.PercD, 1, ThemeColor.Black, PlotType.Line),
-				new HorizontalLine(Properties.Resources.UpperLimit, 80.0, ThemeColor.Dark_Green, Windows.Media.DashStyles.Dash),
-				new HorizontalLine(Properties.Resources.LowerLimit, 20.0, ThemeColor.Dark_Green, Windows.Media.DashStyles.Dash)
+				new StudyLine(Studies.Properties.Resources.PercK, 1, ThemeColor.Dark_Orange, PlotType.Line),
+				new StudyLine(Studies.Properties.Resources.PercD, 1, ThemeColor.Black, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.UpperLimit, 80.0, ThemeColor.Dark_Green, Windows.Media.DashStyles.Dash),
+				new HorizontalLine(Studies.Properties.Resources.LowerLimit, 20.0, ThemeColor.Dark_Green, Windows.Media.DashStyles.Dash)
 			});
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.TSC;
-using Object = SelreVel.Core.API.TSC.Object;
 
 namespace SelreVel.Studies
 {

@@ -5,7 +5,6 @@ using SelreVel.Core.API.TSC;
 using SelreVel.Core.Collections;
 using SelreVel.Utilities;
 
-using Object = SelreVel.Core.API.TSC.Object;
 using System.Runtime.Serialization;
 
 namespace SelreVel.Studies

@@ -15,7 +15,7 @@ namespace SelreVel.Studies
         {
             Parameters = new FastStochasticSignalParameters();
             DefaultScale = AspenScale.AspenScaleDecimal4;
-            Lines.Add(new TextLine(Properties.Resources.FastStochasticSignal_Label));
+            Lines.Add(new TextLine(Studies.Properties.Resources.FastStochasticSignal_Label));
 
             GenerateSubStudy();
 
@@ -97,7 +97,7 @@ namespace SelreVel.Studies
             IList<double> kPercent = FastSto.KLine.DataArray;
             IList<double> d = FastSto.DLine.DataArray;
 
-            IList<double> time = cache.TimeSeries;
+            var time = cache.TimeSeries;
             IList<double> c = cache.CloseSeries;
 
             if (kPercent == null || d == null || h == null || l == null)

@@ -17,11 +17,11 @@ namespace SelreVel.Studies
             DefaultScale = AspenScale.AspenScaleDecimal4;
 
             Lines.AddRange(new[] {
-                new StudyLine(Properties.Resources.Fisher, 1, ThemeColors.Orange4, PlotType.Line),
-                new StudyLine(Properties.Resources.Signal, 1, ThemeColors.Blue4, PlotType.Line),
-                new HorizontalLine(Properties.Resources.Zero, 0, ThemeColors.Gray1, DashStyles.Dash),
-                new HorizontalLine(Properties.Resources.FisherTransformUpperLimit_Label, 1, ThemeColors.Gray1, DashStyles.Dash),
-                new HorizontalLine(Properties.Resources.FisherTransformLowerLimit_Label, -1, ThemeColors.Gray1, DashStyles.Dash),
+                new StudyLine(Studies.Properties.Resources.Fisher, 1, ThemeColors.Orange4, PlotType.Line),
+                new StudyLine(Studies.Properties.Resources.Signal, 1, ThemeColors.Blue4, PlotType.Line),
+                new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColors.Gray1, DashStyles.Dash),
+                new HorizontalLine(Studies.Properties.Resources.FisherTransformUpperLimit_Label, 1, ThemeColors.Gray1, DashStyles.Dash),
+                new HorizontalLine(Studies.Properties.Resources.FisherTransformLowerLimit_Label, -1, ThemeColors.Gray1, DashStyles.Dash),
             });
 
             Lines[0].UseDownColor = true;

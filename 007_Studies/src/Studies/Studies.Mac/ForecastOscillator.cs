@@ -16,9 +16,9 @@ namespace SelreVel.Studies
             DefaultScale = AspenScale.AspenScaleDecimal2;
 
             Lines.AddRange(new[] {
-                new StudyLine(Properties.Resources.FO, 1, ThemeColors.Cyan4, PlotType.Line),
-                new StudyLine(Properties.Resources.Avg, 1, ThemeColors.Orange4, PlotType.Line),
-                new HorizontalLine(Properties.Resources.Zero, 0, ThemeColors.Gray1, DashStyles.Dash),
+                new StudyLine(Studies.Properties.Resources.FO, 1, ThemeColors.Cyan4, PlotType.Line),
+                new StudyLine(Studies.Properties.Resources.Avg, 1, ThemeColors.Orange4, PlotType.Line),
+                new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColors.Gray1, DashStyles.Dash),
             });
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SelreVel.Core.API.Price;
 using SelreVel.Studies.Properties;
-using SelreVel.Studies.Reports;
 using SelreVel.Windows.Media;
 
 namespace SelreVel.Studies

@@ -1,39 +1,21 @@
 #if __UNIFIED__
-using Foundation;
-using CoreAnimation;
-using AppKit;
-using CoreText;
-using CoreGraphics;
 #else
-using MonoTouch.Foundation;
-using MonoTouch.UIKit;
-using MonoTouch.CoreAnimation;
-using MonoTouch.CoreText;
-using MonoTouch.CoreGraphics;
 #endif
 using SelreVel.Core.API.Config;
 using SelreVel.Core.API.Price;
+using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.Controls;
-using SelreVel.Core.Render;
-using SelreVel.Core.Render.Legends;
-using SelreVel.Core.Windows.Input;
-using SelreVel.Core.Windows.Interaction;
-using SelreVel.Core.Windows.Interaction.Legends;
 using SelreVel.Studies;
 using SelreVel.Studies.Properties;
 using SelreVel.TrendLines;
 using SelreVel.Windows.Media;
-using Plat.SelreVel.Windows.Data.XML;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections;
-using Plat.SelreVel.Sql;
 using SelreVel.Core.API.RealTimeData;
 using SelreVel.Core.API.SOLVOFEN;
-using Plat.SelreVel.Framework.Http;
 using System.Runtime.Serialization;
 
 namespace SelreVel.Studies

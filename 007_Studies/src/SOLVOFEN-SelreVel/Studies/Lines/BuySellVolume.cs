@@ -1,29 +1,18 @@
 #if __UNIFIED__
 using System.Runtime.Serialization;
 #else
-using MonoTouch.Foundation;
-using MonoTouch.UIKit;
 #endif
 using SelreVel.Core.API.Config;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.Controls;
-using SelreVel.Core.Render;
-using SelreVel.Core.Render.Legends;
-using SelreVel.Core.Windows.Input;
-using SelreVel.Core.Windows.Interaction;
-using SelreVel.Core.Windows.Interaction.Legends;
 using SelreVel.Studies;
 using SelreVel.Studies.Properties;
 using SelreVel.TrendLines;
 using SelreVel.Windows.Media;
-using Plat.SelreVel.Windows.Data.XML;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections;
-using Plat.SelreVel.Sql;
 using SelreVel.Core.API.RealTimeData;
 using SelreVel.Core.API.SOLVOFEN;
-using Plat.SelreVel.Framework.Http;
 
 namespace SelreVel.Studies
 {

@@ -46,11 +46,11 @@ namespace SelreVel.Studies
                     {
                         if (line is HorizontalLine)
                         {
-                            if (line.DataModel.Label == Properties.Resources.FisherTransformUpperLimit_Label)
+                            if (line.DataModel.Label == Studies.Properties.Resources.FisherTransformUpperLimit_Label)
                             {
                                 ((HorizontalLine)line).Model.Value = p.OverboughtLevel;
                             }
-                            else if (line.DataModel.Label == Properties.Resources.FisherTransformLowerLimit_Label)
+                            else if (line.DataModel.Label == Studies.Properties.Resources.FisherTransformLowerLimit_Label)
                             {
                                 ((HorizontalLine)line).Model.Value = p.OversoldLevel;
                             }
@@ -66,7 +66,7 @@ namespace SelreVel.Studies
         {
             Parameters = new FisherTransformSignalParameters();
             DefaultScale = AspenScale.AspenScaleDecimal4;
-            Lines.Add(new TextLine(Properties.Resources.FisherTransformSignal_Label));
+            Lines.Add(new TextLine(Studies.Properties.Resources.FisherTransformSignal_Label));
             GenerateSubStudy();
             IsExpertAdvisor = true;
         }
@@ -88,11 +88,11 @@ namespace SelreVel.Studies
             {
                 if (line is HorizontalLine)
                 {
-                    if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                    if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                     {
                         ((HorizontalLine)line).Model.Value = p.OverboughtLevel;
                     }
-                    else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                    else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                     {
                         ((HorizontalLine)line).Model.Value = p.OversoldLevel;
                     }

@@ -8,7 +8,7 @@ namespace SelreVel.Studies
         public FundFlowForeign()
         {
             Parameters = new FundFlowForeignParameters();
-            Lines.Add(new StudyLine(Properties.Resources.Line, 1.0, ThemeColor.BaseLine, PlotType.Histogram));
+            Lines.Add(new StudyLine(Studies.Properties.Resources.Line, 1.0, ThemeColor.BaseLine, PlotType.Histogram));
             DefaultScale = AspenScale.AspenScaleDecimal2;
             Lines[0].UseDownColor = true;
             Lines[0].Color = ThemeColor.BaseLine;

@@ -78,8 +78,8 @@ namespace SelreVel.Studies
 			this.DefaultScale = Core.API.Price.AspenScale.AspenScaleDecimal2;
 			Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.Bear, 1, ThemeColor.Typ1Color15, PlotType.Histogram),
-				new HorizontalLine(Properties.Resources.Zero, 0, ThemeColor.Typ1Color10, DashStyles.Dash)
+				new StudyLine(Studies.Properties.Resources.Bear, 1, ThemeColor.Typ1Color15, PlotType.Histogram),
+				new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColor.Typ1Color10, DashStyles.Dash)
 			});
 
 			this.Lines[0].UseDownColor = true;

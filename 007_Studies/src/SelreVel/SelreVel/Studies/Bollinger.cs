@@ -110,10 +110,10 @@ namespace SelreVel.Studies
 			this.Parameters = new BollingerParameters();
 			Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.Avg, 1, ThemeColor.Typ1Color11, PlotType.Line),
-				new StudyLine(Properties.Resources.Top, 1, ThemeColor.Typ1Color08, PlotType.Line),
-				new StudyLine(Properties.Resources.Btm, 1, ThemeColor.Typ1Color12, PlotType.Line),
-				new StudyLine(Properties.Resources.BBSignal, 1, ThemeColor.Typ1Color15, PlotType.NotDrawn),
+				new StudyLine(Studies.Properties.Resources.Avg, 1, ThemeColor.Typ1Color11, PlotType.Line),
+				new StudyLine(Studies.Properties.Resources.Top, 1, ThemeColor.Typ1Color08, PlotType.Line),
+				new StudyLine(Studies.Properties.Resources.Btm, 1, ThemeColor.Typ1Color12, PlotType.Line),
+				new StudyLine(Studies.Properties.Resources.BBSignal, 1, ThemeColor.Typ1Color15, PlotType.NotDrawn),
 			});
 		}
 

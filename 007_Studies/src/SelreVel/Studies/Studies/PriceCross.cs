@@ -48,7 +48,7 @@ namespace SelreVel.Studies
 			Parameters = new PriceCrossParameters();
 			DefaultScale = AspenScale.AspenScaleDecimal4;
 
-			Lines.Add(new TextLine(Properties.Resources.PriceCross_Label));
+			Lines.Add(new TextLine(Studies.Properties.Resources.PriceCross_Label));
 
 			GenerateSubStudy();
 
@@ -69,7 +69,7 @@ namespace SelreVel.Studies
 
 			DefaultScale = AspenScale.AspenScaleDecimal4;
 
-			Lines.Add(new TextLine(Properties.Resources.PriceCross_Label));
+			Lines.Add(new TextLine(Studies.Properties.Resources.PriceCross_Label));
 
 			GenerateSubStudy();
 

@@ -18,9 +18,9 @@ namespace SelreVel.Studies
 			DefaultScale = AspenScale.AspenScaleDecimal3;
 			Lines.AddRange(new StudyLine[] { 
         new StudyLine(
-          Properties.Resources.Roc, 1.0, ThemeColor.Blue, PlotType.Line),
+          Studies.Properties.Resources.Roc, 1.0, ThemeColor.Blue, PlotType.Line),
         new HorizontalLine(
-          Properties.Resources.Zero, 0.0, ThemeColor.Gray, DashStyles.Dash)
+          Studies.Properties.Resources.Zero, 0.0, ThemeColor.Gray, DashStyles.Dash)
       });
 
 			Lines[0].UseDownColor = true;

@@ -15,7 +15,7 @@ namespace SelreVel.Studies
 			: base()
 		{
 			DefaultScale = AspenScale.AspenScaleInteger;
-			Lines.Add(new StudyLine(Properties.Resources.Pvt, 1.0, ThemeColor.Blue, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Pvt, 1.0, ThemeColor.Blue, PlotType.Line));
 		}
 
 		/// <summary>Overrides Study.Delay</summary>

@@ -21,8 +21,8 @@ namespace SelreVel.Studies
 			DefaultScale = AspenScale.AspenScaleDecimal4;
 
 			Lines.AddRange(new StudyLine[] { 
-        new StudyLine(Properties.Resources.QS, 1.0, ThemeColor.Blue, PlotType.Histogram),
-        new HorizontalLine(Properties.Resources.Zero, 0.0, ThemeColor.Gray, DashStyles.Dash),
+        new StudyLine(Studies.Properties.Resources.QS, 1.0, ThemeColor.Blue, PlotType.Histogram),
+        new HorizontalLine(Studies.Properties.Resources.Zero, 0.0, ThemeColor.Gray, DashStyles.Dash),
       });
 
 			Lines[0].UseDownColor = true;

@@ -18,16 +18,16 @@ namespace SelreVel.Studies
 			Parameters = new RainbowParameters();
 
 			Lines.AddRange(new StudyLine[] {
-				new StudyLine(Properties.Resources.Avg1, 1.0, ThemeColor.RedThin, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg2, 1.0, ThemeColor.RedThin, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg3, 1.0, ThemeColor.Orange, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg4, 1.0, ThemeColor.Blue, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg5, 1.0, ThemeColor.GreenMedium, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg6, 1.0, ThemeColor.GreenMedium, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg7, 1.0, ThemeColor.GreenThin, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg8, 1.0, ThemeColor.Purple, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg9, 1.0, ThemeColor.Magenta, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg10, 1.0, ThemeColor.Magenta, PlotType.Line)
+				new StudyLine(Studies.Properties.Resources.Avg1, 1.0, ThemeColor.RedThin, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg2, 1.0, ThemeColor.RedThin, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg3, 1.0, ThemeColor.Orange, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg4, 1.0, ThemeColor.Blue, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg5, 1.0, ThemeColor.GreenMedium, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg6, 1.0, ThemeColor.GreenMedium, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg7, 1.0, ThemeColor.GreenThin, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg8, 1.0, ThemeColor.Purple, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg9, 1.0, ThemeColor.Magenta, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg10, 1.0, ThemeColor.Magenta, PlotType.Line)
       });
 		}
 

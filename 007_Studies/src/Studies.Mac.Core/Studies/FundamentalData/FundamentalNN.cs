@@ -9,7 +9,7 @@ namespace SelreVel.Studies
         {
             Parameters = new FundamentalNNParameters();
             DefaultScale = AspenScale.AspenScaleDecimal2;
-            Lines.Add(new StudyLine(Properties.Resources.Line, 1.0, ThemeColor.BaseLine, PlotType.Histogram));
+            Lines.Add(new StudyLine(Studies.Properties.Resources.Line, 1.0, ThemeColor.BaseLine, PlotType.Histogram));
             Lines[0].UseDownColor = true;
             Lines[0].Color = ThemeColor.BaseLine;
             Lines[0].DownColor = ThemeColor.Down;

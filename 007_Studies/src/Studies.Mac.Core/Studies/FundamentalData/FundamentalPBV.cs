@@ -8,7 +8,7 @@ namespace SelreVel.Studies
         public FundamentalPBV()
         {
             Parameters = new FundamentalPBVParameters();
-            Lines.Add(new StudyLine(Properties.Resources.Line, 1.0, ThemeColor.BaseLine));
+            Lines.Add(new StudyLine(Studies.Properties.Resources.Line, 1.0, ThemeColor.BaseLine));
             DefaultScale = AspenScale.AspenScaleDecimal2;
         }
 

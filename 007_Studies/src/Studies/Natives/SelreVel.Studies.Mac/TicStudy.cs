@@ -10,7 +10,7 @@ namespace SelreVel.Studies {
         #region Constructors
 
 		public TicStudy() {
-            Lines.Add(new TicLine(Properties.Resources.Tic, 1, ThemeColor.ForeColor, PlotType.NotDrawn));
+            Lines.Add(new TicLine(Studies.Properties.Resources.Tic, 1, ThemeColor.ForeColor, PlotType.NotDrawn));
         }
         #endregion
 

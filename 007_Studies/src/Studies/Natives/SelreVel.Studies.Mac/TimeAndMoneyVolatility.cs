@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using SelreVel.Core.API.Price;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
-using SelreVel.Windows.Media.Dock;
 
 namespace SelreVel.Studies {
 

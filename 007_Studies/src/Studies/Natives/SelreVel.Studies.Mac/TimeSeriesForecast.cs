@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
-using SelreVel.Windows.Media.Dock;
 
 namespace SelreVel.Studies {
 	[DataContract]

@@ -18,8 +18,8 @@ namespace SelreVel.Studies
 			
 			this.Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.Acc, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line),
-				new HorizontalLine(Properties.Resources.Zero, 0, Windows.Media.ThemeColor.ST_AxisLineColor11, DashStyles.Dash),
+				new StudyLine(Studies.Properties.Resources.Acc, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.Zero, 0, Windows.Media.ThemeColor.ST_AxisLineColor11, DashStyles.Dash),
 			});
 		}
 

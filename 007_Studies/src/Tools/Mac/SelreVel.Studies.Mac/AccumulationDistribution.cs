@@ -15,7 +15,7 @@ namespace SelreVel.Studies
 		{
 			this.DefaultScale = AspenScale.AspenScaleInteger;
 
-			this.Lines.Add(new StudyLine(Properties.Resources.AD, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line));
+			this.Lines.Add(new StudyLine(Studies.Properties.Resources.AD, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line));
 		}
 
 		public override void Calculate(StudyCache cache)

@@ -25,11 +25,11 @@ namespace SelreVel.Studies
 
 			this.Lines.AddRange(new StudyLine[]
 				{
-					new StudyLine(Properties.Resources.Date, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.Trade, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.Bate, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.ExBate, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.Date, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.Trade, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.Bate, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.ExBate, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
 				});
 		}
 

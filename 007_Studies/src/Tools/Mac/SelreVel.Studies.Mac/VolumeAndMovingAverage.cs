@@ -14,9 +14,9 @@ namespace SelreVel.Studies
 
 			this.Lines.AddRange(new StudyLine[]
 			{
-				new StudyLine(Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_HistogramColor10, PlotType.Histogram),
-				new StudyLine(Properties.Resources.Avg, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line),
-				new StudyLine(Properties.Resources.BarsCount, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
+				new StudyLine(Studies.Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_HistogramColor10, PlotType.Histogram),
+				new StudyLine(Studies.Properties.Resources.Avg, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.Line),
+				new StudyLine(Studies.Properties.Resources.BarsCount, 1, Windows.Media.ThemeColor.ST_SerieColor16, PlotType.NotDrawn),
 			});
 
 			this.Lines[0].UseDownColor = true;

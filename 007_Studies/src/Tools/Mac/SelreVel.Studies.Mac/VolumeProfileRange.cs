@@ -17,9 +17,9 @@ namespace SelreVel.Studies
 			this.Parameters = new VolumeProfileRangeParameters();
 			this.Lines.AddRange(new StudyLine[]
 		      	{
-		      		new StudyLine(Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_HistogramColor20, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.State, 1, Windows.Media.ThemeColor.ST_HistogramColor19, PlotType.NotDrawn),
-					new StudyLine(Properties.Resources.Close, 1, Windows.Media.ThemeColor.ST_SerieColor24, PlotType.NotDrawn)
+		      		new StudyLine(Studies.Properties.Resources.Vol, 1, Windows.Media.ThemeColor.ST_HistogramColor20, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.State, 1, Windows.Media.ThemeColor.ST_HistogramColor19, PlotType.NotDrawn),
+					new StudyLine(Studies.Properties.Resources.Close, 1, Windows.Media.ThemeColor.ST_SerieColor24, PlotType.NotDrawn)
 		      	});
 		}
 

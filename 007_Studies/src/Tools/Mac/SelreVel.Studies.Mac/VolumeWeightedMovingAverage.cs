@@ -14,7 +14,7 @@ namespace SelreVel.Studies
 		{
 			this.Parameters = new VolumeWeightedMovingAverageParameters();
 			
-			this.Lines.Add(new StudyLine(Properties.Resources.Avg, 1, Windows.Media.ThemeColor.ST_SerieColor10, PlotType.Line));
+			this.Lines.Add(new StudyLine(Studies.Properties.Resources.Avg, 1, Windows.Media.ThemeColor.ST_SerieColor10, PlotType.Line));
 		}
 
 

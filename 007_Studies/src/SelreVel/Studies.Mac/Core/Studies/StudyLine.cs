@@ -20,6 +20,11 @@ namespace SelreVel.Studies
 			model = new StudyLineModel();
 		}
 
+        public StudyLine(string label, double width, ThemeColor color)
+            : this(label, width, color, PlotType.Line)
+        {
+        }
+
         public StudyLine(string label, double width, ThemeColor color, PlotType plotType)
             : this(label, width, color, plotType, LineType.Normal, DashStyles.Solid, -1)
         {

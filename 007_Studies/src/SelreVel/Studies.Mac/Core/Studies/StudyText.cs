@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using SelreVel.Windows.Controls;
 using SelreVel.Windows.Media;
 
 namespace SelreVel.Studies

@@ -20,9 +20,9 @@ namespace SelreVel.Studies
 			Parameters = new PeriodParameters(14);
 
 			Lines.AddRange(new StudyLine[] {
-        new StudyLine(Properties.Resources.Top, 1.0,
+        new StudyLine(Studies.Properties.Resources.Top, 1.0,
           ThemeColor.GreenThick, PlotType.Line, DashStyles.Dash),
-        new StudyLine(Properties.Resources.Btm, 1.0,
+        new StudyLine(Studies.Properties.Resources.Btm, 1.0,
           ThemeColor.GreenThick, PlotType.Line, DashStyles.Dot),
       });
 		}

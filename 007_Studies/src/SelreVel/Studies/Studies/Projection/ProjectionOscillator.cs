@@ -24,11 +24,11 @@ namespace SelreVel.Studies
 			DefaultScale = AspenScale.AspenScaleDecimal2;
 
 			Lines.AddRange(new StudyLine[] { 
-        new StudyLine(Properties.Resources.Pjo, 1.0, ThemeColor.Blue, PlotType.Line),
-        new StudyLine(Properties.Resources.Avg, 1.0, ThemeColor.GreenMedium, PlotType.Line),
-        new HorizontalLine(Properties.Resources.UpperLimit, 80.0, ThemeColor.Gray, DashStyles.Dash),
-        new HorizontalLine(Properties.Resources.Zero, 50.0, ThemeColor.Gray, DashStyles.Dash),
-        new HorizontalLine(Properties.Resources.LowerLimit, 20.0, ThemeColor.Gray, DashStyles.Dash)
+        new StudyLine(Studies.Properties.Resources.Pjo, 1.0, ThemeColor.Blue, PlotType.Line),
+        new StudyLine(Studies.Properties.Resources.Avg, 1.0, ThemeColor.GreenMedium, PlotType.Line),
+        new HorizontalLine(Studies.Properties.Resources.UpperLimit, 80.0, ThemeColor.Gray, DashStyles.Dash),
+        new HorizontalLine(Studies.Properties.Resources.Zero, 50.0, ThemeColor.Gray, DashStyles.Dash),
+        new HorizontalLine(Studies.Properties.Resources.LowerLimit, 20.0, ThemeColor.Gray, DashStyles.Dash)
       });
 		}
 

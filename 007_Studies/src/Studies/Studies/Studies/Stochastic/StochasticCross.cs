@@ -114,7 +114,7 @@ namespace SelreVel.Studies
             IList<double> highPrice = cache.HighSeries;
             IList<double> lowPrice = cache.LowSeries;
             IList<double> closePrice = cache.CloseSeries;
-            IList<double> time = cache.TimeSeries;
+            var time = cache.TimeSeries;
             IList<double> fastST = ModifiedStochastic.CalculateStochastic(highPrice, lowPrice, cache.CloseSeries, parameters.KPeriod);
 
             // Set up to calculate Fast %K - This is just fast moving average of SlowK

@@ -14,8 +14,8 @@ namespace SelreVel.Studies
         {
             Parameters = new SuperTrendParameters();
             Lines.AddRange(new[] {
-                new StudyLine(Properties.Resources.Up, 1.0, ThemeColor.Teal, PlotType.Line),
-                new StudyLine(Properties.Resources.Down, 1.0, ThemeColor.Red, PlotType.Line)
+                new StudyLine(Studies.Properties.Resources.Up, 1.0, ThemeColor.Teal, PlotType.Line),
+                new StudyLine(Studies.Properties.Resources.Down, 1.0, ThemeColor.Red, PlotType.Line)
             });
         }
 

@@ -13,8 +13,8 @@ namespace SelreVel.Studies
             Parameters = new SwingIndexParameters();
             DefaultScale = AspenScale.AspenScaleDecimal3;
             Lines.AddRange(new[] {
-                new StudyLine(Properties.Resources.SI, 1.0, ThemeColor.Green, PlotType.Line),
-                new HorizontalLine(Properties.Resources.Zero, 0.0, ThemeColor.Magenta, DashStyles.Dash)
+                new StudyLine(Studies.Properties.Resources.SI, 1.0, ThemeColor.Green, PlotType.Line),
+                new HorizontalLine(Studies.Properties.Resources.Zero, 0.0, ThemeColor.Magenta, DashStyles.Dash)
             });
             Lines[0].UseDownColor = true;
             Lines[0].Color = ThemeColor.Plum;

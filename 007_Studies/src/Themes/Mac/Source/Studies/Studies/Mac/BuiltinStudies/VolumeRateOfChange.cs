@@ -13,8 +13,8 @@ namespace SelreVel.Studies
 			DefaultScale = AspenScale.AspenScaleDecimal2;
 
 			Lines.AddRange(new StudyLine[]{
-				new StudyLine(Properties.Resources.VolRoc, 1, ThemeColor.Accent4, PlotType.Line),
-				new HorizontalLine(Properties.Resources.Zero, 0, ThemeColor.BaseMedium, DashStyles.Dash)});
+				new StudyLine(Studies.Properties.Resources.VolRoc, 1, ThemeColor.Accent4, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.Zero, 0, ThemeColor.BaseMedium, DashStyles.Dash)});
 			// Down colors
 			Lines[0].UseDownColor = true;
 			Lines[0].Color = ThemeColor.Accent2;

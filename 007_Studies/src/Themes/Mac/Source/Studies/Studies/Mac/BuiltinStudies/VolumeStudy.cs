@@ -13,7 +13,7 @@ namespace SelreVel.Studies
 		public VolumeStudy():base()
 		{
 			DefaultScale = AspenScale.AspenScaleInteger;
-			Lines.Add(new StudyLine(Properties.Resources.Vol, 1, ThemeColor.Accent4, PlotType.Histogram));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Vol, 1, ThemeColor.Accent4, PlotType.Histogram));
 			// Down colors
 			Lines[0].UseDownColor = true;
 			Lines[0].Color = ThemeColor.BaseHigh;

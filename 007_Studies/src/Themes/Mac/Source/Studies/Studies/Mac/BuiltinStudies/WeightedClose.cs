@@ -17,7 +17,7 @@ namespace SelreVel.Studies
             : base()
 		{
 			DefaultScale = AspenScale.AspenScaleDecimal2;
-			Lines.Add(new StudyLine(Properties.Resources.WC, 1, ThemeColor.BaseHigh, PlotType.Line));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.WC, 1, ThemeColor.BaseHigh, PlotType.Line));
 		}
 
 		public override void Calculate(StudyCache cache)

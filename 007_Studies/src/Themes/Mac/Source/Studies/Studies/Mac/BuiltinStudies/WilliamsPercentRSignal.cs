@@ -129,7 +129,7 @@ namespace SelreVel.Studies
 		{
 			Parameters = new WilliamsPercentRSignalParameters();
 			DefaultScale = AspenScale.AspenScaleDecimal4;
-			Lines.Add(new TextLine(Properties.Resources.WilliamsPercentRSignal_Label));
+			Lines.Add(new TextLine(Studies.Properties.Resources.WilliamsPercentRSignal_Label));
 			GenerateSubStudy();
 			IsExpertAdvisor = true;
 		}
@@ -148,11 +148,11 @@ namespace SelreVel.Studies
 			{
 				if (line is HorizontalLine)
 				{
-					if (line.DataModel.Label == Properties.Resources.UpperLimit)
+					if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
 					{
 						((HorizontalLine)line).Model.Value = param.OverboughtLevel;
 					}
-					else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+					else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
 					{
 						((HorizontalLine)line).Model.Value = param.OverSoldLevel;
 					}
@@ -228,11 +228,11 @@ namespace SelreVel.Studies
 					{
 						if (line is HorizontalLine)
 						{
-							if (line.DataModel.Label == Properties.Resources.UpperLimit)
+							if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
 							{
 								((HorizontalLine)line).Model.Value = param.OverboughtLevel;
 							}
-							else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+							else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
 							{
 								((HorizontalLine)line).Model.Value = param.OverSoldLevel;
 							}
@@ -251,7 +251,7 @@ namespace SelreVel.Studies
 
 			IList<double> results = PCTR.Line.DataArray;
 		    IList<double> closes = cache.CloseSeries;
-		    IList<double> time = cache.TimeSeries;
+		    var time = cache.TimeSeries;
 			if (results == null || highs == null || lows == null)
 			{
 			    TextLine.TextArray = null;

@@ -16,9 +16,9 @@ namespace SelreVel.Studies
 			Parameters = new PeriodParameters(14);
 			DefaultScale = AspenScale.AspenScaleDecimal2;
 			Lines.AddRange(new StudyLine[]{
-				new StudyLine(Properties.Resources.PercR, 1, ThemeColor.Accent4, PlotType.Line),
-				new HorizontalLine(Properties.Resources.UpperLimit, -20, ThemeColor.BaseMedium, DashStyles.Dash),
-				new HorizontalLine(Properties.Resources.LowerLimit, -80, ThemeColor.BaseMedium, DashStyles.Dash)});
+				new StudyLine(Studies.Properties.Resources.PercR, 1, ThemeColor.Accent4, PlotType.Line),
+				new HorizontalLine(Studies.Properties.Resources.UpperLimit, -20, ThemeColor.BaseMedium, DashStyles.Dash),
+				new HorizontalLine(Studies.Properties.Resources.LowerLimit, -80, ThemeColor.BaseMedium, DashStyles.Dash)});
 		}
 
 		public override void Calculate(StudyCache cache)

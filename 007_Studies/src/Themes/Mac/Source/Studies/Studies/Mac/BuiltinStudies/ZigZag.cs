@@ -23,7 +23,7 @@ namespace SelreVel.Studies
 			: base()
 		{
 			Parameters = new ZigZagParameters();
-			Lines.Add(new StudyLine(Properties.Resources.Zz, 1, ThemeColor.AlternateAccent1, PlotType.Line, LineType.Connected));
+			Lines.Add(new StudyLine(Studies.Properties.Resources.Zz, 1, ThemeColor.AlternateAccent1, PlotType.Line, LineType.Connected));
 		}
 
 		public override void Calculate(StudyCache cache)
