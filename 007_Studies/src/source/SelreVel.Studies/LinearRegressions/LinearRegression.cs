@@ -358,7 +358,7 @@ namespace SelreVel.Studies
                 // Calculate the study values
                 for (int i = 0; i < inputLine.Count; ++i)
                 {
-                    var eX = i;
+                    var eX = i + 1;
                     tempData = 0;
                     switch (method)
                     {

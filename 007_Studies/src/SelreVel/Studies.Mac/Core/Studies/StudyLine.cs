@@ -109,7 +109,7 @@ namespace SelreVel.Studies
 			}
 			set
 			{
-				if(data != null)
+				if(data != null && data != value)
 				{
 					data.Clear();
 				}
