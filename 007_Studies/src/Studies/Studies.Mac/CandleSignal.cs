@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows;
+using System.Windows.Media;
 using SelreVel.Core.API;
 using SelreVel.Core.API.Price;
 using SelreVel.Studies.Properties;

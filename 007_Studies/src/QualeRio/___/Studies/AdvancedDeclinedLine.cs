@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Media;
 using System.Runtime.Serialization;
 using System.Collections;
 using SelreVel.Core.API.Price;
