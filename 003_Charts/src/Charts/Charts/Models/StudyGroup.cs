@@ -135,7 +135,7 @@ namespace SelreVel.Charts.Models {
 			if (cache != null && studies != null && studies.Count > 0) {
 				cache.FirstStudy = studies[0];
 				foreach (Study study in studies) {
-					using (new Foundation.NSAutoreleasePool()) {
+					{
 						// NSAutoreleasepool: For use with GlibC 2.21 to prevent "unbalanced calls" crash
 						study.Calculate(cache);
 					}
@@ -147,7 +147,7 @@ namespace SelreVel.Charts.Models {
 			if (expression != null && expression.IsValid && studies.Contains(study)) {
 				StudyCache cache = new StudyCacheDynamic(expression.StudyCache);
 				cache.FirstStudy = studies[0];
-				using (new Foundation.NSAutoreleasePool()) {
+				{
 					// NSAutoreleasepool: For use with GlibC 2.21 to prevent "unbalanced calls" crash
 					study.Calculate(cache);
 				}
@@ -176,7 +176,7 @@ namespace SelreVel.Charts.Models {
 			if (expression != null && expression.IsValid && studies.Contains(study)) {
 				StudyCache cache = expression.MergeStudyCache(layerCurbar);
 				cache.FirstStudy = studies[0];
-				using (new Foundation.NSAutoreleasePool()) {
+				{
 					// NSAutoreleasepool: For use with GlibC 2.21 to prevent "unbalanced calls" crash
 					study.Calculate(cache);
 				}
