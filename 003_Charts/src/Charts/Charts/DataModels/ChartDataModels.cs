@@ -5,14 +5,11 @@ using SelreVel.Charts.Models;
 using SelreVel.Core.API.TSC;
 using SelreVel.Windows.Media;
 using System.Collections;
-using SelreVel.Core.API.Subscription;
 using SelreVel.Core.API.Price;
-using SelreVel.Core.API.KnowledgeManager;
+using System.Windows.Media;
 using SelreVel.Studies;
 using SelreVel.Utilities;
-using SelreVel.Core.Framework;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.API.DataModels;
 using SelreVel.Core.API.Instruments;
 
 namespace SelreVel.Charts.DataModels {

@@ -5,12 +5,10 @@ namespace SelreVel.Charts.Models
     using System.Runtime.Serialization;
     using System.Runtime.Serialization.Json;
     using SelreVel.Core.API;
-    using SelreVel.Core.API.Configuration;
     using SelreVel.Core.API.Instruments;
     using SelreVel.Core.API.TimeAndSales;
     using SelreVel.Core.API.TSC;
     using SelreVel.Studies;
-    using SelreVel.TradeDay;
 
     [CollectionDataContract]
     [KnownType("GetKnownTypes")]
