@@ -4,119 +4,127 @@ using SelreVel.Core.Util;
 
 namespace SelreVel.Core.Msg
 {
-    /// <summary>
-    /// An asap message: its bytes, with the common header. Every message starts with its length
-    /// (two bytes, not counting themselves) and its type (two bytes); the synch messages and notices
-    /// carry a command byte at 4 and a qualifier byte (QData) at 5.
-    /// </summary>
-    public class AspenMsg : BaseAspenMsg
-    {
-        internal const int LEN_OFFSET = 0;
-        internal const int MSG_TYPE_OFFSET = 2;
-        internal const int COMMAND_OFFSET = 4;
-        internal const int QDATA_HEADER_OFFSET = 5;
+	/// <summary>
+	/// An asap message: its bytes and the header that every request, response and notice shares.
+	/// <code>
+	/// offset len  field
+	///  0      2   MsgLen: length of the rest of the message (65534 KeepAlive, 65535 SocketClose)
+	///  2      2   MsgType (see Msg)
+	///  4      1   Service of a request and its responses, NoticeType of a notice
+	///  5      1   QData
+	///  6      2   Reserved of a notice, SystemRetCode of a response (0 = the server handled it)
+	///  8      1   expansion flags: 0x80 SignalBit, 0x01 ExpFlag0, other bits per message
+	///  9      2   Seqnum of a request and its responses; 0 on a notice
+	/// 11      2   status of a request, ServiceRetCode of a response (0 = success)
+	/// 13      4   ExpansionLong
+	/// 17          message data
+	/// </code>
+	/// </summary>
+	public class AspenMsg : BaseAspenMsg
+	{
+		internal const int MSG_TYPE_OFFSET = 2;
+		internal const int SERVICE_OFFSET = 4;
+		internal const int QDATA_OFFSET = 5;
+		internal const int RESERVED_OFFSET = 6;
+		internal const int FLAGS_OFFSET = 8;
+		internal const int SEQNUM_OFFSET = 9;
+		internal const int STATUS_OFFSET = 11;
+		internal const int EXPANSION_LONG_OFFSET = 13;
+		internal const int HEADER_LEN = 17;
 
-        /// <summary>The message types of the header.</summary>
-        internal enum Msg
-        {
-            ClientSynch = 1,
-            ServerSynch = 2,
-            ServerNotice = 3,
-            SSL = 1415,
-            KeepAlive = 65534,
-            SocketClose = 65535
-        }
+		internal const byte SIGNAL_MASK = 0x80;
+		internal const byte EXP_FLAG0_MASK = 0x01;
 
-        /// <summary>The notice types (command byte of a server notice).</summary>
-        internal static class Notice
-        {
-            internal const int CONTRACT_UPDATE_NOTICE = 1;
-            internal const int HISTORICAL_UPDATE_NOTICE = 2;
-            internal const int SYMBOL_CHANGE_NOTICE = 3;
-            internal const int NEWS_NOTICE = 4;
-            internal const int NEWS_NOTIFY_NOTICE = 5;
-            internal const int NEWS_DELETE_NOTICE = 6;
-            internal const int TIME_SET_NOTICE = 7;
-            internal const int FIXED_FORMAT_NOTICE = 8;
-            internal const int FEATURE_CHANGE_NOTICE = 9;
-            internal const int EXCHANGE_NOTICE = 10;
-            internal const int ALERT_NOTICE = 11;
-            internal const int CLOSURE_NOTICE = 12;
-            internal const int OBJECT_NOTICE = 13;
-            internal const int DTN_SEGMENT_LIST_NOTICE = 14;
-            internal const int DTN_SEGMENT_DEF_NOTICE = 15;
-            internal const int DTN_NEWS_KEYLIST_NOTICE = 16;
-            internal const int DTN_SEGMENT_CAT_MAP_NOTICE = 17;
-            internal const int DTN_PAGE_NOTICE = 18;
-            internal const int DTN_RT_PAGE_NOTICE = 19;
-            internal const int DTN_SEGMENT_NOTICE = 20;
-            internal const int FUND_UPDATE_NOTICE = 21;
-            internal const int JACC_PROFILE_NOTICE = 22;
-            internal const int FLEX_CONTRACT_NOTICE = 23;
-            internal const int FLEX_DOM_NOTICE = 24;
-            internal const int THAI_NEWS_NOTICE = 25;
-            internal const int BLACK_BOX_NOTICE = 26;
-            internal const int XTICKER_NOTICE = 27;
-        }
+		private readonly byte [] bytes;
 
-        private byte[] bytes;
+		internal AspenMsg (byte [] msg)
+		{
+			bytes = msg;
+		}
 
-        internal AspenMsg(byte[] msg)
-        {
-            this.bytes = msg;
-        }
+		internal AspenMsg (int len)
+		{
+			bytes = new byte [len];
+			if (len >= 2)
+				BytePacker.pack2ByteNum (bytes, 0, len - 2);
+		}
 
-        /// <summary>A new message of the given length, its length field set.</summary>
-        internal AspenMsg(int len)
-        {
-            this.bytes = new byte[len];
-            if (len >= 2)
-                BytePacker.pack2ByteNum(bytes, LEN_OFFSET, len - 2);
-        }
+		internal override byte [] Bytes {
+			get { return bytes; }
+		}
 
-        internal override byte[] Bytes
-        {
-            get { return bytes; }
-        }
+		/// <summary>length of the message without the 2 bytes of the length field</summary>
+		internal int MsgLen {
+			get { return BytePacker.unpack2ByteNum (bytes, 0); }
+		}
 
-        internal int MsgLen
-        {
-            get { return bytes.Length; }
-        }
+		internal int MsgType {
+			get { return bytes.Length < 4 ? getMsgType (bytes) : BytePacker.unpack2ByteNum (bytes, MSG_TYPE_OFFSET); }
+			set { BytePacker.pack2ByteNum (bytes, MSG_TYPE_OFFSET, value); }
+		}
 
-        internal virtual int MsgType
-        {
-            get { return getMsgType(bytes); }
-            set { BytePacker.pack2ByteNum(bytes, MSG_TYPE_OFFSET, value); }
-        }
+		internal virtual string MsgName {
+			get { return GetType ().Name; }
+		}
 
-        /// <summary>The first flag bit of the notices' expansion area (byte 8).</summary>
-        internal bool ExpFlag0
-        {
-            get { return bytes.Length > 8 && (bytes[8] & 0x01) != 0; }
-            set { bytes[8] = (byte)(value ? bytes[8] | 0x01 : bytes[8] & ~0x01); }
-        }
+		internal bool ExpFlag0 {
+			get { return (bytes [FLAGS_OFFSET] & EXP_FLAG0_MASK) != 0; }
+		}
 
-        internal virtual String MsgName
-        {
-            get { return GetType().Name; }
-        }
+		/// <summary>false: the message waits until the login is validated.</summary>
+		internal virtual bool sendIfNotValidated ()
+		{
+			return false;
+		}
 
-        /// <summary>Whether the message may go out before the session is validated.</summary>
-        internal virtual bool sendIfNotValidated()
-        {
-            return false;
-        }
+		public virtual string ToDebugString ()
+		{
+			return ToString ();
+		}
 
-        /// <summary>The message and its bytes in hex, for the logs.</summary>
-        public virtual String ToDebugString()
-        {
-            return ToString() + " [" + BitConverter.ToString(bytes) + "]";
-        }
+		public override string ToString ()
+		{
+			var sb = new StringBuilder (MsgName);
+			sb.Append (" len: " + bytes.Length);
+			if (bytes.Length >= 4)
+				sb.Append (", type: " + MsgType);
+			return sb.ToString ();
+		}
 
-        public override String ToString()
-        {
-            return "Len: " + bytes.Length + ", Type: " + (bytes.Length >= 4 ? MsgType : 0);
-        }
-    }
+		/// <summary>
+		/// Builds the message that the bytes of one whole message hold: KeepAlive, SocketClose,
+		/// an SSL message, a client request, a server response or a server notice.
+		/// </summary>
+		internal static AspenMsg factory (byte [] msg)
+		{
+			if (msg.Length < 4 && (msg.Length < 2 || BytePacker.unpack2ByteNum (msg, 0) < 65534))
+				throw new MsgException ("Message of " + msg.Length + " bytes has no type");
+			int type = getMsgType (msg);
+			switch (type) {
+			case 65534:
+				return new KeepAlive (msg);
+			case 65535:
+				return new SocketClose (msg);
+			case BaseSSL.CLIENT_SSL_TYPE:
+			case BaseSSL.SERVER_SSL_TYPE:
+				return new BaseSSL (msg);
+			case (int) Msg.ClientSynch:
+				checkHeader (msg);
+				return new asapClientRqst.BaseClientSynchRqst (msg);
+			case (int) Msg.ServerSynch:
+				checkHeader (msg);
+				if (BytePacker.unpack2ByteNum (msg, SEQNUM_OFFSET) == 0)
+					return asapNotice.Notice.factory (msg);
+				return new asapServerResp.BaseServerSynchResp (msg);
+			default:
+				throw new MsgException ("Unknown message type " + type + ", length " + msg.Length);
+			}
+		}
+
+		private static void checkHeader (byte [] msg)
+		{
+			if (msg.Length < HEADER_LEN)
+				throw new MsgException ("Message of " + msg.Length + " bytes is shorter than its header");
+		}
+	}
 }

@@ -3,8 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.Holiday;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.XTicker;
 using SelreVel.Core.BaseCache.Instruments;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
@@ -44,7 +46,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         private readonly CoreMain coreMain;
         private readonly InstrumentCollection instruments = new InstrumentCollection();
-        private readonly ConcurrentDictionary<int, BarBatch> barBatches = new ConcurrentDictionary<int, BarBatch>();
+        // by request: the sender gives a request its sequence number only when it goes out
+        private readonly ConcurrentDictionary<BaseClientSynchRqst, BarBatch> barBatches =
+            new ConcurrentDictionary<BaseClientSynchRqst, BarBatch>(ReferenceEqualityComparer.Instance);
+        private readonly ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>> waiters =
+            new ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>>(ReferenceEqualityComparer.Instance);
         private readonly List<object> newsHandlers = new List<object>();
         private readonly List<object> xtickerHandlers = new List<object>();
         private readonly BarMonitor barMon = new BarMonitor();
@@ -109,18 +115,18 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         private void SendBarsRqst(RequestBarArgs args, DateTime start, DateTime end, uint maxBars)
         {
             GetBarsRqst rqst = new GetBarsRqst(args.Inst.LookupInum, maxBars, start, end, ServerBarWidth(args.BarWidth), args.Inst.Id, args.MessageID.ToString());
-            coreMain.MsgSender.SendMsgToServer(rqst);
             BarBatch batch = new BarBatch();
             batch.Args = args;
             batch.Cache = new BarCache(coreMain, BarCache.BarWidthValOf(args.BarWidth));
-            barBatches[rqst.SeqNum] = batch;
+            barBatches[rqst] = batch;
+            coreMain.MsgSender.SendMsgToServer(rqst);
         }
 
         /// <summary>Reads one GetBarsResp of a batch: the header, then opens, closes, highs, lows, open interests, ticks or volumes and times.</summary>
         private void AddBarsResp(GetBarsResp resp)
         {
             BarBatch batch;
-            if (!barBatches.TryGetValue(resp.Seqnum, out batch))
+            if (resp.Rqst == null || !barBatches.TryGetValue(resp.Rqst, out batch))
                 return;
             bool useDays = batch.Args.BarWidth == BaseInst.PrimitiveBarWidth.DAILY;
             switch (batch.Field++)
@@ -153,11 +159,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     }
                     break;
             }
-            if (batch.Field < 8 || !resp.IsLastResponse)
+            if (batch.Field < 8 || resp.SignalBit)
                 return;
 
             BarBatch done;
-            barBatches.TryRemove(resp.Seqnum, out done);
+            barBatches.TryRemove(resp.Rqst, out done);
             RequestBarArgs args = batch.Args;
             if (batch.NextStartTime != DateTime.MinValue && batch.NextStartTime <= args.EndTime
                 && args.Type == RequestBarArgs.RqstType.StartEnd)
@@ -184,12 +190,71 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         #region responses and notices
 
+        /// <summary>A message of the server the connection passes on: a notice, or the (typed) response of a request.</summary>
+        internal void HandleServerMsg(AspenMsg msg)
+        {
+            if (msg is BaseServerNotice)
+            {
+                HandleNotice((BaseServerNotice)msg);
+                return;
+            }
+            BaseServerSynchResp resp = msg as BaseServerSynchResp;
+            if (resp == null)
+                return;
+            BlockingCollection<BaseServerSynchResp> waiter;
+            if (resp.Rqst != null && waiters.TryGetValue(resp.Rqst, out waiter))
+                waiter.Add(resp);
+            if (resp is GetHolidaysResp)
+                HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
+            HandleResponse(resp);
+        }
+
+        /// <summary>
+        /// Sends a request and waits for its answers, up to the last one (the one without the signal bit) or the
+        /// timeout; the answers also go their usual way. Not to be called on the core's queue, which delivers them.
+        /// </summary>
+        internal List<BaseServerSynchResp> SendAndWait(BaseClientSynchRqst rqst, TimeSpan timeout)
+        {
+            List<BaseServerSynchResp> resps = new List<BaseServerSynchResp>();
+            BlockingCollection<BaseServerSynchResp> queue = new BlockingCollection<BaseServerSynchResp>();
+            waiters[rqst] = queue;
+            try
+            {
+                coreMain.MsgSender.SendMsgToServer(rqst);
+                DateTime end = DateTime.UtcNow + timeout;
+                BaseServerSynchResp resp;
+                while (queue.TryTake(out resp, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+                {
+                    resps.Add(resp);
+                    if (!resp.SignalBit)
+                        break;
+                }
+            }
+            finally
+            {
+                BlockingCollection<BaseServerSynchResp> removed;
+                waiters.TryRemove(rqst, out removed);
+            }
+            return resps;
+        }
+
         internal void HandleResponse(BaseServerSynchResp resp)
         {
             try
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
+                {
+                    XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
+                    coreMain.CoreDQ.Enqueue(handler.XTickerResponseDelegate, handler, resp);
+                }
+                else if (resp.Rqst is GetPredefXTicker && ((GetPredefXTicker)resp.Rqst).Handler != null)
+                {
+                    XTickerHandler handler = ((GetPredefXTicker)resp.Rqst).Handler;
+                    GetPredefXTickerResp predefs = resp as GetPredefXTickerResp ?? new GetPredefXTickerResp(resp.Bytes) { Rqst = resp.Rqst };
+                    coreMain.CoreDQ.Enqueue(handler.PredefXTickerResponseDelegate, handler, predefs);
+                }
             }
             catch (Exception e)
             {
@@ -199,6 +264,14 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         internal void HandleNotice(BaseServerNotice notice)
         {
+            if (notice is XTickerNotice)
+            {
+                List<object> handlers;
+                lock (xtickerHandlers) handlers = new List<object>(xtickerHandlers);
+                foreach (XTickerHandler handler in handlers)
+                    coreMain.CoreDQ.Enqueue(handler.XTickerNoticeDelegate, handler, notice);
+                return;
+            }
             if (notice is ClosureNotice)
             {
                 log.Info("Server closes the connection: " + notice);
