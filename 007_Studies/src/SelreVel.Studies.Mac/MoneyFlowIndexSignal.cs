@@ -6,7 +6,6 @@ using SelreVel.Utilities;
 using SelreVel.Logging;
 using System.ComponentModel;
 using System.Windows;
-using SelreVel.Core.API.Chart;
 using SelreVel.Windows.Media;
 
 namespace SelreVel.Studies

@@ -7,7 +7,6 @@ using SelreVel.Core.API.Price;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
 using SelreVel.Utilities;
-using SelreVel.Core.API.Helpers;
 
 namespace SelreVel.Studies
 {

@@ -7,9 +7,6 @@ using SelreVel.Core.API.Price;
 using SelreVel.Core.API.TimeAndSales;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.API.MultiMarket.PIP;
-using SelreVel.Core.API.Websocket;
-using SelreVel.Core.API.WholeForge;
 
 namespace SelreVel.Studies
 {

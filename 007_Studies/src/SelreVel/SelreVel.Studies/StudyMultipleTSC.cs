@@ -5,7 +5,6 @@ using SelreVel.Core.API.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Threading;
 
 namespace SelreVel.Studies
 {

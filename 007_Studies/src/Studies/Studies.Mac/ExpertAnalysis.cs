@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SelreVel.Core.API.TSC;
-using SelreVel.Core.Collections;
 using SelreVel.Utilities;
 
 using System.Runtime.Serialization;

@@ -14,8 +14,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections;
-using SelreVel.Core.API.RealTimeData;
-using SelreVel.Core.API.SOLVOFEN;
 using System.Runtime.Serialization;
 
 namespace SelreVel.Studies

@@ -11,8 +11,6 @@ using SelreVel.Windows.Media;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections;
-using SelreVel.Core.API.RealTimeData;
-using SelreVel.Core.API.SOLVOFEN;
 
 namespace SelreVel.Studies
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using SelreVel.Core.API.Price;
-using SelreVel.Core.API.UI;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
 

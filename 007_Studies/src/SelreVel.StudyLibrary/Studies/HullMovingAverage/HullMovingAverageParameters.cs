@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using SelreVel.Core.API.UI;
 
 namespace SelreVel.Studies
 {

@@ -1,4 +1,3 @@
-using SelreVel.Core.API.UI;
 using SelreVel.Utilities;
 using SelreVel.Windows.Media;
 using System.ComponentModel;

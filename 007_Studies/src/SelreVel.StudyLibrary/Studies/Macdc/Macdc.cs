@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using SelreVel.Core.API.Price;
-using SelreVel.Core.API.UI;
-using SelreVel.Core.Events;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
 

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using SelreVel.Core.API.UI;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
 using System.Collections.Generic;
