@@ -146,4 +146,13 @@ namespace SelreVel.Studies
 		Above,
 		Below
 	}
+
+	/// <summary>
+	/// Which way the Trade Volume Index adds a bar's volume: up while prices tick up, down while they tick down.
+	/// </summary>
+	public enum TradeVolumeDirection
+	{
+		Accumulate = 0,
+		Distribute
+	}
 }
