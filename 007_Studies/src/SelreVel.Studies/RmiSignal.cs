@@ -7,7 +7,6 @@ using SelreVel.Core.API.Price;
 using SelreVel.Studies.Properties;
 using SelreVel.Windows.Media;
 using SelreVel.Utilities;
-using SelreVel.Core.API.Helpers;
 
 namespace SelreVel.Studies
 {
@@ -65,11 +64,11 @@ namespace SelreVel.Studies
                     {
                         if (line is HorizontalLine)
                         {
-                            if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                            if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parameter.OverboughtLevel;
                             }
-                            else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                            else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                             {
                                 ((HorizontalLine)line).Model.Value = parameter.OversoldLevel;
                             }
@@ -98,11 +97,11 @@ namespace SelreVel.Studies
             {
                 if (line is HorizontalLine)
                 {
-                    if (line.DataModel.Label == Properties.Resources.UpperLimit)
+                    if (line.DataModel.Label == Studies.Properties.Resources.UpperLimit)
                     {
                         ((HorizontalLine)line).Model.Value = rmiSignalParam.OverboughtLevel;
                     }
-                    else if (line.DataModel.Label == Properties.Resources.LowerLimit)
+                    else if (line.DataModel.Label == Studies.Properties.Resources.LowerLimit)
                     {
                         ((HorizontalLine)line).Model.Value = rmiSignalParam.OversoldLevel;
                     }
