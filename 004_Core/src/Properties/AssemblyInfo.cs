@@ -8,3 +8,4 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("AGChartAdapter")]
 [assembly: InternalsVisibleTo("Aspenmac")]
 [assembly: InternalsVisibleTo("Aspen.Tests")]
+[assembly: InternalsVisibleTo("AspenServer")]

@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.Holiday;
+using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.XTicker;
@@ -10,7 +12,6 @@ using SelreVel.Core.BaseCache.Instruments;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapNotice;
-using SelreVel.Core.Msg.asapNotice.XTickerNotice;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Logging;
 
@@ -46,7 +47,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         private readonly CoreMain coreMain;
         private readonly InstrumentCollection instruments = new InstrumentCollection();
-        private readonly ConcurrentDictionary<int, BarBatch> barBatches = new ConcurrentDictionary<int, BarBatch>();
+        // by request: the sender gives a request its sequence number only when it goes out
+        private readonly ConcurrentDictionary<BaseClientSynchRqst, BarBatch> barBatches =
+            new ConcurrentDictionary<BaseClientSynchRqst, BarBatch>(ReferenceEqualityComparer.Instance);
+        private readonly ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>> waiters =
+            new ConcurrentDictionary<BaseClientSynchRqst, BlockingCollection<BaseServerSynchResp>>(ReferenceEqualityComparer.Instance);
         private readonly List<object> newsHandlers = new List<object>();
         private readonly List<object> xtickerHandlers = new List<object>();
         private readonly BarMonitor barMon = new BarMonitor();
@@ -111,18 +116,18 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         private void SendBarsRqst(RequestBarArgs args, DateTime start, DateTime end, uint maxBars)
         {
             GetBarsRqst rqst = new GetBarsRqst(args.Inst.LookupInum, maxBars, start, end, ServerBarWidth(args.BarWidth), args.Inst.Id, args.MessageID.ToString());
-            coreMain.MsgSender.SendMsgToServer(rqst);
             BarBatch batch = new BarBatch();
             batch.Args = args;
             batch.Cache = new BarCache(coreMain, BarCache.BarWidthValOf(args.BarWidth));
-            barBatches[rqst.SeqNum] = batch;
+            barBatches[rqst] = batch;
+            coreMain.MsgSender.SendMsgToServer(rqst);
         }
 
         /// <summary>Reads one GetBarsResp of a batch: the header, then opens, closes, highs, lows, open interests, ticks or volumes and times.</summary>
         private void AddBarsResp(GetBarsResp resp)
         {
             BarBatch batch;
-            if (!barBatches.TryGetValue(resp.Seqnum, out batch))
+            if (resp.Rqst == null || !barBatches.TryGetValue(resp.Rqst, out batch))
                 return;
             bool useDays = batch.Args.BarWidth == BaseInst.PrimitiveBarWidth.DAILY;
             switch (batch.Field++)
@@ -155,11 +160,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     }
                     break;
             }
-            if (batch.Field < 8 || !resp.IsLastResponse)
+            if (batch.Field < 8 || resp.SignalBit)
                 return;
 
             BarBatch done;
-            barBatches.TryRemove(resp.Seqnum, out done);
+            barBatches.TryRemove(resp.Rqst, out done);
             RequestBarArgs args = batch.Args;
             if (batch.NextStartTime != DateTime.MinValue && batch.NextStartTime <= args.EndTime
                 && args.Type == RequestBarArgs.RqstType.StartEnd)
@@ -186,12 +191,64 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         #region responses and notices
 
+        /// <summary>A message of the server the connection passes on: a notice, or the (typed) response of a request.</summary>
+        internal void HandleServerMsg(AspenMsg msg)
+        {
+            if (msg is BaseServerNotice)
+            {
+                HandleNotice((BaseServerNotice)msg);
+                return;
+            }
+            BaseServerSynchResp resp = msg as BaseServerSynchResp;
+            if (resp == null)
+                return;
+            BlockingCollection<BaseServerSynchResp> waiter;
+            if (resp.Rqst != null && waiters.TryGetValue(resp.Rqst, out waiter))
+                waiter.Add(resp);
+            if (resp is GetHolidaysResp)
+                HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
+            HandleResponse(resp);
+        }
+
+        /// <summary>
+        /// Sends a request and waits for its answers, up to the last one (the one without the signal bit) or the
+        /// timeout; the answers also go their usual way. Not to be called on the core's queue, which delivers them.
+        /// </summary>
+        internal List<BaseServerSynchResp> SendAndWait(BaseClientSynchRqst rqst, TimeSpan timeout)
+        {
+            List<BaseServerSynchResp> resps = new List<BaseServerSynchResp>();
+            BlockingCollection<BaseServerSynchResp> queue = new BlockingCollection<BaseServerSynchResp>();
+            waiters[rqst] = queue;
+            try
+            {
+                coreMain.MsgSender.SendMsgToServer(rqst);
+                DateTime end = DateTime.UtcNow + timeout;
+                BaseServerSynchResp resp;
+                while (queue.TryTake(out resp, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+                {
+                    resps.Add(resp);
+                    if (!resp.SignalBit)
+                        break;
+                }
+            }
+            finally
+            {
+                BlockingCollection<BaseServerSynchResp> removed;
+                waiters.TryRemove(rqst, out removed);
+            }
+            return resps;
+        }
+
         internal void HandleResponse(BaseServerSynchResp resp)
         {
             try
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp.Rqst is GetSymbolRqst)
+                    OnSymbolResp((GetSymbolRqst)resp.Rqst, resp);
+                else if (resp.Rqst is GetContractRqst)
+                    OnContractResp((GetContractRqst)resp.Rqst, resp);
                 else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
                 {
                     XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
@@ -200,7 +257,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                 else if (resp.Rqst is GetPredefXTicker && ((GetPredefXTicker)resp.Rqst).Handler != null)
                 {
                     XTickerHandler handler = ((GetPredefXTicker)resp.Rqst).Handler;
-                    coreMain.CoreDQ.Enqueue(handler.PredefXTickerResponseDelegate, handler, resp);
+                    GetPredefXTickerResp predefs = resp as GetPredefXTickerResp ?? new GetPredefXTickerResp(resp.Bytes) { Rqst = resp.Rqst };
+                    coreMain.CoreDQ.Enqueue(handler.PredefXTickerResponseDelegate, handler, predefs);
                 }
             }
             catch (Exception e)
@@ -256,6 +314,124 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         #endregion
 
         #region instruments
+
+        private readonly List<InstrumentHandler> instHandlers = new List<InstrumentHandler>();
+        // the real-time updates asked for an instrument not found yet: original, flex
+        private readonly ConcurrentDictionary<int, bool[]> pendingWatches = new ConcurrentDictionary<int, bool[]>();
+
+        internal void RegisterInstrumentHandler(InstrumentHandler handler)
+        {
+            lock (instHandlers) instHandlers.Add(handler);
+        }
+
+        internal void DeregisterInstrumentHandler(InstrumentHandler handler)
+        {
+            lock (instHandlers) instHandlers.Remove(handler);
+        }
+
+        /// <summary>
+        /// The core's instrument of a symbol; a new one is kept and looked up on the server (its symbol, then its
+        /// contract), its handlers told when it is found or not and when its data comes.
+        /// </summary>
+        internal Instrument FindOrLookUpInstrument(string symbol)
+        {
+            Instrument inst;
+            lock (instruments)
+            {
+                inst = instruments.FindSymbol(symbol);
+                if (inst != null)
+                    return inst;
+                inst = new Instrument(coreMain, symbol);
+                instruments.Update(inst);
+            }
+            LookUp(inst);
+            return inst;
+        }
+
+        /// <summary>Asks the server for the instrument's number (when connected and not asked already).</summary>
+        internal void LookUp(Instrument inst)
+        {
+            if (!coreMain.Connected || inst.FindInstRqstOutstanding || inst.LookupInum != 0)
+                return;
+            inst.FindInstRqstOutstanding = true;
+            coreMain.MsgSender.SendMsgToServer(new GetSymbolRqst(inst.LookupSymbol, inst.Id, false, null));
+        }
+
+        /// <summary>Asks for the instrument's real-time updates: now when it is found, else once it is.</summary>
+        internal void WatchInstrument(BaseInst baseInst, bool originalRealTime, bool flexRealTime)
+        {
+            Instrument inst = baseInst as Instrument;
+            if (inst == null)
+                return;
+            if (inst.LookupInum == 0)
+            {
+                pendingWatches[inst.Id] = new[] { originalRealTime, flexRealTime };
+                LookUp(inst);
+                return;
+            }
+            SendContractRqst(inst, originalRealTime, flexRealTime);
+        }
+
+        private void SendContractRqst(Instrument inst, bool originalRealTime, bool flexRealTime)
+        {
+            if (!coreMain.Connected)
+                return;
+            inst.GetConRqstOutstanding = true;
+            coreMain.MsgSender.SendMsgToServer(new GetContractRqst(inst.LookupInum, originalRealTime, flexRealTime, inst.Id, false, null));
+        }
+
+        private void OnSymbolResp(GetSymbolRqst rqst, BaseServerSynchResp resp)
+        {
+            Instrument inst = instruments.Find(rqst.InstId);
+            if (inst == null)
+                return;
+            inst.FindInstRqstOutstanding = false;
+            GetSymbolResp symbolResp = resp as GetSymbolResp ?? new GetSymbolResp(resp.Bytes);
+            if (!resp.wasSuccessful() || symbolResp.Inum == 0)
+            {
+                string reason = "Symbol " + rqst.Symbol + " not found (" + resp.ServiceRetCode + ")";
+                inst.SetNotFound(inst.LookupSymbol, reason);
+                NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_STATE, reason);
+                return;
+            }
+            lock (instruments)
+            {
+                instruments.SwitchInums(inst, symbolResp.Inum);
+                inst.SetFound(symbolResp.Inum);
+                instruments.Update(inst);
+            }
+            NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_STATE, null);
+            bool[] watch;
+            pendingWatches.TryRemove(inst.Id, out watch);
+            SendContractRqst(inst, watch != null && watch[0], watch != null && watch[1]);
+        }
+
+        private void OnContractResp(GetContractRqst rqst, BaseServerSynchResp resp)
+        {
+            Instrument inst = instruments.Find(rqst.InstId);
+            if (inst == null)
+                return;
+            inst.GetConRqstOutstanding = false;
+            if (!resp.wasSuccessful())
+            {
+                log.Warn("No contract of " + inst.LookupSymbol + " (" + resp.ServiceRetCode + ")");
+                return;
+            }
+            GetContractResp contract = resp as GetContractResp ?? new GetContractResp(resp.Bytes);
+            InstrumentData data = contract.BuildInstrument();
+            if (data == null)
+                return;
+            inst.ApplyInstrumentData(data, inst.InstData == null, 0);
+            NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_DATA, null);
+        }
+
+        private void NotifyInstChanged(BaseInst inst, InstEventArgs.ChangedVals what, string message)
+        {
+            List<InstrumentHandler> handlers;
+            lock (instHandlers) handlers = new List<InstrumentHandler>(instHandlers);
+            foreach (InstrumentHandler handler in handlers)
+                handler.OnInstChanged(inst, what, message);
+        }
 
         /// <summary>Stops the server's updates of the instruments nobody watches any more.</summary>
         internal void FlushStopUnwatchedSymbols()
