@@ -217,7 +217,7 @@ namespace SelreVel.Studies
 
 		public bool IsLessThanThirtyMinute
 		{
-			get { return BarWidth.WidthType == BarWidthVal.BarWidthType.Minute && BarWidth.BarWidth <= 30; }
+			get { return BarWidth.WidthType == BarWidthVal.BarWidthType.MINUTE && BarWidth.BarWidth <= 30; }
 		}
 
 		public int CurBar { get; set; }
@@ -579,7 +579,7 @@ namespace SelreVel.Studies
 							{
 								ScaledTSTick newTic = new ScaledTSTick(tic);
 								newTic.Size = newTic.Size * 100;
-								if ((tic.Bate.MyBateExtension & BATEExtension.ODD_LOT) == BATEExtension.ODD_LOT)
+								if ((tic.Bate.MyBateExtension & AspenBate.BateExtension.ODD_LOT) == AspenBate.BateExtension.ODD_LOT)
 								{
 									newTic.Size = newTic.Size - 50;
 								}
@@ -607,7 +607,7 @@ namespace SelreVel.Studies
 						{
 							ScaledTSTick newTic = new ScaledTSTick(updatedTick);
 							newTic.Size = newTic.Size * 100;
-							if ((updatedTick.Bate.MyBateExtension & BATEExtension.ODD_LOT) == BATEExtension.ODD_LOT)
+							if ((updatedTick.Bate.MyBateExtension & AspenBate.BateExtension.ODD_LOT) == AspenBate.BateExtension.ODD_LOT)
 							{
 								newTic.Size = newTic.Size - 50;
 							}

@@ -199,7 +199,7 @@ namespace SelreVel.Studies
 
 			switch(barWidthTyp)
 			{
-			case BarWidthVal.BarWidthType.Minutes:
+			case BarWidthVal.BarWidthType.MINUTE:
 				if(barWidth <= 60 && numofBar < BAR_60MIN)
 				{
 					isAvaiable = false;
@@ -209,19 +209,19 @@ namespace SelreVel.Studies
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Day:
+			case BarWidthVal.BarWidthType.DAILY:
 				if( numofBar < BAR_DAY )
 				{
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Week:
+			case BarWidthVal.BarWidthType.WEEKLY:
 				if( numofBar < BAR_WEEK )
 				{
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Month:
+			case BarWidthVal.BarWidthType.MONTHLY:
 				if( numofBar < BAR_MONTH )
 				{
 					isAvaiable = false;

@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using SelreVel.Core.API.Util.AspenBate;
+using static SelreVel.Core.API.Util.AspenBate;
 
 namespace SelreVel.Studies
 {
