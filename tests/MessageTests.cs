@@ -311,15 +311,26 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void SymbolLookupAndUnknownSymbol()
+        public void InstrumentFieldsBySymbolAndTheirUpdates()
         {
             Login("demo", "demo1234");
-            var rqst = new GetSymbolRqst("msft", 1, true, "s");
-            Send(rqst);
-            Assert.Equal(1002, Answer<GetSymbolResp>(rqst).Inum);
             var unknown = new GetSymbolRqst("NOPE", 2, true, "u");
             Send(unknown);
             Assert.Equal((int)RetCodes.SubscriptionCCy, Answer<GetSymbolResp>(unknown).ServiceRetCode);
+            var lookup = new GetSymbolRqst("msft", 1, true, "s");
+            Send(lookup);
+            int inum = Answer<GetSymbolResp>(lookup).Inum;
+            Assert.Equal(1002, inum);
+
+            var contract = new GetContractRqst(inum, false, true, 1, true, "c");
+            Send(contract);
+            SelreVel.Core.BaseCache.Instruments.InstrumentData fields = Answer<GetContractResp>(contract).BuildInstrument();
+            Assert.Equal(("MSFT", data.Bars["MSFT"].Last().Close), (fields.Symbol, fields.Trade));
+            Assert.Equal(data.Ticks["MSFT"].Last(t => t.Bate == 'B').Price, fields.Bid);
+
+            Tick first = data.Ticks["MSFT"].Where(t => t.Bate == 'T').OrderBy(t => t.Time).First();
+            var update = (FlexPriceNotice)Assert.IsType<FlexContractUpdateNotice>(Read()).getNotices().Single();
+            Assert.Equal((1002, first.Price, first.Volume), (update.Inum, update.Price, (long)update.Volume));
         }
 
         [Fact]

@@ -146,6 +146,15 @@ namespace AspenServer
         private const int EX_TYPE_OFFSET = 23;
         private const int EX_OCA_OFFSET = 25;
         private const int EX_NAME_OFFSET = 49;
+        // GetContractResp's layout: auto update (17), the contract (19) in the server's 512-byte master-table layout
+        // (LegacyInstrument): inum, symbol, type, union mask, scale, holiday id, last, trade, bid, ask, high, low, prev, open, last time, volume
+        private const int CONTRACT_AUTO_UPDATE_OFFSET = 17;
+        private const int CONTRACT_OFFSET = 19;
+        private const int MTAB_LEN = 512;
+        private const int MTAB_SYMBOL = 4, MTAB_TYPE = 46, MTAB_UNION_MASK = 74, MTAB_SCALE = 80, MTAB_HOL_ID = 82, MTAB_LAST = 93,
+            MTAB_TRADE = 97, MTAB_BID = 101, MTAB_ASK = 105, MTAB_HIGH = 109, MTAB_LOW = 113, MTAB_PREV = 117, MTAB_OPEN = 125,
+            MTAB_LAST_TIME = 129, MTAB_VOLUME = 141;
+        private const int TYPE_STOCK = 1, MASK_STOCK = 2;
         // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
         private const int NEWS_HANDLE_OFFSET = 17;
         private const int NEWS_NUMBER_OFFSET = 21;
@@ -165,6 +174,7 @@ namespace AspenServer
         private Account account;
         private int nextXTickerID = 1;
         private Thread replay;
+        private readonly HashSet<int> watched = new HashSet<int>();
 
         internal Session(AsapServer server, TcpClient client)
         {
@@ -294,6 +304,9 @@ namespace AspenServer
                     break;
                 case ServiceCode.GET_EXCHANGE_INFO:
                     ExchangeInfo(rqst);
+                    break;
+                case ServiceCode.GET_CONTRACT:
+                    Contract(rqst);
                     break;
                 case ServiceCode.GET_SYMBOL:
                     SymbolInfo found = server.Data.FindSymbol(new GetSymbolRqst(rqst.Bytes).Symbol);
@@ -491,6 +504,44 @@ namespace AspenServer
             }
         }
 
+        /// <summary>the instrument's contract with its latest fields; the updates asked for (QData) follow its trades</summary>
+        private void Contract(BaseClientSynchRqst rqst)
+        {
+            SymbolInfo symbol = server.Data.FindInum(BytePacker.unpack4ByteNum(rqst.Bytes, AspenMsg.HEADER_LEN));
+            if (symbol == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            bool updates = (rqst.QData & (ClientDataRequest.QDATA_GET_ORIGINAL | ClientDataRequest.QDATA_GET_FLEX)) != 0;
+            var resp = Answer(rqst, new BaseServerSynchResp(CONTRACT_OFFSET + MTAB_LEN));
+            byte[] b = resp.Bytes;
+            BytePacker.pack2ByteNum(b, CONTRACT_AUTO_UPDATE_OFFSET, updates ? 1 : 0);
+            BytePacker.pack4ByteNum(b, CONTRACT_OFFSET, symbol.Inum);
+            BytePacker.writeString(b, symbol.Symbol, CONTRACT_OFFSET + MTAB_SYMBOL, 42);
+            BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_TYPE, TYPE_STOCK);
+            BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_UNION_MASK, MASK_STOCK);
+            BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_SCALE, symbol.Units);
+            b[CONTRACT_OFFSET + MTAB_HOL_ID] = (byte)symbol.HolidayId;
+            Dictionary<string, long> f = server.Data.Fields(symbol);
+            foreach (KeyValuePair<string, int> field in new Dictionary<string, int> { { "trade", MTAB_LAST }, { "bid", MTAB_BID }, { "ask", MTAB_ASK }, { "high", MTAB_HIGH },
+                { "low", MTAB_LOW }, { "prev", MTAB_PREV }, { "open", MTAB_OPEN }, { "volume", MTAB_VOLUME } })
+            {
+                long value;
+                if (f.TryGetValue(field.Key, out value))
+                    BytePacker.pack4ByteNum(b, CONTRACT_OFFSET + field.Value, (int)value);
+            }
+            BytePacker.pack4ByteNum(b, CONTRACT_OFFSET + MTAB_TRADE, (int)f["trade"]);
+            BytePacker.pack4ByteNum(b, CONTRACT_OFFSET + MTAB_LAST_TIME, (int)AspenDate.getMinsSince1900(server.Data.Bars[symbol.Symbol].Last().Time));
+            Send(resp);
+            if (updates)
+            {
+                lock (xtickers)
+                    watched.Add(symbol.Inum);
+                StartReplay();
+            }
+        }
+
         /// <summary>the main response, then each exchange with its trading sessions (minutes of the day)</summary>
         private void ExchangeInfo(BaseClientSynchRqst rqst)
         {
@@ -667,6 +718,11 @@ namespace AspenServer
             }
             if (packets.Count > 0)
                 Send(new XTickerNotice(packets));
+            StartReplay();
+        }
+
+        private void StartReplay()
+        {
             if (replay == null)
             {
                 replay = new Thread(ReplayTrades) { IsBackground = true, Name = "AspenServer replay" };
@@ -676,7 +732,8 @@ namespace AspenServer
 
         /// <summary>
         /// The prices change: the trades of ticks.csv, in time order, one every ReplayIntervalMs, each sent to
-        /// the XTickers listing its symbol as its new trade price, size and time.
+        /// the XTickers listing its symbol as its new trade price, size and time, and to the watchers of its
+        /// contract as a flex trade update (all 8 nybbles of the price, the size, the time).
         /// </summary>
         private void ReplayTrades()
         {
@@ -704,11 +761,31 @@ namespace AspenServer
                     }
                     if (packets.Count > 0)
                         Send(new XTickerNotice(packets));
+                    bool isWatched;
+                    lock (xtickers)
+                        isWatched = watched.Contains(symbol.Inum);
+                    if (isWatched)
+                        Send(FlexTrade(symbol.Inum, trade.Value));
                 }
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
             {
             }
+        }
+
+        private static BaseServerNotice FlexTrade(int inum, Tick trade)
+        {
+            // FlexSingleContractNotice: length (packet - 6), type, 24-bit inum; FlexPriceNotice: nybble count, price, volume, exchange, time
+            var packet = new byte[5 + 1 + 4 + 4 + 1 + 4];
+            packet[0] = (byte)(packet.Length - 6);
+            BytePacker.pack4ByteNum(packet, 1, (1 << 24) | (inum & 0xFFFFFF));
+            packet[5] = 8;
+            BytePacker.pack4ByteNum(packet, 6, trade.Price);
+            BytePacker.pack4ByteNum(packet, 10, (int)trade.Volume);
+            BytePacker.pack4ByteNum(packet, 15, (int)AspenDate.getMinsSince1900(trade.Time));
+            var notice = new BaseServerNotice(AspenMsg.HEADER_LEN + packet.Length) { NoticeType = Notice.FLEX_CONTRACT_NOTICE };
+            packet.CopyTo(notice.Bytes, AspenMsg.HEADER_LEN);
+            return notice;
         }
 
         private static void AddInt(XTickerNotice.TickerPacket packet, int fid, Dictionary<string, long> fields, string name)

@@ -45,6 +45,9 @@ namespace SelreVel.Core.Msg.asapServerResp
 			case ServiceCode.GET_HOLIDAYS:
 				typed = new GetHolidaysResp (msg);
 				break;
+			case ServiceCode.GET_CONTRACT:
+				typed = new GetContractResp (msg);
+				break;
 			case ServiceCode.GET_SYMBOL:
 				typed = new GetSymbolResp (msg);
 				break;
