@@ -31,7 +31,7 @@ namespace SelreVel.Charts.Models
         private string notFoundReason = "";
         private StudyCache studyCache = new SelreVel.Studies.StudyCache();
         private DateTime rtRefDateTime = DateTime.MinValue;
-        private SQLiteEntity.DbStudyCache dbStudyCache = new SQLiteEntity.DbStudyCache(false, false);
+        private global::SQLiteEntity.DbStudyCache dbStudyCache = new global::SQLiteEntity.DbStudyCache(false, false);
         private StudyGroupCollection studyGroups = new StudyGroupCollection();
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace SelreVel.Charts.Models
         /// <summary>
         /// Gets or sets the database cache values for the instrument.
         /// </summary>
-        public SQLiteEntity.DbStudyCache DbStudyCache
+        public global::SQLiteEntity.DbStudyCache DbStudyCache
         {
             get { return this.dbStudyCache; }
             set { this.dbStudyCache = value; }
