@@ -4,7 +4,6 @@ using System.Linq;
 
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.Messages;
 
 namespace ELNODOR.QuoteAdapter
 {

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using TQAPI.Quote;
 using SelreVel.Quotes;
-using SelreVel.Quotes.Tables;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.API.Price;
 using SelreVel.Core.API.ServerConnection;
-using SelreVel.Core.Data;
-using SelreVel.Core.Messages;
-using SelreVel.Core.Admin;
 using SelreVel.Core.BaseCache.Instruments;
 
 using SelreVel.Core;

@@ -3,27 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SelreVel.WebServer;
-using SelreVel.Windows;
 using SelreVel.Windows.Media;
 using SelreVel.Logging;
-using SelreVel.DataSource;
-using SelreVel.Framework.ViewModels;
 using SelreVel.Charts.DataModels;
 using SelreVel.Charts.Models;
 using SelreVel.Charts.ViewModels;
 using SelreVel.Studies;
 using SelreVel.Quotes;
 using SelreVel.Charts;
-using SelreVel.Core.Messaging;
-using SelreVel.Quotes.Messaging;
 using SelreVel.TrendLines;
 using SelreVel.TrendLines.ViewModels;
-using SelreVel.Core.Threading;
 using SelreVel.Utilities;
 using Newtonsoft.Json;
 using SelreVel.Core;
-using SelreVel.Charts.Studies;
-using SelreVel.Charts.DataModels.Alerts;
 
 namespace SelreVel.WebServer
 {

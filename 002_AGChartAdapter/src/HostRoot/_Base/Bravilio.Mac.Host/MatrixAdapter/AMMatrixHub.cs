@@ -8,7 +8,6 @@ using SelreVel.Utilities;
 
 using SelreVel.Core.API.Util;
 using SelreVel.Core.ServerConnection;
-using SelreVel.Core.Session;
 
 namespace ELNODOR.MatrixAdapter
 {
@@ -128,7 +127,7 @@ namespace ELNODOR.MatrixAdapter
         }
     }
 
-	class CoreMainGateway : IBravilioDisposable
+	class CoreMainGateway : IAspenDisposable
     {
         private DQDelegate coreMatrixRequestDelegate;
         private AMMatrixHub _matrixHub;
@@ -148,7 +147,7 @@ namespace ELNODOR.MatrixAdapter
             }
         }
 
-        public void ProcessMatrixRequestOnCoreThreadCallback(IBravilioDisposable sender, object workitem)
+        public void ProcessMatrixRequestOnCoreThreadCallback(IAspenDisposable sender, object workitem)
         {
             if (this._matrixHub != null && !sender.IsDisposed)
             {

@@ -10,7 +10,6 @@ using SelreVel.Utilities;
 
 using SelreVel.Charts.DataModels;
 
-using Foundation;
 
 namespace ELNODOR.MatrixAdapter
 {
@@ -261,7 +260,6 @@ namespace ELNODOR.MatrixAdapter
             {
                 return;
             }
-            using(new NSAutoreleasePool())
             {
                 if (resp.RespCallback == "updateChartTable")
                 {
