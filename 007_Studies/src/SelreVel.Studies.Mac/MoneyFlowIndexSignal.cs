@@ -6,7 +6,6 @@ using SelreVel.Utilities;
 using SelreVel.Logging;
 using System.ComponentModel;
 using System.Windows;
-using SelreVel.Core.API.Chart;
 using SelreVel.Windows.Media;
 
 namespace SelreVel.Studies
@@ -152,7 +151,7 @@ namespace SelreVel.Studies
             IList<double> high = cache.HighSeries;
             IList<double> low = cache.LowSeries;
             IList<double> close = cache.CloseSeries;
-            IList<long> dtimeSeries = cache.TimeSeries;
+            var dtimeSeries = cache.TimeSeries;
 
             MFI.Calculate(cache, par);
             IList<double> CMOArray = MFI.Line.DataArray;

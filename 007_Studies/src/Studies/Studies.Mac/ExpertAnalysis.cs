@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SelreVel.Core.API.TSC;
-using SelreVel.Core.Collections;
 using SelreVel.Utilities;
 
-using Object = SelreVel.Core.API.TSC.Object;
 using System.Runtime.Serialization;
 
 namespace SelreVel.Studies

@@ -1,39 +1,19 @@
 #if __UNIFIED__
-using Foundation;
-using CoreAnimation;
-using AppKit;
-using CoreText;
-using CoreGraphics;
 #else
-using MonoTouch.Foundation;
-using MonoTouch.UIKit;
-using MonoTouch.CoreAnimation;
-using MonoTouch.CoreText;
-using MonoTouch.CoreGraphics;
 #endif
 using SelreVel.Core.API.Config;
 using SelreVel.Core.API.Price;
+using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.Controls;
-using SelreVel.Core.Render;
-using SelreVel.Core.Render.Legends;
-using SelreVel.Core.Windows.Input;
-using SelreVel.Core.Windows.Interaction;
-using SelreVel.Core.Windows.Interaction.Legends;
 using SelreVel.Studies;
 using SelreVel.Studies.Properties;
 using SelreVel.TrendLines;
 using SelreVel.Windows.Media;
-using Plat.SelreVel.Windows.Data.XML;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections;
-using Plat.SelreVel.Sql;
-using SelreVel.Core.API.RealTimeData;
-using SelreVel.Core.API.SOLVOFEN;
-using Plat.SelreVel.Framework.Http;
 using System.Runtime.Serialization;
 
 namespace SelreVel.Studies
@@ -219,7 +199,7 @@ namespace SelreVel.Studies
 
 			switch(barWidthTyp)
 			{
-			case BarWidthVal.BarWidthType.Minutes:
+			case BarWidthVal.BarWidthType.MINUTE:
 				if(barWidth <= 60 && numofBar < BAR_60MIN)
 				{
 					isAvaiable = false;
@@ -229,19 +209,19 @@ namespace SelreVel.Studies
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Day:
+			case BarWidthVal.BarWidthType.DAILY:
 				if( numofBar < BAR_DAY )
 				{
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Week:
+			case BarWidthVal.BarWidthType.WEEKLY:
 				if( numofBar < BAR_WEEK )
 				{
 					isAvaiable = false;
 				}
 				break;
-			case BarWidthVal.BarWidthType.Month:
+			case BarWidthVal.BarWidthType.MONTHLY:
 				if( numofBar < BAR_MONTH )
 				{
 					isAvaiable = false;
