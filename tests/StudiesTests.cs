@@ -51,8 +51,8 @@ namespace Aspen.Tests
         }
 
         // Every study but those that ask the server for other symbols' series (StudyMultipleTSC) and those
-        // that need the chart's instrument (its price scale, for price-unit bars) or its time-and-sales ticks.
-        private static readonly string[] NeedInstrument = { "KagiStudy", "RenkoStudy", "LineBreakStudy", "TimeAndSales" };
+        // that need the chart's instrument (its price scale, for price-unit bars), its bar width or its time-and-sales ticks.
+        private static readonly string[] NeedInstrument = { "KagiStudy", "RenkoStudy", "LineBreakStudy", "TimeAndSales", "MovingAverageHeikinAshi" };
 
         public static IEnumerable<object[]> StudyTypes()
         {

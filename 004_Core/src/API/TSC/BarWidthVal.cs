@@ -11,7 +11,12 @@ namespace SelreVel.Core.API.TSC
         public enum BarWidthType
         {
             TIME_AND_SALES, MINUTE, X_MINUTE, DAILY, WEEKLY, MONTHLY, QUARTERLY, YEARLY,
-            EQUIVOL, EQUITICK, POINT_AND_FIGURE, RENKO, KAGI, LINE_BREAK
+            EQUIVOL, EQUITICK, POINT_AND_FIGURE, RENKO, KAGI, LINE_BREAK,
+            // the kinds that the charts' and studies' other names tell apart: hours, a custom width, range bars, a network chart
+            BarHour, BarCustom, Ranges, Network,
+            // the same kinds under the names that the studies and the chart adapter use
+            Minute = MINUTE, BarMin = MINUTE, Minutes = X_MINUTE, BarIntraday = X_MINUTE, Day = DAILY, BarDay = DAILY,
+            BarWeek = WEEKLY, BarMonth = MONTHLY, BarQuarter = QUARTERLY, BarYear = YEARLY
         }
 
         /// <summary>What the price-unit charts are built from: the closes of the bars, or their range, or daily bars.</summary>
