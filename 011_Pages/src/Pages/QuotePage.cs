@@ -337,7 +337,7 @@ namespace SelreVel.Quotes
         {
             IInstrument inst = e.BaseInst;
             var changedVals = e.WhatChanged;
-            if (changedVals != InstEventArgs.ChangedVals.NONE)
+            if (changedVals == InstEventArgs.ChangedVals.NONE)
                 return;
 
             switch (e.State)
@@ -364,7 +364,7 @@ namespace SelreVel.Quotes
         {
             QMacro qMacro = e.MyQMacro;
             var changedVals = e.WhatChanged;
-            if (changedVals != QMacroEventArgs.ChangedVals.NONE)
+            if (changedVals == QMacroEventArgs.ChangedVals.NONE)
                 return;
             if (e.State == QMacro.QMacroState.STATE_READY)
             {

@@ -49,7 +49,9 @@ namespace SelreVel.Core.API.Instruments
     {
         PENDING, FOUND, WATCHING, NOT_FOUND, STALE_DATA,
         /// <summary>States of instruments the client sets up itself (imports, configurations, tick maximum).</summary>
-        TICKMAX, IMPORTSETTING, CONFIGURING
+        TICKMAX, IMPORTSETTING, CONFIGURING,
+        /// <summary>The names the quote pages use: found is ready, watched is updated, stale data is dead.</summary>
+        STATE_PENDING = PENDING, STATE_READY = FOUND, STATE_UPDATED = WATCHING, STATE_DEAD = STALE_DATA, STATE_NOT_FOUND = NOT_FOUND
     }
 
     /// <summary>An order-book side entry of an instrument (price delta, size, time).</summary>

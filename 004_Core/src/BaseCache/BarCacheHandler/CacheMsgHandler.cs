@@ -22,7 +22,7 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
     /// GetBarsRqst messages and the GetBarsResp answers back into bar caches spliced into the instruments, and
     /// hands the other responses and notices to the handlers registered for them.
     /// </summary>
-    internal class CacheMsgHandler
+    internal partial class CacheMsgHandler
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -201,6 +201,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     OnSymbolResp((GetSymbolRqst)resp.Rqst, resp);
                 else if (resp.Rqst is GetContractRqst)
                     OnContractResp((GetContractRqst)resp.Rqst, resp);
+                else if (resp.Rqst is QMacrosRqst)
+                    OnQMacroResp((QMacrosRqst)resp.Rqst, resp as QMacroResp ?? new QMacroResp(resp.Bytes));
                 else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
                 {
                     XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
@@ -227,6 +229,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                 lock (xtickerHandlers) handlers = new List<object>(xtickerHandlers);
                 foreach (XTickerHandler handler in handlers)
                     coreMain.CoreDQ.Enqueue(handler.XTickerNoticeDelegate, handler, notice);
+                return;
+            }
+            if (notice is FlexContractUpdateNotice)
+            {
+                ApplyFlexNotices((FlexContractUpdateNotice)notice);
                 return;
             }
             if (notice is ClosureNotice)

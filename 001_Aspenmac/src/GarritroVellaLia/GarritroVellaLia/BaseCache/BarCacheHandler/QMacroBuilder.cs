@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Core.Util;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.Msg.asapClientReq;
 
 
 namespace SelreVel.Core.BaseCache.BarCacheHandler
