@@ -2,8 +2,13 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using AspenServer;
 using ELNODOR.ChartAdapter;
+using ELNODOR.QuoteAdapter;
+using SQLiteEntity;
 using SelreVel.Core.Msg;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapServerResp;
@@ -66,6 +71,44 @@ namespace Aspen.Tests
             Assert.NotNull(chartClient.SQLiteMgr);
             AMClientManager.Instance.RemoveChartClient("S1");
             Assert.Null(AMClientManager.Instance.GetChartClient("S1"));
+        }
+   
+        [Fact]
+        public void QuotesAreWatchedSnapshotAndEnded()
+        {
+            AMChartClient chartClient = Session("S2", "demo1234");
+            var answers = new ConcurrentQueue<object>();
+            // the quote manager reuses a quote's answer once sent: the client takes its values at once
+            chartClient.MsgToClient += m => answers.Enqueue(m is AspenQuoteDataResponse q ? new AspenQuoteDataResponse { Symbol = q.Symbol, UpdatedFieldValuePairs = new Dictionary<int, string>(q.UpdatedFieldValuePairs) } : m);
+            Assert.True(chartClient.WaitForConStateReady());
+            var hub = new AMQuoteHub("S2", chartClient.Client, chartClient);
+
+            // field 250 is an extension field: the quote manager filters it out before watching
+            hub.WatchSymbols(new List<string> { "MSFT", "NOPE" }, new List<int> { 0, 5, 250 }, false, false);
+            hub.AddWatchingSymbols(new List<string> { "IBM" }, new List<int> { 0, 5 }, true, false);
+            Func<string, AspenQuoteDataResponse> quote = symbol => answers.OfType<AspenQuoteDataResponse>().FirstOrDefault(a => a.Symbol == symbol);
+            Assert.True(SpinWait.SpinUntil(() => quote("MSFT") != null, 5000));
+            Assert.Equal(new[] { 0, 5 }, quote("MSFT").UpdatedFieldValuePairs.Keys.OrderBy(k => k));
+            Assert.Equal("MSFT", quote("MSFT").UpdatedFieldValuePairs[0]);
+            Assert.True(SpinWait.SpinUntil(() => answers.OfType<AspenSymbolResponse>().Any(a => a.Symbol == "NOPE" && a.ErrorMessage != ""), 5000));
+
+            // a snapshot's values come when it ends (its data follows its state)
+            Assert.True(SpinWait.SpinUntil(() => answers.OfType<AspenSymbolResponse>().Any(a => a.Symbol == "IBM"), 5000));
+            Thread.Sleep(300);
+            Assert.Null(quote("IBM"));
+            hub.EndSnapshotSymbols(new List<string> { "IBM" }, null);
+            Assert.Equal("IBM", quote("IBM").UpdatedFieldValuePairs[0]);
+            hub.EndWatchingSymbols();
+            AMClientManager.Instance.RemoveChartClient("S2");
+        }
+
+        [Fact]
+        public void TheApplicationDataPathIsWhereTheCacheIsKept()
+        {
+            string appData = Path.Combine(Path.GetTempPath(), "aspen-adapter-" + Guid.NewGuid().ToString("N"));
+            AGConfigUtil.SetTSSApplicationDataPath(appData);
+            using (new SQLiteManager())
+                Assert.True(Directory.Exists(Path.Combine(appData, "AspenDBSQLitePCL")));
         }
     }
 }

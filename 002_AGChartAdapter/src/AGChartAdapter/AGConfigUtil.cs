@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.BaseCache;
+using BarCacheHandler = SelreVel.Core.BaseCache.BarCacheHandler;
 using SelreVel.Charts;
 using SelreVel.Core.BaseCache.Instruments;
 

@@ -216,6 +216,9 @@ namespace SelreVel.Quotes
         // This Method will start to process the symbol
         protected void ProcessSymbols()
         {
+            // the instruments' events come on the core's thread here (no dispatcher): one at a time
+            lock (symbolQueue)
+            {
             if (pendingSymbols == null || !pendingSymbols.IsPending)
             {
                 // Process existing queue
@@ -275,6 +278,7 @@ namespace SelreVel.Quotes
                 {
                     pendingSymbols = null;
                 }
+            }
             }
         }
 

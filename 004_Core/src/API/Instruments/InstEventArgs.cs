@@ -21,8 +21,16 @@ namespace SelreVel.Core.API.Instruments
         private readonly InstState state;
         private readonly string message;
 
+        private readonly InstFieldUpdate[] whatDataChanged;
+
         public InstEventArgs(IInstrument inst, ChangedVals whatChanged, InstState state, string message)
+            : this(inst, whatChanged, state, message, new InstFieldUpdate[0])
         {
+        }
+
+        public InstEventArgs(IInstrument inst, ChangedVals whatChanged, InstState state, string message, InstFieldUpdate[] whatDataChanged)
+        {
+            this.whatDataChanged = whatDataChanged;
             this.inst = inst;
             this.whatChanged = whatChanged;
             this.state = state;
@@ -34,6 +42,8 @@ namespace SelreVel.Core.API.Instruments
         public InstState State { get { return state; } }
         /// <summary>Why, for a state such as NOT_FOUND (the server's reason), else null.</summary>
         public string Message { get { return message; } }
+        /// <summary>For INST_DATA: the values of the watched fields of the instrument's new data.</summary>
+        public InstFieldUpdate[] WhatDataChanged { get { return whatDataChanged; } }
 
         public override string ToString()
         {

@@ -36,12 +36,14 @@ namespace SelreVel.Core.API.Instruments
 
         private static readonly Dictionary<int, InstField> fieldDic = new Dictionary<int, InstField>();
         private static readonly Dictionary<string, int> fieldIDDic = new Dictionary<string, int>();
+        // the fields are made before the named fields below read them (static initializers run in order)
+        private static readonly bool fieldsMade = MakeFields();
 
         private readonly Vals val;
         private readonly BaseFieldUpdate.FieldType updateFieldType;
         private readonly Func<BaseInst, InstrumentData, object> getter;
 
-        static InstField()
+        private static bool MakeFields()
         {
             foreach (Vals v in Enum.GetValues(typeof(Vals)))
             {
@@ -49,6 +51,7 @@ namespace SelreVel.Core.API.Instruments
                 fieldDic[(int)v] = f;
                 fieldIDDic[v.ToString()] = (int)v;
             }
+            return true;
         }
 
         public static readonly InstField SYMBOL = GetInstField((int)Vals.SYMBOL);

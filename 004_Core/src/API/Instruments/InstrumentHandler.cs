@@ -145,7 +145,8 @@ namespace SelreVel.Core.API.Instruments
             lock (followed)
                 if (!followed.Contains(inst))
                     return;
-            InstEventArgs args = new InstEventArgs(inst, what, inst.State, message);
+            InstFieldUpdate[] changed = what == InstEventArgs.ChangedVals.INST_DATA ? GetRequiredFieldUpdate(inst, inst.GetCurrentlyWatch()) : null;
+            InstEventArgs args = new InstEventArgs(inst, what, inst.State, message, changed ?? new InstFieldUpdate[0]);
             if (objectToNotify == null)
                 instEventHandler(this, args);
             else

@@ -51,7 +51,9 @@ namespace SelreVel.Core.API.Instruments
         /// <summary>States of instruments the client sets up itself (imports, configurations, tick maximum).</summary>
         TICKMAX, IMPORTSETTING, CONFIGURING,
         /// <summary>The names the quote pages use: found is ready, watched is updated, stale data is dead.</summary>
-        STATE_PENDING = PENDING, STATE_READY = FOUND, STATE_UPDATED = WATCHING, STATE_DEAD = STALE_DATA, STATE_NOT_FOUND = NOT_FOUND
+        STATE_PENDING = PENDING, STATE_READY = FOUND, STATE_UPDATED = WATCHING, STATE_DEAD = STALE_DATA, STATE_NOT_FOUND = NOT_FOUND,
+        /// <summary>The names the chart adapter's quotes use: asked is in progress, found has its basic data, watched its full data; empty is no state yet.</summary>
+        INST_IN_PROGRESS = PENDING, INST_BASIC_DATA = FOUND, INST_FULL_DATA = WATCHING, INST_UNKNOWN = NOT_FOUND, INST_EMPTY = CONFIGURING + 1
     }
 
     /// <summary>An order-book side entry of an instrument (price delta, size, time).</summary>

@@ -17,7 +17,9 @@ namespace SelreVel.Core.API.Instruments
             /// <summary>Expanded: its instruments are known.</summary>
             STATE_READY,
             /// <summary>The server knows no such macro.</summary>
-            STATE_NOT_FOUND
+            STATE_NOT_FOUND,
+            /// <summary>The names the chart adapter's quotes use: sorted is expanded, unknown not found; empty is no state yet.</summary>
+            QMACRO_SORTED = STATE_READY, QMACRO_UNKNOWN = STATE_NOT_FOUND, QMACRO_EMPTY
         }
 
         private static int nextId;

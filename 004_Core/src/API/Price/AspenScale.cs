@@ -47,6 +47,12 @@ namespace SelreVel.Core.API.Price
             get { return numDigits; }
         }
 
+        /// <summary>The scale factor of the number of decimals.</summary>
+        public InstEnums.ScaleFactors Scale
+        {
+            get { return (InstEnums.ScaleFactors)numDigits; }
+        }
+
         /// <summary>Feed units in one price unit.</summary>
         public int Units
         {

@@ -31,6 +31,15 @@ namespace SelreVel.Core.API.Util
             HLRANGE = 0x0080, PRCXBA = 0x0100, HLXBA = 0x0200, PRCOHL = 0x0400, TRDXBA = 0x0800
         }
 
+        /// <summary>The conditions of the last trade (the trade flags field), one bit each.</summary>
+        [Flags]
+        public enum TradeFlags
+        {
+            NONE = 0,
+            FLAG1 = 0x0001, FLAG2 = 0x0002, FLAG3 = 0x0004, FLAG4 = 0x0008, FLAG5 = 0x0010, FLAG6 = 0x0020, FLAG7 = 0x0040, FLAG8 = 0x0080,
+            FLAG9 = 0x0100, FLAG10 = 0x0200, FLAG11 = 0x0400, FLAG12 = 0x0800, FLAG13 = 0x1000, FLAG14 = 0x2000, FLAG15 = 0x4000, FLAG16 = 0x8000
+        }
+
         public static bool IsNotANumber(int val)
         {
             return val == NoNum;
@@ -90,6 +99,26 @@ namespace SelreVel.Core.API.Util
                 default:
                     return false;
             }
+        }
+    }
+
+    /// <summary>The trade flags field read as its flags.</summary>
+    public static class TradeFlagsExtensions
+    {
+        /// <summary>The flags set in the field's value, lowest bit first (the servers of every build here set the same bits).</summary>
+        public static InstEnums.TradeFlags[] ToTradeFlags(this ushort value, string buildID, int buildNumber)
+        {
+            System.Collections.Generic.List<InstEnums.TradeFlags> flags = new System.Collections.Generic.List<InstEnums.TradeFlags>();
+            for (int bit = 0; bit < 16; bit++)
+                if ((value & (1 << bit)) != 0)
+                    flags.Add((InstEnums.TradeFlags)(1 << bit));
+            return flags.ToArray();
+        }
+
+        /// <summary>The flag's number, as the quote shows it ("F1".."F16").</summary>
+        public static string ToShortString(this InstEnums.TradeFlags flag)
+        {
+            return flag.ToString().Replace("FLAG", "F");
         }
     }
 }

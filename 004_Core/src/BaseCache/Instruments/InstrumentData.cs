@@ -27,6 +27,28 @@ namespace SelreVel.Core.BaseCache.Instruments
 
         private List<OpenCloseTime> cachedOpenCloseTimes;
 
+        /// <summary>The exchanges whose volumes count lots, and those whose instruments are warrants or derivative warrants (the client's settings).</summary>
+        private static List<int> lotVolumeExchanges = new List<int>();
+        private static List<int> warrantOrDWExchanges = new List<int>();
+
+        /// <summary>The symbols that extend this instrument's quote (more of its data under other symbols).</summary>
+        public IList<string> ExtensionSymbols { get; set; }
+
+        public bool HasExtensionSymbol
+        {
+            get { return ExtensionSymbols != null && ExtensionSymbols.Count > 0; }
+        }
+
+        public static void setLotVolumeExchanges(IList<int> exchNumList)
+        {
+            lotVolumeExchanges = exchNumList == null ? new List<int>() : new List<int>(exchNumList);
+        }
+
+        public static void setWarrantOrDWExchanges(IList<int> exchNumList)
+        {
+            warrantOrDWExchanges = exchNumList == null ? new List<int>() : new List<int>(exchNumList);
+        }
+
         internal abstract void SetBase100(bool value);
         internal abstract void SetCurrencyType(int value);
         public abstract void SetDollars(float value);
