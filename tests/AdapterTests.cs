@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using System.Linq;
 using AspenServer;
 using ELNODOR.ChartAdapter;
+using ELNODOR.ChartAdapter.Message;
+using ELNODOR.MatrixAdapter;
+using SelreVel.Charts.DataModels;
+using SelreVel.Core.API.TSC;
 using ELNODOR.QuoteAdapter;
 using SQLiteEntity;
 using SelreVel.Core.Msg;
@@ -21,7 +25,8 @@ namespace Aspen.Tests
     [Collection("core")]
     public class AdapterTests : IDisposable
     {
-        private readonly AsapServer server = new AsapServer(ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data")));
+        private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+        private readonly AsapServer server = new AsapServer(data);
         private readonly TcpClient socket = new TcpClient();
         private readonly MsgSplitter splitter = new MsgSplitter(false);
 
@@ -72,7 +77,7 @@ namespace Aspen.Tests
             AMClientManager.Instance.RemoveChartClient("S1");
             Assert.Null(AMClientManager.Instance.GetChartClient("S1"));
         }
-   
+
         [Fact]
         public void QuotesAreWatchedSnapshotAndEnded()
         {
@@ -109,6 +114,71 @@ namespace Aspen.Tests
             AGConfigUtil.SetTSSApplicationDataPath(appData);
             using (new SQLiteManager())
                 Assert.True(Directory.Exists(Path.Combine(appData, "AspenDBSQLitePCL")));
+        }
+
+        // the daily closes of the stand-in's one-minute bars
+        private static List<double> DailyCloses(string symbol)
+        {
+            return data.Bars[symbol].GroupBy(b => b.Time.Date).Select(day => day.Last().Close / 100.0).ToList();
+        }
+
+        private static ChartTableRequest Table(string chartID, params string[] symbols)
+        {
+            return new ChartTableRequest
+            {
+                ChartID = chartID, Symbols = symbols.ToList(),
+                StudyList = new List<AddStudyRequest> { new AddStudyRequest { StudyID = "CANDLE" } },
+                Template = new List<FieldTemplate> { new FieldTemplate { FieldName = "Close", FieldType = FieldType.FIELD_QUOTE } },
+                BarWidth = BarWidthVal.DailyBarWidth, BarWindow = new BarWindowState(new DateTime(2024, 3, 6), 3, 0)
+            };
+        }
+
+        [Fact]
+        public void AChartOfASymbolGetsItsBars()
+        {
+            AMChartClient chartClient = Session("S3", "demo1234");
+            var answers = new ConcurrentQueue<object>();
+            chartClient.MsgToClient += answers.Enqueue;
+            Assert.True(chartClient.WaitForConStateReady());
+
+            ChartTableRequest rqst = Table("C1", "MSFT");
+            rqst.Template = null;
+            chartClient.ProcessBravilioChartRequest(rqst);
+            Assert.True(SpinWait.SpinUntil(() => answers.OfType<ChartLayerUpdate>().Any(u => u.Layer.Times.Count == 3), 5000));
+
+            chartClient.GetChart("C1").PushData();
+            ChartData chart = answers.OfType<ChartData>().Single();
+            Assert.Equal("C1", chart.ID);
+            Assert.Equal(3, chart.Layers[0].Times.Count);
+            StudyData candle = chart.Layers[0].Panels[0].StudyGroups[0].Studies.Single();
+            Assert.Equal(DailyCloses("MSFT"), candle.Lines.Last().Data);
+            AMClientManager.Instance.RemoveChartClient("S3");
+        }
+
+        [Fact]
+        public void AMatrixRequestIsAnswered()
+        {
+            AMChartClient chartClient = Session("S4", "demo1234");
+            var answers = new ConcurrentQueue<object>();
+            chartClient.MsgToClient += answers.Enqueue;
+            Assert.True(chartClient.WaitForConStateReady());
+            AMMatrixHub hub = chartClient.CreateMatrixHub(null);
+
+            ChartTableRequest table = Table(null);
+            hub.ProcessBravilioMatrixRequest(new BravilioMatrixGhostRequest
+            {
+                MatrixID = "M1", CmdType = MatrixCmd.INIT_SYMBOL_REQUEST,
+                Symbols = new List<SymbolItem> { new SymbolItem { Symbol = "MSFT", Exchange = 1 }, new SymbolItem { Symbol = "IBM", Exchange = 1 } },
+                StudyGroups = new List<MatrixStudyGroup> { new MatrixStudyGroup { BarWidth = table.BarWidth, BarWindow = table.BarWindow, StudyList = table.StudyList, Template = table.Template } }
+            });
+            Func<string, object> close = symbol => answers.OfType<BravilioMatrixDataResponse>().Where(r => r.MatrixID == "M1" && r.MatrixData.ContainsKey(symbol))
+                .Select(r => r.MatrixData[symbol]["Close"]).LastOrDefault();
+            Assert.True(SpinWait.SpinUntil(() => close("MSFT") != null && close("IBM") != null, 5000));
+            Assert.Equal(DailyCloses("MSFT").Last(), close("MSFT"));
+            Assert.Equal(DailyCloses("IBM").Last(), close("IBM"));
+
+            hub.ProcessBravilioMatrixRequest(new BravilioMatrixGhostRequest { MatrixID = "M1", CmdType = MatrixCmd.CLEAR_ALL_SYMBOL });
+            AMClientManager.Instance.RemoveChartClient("S4");
         }
     }
 }

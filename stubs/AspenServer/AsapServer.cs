@@ -436,7 +436,7 @@ namespace AspenServer
             }
             List<Bar> bars = server.Data.Aggregate(symbol.Symbol, (int)rqst.BarWidth, rqst.StartTime, rqst.EndTime);
             DateTime next = DateTime.MinValue;
-            if (bars.Count > rqst.MaxCount)
+            if (rqst.MaxCount > 0 && bars.Count > rqst.MaxCount)   // no count asked: all bars of the range
             {
                 next = bars[(int)rqst.MaxCount].Time;
                 bars = bars.GetRange(0, (int)rqst.MaxCount);

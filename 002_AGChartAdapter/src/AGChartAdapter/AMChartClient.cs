@@ -1,6 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
+using ELNODOR.ChartAdapter.Message;
+using ELNODOR.MatrixAdapter;
+using SelreVel.Charts.Models;
+using SelreVel.Charts.ViewModels;
+using SelreVel.Core.API.TSC;
+using SelreVel.Core.API.Util;
+using SelreVel.Studies;
+using SelreVel.WebServer;
 using SQLiteEntity;
 
 namespace ELNODOR.ChartAdapter
@@ -10,7 +20,7 @@ namespace ELNODOR.ChartAdapter
     /// the time-series answers of the core) and the charts it computes; what it has for the client
     /// goes out through MsgToClient.
     /// </summary>
-    public class AMChartClient : IDisposable
+    public class AMChartClient : ChartClient, IDisposable
     {
         private const int CON_STATE_READY_TIMEOUT_MS = 10000;
 
@@ -21,6 +31,10 @@ namespace ELNODOR.ChartAdapter
         private AMClient _client;
         private SQLiteManager _sqliteMgr;
         private bool _isDeviceOptimized;
+        private Dictionary<string, ChartTableRequest> _tables = new Dictionary<string, ChartTableRequest>();
+
+        /// <summary>the chart tables' data, for the matrices that asked for them (else it goes to the client)</summary>
+        internal event Action<ChartTableResponse> ChartTableResp;
 
         public AMChartClient(string sessionID, AMClient client)
         {
@@ -81,8 +95,109 @@ namespace ELNODOR.ChartAdapter
             }
         }
 
+        /// <summary>the session's matrices: their chart tables' data come back to them</summary>
+        public AMMatrixHub CreateMatrixHub(object caller)
+        {
+            AMMatrixHub hub = new AMMatrixHub(_sessionID, caller, _client, this);
+            ChartTableResp += hub.MatrixManager.ChartTableCallback;
+            return hub;
+        }
+
+        internal void SendChartTableResponse(ChartTableResponse resp)
+        {
+            Action<ChartTableResponse> handler = ChartTableResp;
+            if (handler != null)
+                handler(resp);
+            else
+                SendMsgToClient(resp);
+        }
+
+        /// <summary>a chart request of the client: a chart table made (or remade) for its symbols, a study added to a chart, a chart removed</summary>
+        public void ProcessBravilioChartRequest(BravilioChartRequest rqst)
+        {
+            if (rqst is ChartTableRequest)
+            {
+                ProcessChartTableRequest((ChartTableRequest)rqst);
+            }
+            else if (rqst is AddStudyRequest)
+            {
+                AddStudyRequest studyRqst = (AddStudyRequest)rqst;
+                ChartManager manager = GetChart(studyRqst.ChartID);
+                if (manager == null)
+                    return;
+                ChartLayerViewModel layer = manager.Chart.Layer(studyRqst.LayerIndex);
+                if (layer == null || studyRqst.PanelIndex < 0 || studyRqst.PanelIndex >= layer.Panels.Count)
+                    return;
+                AddStudy(layer.Panels[studyRqst.PanelIndex], studyRqst.StudyID);
+                manager.PushData();
+            }
+            else if (rqst is RemoveChartRequest)
+            {
+                lock (_tables) _tables.Remove(rqst.ChartID);
+                RemoveChart(rqst.ChartID);
+            }
+        }
+
+        private void ProcessChartTableRequest(ChartTableRequest rqst)
+        {
+            ChartTableRequest settings = rqst;
+            lock (_tables)
+            {
+                ChartTableRequest last;
+                if (rqst.StudyList == null && _tables.TryGetValue(rqst.ChartID, out last))
+                {
+                    settings = last;
+                }
+                _tables[rqst.ChartID] = settings;
+            }
+
+            Chart chart = new Chart();
+            ChartLayerViewModel layer = chart.AddLayer();
+            layer.BarWidth = settings.BarWidth ?? BarWidthVal.DailyBarWidth;
+            layer.BarWindow = settings.BarWindow ?? new BarWindowState(DateTime.MaxValue, 100, 0);
+            // with fields to show it is a table, else a chart
+            List<FieldTemplate> template = rqst.Template ?? settings.Template;
+            AMChartManager manager = new AMChartManager(this, rqst.ChartID, chart, template != null && template.Count > 0);
+            AddChart(rqst.ChartID, manager);
+
+            DelegateQueue barQueue = DelegateQueuePool.Instance.GetBarQueue(rqst.ChartID);
+            foreach (string symbol in rqst.Symbols ?? new List<string>())
+            {
+                layer.SetSymbol(_client.CoreMain, symbol, barQueue);
+            }
+            for (int panelIndex = 0; panelIndex < layer.Panels.Count; panelIndex++)
+            {
+                ChartPanelViewModel panel = layer.Panels[panelIndex];
+                foreach (AddStudyRequest studyRqst in settings.StudyList ?? new List<AddStudyRequest>())
+                {
+                    AddStudy(panel, studyRqst.StudyID);
+                }
+                // a field of the table is the line of a study that has its name
+                for (int studyIndex = 0; studyIndex < panel.MasterStudyGroup.Studies.Count; studyIndex++)
+                {
+                    Study study = panel.MasterStudyGroup.Studies[studyIndex];
+                    foreach (FieldTemplate field in template ?? new List<FieldTemplate>())
+                    {
+                        if (study.Lines.Any(line => line.Label == field.FieldName))
+                            chart.Template.AddField(field.FieldName, panelIndex, studyIndex, (int)ChartTableFieldTemplate.FieldType.SourceType, field.FieldName);
+                    }
+                }
+            }
+            layer.Start();
+        }
+
+        private static void AddStudy(ChartPanelViewModel panel, string studyID)
+        {
+            Study study = StudyCommands.CreateStudy(studyID);
+            if (study == null)
+                return;
+            panel.MasterStudyGroup.Studies.Add(study);
+            panel.MasterStudyGroup.Calculate(panel.MasterStudyGroup.Expression.StudyCache);
+        }
+
         public void Dispose()
         {
+            RemoveCharts();
             if (_sqliteMgr != null)
             {
                 _sqliteMgr.Dispose();

@@ -543,14 +543,14 @@ namespace SelreVel.Studies
 			catch(Exception)
 			{
 			}
-			return "";
+			return null;
 		}
 		
 		private static RibbonCommand CommandFactory(string name, Type ownerType, string key)
 		{			
 			var command = new RibbonCommand(name, ownerType, key);
 			
-			command.LabelTitle = GetString(name);
+			command.LabelTitle = GetString(name) ?? name;
 			command.LabelDescription = GetString(name + "_Description");
 			command.ToolTipTitle = GetString(name + "_ToolTipTitle");
 			command.ToolTipDescription = GetString(name + "_ToolTipDescription");

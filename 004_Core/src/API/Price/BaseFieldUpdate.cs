@@ -10,7 +10,9 @@ namespace SelreVel.Core.API.Price
         public enum FieldType
         {
             ASPEN_PRICE, BATE, BOOLEAN, DIRECTION, DOUBLE, FIELD_QUOTE, FULLTICK, INSTRUMENT_TYPE, INT, LONG,
-            MULTIPRICE, SCALE, SPLIT_INFO, STATE, STRING, TEXT, TICK, TIME
+            MULTIPRICE, SCALE, SPLIT_INFO, STATE, STRING, TEXT, TICK, TIME,
+            /// <summary>The kinds of a chart's study lines: a plain line, a horizontal one.</summary>
+            Default = DOUBLE, Horizontal = TIME + 1
         }
 
         private readonly FieldType fieldType;

@@ -33,6 +33,12 @@ namespace SelreVel.Core.API.Price
             get { return directions.Length > 0 ? directions[0] : Direction.Empty; }
         }
 
+        /// <summary>The direction (of the first value).</summary>
+        public Direction DirectionValue
+        {
+            get { return Dir; }
+        }
+
         public Direction[] Directions
         {
             get { return directions; }

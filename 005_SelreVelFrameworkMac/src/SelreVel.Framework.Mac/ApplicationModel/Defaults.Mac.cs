@@ -16,14 +16,18 @@ namespace SelreVel.ApplicationModel
 
         private readonly Dictionary<Type, object> defaults = new Dictionary<Type, object>();
 
-        /// <summary>The default object of the type, or null when none was set.</summary>
+        /// <summary>The default object of the type; when none was set, a new object of the type as it makes itself (null when it can't).</summary>
         public object GetDefault(Type type)
         {
+            if (type == null)
+                return null;
             lock (defaults)
             {
                 object value;
-                return type != null && defaults.TryGetValue(type, out value) ? value : null;
+                if (defaults.TryGetValue(type, out value))
+                    return value;
             }
+            return type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
         }
 
         public void SetDefault(Type type, object value)

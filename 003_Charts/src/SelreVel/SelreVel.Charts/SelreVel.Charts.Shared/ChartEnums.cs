@@ -15,7 +15,8 @@ namespace SelreVel.Charts.DataModels
     {
         Indicator = 0,
         Primitive = 0x01,
-        Overlay = 0x02
+        Overlay = 0x02,
+        NORMAL = Indicator, PRIMITIVE = Primitive, OVERLAY = Overlay
     }
 
     [Flags]
@@ -23,7 +24,8 @@ namespace SelreVel.Charts.DataModels
     {
         Normal = 0,
         ExpertAdvisor = 1,
-        SubStudy = 2
+        SubStudy = 2,
+        UNKNOWN = Normal, AUTOMATIC = ExpertAdvisor, SUBSTUDY = SubStudy
     }
 
     public enum SignalFlag
@@ -31,13 +33,15 @@ namespace SelreVel.Charts.DataModels
         None = 0,
         Up,
         Down,
-        Neutral
+        Neutral,
+        BUY = Up, SELL = Down, SUSPECT = Neutral
     }
 
     public enum TextDataTypeFlag
     {
         None = 0,
-        Signal = 1
+        Signal = 1,
+        MARKERS = Signal
     }
 
     public enum UpdateFlag
@@ -45,14 +49,8 @@ namespace SelreVel.Charts.DataModels
         Full = 0,
         DataUpd,
         DataReplace,
-        Clear
-    }
-
-    public enum SentimentFlag
-    {
-        Undefined = 0,
-        Bearish = 1,
-        Neutral = 2,
-        Bullish = 3
+        Clear,
+        // the chart adapter's names: a full image, a data update; a new bar, an instrument's change, a switch of interval or symbol
+        FULL = Full, DATA = DataUpd, NEWBAR = Clear + 1, INSTRUMENT, SwitchInterval, SwitchSymbol
     }
 }

@@ -563,7 +563,7 @@ namespace SelreVel.Core.API.Main
         
         public void SetBarConflation(bool flag)
         {
-            cacheMsgHandler.BarMon.EnableConflate = flag;
+            MyCacheMsgHandler.BarMon.EnableConflate = flag;
         }
 
         internal MsgSender MsgSender

@@ -13,6 +13,13 @@ namespace SelreVel.Charts.ViewModels
         private StudyGroupCollection studyGroups = new StudyGroupCollection();
         private PriceAxisDataModel priceAxis = new PriceAxisDataModel();
 
+        /// <summary>The layer the panel is in, its expression's main row of studies, its height, its place in its stack and where its price axis is.</summary>
+        public ChartLayerViewModel LayerViewModel { get; set; }
+        public StudyGroup MasterStudyGroup { get; set; }
+        public double Height { get; set; }
+        public int StackIndex { get; set; }
+        public SelreVel.Charts.DataModels.PriceAxisPositionFlags PriceAxisPosition { get; set; }
+
         public StudyGroupCollection StudyGroups
         {
             get { return this.studyGroups; }

@@ -12,7 +12,9 @@ namespace SelreVel.Charts.Models
             RefBarTime,
             TradingDate,
             NextOpenTime,
-            Scale
+            Scale,
+            // the chart adapter's names
+            SourceType = StudyLine, RefTime = RefBarTime, TradingTime = TradingDate, NextOpeningTime = NextOpenTime, ScaleType = Scale
         }
 
         public string FieldName;
