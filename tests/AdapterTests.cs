@@ -156,6 +156,28 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void AStudyAddedToAChartIsComputedOnItsBars()
+        {
+            AMChartClient chartClient = Session("S5", "demo1234");
+            var answers = new ConcurrentQueue<object>();
+            chartClient.MsgToClient += answers.Enqueue;
+            Assert.True(chartClient.WaitForConStateReady());
+
+            // all the data: the TSE engine computes the studies on the local cache's bars (none here) and the live ones
+            ChartTableRequest rqst = Table("C2", "IBM");
+            rqst.Template = null;
+            rqst.AllData = true;
+            chartClient.ProcessBravilioChartRequest(rqst);
+            Assert.True(SpinWait.SpinUntil(() => answers.OfType<ChartLayerUpdate>().Any(u => u.Layer.Times.Count == 3), 5000));
+
+            chartClient.ProcessBravilioChartRequest(new AddStudyRequest { ChartID = "C2", StudyID = "VOLUME" });
+            StudyFullUpdate volume = (StudyFullUpdate)answers.OfType<ChartData>().Single().Layers[0].Panels[0].StudyGroups[0].Studies.Last();
+            Assert.Equal("VOLUME", volume.ID);
+            Assert.Equal(data.Bars["IBM"].GroupBy(b => b.Time.Date).Select(day => (double)day.Sum(b => b.Volume)), volume.Lines[0].Data);
+            AMClientManager.Instance.RemoveChartClient("S5");
+        }
+
+        [Fact]
         public void AMatrixRequestIsAnswered()
         {
             AMChartClient chartClient = Session("S4", "demo1234");

@@ -34,7 +34,12 @@ namespace Aspen.Tests
             protected override void OnInstChanged(object sender, InstEventArgs e)
             {
                 if (e.WhatChanged == InstEventArgs.ChangedVals.INST_DATA)
+                {
+                    // the stand-in's contract has no trading session; a real one has (a trade's time is read in it):
+                    // given to each new data on the core's thread, before the next update is made from it
+                    ((LegacyInstrument)e.BaseInst.InstData).setOpenCloseTime(0, 570, 960, 0);
                     DataEvents.Enqueue(e);
+                }
                 base.OnInstChanged(sender, e);
             }
         }
@@ -83,8 +88,6 @@ namespace Aspen.Tests
             Assert.True(SpinWait.SpinUntil(() => page.DataEvents.Count == 1, 5000));
             IInstrument msft = page.Instruments.Single();
             Assert.Equal(data.Bars["MSFT"].Last().Close, msft.InstData.Last);
-            // the stand-in's contract has no trading session; a real one has (a trade's time is read in it)
-            ((LegacyInstrument)msft.InstData).setOpenCloseTime(0, 570, 960, 0);
 
             Assert.True(SpinWait.SpinUntil(() => page.DataEvents.Count >= 3, 10000));
             HashSet<int> trades = data.Ticks["MSFT"].Where(t => t.Bate == 'T').Select(t => t.Price).ToHashSet();

@@ -134,6 +134,7 @@ namespace ELNODOR.ChartAdapter
             else if (rqst is RemoveChartRequest)
             {
                 lock (_tables) _tables.Remove(rqst.ChartID);
+                AMStudyCacheState.Instance.RemoveChart(rqst.ChartID);
                 RemoveChart(rqst.ChartID);
             }
         }
@@ -155,6 +156,8 @@ namespace ELNODOR.ChartAdapter
             ChartLayerViewModel layer = chart.AddLayer();
             layer.BarWidth = settings.BarWidth ?? BarWidthVal.DailyBarWidth;
             layer.BarWindow = settings.BarWindow ?? new BarWindowState(DateTime.MaxValue, 100, 0);
+            // all the data: the bars of the local cache with the live ones, the studies computed by the TSE engine
+            layer.EnableTSE = rqst.AllData;
             // with fields to show it is a table, else a chart
             List<FieldTemplate> template = rqst.Template ?? settings.Template;
             AMChartManager manager = new AMChartManager(this, rqst.ChartID, chart, template != null && template.Count > 0);
@@ -164,6 +167,10 @@ namespace ELNODOR.ChartAdapter
             foreach (string symbol in rqst.Symbols ?? new List<string>())
             {
                 layer.SetSymbol(_client.CoreMain, symbol, barQueue);
+            }
+            if (layer.EnableTSE)
+            {
+                RequestDatabaseBars(rqst.ChartID, layer);
             }
             for (int panelIndex = 0; panelIndex < layer.Panels.Count; panelIndex++)
             {
@@ -186,13 +193,47 @@ namespace ELNODOR.ChartAdapter
             layer.Start();
         }
 
+        /// <summary>the bars of the layer's symbols that the local cache has (none is no data): the TSE engine merges them with the live ones</summary>
+        private void RequestDatabaseBars(string chartID, ChartLayerViewModel layer)
+        {
+            foreach (ChartExpression expr in layer.Expressions)
+            {
+                GetBarsRequestMessage request = new GetBarsRequestMessage();
+                request.Symbol = expr.Symbol;
+                request.BarType = (int)DbBarTypeOf(layer.BarWidth);
+                request.BarWidth = layer.BarWidth.BarWidth;
+                request.RequestType = RequestTypeEnum.BackFwd;
+                request.NumBack = request.ActualNumBack = layer.BarWindow.BarsBack;
+                request.NumFwd = request.ActualNumFwd = layer.BarWindow.BarsForward;
+                request.RefDate = request.ActualRefDate = layer.BarWindow.RefBarTime == DateTime.MaxValue ? DateTime.UtcNow : layer.BarWindow.RefBarTime;
+                if (_sqliteMgr.QueryLocalDBStudyCache(request, false, true) == null)
+                    request.ResponseTSSErrCode = SQLiteEntity.api.v1_2.TSSErrorCodes.NoDataError;
+                string rtKey = AMStudyCacheState.Instance.RTKey(chartID, layer.LayerIndex, expr.Symbol, (int)layer.BarWidth.WidthType, layer.BarWidth.BarWidth);
+                AMStudyCacheState.Instance.SetRequestMsg(rtKey, request, true);
+            }
+        }
+
+        private static DbBarType DbBarTypeOf(BarWidthVal barWidth)
+        {
+            switch (barWidth.WidthType)
+            {
+                case BarWidthVal.BarWidthType.MINUTE:
+                case BarWidthVal.BarWidthType.X_MINUTE: return DbBarType.MINUTE;
+                case BarWidthVal.BarWidthType.WEEKLY: return DbBarType.WEEKLY;
+                case BarWidthVal.BarWidthType.MONTHLY: return DbBarType.MONTHLY;
+                case BarWidthVal.BarWidthType.QUARTERLY: return DbBarType.QUARTERLY;
+                case BarWidthVal.BarWidthType.YEARLY: return DbBarType.YEARLY;
+                default: return DbBarType.DAILY;
+            }
+        }
+
         private static void AddStudy(ChartPanelViewModel panel, string studyID)
         {
             Study study = StudyCommands.CreateStudy(studyID);
             if (study == null)
                 return;
             panel.MasterStudyGroup.Studies.Add(study);
-            panel.MasterStudyGroup.Calculate(panel.MasterStudyGroup.Expression.StudyCache);
+            panel.MasterStudyGroup.Calculate(study);
         }
 
         public void Dispose()

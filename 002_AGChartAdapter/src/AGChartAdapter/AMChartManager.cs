@@ -18,6 +18,7 @@ namespace ELNODOR.ChartAdapter
         private AMChartClient amClient;
         private string chartID;
         private bool isTable;
+        private AMStudyCalcEngineBase engine;
 
         public AMChartManager(AMChartClient client, string chartID, Chart chart, bool isTable)
             : base(client, chartID, chart)
@@ -25,6 +26,8 @@ namespace ELNODOR.ChartAdapter
             this.amClient = client;
             this.chartID = chartID;
             this.isTable = isTable;
+            if (chart.Layer(0).EnableTSE)
+                this.engine = new AMStudyCalcEngineTSE(this, client, chart);
         }
 
         public string ChartID
@@ -37,6 +40,9 @@ namespace ELNODOR.ChartAdapter
 
         public override void SendUpdate(UpdateFlag flag)
         {
+            // a TSE chart's studies are computed on the database and live bars first; not before these are ready
+            if (this.engine != null && !this.engine.PrepareLayerCacheNoNaN(flag))
+                return;
             if (this.isTable)
             {
                 SendTable(flag);
@@ -49,6 +55,12 @@ namespace ELNODOR.ChartAdapter
 
         public override void SendLayerUpdate(int layer, UpdateFlag flag)
         {
+            if (this.engine != null)
+            {
+                bool ready = Chart.Layer(layer).IsNewLayer ? this.engine.PrepareLayerCacheNoNaN(flag) : this.engine.PrepareLayerCacheNoNaN(layer, flag);
+                if (!ready)
+                    return;
+            }
             if (this.isTable)
             {
                 SendTable(flag);

@@ -672,7 +672,7 @@ namespace ELNODOR.ChartAdapter
 					var layer = chart.Layers[i];
 					foreach (var expression in layer.Expressions)
 					{
-						Instrument instrument = expression.Instrument;
+						var instrument = expression.Instrument;
 						var rtKey = AMStudyCacheState.Instance.RTKey(chartid, i, instrument.Symbol, (int)width, barWidth);
 						statusComplete = AMStudyCacheState.Instance.IsDataComplete(rtKey);
 						if (!statusComplete)

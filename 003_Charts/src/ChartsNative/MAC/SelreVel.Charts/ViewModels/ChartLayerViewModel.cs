@@ -23,6 +23,9 @@ namespace SelreVel.Charts.ViewModels
 
         private static readonly TSCDescriptor[] BAR_DESCRIPTORS = {
             TSCDescriptor.OPEN, TSCDescriptor.HIGH, TSCDescriptor.LOW, TSCDescriptor.LAST, TSCDescriptor.VOLUME };
+        // the studies' engine of a TSE layer merges all the series with the database bars
+        private static readonly TSCDescriptor[] TSE_DESCRIPTORS = BAR_DESCRIPTORS.Concat(new[] {
+            TSCDescriptor.OPEN_INT, TSCDescriptor.BUY_VOLUME, TSCDescriptor.SELL_VOLUME, TSCDescriptor.ATO_VOLUME }).ToArray();
 
         private int layerIndex;
         private ChartExpressionCollection expressions = new ChartExpressionCollection();
@@ -142,7 +145,7 @@ namespace SelreVel.Charts.ViewModels
             if (this.instHandler == null)
             {
                 this.instHandler = new InstrumentHandler(coreMain, new InstEventHandler(this.OnInstChanged), null);
-                this.tsc = new TimeSeriesCache(coreMain, new DQDelegateOld(this.OnData), null, barQueue, EnableTSE);
+                this.tsc = new TimeSeriesCache(coreMain, new DQDelegateOld(this.OnData), null, barQueue);
             }
             IInstrument inst = this.instHandler.FindInstrument(symbol);
             ChartExpression expr = new ChartExpression(inst);
@@ -177,7 +180,7 @@ namespace SelreVel.Charts.ViewModels
             this.tsc.BarWidth = BarWidth;
             this.tsc.TSCDataRules = DataRules;
             this.tsc.SetBarWindow(BarWindow.RefBarTime, BarWindow.BarsBack, BarWindow.BarsForward);
-            this.tsc.StartWatching(inst, BAR_DESCRIPTORS);
+            this.tsc.StartWatching(inst, EnableTSE ? TSE_DESCRIPTORS : BAR_DESCRIPTORS);
         }
 
         private void OnInstChanged(object sender, InstEventArgs e)
@@ -209,15 +212,27 @@ namespace SelreVel.Charts.ViewModels
                 if (expr == null)
                     continue;
                 expr.Update(update, e);
+                if (EnableTSE)
+                {
+                    // the engine computes on the expression's bars later: they are kept, the cache's own change
+                    StudyCache c = expr.StudyCache;
+                    c.CloneAllSeries(Copy(c.HighSeries), Copy(c.LowSeries), Copy(c.OpenSeries), Copy(c.CloseSeries), Copy(c.VolumeSeries),
+                        new List<DateTime>(c.TimeSeries ?? new List<DateTime>()), Copy(c.ValueSeries), Copy(c.OpenInterestSeries),
+                        Copy(c.BuyVolumeSeries), Copy(c.SellVolumeSeries), Copy(c.ATOVolumeSeries), c.LastTimeUpdate);
+                }
                 // the last bar with data (the reference bar when none has)
                 IList<double> closes = expr.StudyCache.CloseSeries;
                 int curBar = closes == null ? -1 : closes.Count - 1;
                 while (curBar >= 0 && double.IsNaN(closes[curBar]))
                     curBar--;
                 CurBar = expr.StudyCache.CurBar = curBar >= 0 ? curBar : e.RefBar;
-                foreach (StudyGroup group in expr.StudyGroups)
+                // the studies compute on a copy of the bars (a TSE layer's on the merged bars, by its engine)
+                if (!EnableTSE)
                 {
-                    group.Calculate(expr.StudyCache);
+                    foreach (StudyGroup group in expr.StudyGroups)
+                    {
+                        group.Calculate();
+                    }
                 }
                 chgBar = Math.Min(chgBar, update.CurBar < 0 ? 0 : update.CurBar);
             }
@@ -235,6 +250,11 @@ namespace SelreVel.Charts.ViewModels
             }
             if (UpdateHandler != null)
                 UpdateHandler(this.layerIndex);
+        }
+
+        private static List<double> Copy(IList<double> series)
+        {
+            return series == null ? new List<double>() : new List<double>(series);
         }
 
         public void Dispose()
