@@ -1,23 +1,16 @@
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.API.Model.Data;
-using AM.SelreVel.Core.API.Price;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.BaseCache.BarCacheHandler;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.BaseCache.Instruments.Legacy;
-using AM.SelreVel.Core.Connection;
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapNotice;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.Msg.FlexNetNotice;
-using AM.SelreVel.Core.Msg.TimeNotice;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.Util.Ascii;
-using AM.SelreVel.IO;
-using AM.SelreVel.MSG;
-using AM.SelreVel.MSG.Util;
-using AM.SelreVel.NativeMsg;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.API.Price;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache.BarCacheHandler;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.Instruments.Legacy;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapNotice;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.Msg.FlexNetNotice;
+using SelreVel.Core.Util;
+using SelreVel.IO;
 using IIQInvestService;
 using System;
 using System.Collections.Generic;
@@ -336,7 +329,7 @@ namespace mellaRex
 
                 if (inst.getFundamental)
                 {
-                    GetFund fundRqst = new GetFund(resp.Inum, AM.SelreVel.Core.API.Util.BTSearchType.Equal, true);
+                    GetFund fundRqst = new GetFund(resp.Inum, SelreVel.Core.API.Util.BTSearchType.Equal, true);
                     SendDataToServer(fundRqst);
                 }
             }
@@ -441,7 +434,7 @@ namespace mellaRex
             }
         }
         #endregion
-        private void FundamentalUpdate(AM.SelreVel.Core.BaseCache.Instruments.FundamentalData fund, Instrument inst, string updateOrResponse)
+        private void FundamentalUpdate(SelreVel.Core.BaseCache.Instruments.FundamentalData fund, Instrument inst, string updateOrResponse)
         {
             try
             {

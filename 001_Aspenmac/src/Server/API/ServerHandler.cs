@@ -1,25 +1,21 @@
 using System;
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.BaseCache;
+using SelreVel.Core.Msg;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.BaseCache;
 using System.Collections.Generic;
 using IMellaRex;
 using System.Linq;
-using AM.SelreVel.Core.API.TSC;
-using AM.SelreVel.Core.Interpolation;
-using UsingExperimental.API;
+using SelreVel.Core.API.TSC;
 using System.Timers;
-using AM.SelreVel.Core.BaseCache.BarCacheHandler;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.API.InstrumentData;
-using AM.SelreVel.Core;
-using AdapterMain;
+using SelreVel.Core.BaseCache.BarCacheHandler;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core;
 using Newtonsoft.Json;
 using System.Net.Mail;
-using AM.SelreVel.Core.API;
-using AM.SelreVel.Core.API.Price;
+using SelreVel.Core.API;
+using SelreVel.Core.API.Price;
 
 namespace mellaRex 
 {

@@ -6,21 +6,17 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO; 
 
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.Core.API.Util;
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.BaseCache.Instruments;
-using AM.SelreVel.Core.BaseCache.BarCacheHandler;
-using AM.SelreVel.Core.ChartBasic.PriceChart;
-using AM.SelreVel.Core.API.Price;
-using AM.SelreVel.Core.API.ThaiNews;
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapNotice;
-using AM.SelreVel.Core.Msg.asapNews;
-using AM.SelreVel.Core.Msg.asapResp; 
+using SelreVel.Core.Util;
+using SelreVel.Core.API.Util;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.BarCacheHandler;
+using SelreVel.Core.API.Price;
+using SelreVel.Core.API.ThaiNews;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapNotice;
 
-using AspenChartAdapter;
 using Newtonsoft.Json;
 
 using IIQInvestService;

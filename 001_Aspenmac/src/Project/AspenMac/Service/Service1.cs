@@ -1,8 +1,5 @@
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.Adapter;
-using AM.SelreVel.Core.ConfigServices;
-using SelreVel.SQLite.Entity;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapServerResp;
 
 namespace mellaRex
 {

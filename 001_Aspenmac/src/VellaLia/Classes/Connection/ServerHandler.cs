@@ -3,21 +3,18 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Text;
 using System.Threading;
-using AM.SelreVel.Core;
-using AM.SelreVel.Core.Util;
-using AM.SelreVel.SQLiteEntity;
-using AM.SelreVel.Core.API;
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.Msg.asapServerResp;
-using AM.SelreVel.Core.Msg.asapNotice;
-using AM.SelreVel.Core.BaseCache.BarCacheHandler;
-using AM.SelreVel.Core.API.Symbol;
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.API.Exchange;
-using AM.SelreVel.Core.API.Conversion;
-using AM.SelreVel.Core.API.ThaiNews;
-using AM.SelreVel.Core.Message;
+using SelreVel.Core;
+using SelreVel.Core.Util;
+using SelreVel.SQLiteEntity;
+using SelreVel.Core.API;
+using SelreVel.Core.Msg;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.Msg.asapServerResp;
+using SelreVel.Core.Msg.asapNotice;
+using SelreVel.Core.BaseCache.BarCacheHandler;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.API.Exchange;
+using SelreVel.Core.API.ThaiNews;
 using IIQInvestService;
 
 namespace mellaRex
@@ -63,7 +60,7 @@ namespace mellaRex
 				return true;
 			}
 			serverExchangeInfoRetryCount = 0;
-			if (AM.SelreVel.Core.API.Exchange.ExchangeCollection.Instance.Parse(resp))
+			if (SelreVel.Core.API.Exchange.ExchangeCollection.Instance.Parse(resp))
             {
                 Console.WriteLine("Parse exchange info");
                 return true;
@@ -106,13 +103,13 @@ namespace mellaRex
 				sendGetServerTimeZone();
 				return true;
 			}
-			if (!AM.SelreVel.Core.TimeServices.TimeZoneInfoCollection.Instance.AppendTimeZoneTextInfo(resp.Seqnum, resp.Text))
+			if (!SelreVel.Core.TimeServices.TimeZoneInfoCollection.Instance.AppendTimeZoneTextInfo(resp.Seqnum, resp.Text))
 				return true;
 			if (!resp.IsLast)
 				return false;
 			if (resp.wasSuccessful())
 			{
-				AM.SelreVel.Core.TimeServices.TimeZoneInfoCollection.Instance.CompleteTimeZoneTextInfo();
+				SelreVel.Core.TimeServices.TimeZoneInfoCollection.Instance.CompleteTimeZoneTextInfo();
 				serverTimeZoneTextRetryCount = 0;
 			}
 			return true;
@@ -137,7 +134,7 @@ namespace mellaRex
 			this.SendDataToServer(rqst);
 		}
 
-		private void baseInst__eOnNotifyFieldChange(AM.SelreVel.Core.API.Instruments.InstFieldUpdate[] fieldUpdate)
+		private void baseInst__eOnNotifyFieldChange(SelreVel.Core.API.Instruments.InstFieldUpdate[] fieldUpdate)
 		{
 			BitArray bitArray = new BitArray(8);
 			BitArray isOKArry = new BitArray(8);
@@ -187,7 +184,7 @@ namespace mellaRex
 				if (resp.wasSuccessful() == false)
 				{
 					requestMap.Remove(request);
-					response = new AM.SelreVel.IO.ClientDataResponse(false);
+					response = new SelreVel.IO.ClientDataResponse(false);
 					return;
 				}
 
@@ -219,17 +216,17 @@ namespace mellaRex
 
 					if (request.getClientDataMsgType().HasFileInfo())
 					{
-						response = new AM.SelreVel.IO.ClientDataResponse(resp.fileExists(), resp.isDirectory(), resp.modDateLow(), resp.modDateHigh(), resp.fileSize());
+						response = new SelreVel.IO.ClientDataResponse(resp.fileExists(), resp.isDirectory(), resp.modDateLow(), resp.modDateHigh(), resp.fileSize());
 					}
 					else
 					{
-						response = new AM.SelreVel.IO.ClientDataResponse(result);
+						response = new SelreVel.IO.ClientDataResponse(result);
 					}
 				}
 			}
 			catch (Exception)
 			{
-				response = new AM.SelreVel.IO.ClientDataResponse(false);
+				response = new SelreVel.IO.ClientDataResponse(false);
 			}
 		}
         
@@ -254,7 +251,7 @@ namespace mellaRex
 				if (message.getMessageType() == TQMessageType.OpenServiceResponse)
 				{
 					//*** Client ID for Headline Issue
-					AM.SelreVel.Core.API.ThaiNews.TQOpenServiceResp tqOpenServResp = (AM.SelreVel.Core.API.ThaiNews.TQOpenServiceResp)message;
+					SelreVel.Core.API.ThaiNews.TQOpenServiceResp tqOpenServResp = (SelreVel.Core.API.ThaiNews.TQOpenServiceResp)message;
 					newsHandler.TQClientID = tqOpenServResp.ClientID;
 					this.NewsClientID = tqOpenServResp.ClientID;
 					this.DownloadURL = tqOpenServResp.DownloadURL;
@@ -293,7 +290,7 @@ namespace mellaRex
 				else if (message.getMessageType() == TQMessageType.HeadlineResponse)
 				{
 					LogInfo("News Headline Response for client [{0}]", m_strLoginName);
-					AM.SelreVel.Core.API.ThaiNews.TQHeadlineReturn tqHeadReturn = (AM.SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message;
+					SelreVel.Core.API.ThaiNews.TQHeadlineReturn tqHeadReturn = (SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message;
 					if (tqHeadReturn.ErrorCode != 0)
 					{
 						InvalidHeadlineRequest(tqHeadReturn);
@@ -307,7 +304,7 @@ namespace mellaRex
 					headlineResponse.SessionID = tqHeadReturn.SessionID;
 					headlineResponse.TurnAround = tqHeadReturn.QueryID;
 					headlineResponse.Flag = tqHeadReturn.Flag;
-					if (((AM.SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message).Headlines != null && ((AM.SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message).Headlines.Count > 0)
+					if (((SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message).Headlines != null && ((SelreVel.Core.API.ThaiNews.TQHeadlineReturn)message).Headlines.Count > 0)
 					{
 						headlineResponse.Count = tqHeadReturn.Headlines.Count;
 						headlineResponse.News = new List<IIQInvestService.HeadlineProperty>();
@@ -335,7 +332,7 @@ namespace mellaRex
 				}
 				else if (message.getMessageType() == TQMessageType.Story)
 				{
-					AM.SelreVel.Core.API.ThaiNews.TQStoryResp tqStoryResp = (AM.SelreVel.Core.API.ThaiNews.TQStoryResp)message;
+					SelreVel.Core.API.ThaiNews.TQStoryResp tqStoryResp = (SelreVel.Core.API.ThaiNews.TQStoryResp)message;
 					StoryResponse response = new StoryResponse();
 					response.ClientSessionID = this.ClientSession.ClientID;
 					response.SessionID = tqStoryResp.SessionID;
@@ -396,7 +393,7 @@ namespace mellaRex
 		}
 
 		// Replace start highlight string and stop highlight string
-		private int ReplaceHiliteText(ref string str, List<AM.SelreVel.Core.API.ThaiNews.TQHilite> HLList)
+		private int ReplaceHiliteText(ref string str, List<SelreVel.Core.API.ThaiNews.TQHilite> HLList)
 		{
 			int sizeHL = 0;
 			StringBuilder strBuilder = new StringBuilder();
@@ -445,7 +442,7 @@ namespace mellaRex
                 AspenChart.HandleAspenChartMsgWSAndNative(this.ClientSession, aspenMsg);
                 if (AspenQuote.UseActualShare == false)
                 {
-                    HandleContractUpdateNotice((AM.SelreVel.Core.Msg.asapNotice.ContractUpdateNotice)aspenMsg);
+                    HandleContractUpdateNotice((SelreVel.Core.Msg.asapNotice.ContractUpdateNotice)aspenMsg);
                 }
 			}
 			else if (aspenMsg is FlexContractUpdateNotice)
@@ -453,7 +450,7 @@ namespace mellaRex
                 AspenChart.HandleAspenChartMsgWSAndNative(this.ClientSession, aspenMsg);
                 if (AspenQuote.UseActualShare == false)
                 {
-                    HandleFlexContractUpdateNotice((AM.SelreVel.Core.Msg.asapNotice.FlexContractUpdateNotice)aspenMsg);
+                    HandleFlexContractUpdateNotice((SelreVel.Core.Msg.asapNotice.FlexContractUpdateNotice)aspenMsg);
                 }
 			}
 			else if (aspenMsg is AlertNotice)

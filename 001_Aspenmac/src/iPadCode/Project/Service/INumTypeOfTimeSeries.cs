@@ -1,4 +1,3 @@
-using ELNODOR.ChartAdapter;
 
 namespace mellaRex
 {

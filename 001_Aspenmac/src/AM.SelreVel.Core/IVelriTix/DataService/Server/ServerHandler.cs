@@ -1,21 +1,20 @@
 using System;
 using System.Web;
 using System.Net.Http;
-using AM.SelreVel.Core.Msg;
-using AM.SelreVel.Core.API;
-using AM.SelreVel.Core.API.Client;
-using AM.SelreVel.Core.API.Instruments;
-using AM.SelreVel.Core.API.TSC;
+using SelreVel.Core.Msg;
+using SelreVel.Core.API;
+using SelreVel.Core.API.Instruments;
+using SelreVel.Core.API.TSC;
 using System.Collections.Generic;
-using AM.SelreVel.Core.BaseCache;
-using AM.SelreVel.Core.Msg.asapClientRqst;
-using AM.SelreVel.Core.API.BarCaches;
-using AM.SelreVel.Core.API.TimeServices;
-using AM.SelreVel.Core.API.Util;
+using SelreVel.Core.BaseCache;
+using SelreVel.Core.Msg.asapClientRqst;
+using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.TimeServices;
+using SelreVel.Core.API.Util;
 using mellaRex;
 using IMellaRex;
-using AM.SelreVel.Core.BaseCache.BarCacheHandler;
-using AM.SelreVel.Core.BaseCache.Instruments;
+using SelreVel.Core.BaseCache.BarCacheHandler;
+using SelreVel.Core.BaseCache.Instruments;
 
 namespace mellaRex
 {
@@ -444,8 +443,8 @@ namespace mellaRex
             DateTimeOffset date;
             if (barBatch.BatchBarCache.Count != 0)
             {
-                AM.SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch tmpGetBarBatch = barBatch;
-                AM.SelreVel.Core.BaseCache.BarCacheHandler.BarCache tmpBarCache = barBatch.BatchBarCache;
+                SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch tmpGetBarBatch = barBatch;
+                SelreVel.Core.BaseCache.BarCacheHandler.BarCache tmpBarCache = barBatch.BatchBarCache;
                 nextTime = setTimeForRErequestBar(null, tmpGetBarBatch, tmpBarCache, null, barBatch.BatchBarCache[barBatch.BatchBarCache.Count - counter].Time.Date);
                 date = new DateTimeOffset(nextTime.Date, new TimeSpan(0, 0, 0));
                 getBarResp.NextTime = date.UtcDateTime;

@@ -14,7 +14,7 @@ namespace mellaRex
         private System.Globalization.CultureInfo _enUS = new CultureInfo("en-US");
         public CClientSocket ServerSocket;
         private ClientSession clientSession;    //instance of client session
-        public AM.SelreVel.Core.Util.SeqNumHandler _seqNumHandler = new AM.SelreVel.Core.Util.SeqNumHandler();
+        public SelreVel.Core.Util.SeqNumHandler _seqNumHandler = new SelreVel.Core.Util.SeqNumHandler();
         private System.Collections.Generic.Dictionary<string, int> _TableBBMultipleSeqRequest = new System.Collections.Generic.Dictionary<string, int>();
         public event OnConnectionDownEventHandler _eOnConnectionDown;
         public event OnMessageResponse _eOnMessageResp;
@@ -30,7 +30,7 @@ namespace mellaRex
         public event OnOpenLogConsole _eOnOpenLogConsole;       //for multi log console
         public event OnStatusResponseForLogConsole _eOnStatuslog;                     //Add for log console
         public event OnMessageChangeStateisRetry _eOnChangeStateisRetry; //for retry change state pattern
-        private AM.SelreVel.Core.Msg.KeepAlive _hb = new AM.SelreVel.Core.Msg.KeepAlive();
+        private SelreVel.Core.Msg.KeepAlive _hb = new SelreVel.Core.Msg.KeepAlive();
         private System.Collections.Generic.Queue<BaseAspenMessage> _qOfAspenMsg = new System.Collections.Generic.Queue<BaseAspenMessage>();
         public static System.DateTime _dtLastSendNotificationSignal;
         private System.Collections.Generic.Dictionary<string, string> _SILMsg = new System.Collections.Generic.Dictionary<string, string>();
@@ -63,7 +63,7 @@ namespace mellaRex
         private int serverTimeRetryCount;
         private int serverHolidaysRetryCount;
         private int serverTimeZoneTextRetryCount;
-        public AM.SelreVel.Core.API.ThaiNews.ThaiNewsHandler ThaiNewsHandler;
+        public SelreVel.Core.API.ThaiNews.ThaiNewsHandler ThaiNewsHandler;
         public NewsOpenServiceState newsOpenServiceState;
         public int NewsClientID;
         public string DownloadURL;
@@ -203,7 +203,7 @@ namespace mellaRex
 
         public void ProcessDownloadFile(ClientDataGetFileRequest downloadFileReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileRqst(downloadFileReq.Branch, downloadFileReq.Filename);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileRqst(downloadFileReq.Branch, downloadFileReq.Filename);
             cd.RequestID = downloadFileReq.ID;
 
             SendDataToServer(cd);
@@ -212,7 +212,7 @@ namespace mellaRex
         public void ProcessUploadFile(ClientDataWriteFileRequest uploadFileReq)
         {
             byte[] data = System.Text.Encoding.UTF8.GetBytes(uploadFileReq.Data);
-            foreach (AM.SelreVel.Core.Msg.asapClientRqst.ClientDataWriteFileRqst cd in AM.SelreVel.Core.Msg.asapClientRqst.ClientDataWriteFileRqst.factory(uploadFileReq.Branch, uploadFileReq.Filename, data))
+            foreach (SelreVel.Core.Msg.asapClientRqst.ClientDataWriteFileRqst cd in SelreVel.Core.Msg.asapClientRqst.ClientDataWriteFileRqst.factory(uploadFileReq.Branch, uploadFileReq.Filename, data))
             {
                 cd.RequestID = uploadFileReq.ID;
 
@@ -222,21 +222,21 @@ namespace mellaRex
 
         public void ProcessCreateDir(ClientDataCreateDirRequest downloadFileReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst(downloadFileReq.Branch, downloadFileReq.Path);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst(downloadFileReq.Branch, downloadFileReq.Path);
             cd.RequestID = downloadFileReq.ID;
             SendDataToServer(cd);
         }
 
         public void ProcessGetDataDir(ClientDataDirRequest getDataDirReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst(getDataDirReq.Branch, getDataDirReq.Path, getDataDirReq.Recursive);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst(getDataDirReq.Branch, getDataDirReq.Path, getDataDirReq.Recursive);
             cd.RequestID = getDataDirReq.ID;
             SendDataToServer(cd);
         }
 
         public void ProcessGetFileInfo(ClientDataGetFileInfoRequest getFileInfoReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileInfoRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileInfoRqst(getFileInfoReq.Branch, getFileInfoReq.Path);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileInfoRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataGetFileInfoRqst(getFileInfoReq.Branch, getFileInfoReq.Path);
             cd.RequestID = getFileInfoReq.ID;
             SendDataToServer(cd);
 
@@ -244,7 +244,7 @@ namespace mellaRex
 
         public void ProcessRenameData(ClientDataRenameRequest getRenameDataReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataRenameRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataRenameRqst(getRenameDataReq.Branch, getRenameDataReq.SourcePath, getRenameDataReq.DestPath);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataRenameRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataRenameRqst(getRenameDataReq.Branch, getRenameDataReq.SourcePath, getRenameDataReq.DestPath);
             cd.RequestID = getRenameDataReq.ID;
             SendDataToServer(cd);
         }
@@ -262,7 +262,7 @@ namespace mellaRex
             }
             string path = getWildCardDataReq.Path.Substring(0, n);
 
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst(getWildCardDataReq.Branch, path, getWildCardDataReq.Recursive);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst(getWildCardDataReq.Branch, path, getWildCardDataReq.Recursive);
             cd.RequestID = getWildCardDataReq.ID;
             cd.FileType = getWildCardDataReq.Path.Substring(n + 1);
             cd.Path = path;
@@ -271,37 +271,37 @@ namespace mellaRex
 
         public void ProcessDeleteData(ClientDataDeleteRequest getDeleteDataReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDeleteRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDeleteRqst(getDeleteDataReq.Branch, getDeleteDataReq.Path);
+            SelreVel.Core.Msg.asapClientRqst.ClientDataDeleteRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataDeleteRqst(getDeleteDataReq.Branch, getDeleteDataReq.Path);
             cd.RequestID = getDeleteDataReq.ID;
             SendDataToServer(cd);
         }
-        private Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.QMacrosRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.QMacroBuilder> qMacroSet = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.QMacrosRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.QMacroBuilder>();
+        private Dictionary<SelreVel.Core.Msg.asapClientRqst.QMacrosRqst, SelreVel.Core.BaseCache.BarCacheHandler.QMacroBuilder> qMacroSet = new Dictionary<SelreVel.Core.Msg.asapClientRqst.QMacrosRqst, SelreVel.Core.BaseCache.BarCacheHandler.QMacroBuilder>();
 
-        private Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch> getBarsRqsts = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch>();
-        private Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetTicksRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetTickRespBatch> getTicksRqsts = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetTicksRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetTickRespBatch>();
-        private Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst, List<AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp>> requestMap = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst, List<AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp>>();
+        private Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch> getBarsRqsts = new Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch>();
+        private Dictionary<SelreVel.Core.Msg.asapClientRqst.GetTicksRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetTickRespBatch> getTicksRqsts = new Dictionary<SelreVel.Core.Msg.asapClientRqst.GetTicksRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetTickRespBatch>();
+        private Dictionary<SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst, List<SelreVel.Core.Msg.asapServerResp.ClientDataResp>> requestMap = new Dictionary<SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst, List<SelreVel.Core.Msg.asapServerResp.ClientDataResp>>();
         
-        internal bool HandleCDResponse(AM.SelreVel.Core.Msg.asapServerResp.BaseServerSynchResp resp)
+        internal bool HandleCDResponse(SelreVel.Core.Msg.asapServerResp.BaseServerSynchResp resp)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst rqst = (AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst)resp.Rqst;
-            bool final = ((AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp)resp).isFinal();
+            SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst rqst = (SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst)resp.Rqst;
+            bool final = ((SelreVel.Core.Msg.asapServerResp.ClientDataResp)resp).isFinal();
 
-            if (rqst is AM.SelreVel.Core.Msg.asapClientRqst.ClientDataSyncedWriteRqst)
+            if (rqst is SelreVel.Core.Msg.asapClientRqst.ClientDataSyncedWriteRqst)
             {
-                final = ((AM.SelreVel.Core.Msg.asapClientRqst.ClientDataSyncedWriteRqst)rqst).isFinal();
+                final = ((SelreVel.Core.Msg.asapClientRqst.ClientDataSyncedWriteRqst)rqst).isFinal();
             }
-            HandleClientDataResponse((AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp)resp);
+            HandleClientDataResponse((SelreVel.Core.Msg.asapServerResp.ClientDataResp)resp);
             return final;
         }
-        AM.SelreVel.IO.ClientDataResponse response;
-        private void HandleClientDataResponse(AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp resp)
+        SelreVel.IO.ClientDataResponse response;
+        private void HandleClientDataResponse(SelreVel.Core.Msg.asapServerResp.ClientDataResp resp)
         {
             FileServiceResponse responseData = null;
-            AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst rqst = null;
+            SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst rqst = null;
 
             try
             {
-                rqst = (AM.SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst)resp.Rqst;
+                rqst = (SelreVel.Core.Msg.asapClientRqst.BaseClientDataRqst)resp.Rqst;
 
                 if (!resp.wasSuccessful())
                 {
@@ -315,7 +315,7 @@ namespace mellaRex
                 {
                     if (!requestMap.ContainsKey(rqst))
                     {
-                        requestMap.Add(rqst, new List<AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp>());
+                        requestMap.Add(rqst, new List<SelreVel.Core.Msg.asapServerResp.ClientDataResp>());
                     }
                     requestMap[rqst].Add(resp);
                 }
@@ -326,14 +326,14 @@ namespace mellaRex
                     if (rqst.getClientDataMsgType().HasResponseData())
                     {
                         int dataSize = 0;
-                        foreach (AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp part in requestMap[rqst])
+                        foreach (SelreVel.Core.Msg.asapServerResp.ClientDataResp part in requestMap[rqst])
                         {
                             dataSize += part.Data.Length;
                         }
                         data = new byte[dataSize];
 
                         int i = 0;
-                        foreach (AM.SelreVel.Core.Msg.asapServerResp.ClientDataResp part in requestMap[rqst])
+                        foreach (SelreVel.Core.Msg.asapServerResp.ClientDataResp part in requestMap[rqst])
                         {
                             byte[] partData = part.Data;
                             for (int j = 0; j < partData.Length; j++)
@@ -369,7 +369,7 @@ namespace mellaRex
             {
                 if(rqst.FileType != null)
                 {
-                    AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cdrqst = (AM.SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst)resp.Rqst;
+                    SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst cdrqst = (SelreVel.Core.Msg.asapClientRqst.ClientDataDirRqst)resp.Rqst;
 
                     string[] datas = responseData.Data.Split('\0');
                     responseData.Data = "";
@@ -411,8 +411,8 @@ namespace mellaRex
 
         public void ProcessGetFixFormatRequest(GetFFRequest ffReq)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.GetFFRqst cd = new AM.SelreVel.Core.Msg.asapClientRqst.GetFFRqst(ffReq.Page,
-                ffReq.PageType, new AM.SelreVel.Core.API.Util.BTSearchType((AM.SelreVel.Core.API.Util.BTSearchType.ScanType)ffReq.BtMode),
+            SelreVel.Core.Msg.asapClientRqst.GetFFRqst cd = new SelreVel.Core.Msg.asapClientRqst.GetFFRqst(ffReq.Page,
+                ffReq.PageType, new SelreVel.Core.API.Util.BTSearchType((SelreVel.Core.API.Util.BTSearchType.ScanType)ffReq.BtMode),
                 ffReq.Page, ffReq.PageType);
 
             cd.RequestID = ffReq.RequestID;
@@ -421,22 +421,22 @@ namespace mellaRex
 
         }
 
-        internal void HandleFFResponse(AM.SelreVel.Core.Msg.asapServerResp.BaseServerSynchResp resp)
+        internal void HandleFFResponse(SelreVel.Core.Msg.asapServerResp.BaseServerSynchResp resp)
         {
-            AM.SelreVel.Core.Msg.asapClientRqst.BaseFFRqst rqst = (AM.SelreVel.Core.Msg.asapClientRqst.BaseFFRqst)resp.Rqst;
-            if (resp is AM.SelreVel.Core.Msg.asapServerResp.GetFFResp)
+            SelreVel.Core.Msg.asapClientRqst.BaseFFRqst rqst = (SelreVel.Core.Msg.asapClientRqst.BaseFFRqst)resp.Rqst;
+            if (resp is SelreVel.Core.Msg.asapServerResp.GetFFResp)
             {
-                AM.SelreVel.Core.Msg.asapServerResp.GetFFResp resp2 = resp as AM.SelreVel.Core.Msg.asapServerResp.GetFFResp;
+                SelreVel.Core.Msg.asapServerResp.GetFFResp resp2 = resp as SelreVel.Core.Msg.asapServerResp.GetFFResp;
                 GetFFResponse response = new GetFFResponse();
-                response.RequestID = ((AM.SelreVel.Core.Msg.asapClientRqst.GetFFRqst)rqst).RequestID;
+                response.RequestID = ((SelreVel.Core.Msg.asapClientRqst.GetFFRqst)rqst).RequestID;
                 if (!resp.wasSuccessful())
                 {
                     response.ErrorCode = resp.ServiceRetCode;
                     SendDataJsonToNative(ClientSession, response);
                     return;
                 }
-                AM.SelreVel.Core.API.FFPage.FFPageHolder ffbuffer = new AM.SelreVel.Core.API.FFPage.FFPageHolder(resp2.Data);
-                AM.SelreVel.Core.API.FFPage.FFResponseEventArgs e = new AM.SelreVel.Core.API.FFPage.FFResponseEventArgs(resp2.Page, ffbuffer);
+                SelreVel.Core.API.FFPage.FFPageHolder ffbuffer = new SelreVel.Core.API.FFPage.FFPageHolder(resp2.Data);
+                SelreVel.Core.API.FFPage.FFResponseEventArgs e = new SelreVel.Core.API.FFPage.FFResponseEventArgs(resp2.Page, ffbuffer);
                 string pageno = string.Empty;
                 foreach (char ch in ffbuffer.GWPad)
                 {
@@ -495,7 +495,7 @@ namespace mellaRex
             }
         }
 
-        private FixFormatTypeModel CheckFixedFormatPageType(AM.SelreVel.Core.API.FFPage.FFPageHolder pageHolder)
+        private FixFormatTypeModel CheckFixedFormatPageType(SelreVel.Core.API.FFPage.FFPageHolder pageHolder)
         {
             if (pageHolder == null)
             {
@@ -521,30 +521,30 @@ namespace mellaRex
             return FixFormatTypeModel.Non_specify;
         }
 
-        internal void HandleFFNotice(AM.SelreVel.Core.Msg.asapNotice.BaseServerNotice notice)
+        internal void HandleFFNotice(SelreVel.Core.Msg.asapNotice.BaseServerNotice notice)
         {
         }
 
-        private AM.SelreVel.Core.BaseCache.BarCacheHandler.InstrumentCollection instCollection = new AM.SelreVel.Core.BaseCache.BarCacheHandler.InstrumentCollection();
+        private SelreVel.Core.BaseCache.BarCacheHandler.InstrumentCollection instCollection = new SelreVel.Core.BaseCache.BarCacheHandler.InstrumentCollection();
         private System.Collections.Generic.List<string> _symbolStaleColletion = new System.Collections.Generic.List<string>();
-        private AM.SelreVel.Core.BaseCache.BarCacheHandler.QMacroCollection _qMacroCollection = new AM.SelreVel.Core.BaseCache.BarCacheHandler.QMacroCollection();
+        private SelreVel.Core.BaseCache.BarCacheHandler.QMacroCollection _qMacroCollection = new SelreVel.Core.BaseCache.BarCacheHandler.QMacroCollection();
         private DateTime timecouter = DateTime.Now;
         private int _numberOfSymbolStale = 120; //  number of instrument
         private TimeSpan _timeUntilStopUpdate = new TimeSpan(0, 2, 0); // time untill stop timer       
 
 
-        internal void HandleObjectNotice(AM.SelreVel.Core.Msg.asapNotice.ObjectNotice notice)
+        internal void HandleObjectNotice(SelreVel.Core.Msg.asapNotice.ObjectNotice notice)
         {
     
         }
         private System.DateTime m_baseTime_T = System.DateTime.ParseExact("19700101 00:00:00", "yyyyMMdd HH:mm:ss", new CultureInfo("en-US"));
-        private System.Collections.Generic.IDictionary<int, AM.SelreVel.Core.BaseCache.BarCacheHandler.MultiFindBatchElement> multiFindMap = new Dictionary<int, AM.SelreVel.Core.BaseCache.BarCacheHandler.MultiFindBatchElement>();
+        private System.Collections.Generic.IDictionary<int, SelreVel.Core.BaseCache.BarCacheHandler.MultiFindBatchElement> multiFindMap = new Dictionary<int, SelreVel.Core.BaseCache.BarCacheHandler.MultiFindBatchElement>();
         private int nextMultiFindID = 1;
 
         Dictionary<string, TempCounter> _dicOfTempcounter = new Dictionary<string, TempCounter>();
         private string _strLastConnectionStateID = "";
-        private Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch> _lstgetBarsNativeRqsts = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, AM.SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch>();
-        Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, AM.SelreVel.Core.Msg.asapServerResp.GetBarsNativeResp> _lstrespBarNatives = new Dictionary<AM.SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, AM.SelreVel.Core.Msg.asapServerResp.GetBarsNativeResp>();
+        private Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch> _lstgetBarsNativeRqsts = new Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, SelreVel.Core.BaseCache.BarCacheHandler.GetBarsRespBatch>();
+        Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, SelreVel.Core.Msg.asapServerResp.GetBarsNativeResp> _lstrespBarNatives = new Dictionary<SelreVel.Core.Msg.asapClientRqst.GetBarsNativeRqst, SelreVel.Core.Msg.asapServerResp.GetBarsNativeResp>();
 
         /* ------------------------------------------------------
        * Method to create instance ServerHandler

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace IMellaRex
+{
+    /// <summary>
+    /// A quote update told to the client: the symbol and its changed fields, each "field id" + "value"
+    /// (as QuoteNotifyTable and QueuePack gather them).
+    /// </summary>
+    public class NotifyQuoteSymbol
+    {
+        public string Symbol;
+        public List<string> FieldValuePair = new List<string>();
+    }
+}
