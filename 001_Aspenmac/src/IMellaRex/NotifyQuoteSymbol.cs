@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using IIQInvestService;
 
 namespace IMellaRex
 {
@@ -6,7 +7,7 @@ namespace IMellaRex
     /// A quote update told to the client: the symbol and its changed fields, each "field id" + "value"
     /// (as QuoteNotifyTable and QueuePack gather them).
     /// </summary>
-    public class NotifyQuoteSymbol
+    public class NotifyQuoteSymbol : BaseAspenMessage
     {
         public string Symbol;
         public List<string> FieldValuePair = new List<string>();

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.TSC;
-using SelreVel.Core.API.TSC.TimeSeriesAccess;
 using SelreVel.Core.BaseCache.Instruments;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapServerResp;

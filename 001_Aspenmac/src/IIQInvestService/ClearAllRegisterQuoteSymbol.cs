@@ -1,0 +1,7 @@
+namespace IIQInvestService
+{
+    /// <summary>The client stops watching every symbol it registered.</summary>
+    public class ClearAllRegisterQuoteSymbol : BaseAspenMessage
+    {
+    }
+}

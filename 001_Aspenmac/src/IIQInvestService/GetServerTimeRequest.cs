@@ -1,0 +1,7 @@
+namespace IIQInvestService
+{
+    /// <summary>The client asks for the Aspen server's time.</summary>
+    public class GetServerTimeRequest : BaseAspenMessage
+    {
+    }
+}
