@@ -23,6 +23,7 @@ using System.Collections;
 using System.Net.Mail;
 using System.Net.Mime;
 using IMellaRex;
+using IIQInvestService;
 
 
 namespace mellaRex

@@ -6,6 +6,7 @@ using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Core.BaseCache;
 using System.Collections.Generic;
 using IMellaRex;
+using IIQInvestService;
 using System.Linq;
 using SelreVel.Core.API.TSC;
 using System.Timers;

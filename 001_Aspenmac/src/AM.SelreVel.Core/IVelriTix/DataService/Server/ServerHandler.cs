@@ -13,6 +13,7 @@ using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.Util;
 using mellaRex;
 using IMellaRex;
+using IIQInvestService;
 using SelreVel.Core.BaseCache.BarCacheHandler;
 using SelreVel.Core.BaseCache.Instruments;
 

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Globalization;
 using System.Text;
 using IMellaRex;
+using IIQInvestService;
 
 namespace mellaRex
 {

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using IIQInvestService;
+
+namespace mellaRex
+{
+    /// <summary>
+    /// The gateway's messages to and from the client as JSON: one object a message, its class named in
+    /// "MsgName". Only the message classes of the gateway (BaseAspenMessage and its kin) are known by name.
+    /// </summary>
+    public static class JSONTools
+    {
+        public const string MSG_NAME = "MsgName";
+
+        private static Dictionary<string, Type> _msgTypes;
+
+        private static Dictionary<string, Type> MsgTypes
+        {
+            get
+            {
+                if (_msgTypes == null)
+                {
+                    var types = new Dictionary<string, Type>();
+                    foreach (var assembly in new[] { typeof(BaseAspenMessage).Assembly, typeof(JSONTools).Assembly })
+                    {
+                        foreach (Type t in assembly.GetTypes())
+                        {
+                            if (typeof(BaseAspenMessage).IsAssignableFrom(t) && !t.IsAbstract)
+                                types[t.Name] = t;
+                        }
+                    }
+                    _msgTypes = types;
+                }
+                return _msgTypes;
+            }
+        }
+
+        /// <summary>The message as JSON (with its MsgName if withMsgName); null, with the reason in info, if it can't be.</summary>
+        public static string ObjectToJSON(object msg, out string info, bool withMsgName)
+        {
+            info = null;
+            try
+            {
+                if (msg is BaseAspenMessage && !MsgTypes.ContainsKey(msg.GetType().Name))
+                {
+                    info = "unknown message " + msg.GetType().Name;
+                    return null;
+                }
+                JObject json = JObject.FromObject(msg, JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
+                if (withMsgName)
+                    json.AddFirst(new JProperty(MSG_NAME, msg.GetType().Name));
+                return json.ToString(Formatting.None);
+            }
+            catch (Exception ex)
+            {
+                info = ex.Message;
+                return null;
+            }
+        }
+
+        public static string ObjectToJSON(object msg, ref string strError)
+        {
+            string info;
+            string json = ObjectToJSON(msg, out info, false);
+            if (json == null)
+                strError = info;
+            return json;
+        }
+
+        /// <summary>The message a client's JSON line names in MsgName; null, with the reason in info, if none.</summary>
+        public static BaseAspenMessage JSONToObject(string json, out string info)
+        {
+            info = null;
+            try
+            {
+                JObject obj = JObject.Parse(json);
+                string name = (string)obj[MSG_NAME];
+                Type type;
+                if (name == null || !MsgTypes.TryGetValue(name, out type))
+                {
+                    info = "unknown message " + (name ?? "(no " + MSG_NAME + ")");
+                    return null;
+                }
+                obj.Remove(MSG_NAME);
+                return (BaseAspenMessage)obj.ToObject(type);
+            }
+            catch (Exception ex)
+            {
+                info = ex.Message;
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace mellaRex
+{
+    /// <summary>The state of the client's news service on the server.</summary>
+    public enum NewsOpenServiceState
+    {
+        Closed,
+        Opening,
+        Opened
+    }
+}
