@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using IMellaRex;
+using IIQInvestService;
 
 namespace mellaRex
 {

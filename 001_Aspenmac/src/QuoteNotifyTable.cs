@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using IMellaRex;
+using IIQInvestService;
 
 namespace mellaRex
 {

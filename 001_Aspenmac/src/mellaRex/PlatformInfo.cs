@@ -1,8 +1,8 @@
 namespace mellaRex
 {
     /// <summary>
-    /// The client's device as it tells the gateway at login: told to the web admin on its asking, and
-    /// Server_Url (if any) sent with the long-user login.
+    /// The client's device as it tells the gateway at login: told to the web admin on its asking,
+    /// Server_Url (if any) sent with the long-user login, DeviceTokenID its notification subscription's token.
     /// </summary>
     public class PlatformInfo
     {
@@ -15,6 +15,7 @@ namespace mellaRex
         public string OSVersion;
         public string Free_Storage;
         public string Total_Storage;
+        public string DeviceTokenID;
 
         public override string ToString()
         {

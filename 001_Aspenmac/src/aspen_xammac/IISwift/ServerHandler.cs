@@ -383,7 +383,7 @@ namespace mellaRex
                         loopPriority++;
 
                         NotifyQuoteSymbol gotNotify = null;
-                        _quoteNotifyTable.GetNotifyQuoteMessage(out gotNotify);
+                        _quoteNotifyTable.GetNotifyQuoteMessage(ref gotNotify);
                         queryMsg = gotNotify;
 
                         queryMsg.ClientSessionID = _quoteNotifyTable._ClientID;

@@ -192,8 +192,8 @@ namespace mellaRex
             message.ProductionFlag = true;
             message.GroupID = 1;
             message.DeviceName = Environment.MachineName;
-            message.DeviceTokenID = VellaLia_ViewController._tokenID;
-            message.OSVersion = Foundation.NSProcessInfo.ProcessInfo.OperatingSystemVersion.ToString();
+            message.DeviceTokenID = M_platFormInfo.DeviceTokenID;
+            message.OSVersion = Environment.OSVersion.Version.ToString();
             message.OSName = "MacOS";
             message.Username = cs.LoginName;
             message.ServerName = cs.ServerName;
@@ -203,7 +203,6 @@ namespace mellaRex
             metaData.Add("AppVersion", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString());
             metaData.Add("AppPath", Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
             metaData.Add("AGChartVersion", AGChartInfo.GetVersion());
-            metaData.Add("ScreenResolution", string.Format("{0}x{1}", AppKit.NSScreen.MainScreen.VisibleFrame.Width, AppKit.NSScreen.MainScreen.VisibleFrame.Height));
             metaData.Add("IPAddress", cs.DeviceEndPoint());
             metaData.Add("DeviceType", "Mac");
 

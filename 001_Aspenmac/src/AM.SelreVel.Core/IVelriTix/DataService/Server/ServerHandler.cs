@@ -16,6 +16,7 @@ using IMellaRex;
 using IIQInvestService;
 using SelreVel.Core.BaseCache.BarCacheHandler;
 using SelreVel.Core.BaseCache.Instruments;
+using BarCacheHandler = SelreVel.Core.BaseCache.BarCacheHandler;
 
 namespace mellaRex
 {

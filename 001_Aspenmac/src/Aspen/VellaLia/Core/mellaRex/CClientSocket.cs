@@ -10,9 +10,9 @@ namespace mellaRex
 {
     internal delegate void OnReceive(string strLoginName, AspenMsg aspenMsg);
     public delegate void OnConnectionDown(string strLoginName);
-    public delegate void OnLogInfoNative(string strFormat, string component);
-    public delegate void OnLogErrorNative(string strFormat, string component);
-    public delegate void OnLogDebugNative(string strFormat, string component);
+    public delegate void OnLogInfoNative(string strFormat, params object[] args);
+    public delegate void OnLogErrorNative(string strFormat, params object[] args);
+    public delegate void OnLogDebugNative(string strFormat, params object[] args);
 
     /// <summary>
     /// The gateway's TCP connection to the Aspen server: sends the asap messages' bytes, reads the

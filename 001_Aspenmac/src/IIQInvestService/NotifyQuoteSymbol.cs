@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using IIQInvestService;
 
-namespace IMellaRex
+namespace IIQInvestService
 {
     /// <summary>
     /// A quote update told to the client: the symbol and its changed fields, each "field id" + "value"
