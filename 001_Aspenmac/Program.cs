@@ -6,10 +6,11 @@ namespace mellaRex
 {
     /// <summary>
     /// The program's start: reads the settings into <see cref="Config"/>, sets up the log,
-    /// and logs its start and stop (../shared/PLAN.md, "How it starts here").
+    /// logs its start and stop, and runs the gateway between them (ProgramGateway.cs,
+    /// ../shared/PLAN.md, "How it starts here").
     /// Usage: Aspenmac [server [login password [new password]]]
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         public static int Main(string[] args)
         {
@@ -18,9 +19,14 @@ namespace mellaRex
             LogManager.SetupLogging(Config.LogFolder, Config.LogExpireInDay);
             ILog log = LogManager.GetLog(typeof(Program));
             log.Info("Aspenmac started, server " + Config.AspenServer);
+            int rc = 0;
+            RunGateway(args, ref rc);
             log.Info("Aspenmac stopped");
-            return 0;
+            return rc;
         }
+
+        /// <summary>the gateway's run: login, then the client's requests from stdin and the answers on stdout</summary>
+        static partial void RunGateway(string[] args, ref int rc);
 
         private static void LoadConfig(string[] args)
         {
