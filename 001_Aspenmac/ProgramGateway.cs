@@ -22,7 +22,10 @@ namespace mellaRex
             string login = args.Length > 1 ? args[1] : settings["Login"];
             string password = args.Length > 2 ? args[2] : settings["Password"];
             string newPassword = args.Length > 3 ? args[3] : null;
-            rc = Run(Config.AspenServer, login, password, newPassword, Console.In, Console.Out);
+            // stdout carries the client's JSON answers only: the rest that the code writes on the console goes to stderr
+            TextWriter answers = Console.Out;
+            Console.SetOut(Console.Error);
+            rc = Run(Config.AspenServer, login, password, newPassword, Console.In, answers);
         }
 
         /// <summary>runs the gateway until the end of input; 0, or the login's failure (ServerHandler.Start)</summary>

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using AspenServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Aspen.Tests
+{
+    // The gateway's jobs run through Program's path (mellaRex.Program.Run: login, JSON requests in, JSON answers out)
+    // against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
+    public class GatewayTests : IDisposable
+    {
+        private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+        private readonly AsapServer server = new AsapServer(data);
+        private readonly BlockingCollection<string> requests = new BlockingCollection<string>();
+        private readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+        private Task<int> run;
+
+        private class LineReader : TextReader
+        {
+            private readonly BlockingCollection<string> lines;
+            public LineReader(BlockingCollection<string> lines) { this.lines = lines; }
+            public override string ReadLine() { try { return lines.Take(); } catch (InvalidOperationException) { return null; } }
+        }
+
+        private class LineWriter : TextWriter
+        {
+            private readonly BlockingCollection<string> lines;
+            public LineWriter(BlockingCollection<string> lines) { this.lines = lines; }
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
+            public override void WriteLine(string value) { lines.Add(value); }
+        }
+
+        public GatewayTests()
+        {
+            server.ReplayIntervalMs = 1;
+            server.Start(0);
+        }
+
+        public void Dispose()
+        {
+            requests.CompleteAdding();
+            if (run != null)
+                run.Wait(10000);
+            server.Stop();
+        }
+
+        private JObject Start(string password = "demo1234")
+        {
+            run = Task.Run(() => mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", password, null, new LineReader(requests), new LineWriter(answers)));
+            return Answer("ConnectionResponse");
+        }
+
+        private JObject Ask(string request, string answer)
+        {
+            requests.Add(request);
+            return Answer(answer);
+        }
+
+        private JObject Answer(string msgName)
+        {
+            string line;
+            while (answers.TryTake(out line, 10000))
+            {
+                JObject json = JObject.Parse(line);
+                if ((string)json["MsgName"] == msgName)
+                    return json;
+            }
+            throw new TimeoutException("no " + msgName);
+        }
+
+        [Fact]
+        public void LoginAndWrongPasswordRefused()
+        {
+            Assert.Equal(0, (int)Start()["ErrorCode"]);
+            var refused = new BlockingCollection<string>();
+            Assert.Equal(-2, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "wrong", null, new StringReader(""), new LineWriter(refused)));
+            Assert.Contains("\"ErrorCode\":-2", refused.Take());
+        }
+
+        [Fact]
+        public void ServerInfoAndTime()
+        {
+            Start();
+            Assert.Equal("AspenServer stand-in", (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"]);
+            DateTime time = (DateTime)Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse")["ServerTime"];
+            Assert.True(Math.Abs((time - DateTime.UtcNow).TotalMinutes) < 1);
+        }
+
+        [Fact]
+        public void QuotesThenDailyAndWeeklyBars()
+        {
+            Start();
+            JObject found = Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            Assert.Equal("IBM", (string)found["LookupSymbol"]);
+            Assert.Contains("000IBM", Answer("NotifyQuoteSymbol")["FieldValuePair"].ToObject<string[]>());
+
+            JObject daily = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"d\",\"Symbol\":\"IBM\",\"BarWidth\":1440,\"BarBack\":3,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal(new[] { "2024-03-04 00:00:00,182.50,184.46,182.49,184.28,1580800,\n", "2024-03-05 00:00:00,184.28,184.76,181.44,181.79,1620000,\n",
+                "2024-03-06 00:00:00,181.79,182.14,180.05,181.61,1635200,\n" }, daily["TimeSeries"].ToObject<string[]>());
+            JObject weekly = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"w\",\"Symbol\":\"IBM\",\"BarWidth\":1441,\"BarBack\":1,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal("2024-03-04 00:00:00,182.50,184.76,180.05,181.61,4836000,\n", (string)weekly["TimeSeries"][0]);
+        }
+
+        [Fact]
+        public void XTickerRegistered()
+        {
+            Start();
+            Assert.Equal(0, (int)Ask("{\"MsgName\":\"RegisterXTicker\",\"RequestID\":\"x\",\"XTickerID\":7,\"InstList\":\"IBM\"}", "XTickerResponse")["ErrorCode"]);
+            Assert.Equal(7, (int)Answer("NotifyXTicker")["XTickerID"]);
+        }
+
+        [Fact]
+        public void FixedFormatPage()
+        {
+            Start();
+            JObject page = Ask("{\"MsgName\":\"GetFFRequest\",\"RequestID\":\"f\",\"Page\":100}", "GetFFResponse");
+            Assert.Equal("100", (string)page["PageNo"]);
+            Assert.StartsWith("MARKET OVERVIEW", (string)page["Data"]);
+        }
+
+        [Fact]
+        public void ClientDataWrittenReadAndAnUnknownFileAnsweredWithItsError()
+        {
+            Start();
+            string name = "gw" + Guid.NewGuid().ToString("N") + ".txt";
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + name + "\",\"Data\":\"hello\"}", "FileServiceResponse")["Success"]);
+            Assert.Equal("hello", (string)Ask("{\"MsgName\":\"ClientDataGetFileRequest\",\"ID\":\"r\",\"Branch\":1,\"Filename\":\"" + name + "\"}", "FileServiceResponse")["Data"]);
+            Assert.Contains(name, (string)Ask("{\"MsgName\":\"ClientDataDirRequest\",\"ID\":\"l\",\"Branch\":1,\"Path\":\"\"}", "FileServiceResponse")["Data"]);
+            Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileRequest\",\"ID\":\"u\",\"Branch\":1,\"Filename\":\"none.txt\"}", "FileServiceResponse")["Success"]);
+        }
+
+        [Fact]
+        public void BlackboxQuoteThenLogout()
+        {
+            Start();
+            JObject quote = Ask("{\"MsgName\":\"BlackboxRequest\",\"RequestID\":\"b\",\"TypeOfService\":1,\"Data\":\"IBM\",\"IsLast\":true}", "BlackboxResponse");
+            Assert.Equal("International Business Machines", (string)JObject.Parse((string)quote["Data"])["name"]);
+            Assert.Equal(-1, (int)Ask("{\"MsgName\":\"LogoutRequest\"}", "ConnectionResponse")["ErrorCode"]);
+        }
+    }
+}
