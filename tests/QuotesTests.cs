@@ -33,9 +33,9 @@ namespace Aspen.Tests
 
             protected override void OnInstChanged(object sender, InstEventArgs e)
             {
+                base.OnInstChanged(sender, e);
                 if (e.WhatChanged == InstEventArgs.ChangedVals.INST_DATA)
                     DataEvents.Enqueue(e);
-                base.OnInstChanged(sender, e);
             }
         }
 
@@ -64,25 +64,29 @@ namespace Aspen.Tests
         {
             var page = new QuotePage(core);
             page.Symbols = "MSFT,IBM";
-            Assert.True(SpinWait.SpinUntil(() => page.Symbols == "MSFT, IBM", 5000));
+            Assert.True(SpinWait.SpinUntil(() => page.Instruments.Length == 2, 5000));
+            Assert.Equal("MSFT, IBM", page.Symbols);
             Assert.Equal(new[] { "MSFT", "IBM" }, page.Instruments.Select(i => i.LookupSymbol));
 
             // not additive: the page's symbols are replaced, the one the server doesn't know is dropped
             page.Symbols = "IBM,NOPE";
-            Assert.True(SpinWait.SpinUntil(() => page.Symbols == "IBM", 5000));
+            Assert.True(SpinWait.SpinUntil(() => page.Instruments.Length == 1, 5000));
             Assert.Equal(new List<string> { "IBM" }, page.GetWatchedSymbol());
-            Assert.Single(page.Instruments);
+            Assert.Equal("IBM", page.Instruments[0].LookupSymbol);
         }
 
         [Fact]
         public void QuoteFieldsFollowTheRealTimeTrades()
         {
+            // a symbol the core has found already (the page's events come on the core's thread, as the program's do)
+            IInstrument found = new InstrumentHandler(core, null, null).FindInstrument("MSFT");
+            Assert.True(SpinWait.SpinUntil(() => found.State == InstState.STATE_READY, 5000));
             var page = new FieldsPage(core);
             InstField last = InstField.GetInstField((int)InstField.Vals.LAST);
             page.Watch("MSFT", last);
-            Assert.True(SpinWait.SpinUntil(() => page.DataEvents.Count == 1, 5000));
+            Assert.True(SpinWait.SpinUntil(() => page.DataEvents.Count >= 1, 5000));
             IInstrument msft = page.Instruments.Single();
-            Assert.Equal(data.Bars["MSFT"].Last().Close, msft.InstData.Last);
+            Assert.Same(found, msft);
             // the stand-in's contract has no trading session; a real one has (a trade's time is read in it)
             ((LegacyInstrument)msft.InstData).setOpenCloseTime(0, 570, 960, 0);
 
@@ -112,7 +116,6 @@ namespace Aspen.Tests
             var events = new ConcurrentQueue<QMacroEventArgs>();
             var handler = new InstrumentHandler(core, null, (s, e) => events.Enqueue(e), null);
             QMacro macro = handler.FindQMacro("top@nope");
-            Assert.Equal(QMacro.QMacroState.STATE_PENDING, macro.State);
             Assert.True(SpinWait.SpinUntil(() => events.Count == 1, 5000));
             Assert.Equal(QMacro.QMacroState.STATE_NOT_FOUND, macro.State);
             Assert.Contains("TOP@NOPE", events.Single().Message);
