@@ -256,6 +256,22 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void NativeBarsBackFromATime()
+        {
+            Login("demo", "demo1234");
+            var end = new DateTime(2024, 3, 5, 16, 0, 0);
+            var rqst = new GetBarsNativeRqst(1001, 3, end, DateTime.MinValue, 60, 1, "n", 0, "IBM");
+            Send(rqst);
+            GetBarsNativeResp header = Answer<GetBarsNativeResp>(rqst);
+            List<Bar> hours = data.Aggregate("IBM", 60, DateTime.MinValue, end);
+            Assert.Equal((3u, hours[hours.Count - 4].Time), (header.Count, header.NextTime));
+            DateTime[] times = Answer<GetBarsNativeResp>(rqst).getTimesNative(false);
+            Assert.Equal(hours.Skip(hours.Count - 3).Select(b => b.Time), times);
+            int[] opens = Answer<GetBarsNativeResp>(rqst).TimeSeries.ToArray();
+            Assert.Equal(hours[hours.Count - 1].Open, opens[2]);
+        }
+
+        [Fact]
         public void DailyBarsPageWhenMoreThanAsked()
         {
             Login("demo", "demo1234");

@@ -338,6 +338,9 @@ namespace AspenServer
                 case ServiceCode.GET_BARS:
                     Bars(new GetBarsRqst(rqst.Bytes));
                     break;
+                case ServiceCode.GET_BARS_NATIVE:
+                    NativeBars(new GetBarsNativeRqst(rqst.Bytes));
+                    break;
                 case ServiceCode.GET_TICKS:
                     Ticks(new GetTicksRqst(rqst.Bytes));
                     break;
@@ -460,6 +463,30 @@ namespace AspenServer
             for (int i = 0; i < v.Length; i++)
                 BytePacker.pack4ByteNum(raw, i * 4, v[i]);
             Send(More(Answer(rqst, new GetBarsResp(rqst.Seqnum, new Compression().compressedData(raw))), more));
+        }
+
+        /// <summary>
+        /// BarBack bars of the symbol up to StartTime, oldest first: a header (count, the time to ask back from
+        /// next, or none), then times, opens, highs, lows, closes, volumes and open interests, uncompressed
+        /// </summary>
+        private void NativeBars(GetBarsNativeRqst rqst)
+        {
+            SymbolInfo symbol = server.Data.FindSymbol(rqst.Symbol);
+            if (symbol == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            List<Bar> bars = server.Data.Aggregate(symbol.Symbol, (int)rqst.BarWidth, DateTime.MinValue, rqst.StartTime);
+            int skip = Math.Max(0, bars.Count - rqst.BarBack);
+            DateTime next = skip > 0 ? bars[skip - 1].Time : DateTime.MinValue;
+            bars = bars.GetRange(skip, bars.Count - skip);
+            Send(More(Answer(rqst, new GetBarsNativeResp(0, 0, rqst.RequestID_Native, next, symbol.Symbol, (uint)bars.Count, rqst.Seqnum)), bars.Count > 0));
+            if (bars.Count == 0)
+                return;
+            var fields = new List<Func<Bar, int>> { b => (int)AspenDate.getMinsSince1900(b.Time), b => b.Open, b => b.High, b => b.Low, b => b.Close, b => (int)b.Volume, b => 0 };
+            for (int i = 0; i < fields.Count; i++)
+                Send(More(Answer(rqst, new GetBarsNativeResp(bars.Select(fields[i]).ToList(), rqst.Seqnum)), i < fields.Count - 1));
         }
 
         /// <summary>a header, then one response for each selected item in the order of the select bits</summary>
