@@ -599,11 +599,13 @@ namespace AspenServer
             }
         }
 
-        /// <summary>the stories matching the filter (mode 2: words of the headline), newest first, 50 to a response</summary>
+        /// <summary>the stories matching the filter (mode 2, keyword query: one of its words is a keyword of the story, or it is in the headline), newest first, 50 to a response</summary>
         private void NewsIndex(GetNewsIndexRqst rqst)
         {
+            string[] words = rqst.Filter.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             List<NewsStory> stories = server.Data.News
-                .Where(n => rqst.Mode != GetNewsIndexRqst.MODE_FILTERED || n.Title.IndexOf(rqst.Filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Where(n => rqst.Mode != GetNewsIndexRqst.MODE_FILTERED || n.Keywords.Intersect(words, StringComparer.OrdinalIgnoreCase).Any()
+                    || n.Title.IndexOf(rqst.Filter, StringComparison.OrdinalIgnoreCase) >= 0)
                 .Where(n => rqst.StartID < 0 || n.Id <= rqst.StartID)
                 .OrderByDescending(n => n.Time).ToList();
             Send(More(Answer(rqst, new GetNewsIndexResp(rqst.Seqnum, stories.Count)), stories.Count > 0));

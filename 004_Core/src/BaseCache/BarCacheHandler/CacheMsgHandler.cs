@@ -6,6 +6,8 @@ using SelreVel.Core.API.BarCaches;
 using SelreVel.Core.API.Holiday;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
+using SelreVel.Core.API.News;
+using SelreVel.Core.API.Util;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.XTicker;
 using SelreVel.Core.BaseCache.Instruments;
@@ -203,6 +205,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     OnContractResp((GetContractRqst)resp.Rqst, resp);
                 else if (resp.Rqst is QMacrosRqst)
                     OnQMacroResp((QMacrosRqst)resp.Rqst, resp as QMacroResp ?? new QMacroResp(resp.Bytes));
+                else if (NewsHandlerOf(resp.Rqst) != null)
+                {
+                    NewsMessageHandler handler = NewsHandlerOf(resp.Rqst);
+                    coreMain.CoreDQ.Enqueue(handler.NewsResponseDelegate, (IAspenDisposable)handler, resp);
+                }
                 else if (resp.Rqst is GetXTickerRqst && ((GetXTickerRqst)resp.Rqst).Handler != null)
                 {
                     XTickerHandler handler = ((GetXTickerRqst)resp.Rqst).Handler;
@@ -231,6 +238,14 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     coreMain.CoreDQ.Enqueue(handler.XTickerNoticeDelegate, handler, notice);
                 return;
             }
+            if (notice is NewsNotice || notice is NewsNotifyNotice || notice is NewsDeleteNotice)
+            {
+                List<object> handlers;
+                lock (newsHandlers) handlers = new List<object>(newsHandlers);
+                foreach (NewsMessageHandler handler in handlers)
+                    coreMain.CoreDQ.Enqueue(handler.NewsNoticeDelegate, (IAspenDisposable)handler, notice);
+                return;
+            }
             if (notice is FlexContractUpdateNotice)
             {
                 ApplyFlexNotices((FlexContractUpdateNotice)notice);
@@ -241,6 +256,21 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                 log.Info("Server closes the connection: " + notice);
                 coreMain.ConInfo.SetConnectionStr(((ClosureNotice)notice).Text);
             }
+        }
+
+        /// <summary>The news handler that asked for a news index, story information or a story.</summary>
+        private static NewsMessageHandler NewsHandlerOf(BaseClientSynchRqst rqst)
+        {
+            IAspenDisposable handler = null;
+            if (rqst is GetNewsIndexRqst)
+                handler = ((GetNewsIndexRqst)rqst).Handler;
+            else if (rqst is GetStoryInfoRqst)
+                handler = ((GetStoryInfoRqst)rqst).Handler;
+            else if (rqst is GetNewsStoryRqst)
+                handler = ((GetNewsStoryRqst)rqst).Handler;
+            else if (rqst is GetNumberedStoryRqst)
+                handler = ((GetNumberedStoryRqst)rqst).Handler;
+            return handler as NewsMessageHandler;
         }
 
         internal void RegisterNewsHandler(object handler)

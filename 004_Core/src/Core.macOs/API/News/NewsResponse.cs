@@ -4,7 +4,6 @@ namespace SelreVel.Core.API.News
     using SelreVel.Core.Util;
     using SelreVel.Core.Msg.asapClientRqst;
     using SelreVel.Core.Msg.asapServerResp;
-    using SelreVel.Core.Msg.asapServerBroadcast;
     using System;
 
     #region NewsStoryEventArgs  << Delegates >>
@@ -81,7 +80,7 @@ namespace SelreVel.Core.API.News
                 {
                     if (cachedStory == null)
                     {
-                        AGCompression agc = new AGCompression(); 
+                        Compression agc = new Compression();
 
                         char[] uncompressedChars;
                         byte[] uncompressedBytes = agc.uncompressedData(compressedStoryBytes);

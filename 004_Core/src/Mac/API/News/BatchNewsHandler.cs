@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Core.Msg.asapNotice;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.API.Profiles;
 using SelreVel.Core.API.Main;
-using SelreVel.Core.Msg.asapNotice.attributes;
 
 namespace SelreVel.Core.API.News
 {
@@ -227,7 +224,7 @@ namespace SelreVel.Core.API.News
                 log.Debug("Got news notice: " + noticeMsg.ToDebugString());
             switch (noticeMsg.NoticeType)
             {
-                case 2:
+                case Notice.NEWS_NOTICE:
                     {
                         NewsNotice newsNotice = (NewsNotice)noticeMsg;
                         int[] deletedStoryIDs = newsNotice.DeletedStoryIDs;
@@ -246,7 +243,7 @@ namespace SelreVel.Core.API.News
                         }
                         break;
                     }
-                case 3:
+                case Notice.NEWS_DELETE_NOTICE:
                     {
                         NewsDeleteNotice deleteNotice = (NewsDeleteNotice)noticeMsg;
                         NewsDeletionEventArgs args =
@@ -254,7 +251,7 @@ namespace SelreVel.Core.API.News
                         InvokeControlDelegate(newsDeletionEventHandler, new Object[] { this, args });
                         break;
                     }
-                case 21:
+                case Notice.NEWS_NOTIFY_NOTICE:
                     {
                         NewsNotifyNotice newsNotifyNotice = (NewsNotifyNotice)noticeMsg;
                         string newsBodyString = newsNotifyBuilder.AppendData(newsNotifyNotice.StoryID,
