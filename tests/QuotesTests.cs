@@ -45,7 +45,7 @@ namespace Aspen.Tests
 
         public QuotesTests()
         {
-            server = new AspenServer.AsapServer(data) { ReplayIntervalMs = 20 };
+            server = new AspenServer.AsapServer(data) { ReplayIntervalMs = 50 };
             server.Start(0);
             core.Init();
             core.InitComplete = true;
