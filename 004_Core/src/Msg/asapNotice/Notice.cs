@@ -9,11 +9,11 @@ namespace SelreVel.Core.Msg.asapNotice
 	internal static class Notice
 	{
 		internal const int CONTRACT_UPDATE_NOTICE = 1;
-		internal const int HISTORICAL_UPDATE_NOTICE = 2;
-		internal const int SYMBOL_CHANGE_NOTICE = 3;
-		internal const int NEWS_NOTICE = 4;
-		internal const int NEWS_NOTIFY_NOTICE = 5;
-		internal const int NEWS_DELETE_NOTICE = 6;
+		internal const int HISTORICAL_UPDATE_NOTICE = 4;
+		internal const int SYMBOL_CHANGE_NOTICE = 5;
+		internal const int NEWS_NOTICE = 2;		// 2, 3 and 21: the news notices as BatchNewsHandler reads them
+		internal const int NEWS_NOTIFY_NOTICE = 21;
+		internal const int NEWS_DELETE_NOTICE = 3;
 		internal const int TIME_SET_NOTICE = 7;
 		internal const int FIXED_FORMAT_NOTICE = 8;
 		internal const int FEATURE_CHANGE_NOTICE = 9;
@@ -28,7 +28,7 @@ namespace SelreVel.Core.Msg.asapNotice
 		internal const int DTN_PAGE_NOTICE = 18;
 		internal const int DTN_RT_PAGE_NOTICE = 19;
 		internal const int DTN_SEGMENT_NOTICE = 20;
-		internal const int FUND_UPDATE_NOTICE = 21;
+		internal const int FUND_UPDATE_NOTICE = 6;
 		internal const int JACC_PROFILE_NOTICE = 22;
 		internal const int FLEX_CONTRACT_NOTICE = 23;
 		internal const int FLEX_DOM_NOTICE = 24;

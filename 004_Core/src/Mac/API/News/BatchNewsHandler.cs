@@ -224,7 +224,7 @@ namespace SelreVel.Core.API.News
                 log.Debug("Got news notice: " + noticeMsg.ToDebugString());
             switch (noticeMsg.NoticeType)
             {
-                case Notice.NEWS_NOTICE:
+                case 2:
                     {
                         NewsNotice newsNotice = (NewsNotice)noticeMsg;
                         int[] deletedStoryIDs = newsNotice.DeletedStoryIDs;
@@ -243,7 +243,7 @@ namespace SelreVel.Core.API.News
                         }
                         break;
                     }
-                case Notice.NEWS_DELETE_NOTICE:
+                case 3:
                     {
                         NewsDeleteNotice deleteNotice = (NewsDeleteNotice)noticeMsg;
                         NewsDeletionEventArgs args =
@@ -251,7 +251,7 @@ namespace SelreVel.Core.API.News
                         InvokeControlDelegate(newsDeletionEventHandler, new Object[] { this, args });
                         break;
                     }
-                case Notice.NEWS_NOTIFY_NOTICE:
+                case 21:
                     {
                         NewsNotifyNotice newsNotifyNotice = (NewsNotifyNotice)noticeMsg;
                         string newsBodyString = newsNotifyBuilder.AppendData(newsNotifyNotice.StoryID,
