@@ -48,7 +48,8 @@ namespace Aspen.Tests
         [Fact]
         public void ProgramStartsAndLeavesItsLog()
         {
-            Assert.Equal(0, mellaRex.Program.Main(new[] { "127.0.0.1:1" }));
+            // nothing listens on port 1: the gateway's login cannot connect (ServerHandler.Start's -3)
+            Assert.Equal(-3, mellaRex.Program.Main(new[] { "127.0.0.1:1" }));
             string today = Path.Combine(mellaRex.Config.LogFolder, "SelreVel_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             string text = File.ReadAllText(today);
             Assert.Contains("Aspenmac started, server 127.0.0.1:1", text);

@@ -11,6 +11,7 @@ namespace Aspen.Tests
 {
     // The gateway's jobs run through Program's path (mellaRex.Program.Run: login, JSON requests in, JSON answers out)
     // against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
+    [Collection("core")]
     public class GatewayTests : IDisposable
     {
         private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));

@@ -134,6 +134,12 @@ namespace SelreVel.Core.API.Instruments
             get { return val.ToString(); }
         }
 
+        /// <summary>The field's name for the client: its number in three digits, as the gateway keys the fields of its quotes.</summary>
+        public string MappingName
+        {
+            get { return Id.ToString("000"); }
+        }
+
         public BaseFieldUpdate.FieldType UpdateFieldType
         {
             get { return updateFieldType; }

@@ -23,7 +23,7 @@ namespace SelreVel.Core.BaseCache.Instruments
         internal abstract BarCache DailyCache { get; }
 
         /// <summary>The number the server knows the instrument by (0 until it is found).</summary>
-        internal abstract int LookupInum { get; }
+        internal abstract int LookupInum { get; set; }
 
         /// <summary>True for an instrument the client makes up itself (not one of the server's).</summary>
         internal virtual bool IsPseudo

@@ -69,6 +69,12 @@ namespace SelreVel.Core.BaseCache.Instruments
         /// <summary>A find of the instrument's symbol is out.</summary>
         internal bool FindInstRqstOutstanding { get; set; }
 
+        /// <summary>The fundamental data is asked for with the instrument's contract.</summary>
+        internal bool getFundamental;
+
+        /// <summary>The server refused the instrument to this user (not authorized): it is not asked for again.</summary>
+        internal bool unauthorizeSymbol;
+
         internal bool IsStale
         {
             get { return State == InstState.STALE_DATA; }
@@ -77,6 +83,7 @@ namespace SelreVel.Core.BaseCache.Instruments
         internal override int LookupInum
         {
             get { return lookupInum; }
+            set { lookupInum = value; }
         }
 
         internal override void SetFound(int serverInum)
@@ -184,6 +191,14 @@ namespace SelreVel.Core.BaseCache.Instruments
         {
             PrimitiveBarWidth barWidth;
             Satisfied(barCacheBuilder.BarRequestFulfilled(messageID, out barWidth));
+        }
+
+        /// <summary>The server answered the request of that id (a message id in digits; any other id was no request of the instrument's).</summary>
+        internal void BarRequestFulfilled(string requestID)
+        {
+            int messageID;
+            if (int.TryParse(requestID, out messageID))
+                BarRequestFulfilled(messageID);
         }
 
         /// <summary>

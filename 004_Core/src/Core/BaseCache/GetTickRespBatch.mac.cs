@@ -13,7 +13,7 @@ using SelreVel.Core.API.TSC;
 
 namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
-	class GetTickRespBatch
+	partial class GetTickRespBatch
 	{
 		private static readonly ILog log = LogManager.GetLogger (MethodBase.GetCurrentMethod ().DeclaringType);
 

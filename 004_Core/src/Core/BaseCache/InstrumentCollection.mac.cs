@@ -78,6 +78,31 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 		}
 
 		internal void
+		RemoveSymbol (Instrument inst)
+		{
+			lock (this)
+			{
+				instIdToInstrumentMap.Remove (inst.Id);
+				serverInumToInstrumentMap.Remove (maskedInum (inst.LookupInum));
+				symbolToInstrumentMap.Remove (new AspenSymbol (inst.LookupSymbol));
+			}
+		}
+
+		/// <summary>
+		/// Clear out cache
+		/// </summary>
+		internal void
+		ClearSymbol ()
+		{
+			lock (this)
+			{
+				instIdToInstrumentMap.Clear ();
+				serverInumToInstrumentMap.Clear ();
+				symbolToInstrumentMap.Clear ();
+			}
+		}
+
+		internal void
 		SwitchInums (Instrument baseInst, int newInum)
 		{
 			lock (this)

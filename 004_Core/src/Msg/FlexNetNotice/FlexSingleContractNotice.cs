@@ -37,6 +37,11 @@ namespace SelreVel.Core.Msg.FlexNetNotice
 			get { return inum; }
 		}
 
+		internal int getInum ()
+		{
+			return inum;
+		}
+
 		internal NOTICE_TYPE getType ()
 		{
 			return type;

@@ -65,6 +65,8 @@ namespace SelreVel.Core.Msg.asapNotice
 				return new TimeSetNotice (msg);
 			case OBJECT_NOTICE:
 				return new ObjectNotice (msg);
+			case THAI_NEWS_NOTICE:
+				return new ThaiNewsNotice (msg);
 			case BLACK_BOX_NOTICE:
 				return new BlackboxNotice (msg);
 			case XTICKER_NOTICE:

@@ -72,6 +72,9 @@ namespace SelreVel.Core.Msg.asapServerResp
 			case ServiceCode.GET_PREDEF_XTICKER:
 				typed = new GetPredefXTickerResp (msg);
 				break;
+			case ServiceCode.THAI_NEWS:
+				typed = new ThaiNewsResp (msg);
+				break;
 			case ServiceCode.GET_FF:
 				typed = new GetFFResp (msg);
 				break;

@@ -6,6 +6,8 @@ namespace SelreVel.Core.API.XTicker {
 
 		public enum XTickerFieldID {
 			GTFID_SYMBOL,
+			/// <summary>the ticker's symbol (the instrument of the update)</summary>
+			GTFID_TICKER = GTFID_SYMBOL,
 			GTFID_TRADE,
 			GTFID_PREV,
 			GTFID_UNITS,

@@ -37,6 +37,11 @@ namespace SelreVel.Core.API.XTicker {
 		public XTickerData Data {
 			get { return data; }
 		}
+
+		/// <summary>
+		/// The id of the XTicker whose update this is, as the application registered it
+		/// </summary>
+		public int XTickerID { get; set; }
 		#endregion Accessors
 
 
