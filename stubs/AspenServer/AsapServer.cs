@@ -154,6 +154,8 @@ namespace AspenServer
         private const int MTAB_SYMBOL = 4, MTAB_TYPE = 46, MTAB_UNION_MASK = 74, MTAB_SCALE = 80, MTAB_HOL_ID = 82, MTAB_LAST = 93,
             MTAB_TRADE = 97, MTAB_BID = 101, MTAB_ASK = 105, MTAB_HIGH = 109, MTAB_LOW = 113, MTAB_PREV = 117, MTAB_OPEN = 125,
             MTAB_LAST_TIME = 129, MTAB_VOLUME = 141;
+        // the trading sessions (open, close: minutes since midnight, 2 bytes each; time zone 1 byte), at most four
+        private const int MTAB_OPN_CLS = 54, MTAB_OPN_CLS_SIZE = 5, MTAB_MAX_PERIODS = 4;
         private const int TYPE_STOCK = 1, MASK_STOCK = 2;
         // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
         private const int NEWS_HANDLE_OFFSET = 17;
@@ -474,18 +476,24 @@ namespace AspenServer
             List<Tick> all;
             server.Data.Ticks.TryGetValue(symbol.Symbol, out all);
             uint exclude = rqst.ExcludeMask;
-            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => t.Time >= rqst.StartTime && t.Time <= rqst.EndTime
+            // an end before the start asks backwards from the start: the newest tick first
+            bool reverse = rqst.EndTime < rqst.StartTime;
+            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => (reverse ? t.Time <= rqst.StartTime && t.Time >= rqst.EndTime : t.Time >= rqst.StartTime && t.Time <= rqst.EndTime)
                 && !(t.Bate == 'T' && (exclude & GetTicksRqst.EXCLUDE_TRADE) != 0)
                 && !(t.Bate == 'B' && (exclude & GetTicksRqst.EXCLUDE_BID) != 0)
                 && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)).ToList();
+            if (reverse)
+                ticks.Reverse();
             DateTime next = DateTime.MinValue;
             if (ticks.Count > rqst.MaxCount)
             {
                 next = ticks[(int)rqst.MaxCount].Time;
                 ticks = ticks.GetRange(0, (int)rqst.MaxCount);
             }
-            Send(More(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)), rqst.Selects != 0));
-            for (int bit = 1; bit <= 32; bit <<= 1)
+            // an empty last answer is its header alone (and the item of bit 32 when selected), as the client reads it (GetTickRespBatch.Add)
+            int first = ticks.Count == 0 && next == DateTime.MinValue ? 32 : 1;
+            Send(More(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)), (rqst.Selects & ~(first - 1)) != 0));
+            for (int bit = first; bit <= 32; bit <<= 1)
             {
                 if ((rqst.Selects & bit) == 0)
                     continue;
@@ -523,6 +531,12 @@ namespace AspenServer
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_UNION_MASK, MASK_STOCK);
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_SCALE, symbol.Units);
             b[CONTRACT_OFFSET + MTAB_HOL_ID] = (byte)symbol.HolidayId;
+            Exchange exchange = server.Data.Exchanges.FirstOrDefault(e => e.Name == symbol.Exchange);
+            for (int k = 0; exchange != null && k < exchange.Sessions.Length && k < MTAB_MAX_PERIODS; k++)
+            {
+                BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE, exchange.Sessions[k][0]);
+                BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE + 2, exchange.Sessions[k][1]);
+            }
             Dictionary<string, long> f = server.Data.Fields(symbol);
             foreach (KeyValuePair<string, int> field in new Dictionary<string, int> { { "trade", MTAB_LAST }, { "bid", MTAB_BID }, { "ask", MTAB_ASK }, { "high", MTAB_HIGH },
                 { "low", MTAB_LOW }, { "prev", MTAB_PREV }, { "open", MTAB_OPEN }, { "volume", MTAB_VOLUME } })

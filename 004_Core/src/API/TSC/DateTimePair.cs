@@ -3,9 +3,9 @@ using System;
 namespace SelreVel.Core.API.TSC
 {
     /// <summary>
-    /// A range of time, from StartDate to EndDate (both included).
+    /// A range of time, from StartDate to EndDate (both included); ranges sort by their start, then their end.
     /// </summary>
-    public class DateTimePair
+    public class DateTimePair : IComparable
     {
         private DateTime startDate;
         private DateTime endDate;
@@ -37,6 +37,13 @@ namespace SelreVel.Core.API.TSC
         {
             DateTimePair other = obj as DateTimePair;
             return other != null && other.startDate == startDate && other.endDate == endDate;
+        }
+
+        public int CompareTo(object obj)
+        {
+            DateTimePair other = (DateTimePair)obj;
+            int c = startDate.CompareTo(other.startDate);
+            return c != 0 ? c : endDate.CompareTo(other.endDate);
         }
 
         public override int GetHashCode()
