@@ -49,12 +49,17 @@ namespace SelreVel.Core.API.Instruments
                 fieldDic[(int)v] = f;
                 fieldIDDic[v.ToString()] = (int)v;
             }
+            // set here, after the fields are made (the initializers of static fields run before this constructor)
+            SYMBOL = GetInstField((int)Vals.SYMBOL);
+            INST_DESCRIPTION = GetInstField((int)Vals.DESCRIPTION);
+            NEWS_STORY_EXIST = GetInstField((int)Vals.NEWS_STORY_EXIST);
+            TIMEANDSALESTICKS = GetInstField((int)Vals.TIMEANDSALESTICKS);
         }
 
-        public static readonly InstField SYMBOL = GetInstField((int)Vals.SYMBOL);
-        public static readonly InstField INST_DESCRIPTION = GetInstField((int)Vals.DESCRIPTION);
-        public static readonly InstField NEWS_STORY_EXIST = GetInstField((int)Vals.NEWS_STORY_EXIST);
-        public static readonly InstField TIMEANDSALESTICKS = GetInstField((int)Vals.TIMEANDSALESTICKS);
+        public static readonly InstField SYMBOL;
+        public static readonly InstField INST_DESCRIPTION;
+        public static readonly InstField NEWS_STORY_EXIST;
+        public static readonly InstField TIMEANDSALESTICKS;
 
         private InstField(Vals val)
         {
