@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using AspenServer;
@@ -83,10 +84,67 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void PasswordChangedThenLoginWithTheNewOne()
+        {
+            Start();
+            Assert.Equal(0, (int)Ask("{\"MsgName\":\"ChangePasswordRequest\",\"LoginName\":\"demo\",\"Password\":\"demo1234\",\"NewPassword\":\"pw2024ok\"}", "ChangePasswordResponse")["ErrorCode"]);
+            Assert.Equal(0, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "pw2024ok", null, new StringReader(""), new LineWriter(new BlockingCollection<string>())));
+        }
+
+        [Fact]
+        public void QuoteFieldsUpdatedByTheServersTrades()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject update;
+            do
+                update = Answer("NotifyQuoteSymbol");
+            while (!((string)update["FieldValuePair"][0]).StartsWith("005") || !update.ToString().Contains("TRADE"));
+            Assert.Equal("IBM", (string)update["Symbol"]);
+        }
+
+        [Fact]
+        public void TicksAndTimeAndSalesBackFromTheRequestTime()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject ticks = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"t\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":5,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal(5, ticks["TimeSeries"].Count());
+            Assert.EndsWith("09:59:00,182.03,1500", (string)ticks["TimeSeries"][4]);
+            JObject sales = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"s\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":3,\"IsTimeAndSale\":true,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal("2024-03-06 09:59:00,182.03,1500,T,NONE", (string)sales["TimeSeries"].Last());
+        }
+
+        [Fact]
+        public void ClientDataFolderFileInfoRenameAndDelete()
+        {
+            Start();
+            string dir = "gw" + Guid.NewGuid().ToString("N");
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataCreateDirRequest\",\"ID\":\"d\",\"Branch\":1,\"Path\":\"" + dir + "\"}", "FileServiceResponse")["Success"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + dir + "/a.txt\",\"Data\":\"hello\"}", "FileServiceResponse");
+            Assert.Equal(5, (int)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"i\",\"Branch\":1,\"Path\":\"" + dir + "/a.txt\"}", "FileServiceResponse")["FileSize"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataRenameRequest\",\"ID\":\"r\",\"Branch\":1,\"SourcePath\":\"" + dir + "/a.txt\",\"DestPath\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataDeleteRequest\",\"ID\":\"x\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"j\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["FileExists"]);
+        }
+
+        [Fact]
+        public void ConnectionDownReportedToTheClient()
+        {
+            Start();
+            server.Stop();
+            Assert.Equal("Connection Down", (string)Answer("ConnectionResponse")["Description"]);
+        }
+
+        [Fact]
         public void ServerInfoAndTime()
         {
             Start();
-            Assert.Equal("AspenServer stand-in", (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"]);
+            // the gateway asks the server's information right after the login: its name is there once the answer came
+            string name = null;
+            for (int i = 0; i < 50 && name == null; i++, System.Threading.Thread.Sleep(20))
+                name = (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"];
+            Assert.Equal("AspenServer stand-in", name);
             DateTime time = (DateTime)Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse")["ServerTime"];
             Assert.True(Math.Abs((time - DateTime.UtcNow).TotalMinutes) < 1);
         }

@@ -27,6 +27,7 @@ namespace AspenServer
         private readonly Dictionary<string, byte[]> changedPasswords = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private TcpListener listener;
         private volatile bool running;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
 
         /// <summary>the pause between two ticks replayed to the XTickers of a session</summary>
         public int ReplayIntervalMs = 1000;
@@ -60,6 +61,13 @@ namespace AspenServer
         {
             running = false;
             listener.Stop();
+            // the server going down: its sessions' connections close with it
+            lock (clients)
+            {
+                foreach (TcpClient client in clients)
+                    client.Close();
+                clients.Clear();
+            }
         }
 
         private void AcceptLoop()
@@ -75,6 +83,8 @@ namespace AspenServer
                 {
                     return;
                 }
+                lock (clients)
+                    clients.Add(client);
                 var session = new Session(this, client);
                 new Thread(session.Run) { IsBackground = true, Name = "AspenServer session" }.Start();
             }
