@@ -36,12 +36,14 @@ namespace SelreVel.Core.API.Instruments
 
         private static readonly Dictionary<int, InstField> fieldDic = new Dictionary<int, InstField>();
         private static readonly Dictionary<string, int> fieldIDDic = new Dictionary<string, int>();
+        // the fields are made before the named fields below read them (static initializers run in order)
+        private static readonly bool fieldsMade = MakeFields();
 
         private readonly Vals val;
         private readonly BaseFieldUpdate.FieldType updateFieldType;
         private readonly Func<BaseInst, InstrumentData, object> getter;
 
-        static InstField()
+        private static bool MakeFields()
         {
             foreach (Vals v in Enum.GetValues(typeof(Vals)))
             {
@@ -49,17 +51,13 @@ namespace SelreVel.Core.API.Instruments
                 fieldDic[(int)v] = f;
                 fieldIDDic[v.ToString()] = (int)v;
             }
-            // set here, after the fields are made (the initializers of static fields run before this constructor)
-            SYMBOL = GetInstField((int)Vals.SYMBOL);
-            INST_DESCRIPTION = GetInstField((int)Vals.DESCRIPTION);
-            NEWS_STORY_EXIST = GetInstField((int)Vals.NEWS_STORY_EXIST);
-            TIMEANDSALESTICKS = GetInstField((int)Vals.TIMEANDSALESTICKS);
+            return true;
         }
 
-        public static readonly InstField SYMBOL;
-        public static readonly InstField INST_DESCRIPTION;
-        public static readonly InstField NEWS_STORY_EXIST;
-        public static readonly InstField TIMEANDSALESTICKS;
+        public static readonly InstField SYMBOL = GetInstField((int)Vals.SYMBOL);
+        public static readonly InstField INST_DESCRIPTION = GetInstField((int)Vals.DESCRIPTION);
+        public static readonly InstField NEWS_STORY_EXIST = GetInstField((int)Vals.NEWS_STORY_EXIST);
+        public static readonly InstField TIMEANDSALESTICKS = GetInstField((int)Vals.TIMEANDSALESTICKS);
 
         private InstField(Vals val)
         {
