@@ -104,6 +104,15 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void QuoteMacroExpandedToItsSymbols()
+        {
+            Start();
+            JObject macro = Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"TOP@NASDAQ\"]}", "GetSymbolResponse");
+            Assert.Equal("TOP@NASDAQ", (string)macro["LookupSymbol"]);
+            Assert.Equal(new[] { "MSFT" }, macro["Symbols"].ToObject<string[]>());
+        }
+
+        [Fact]
         public void TicksAndTimeAndSalesBackFromTheRequestTime()
         {
             Start();

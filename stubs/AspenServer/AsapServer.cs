@@ -356,6 +356,9 @@ namespace AspenServer
                 case ServiceCode.GET_TICKS:
                     Ticks(new GetTicksRqst(rqst.Bytes));
                     break;
+                case ServiceCode.QMACROS:
+                    QMacro(new QMacrosRqst(rqst.Bytes));
+                    break;
                 case ServiceCode.GET_XTICKER:
                     XTicker(rqst);
                     break;
@@ -499,6 +502,25 @@ namespace AspenServer
             var fields = new List<Func<Bar, int>> { b => (int)AspenDate.getMinsSince1900(b.Time), b => b.Open, b => b.High, b => b.Low, b => b.Close, b => (int)b.Volume, b => 0 };
             for (int i = 0; i < fields.Count; i++)
                 Send(More(Answer(rqst, new GetBarsNativeResp(bars.Select(fields[i]).ToList(), rqst.Seqnum)), i < fields.Count - 1));
+        }
+
+        /// <summary>
+        /// a quote macro "NAME@EXCHANGE" is the exchange's symbols: the length of the list, then the list
+        /// (symbols between commas, ending in a zero byte) compressed in one segment; any other macro is not found
+        /// </summary>
+        private void QMacro(QMacrosRqst rqst)
+        {
+            string name = rqst.MacroSymbol.ToUpperInvariant();
+            string exchange = name.IndexOf('@') > 0 ? name.Substring(name.LastIndexOf('@') + 1) : null;
+            List<string> symbols = server.Data.Symbols.Where(x => x.Exchange == exchange).Select(x => x.Symbol).ToList();
+            if (symbols.Count == 0)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            byte[] list = Encoding.ASCII.GetBytes(string.Join(",", symbols) + "\0");
+            Send(More(Answer(rqst, new QMacroResp(rqst.Seqnum, list.Length)), true));
+            Send(Answer(rqst, new QMacroResp(rqst.Seqnum, new Compression().compressedData(list), true, true)));
         }
 
         /// <summary>a header, then one response for each selected item in the order of the select bits</summary>
