@@ -113,6 +113,35 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void OneFiveAndFifteenMinuteBarsOfTheRequestedCount()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            Func<int, JToken> bars = width => Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"m" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":3,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse")["TimeSeries"];
+            // the stand-in's ticks end at 09:59: the bars are the last ones of the trading session before then, the newest last
+            Assert.StartsWith("2024-03-06 09:59:00,", (string)bars(1).Last());
+            Assert.Equal(new[] { "09:45", "09:50", "09:55" }, bars(5).Select(b => ((string)b).Substring(11, 5)));
+            Assert.Equal("2024-03-06 15:45:00,180.66,181.61,180.61,181.61,63700,\n", (string)bars(15).Last());
+        }
+
+        [Fact]
+        public void MonthlyQuarterlyAndYearlyBars()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            foreach (var (width, start) in new[] { (1442, "2024-03-01"), (1443, "2024-01-01"), (1444, "2024-01-01") })
+            {
+                requests.Add("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"b" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":2,\"RequestTime\":\"2024-03-06T16:00:00\"}");
+                JObject bars;
+                do
+                    bars = Answer("GetBarsResponse");
+                while ((string)bars["RequestID"] != "b" + width || !bars["TimeSeries"].Any());
+                // the stand-in's daily bars are one week of March 2024: one bar of it in each wider width
+                Assert.Equal(start + " 00:00:00,182.50,184.76,180.05,181.61,4836000,\n", (string)bars["TimeSeries"].Single());
+            }
+        }
+
+        [Fact]
         public void TicksAndTimeAndSalesBackFromTheRequestTime()
         {
             Start();

@@ -166,6 +166,8 @@ namespace AspenServer
             MTAB_LAST_TIME = 129, MTAB_VOLUME = 141;
         // the trading sessions (open, close: minutes since midnight, 2 bytes each; time zone 1 byte), at most four
         private const int MTAB_OPN_CLS = 54, MTAB_OPN_CLS_SIZE = 5, MTAB_MAX_PERIODS = 4;
+        // the sessions' time zone: Aspen's zone 11 (GMT, no summer time), the clock of the data file's times
+        private const int TZ_GMT = 11;
         private const int TYPE_STOCK = 1, MASK_STOCK = 2;
         // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
         private const int NEWS_HANDLE_OFFSET = 17;
@@ -595,6 +597,7 @@ namespace AspenServer
             {
                 BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE, exchange.Sessions[k][0]);
                 BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE + 2, exchange.Sessions[k][1]);
+                b[CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE + 4] = TZ_GMT;
             }
             Dictionary<string, long> f = server.Data.Fields(symbol);
             foreach (KeyValuePair<string, int> field in new Dictionary<string, int> { { "trade", MTAB_LAST }, { "bid", MTAB_BID }, { "ask", MTAB_ASK }, { "high", MTAB_HIGH },
