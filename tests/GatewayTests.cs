@@ -154,13 +154,15 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void ClientDataFolderFileInfoRenameAndDelete()
+        public void ClientDataFolderWildcardFileInfoRenameAndDelete()
         {
             Start();
             string dir = "gw" + Guid.NewGuid().ToString("N");
             Assert.True((bool)Ask("{\"MsgName\":\"ClientDataCreateDirRequest\",\"ID\":\"d\",\"Branch\":1,\"Path\":\"" + dir + "\"}", "FileServiceResponse")["Success"]);
             Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + dir + "/a.txt\",\"Data\":\"hello\"}", "FileServiceResponse");
             Assert.Equal(5, (int)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"i\",\"Branch\":1,\"Path\":\"" + dir + "/a.txt\"}", "FileServiceResponse")["FileSize"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"v\",\"Branch\":1,\"Filename\":\"" + dir + "/c.csv\",\"Data\":\"1,2\"}", "FileServiceResponse");
+            Assert.Equal("a.txt\0", (string)Ask("{\"MsgName\":\"ClientDataDirExRequest\",\"ID\":\"l\",\"Branch\":1,\"Path\":\"" + dir + "/*.txt\"}", "FileServiceResponse")["Data"]);
             Assert.True((bool)Ask("{\"MsgName\":\"ClientDataRenameRequest\",\"ID\":\"r\",\"Branch\":1,\"SourcePath\":\"" + dir + "/a.txt\",\"DestPath\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
             Assert.True((bool)Ask("{\"MsgName\":\"ClientDataDeleteRequest\",\"ID\":\"x\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
             Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"j\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["FileExists"]);
@@ -203,11 +205,17 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void XTickerRegistered()
+        public void XTickerRegisteredAndUnregistered()
         {
             Start();
             Assert.Equal(0, (int)Ask("{\"MsgName\":\"RegisterXTicker\",\"RequestID\":\"x\",\"XTickerID\":7,\"InstList\":\"IBM\"}", "XTickerResponse")["ErrorCode"]);
             Assert.Equal(7, (int)Answer("NotifyXTicker")["XTickerID"]);
+            JObject unregistered;
+            requests.Add("{\"MsgName\":\"UnRegisterXTicker\",\"RequestID\":\"u\",\"XTickerID\":7,\"InstList\":\"IBM\"}");
+            do
+                unregistered = Answer("XTickerResponse");
+            while ((string)unregistered["RequestID"] != "u");
+            Assert.Equal(0, (int)unregistered["ErrorCode"]);
         }
 
         [Fact]

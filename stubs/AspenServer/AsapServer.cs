@@ -912,9 +912,10 @@ namespace AspenServer
                 else if (type == ClientDataMsgType.DIR)
                 {
                     bool recursive = (rqst.QData & ClientDataRequest.QDATA_RECURSIVE) != 0;
+                    // the entries' paths from the branch's root, each ending in a zero byte (the gateway splits the listing so)
                     IEnumerable<string> names = Directory.EnumerateFileSystemEntries(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
-                        .Select(e => Path.GetRelativePath(path, e).Replace('\\', '/') + (Directory.Exists(e) ? "/" : ""));
-                    SendData(rqst, Encoding.UTF8.GetBytes(string.Join("\n", names)));
+                        .Select(e => Path.GetRelativePath(root, e).Replace('\\', '/') + (Directory.Exists(e) ? "/" : "") + "\0");
+                    SendData(rqst, Encoding.UTF8.GetBytes(string.Concat(names)));
                 }
                 else if (type == ClientDataMsgType.GET_FILE_INFO)
                 {

@@ -85,7 +85,8 @@ namespace SelreVel.IO
             }
             List<IAspenNode> nodes = new List<IAspenNode>();
             string text = resp.Data == null ? "" : System.Text.Encoding.UTF8.GetString(resp.Data);
-            foreach (string line in text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            // the entries end each in a zero byte, as the server lists them
+            foreach (string line in text.Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 bool isDir = line.EndsWith("/");
                 string name = isDir ? line.Substring(0, line.Length - 1) : line;
@@ -353,7 +354,7 @@ namespace SelreVel.IO
             foreach (string entry in Directory.GetFileSystemEntries(full, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
             {
                 string rel = Path.GetRelativePath(root, entry).Replace('\\', '/');
-                sb.Append(Directory.Exists(entry) ? rel + "/" : rel).Append('\n');
+                sb.Append(Directory.Exists(entry) ? rel + "/" : rel).Append('\0');
             }
             return new ClientDataResponse(System.Text.Encoding.UTF8.GetBytes(sb.ToString()));
         }
