@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using AspenServer;
@@ -11,6 +12,7 @@ namespace Aspen.Tests
 {
     // The gateway's jobs run through Program's path (mellaRex.Program.Run: login, JSON requests in, JSON answers out)
     // against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
+    [Collection("core")]
     public class GatewayTests : IDisposable
     {
         private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
@@ -82,10 +84,107 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void PasswordChangedThenLoginWithTheNewOne()
+        {
+            Start();
+            Assert.Equal(0, (int)Ask("{\"MsgName\":\"ChangePasswordRequest\",\"LoginName\":\"demo\",\"Password\":\"demo1234\",\"NewPassword\":\"pw2024ok\"}", "ChangePasswordResponse")["ErrorCode"]);
+            Assert.Equal(0, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "pw2024ok", null, new StringReader(""), new LineWriter(new BlockingCollection<string>())));
+        }
+
+        [Fact]
+        public void QuoteFieldsUpdatedByTheServersTrades()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject update;
+            do
+                update = Answer("NotifyQuoteSymbol");
+            while (!((string)update["FieldValuePair"][0]).StartsWith("005") || !update.ToString().Contains("TRADE"));
+            Assert.Equal("IBM", (string)update["Symbol"]);
+        }
+
+        [Fact]
+        public void QuoteMacroExpandedToItsSymbols()
+        {
+            Start();
+            JObject macro = Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"TOP@NASDAQ\"]}", "GetSymbolResponse");
+            Assert.Equal("TOP@NASDAQ", (string)macro["LookupSymbol"]);
+            Assert.Equal(new[] { "MSFT" }, macro["Symbols"].ToObject<string[]>());
+        }
+
+        [Fact]
+        public void OneFiveAndFifteenMinuteBarsOfTheRequestedCount()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            Func<int, JToken> bars = width => Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"m" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":3,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse")["TimeSeries"];
+            // the stand-in's ticks end at 09:59: the bars are the last ones of the trading session before then, the newest last
+            Assert.StartsWith("2024-03-06 09:59:00,", (string)bars(1).Last());
+            Assert.Equal(new[] { "09:45", "09:50", "09:55" }, bars(5).Select(b => ((string)b).Substring(11, 5)));
+            Assert.Equal("2024-03-06 15:45:00,180.66,181.61,180.61,181.61,63700,\n", (string)bars(15).Last());
+        }
+
+        [Fact]
+        public void MonthlyQuarterlyAndYearlyBars()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            foreach (var (width, start) in new[] { (1442, "2024-03-01"), (1443, "2024-01-01"), (1444, "2024-01-01") })
+            {
+                requests.Add("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"b" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":2,\"RequestTime\":\"2024-03-06T16:00:00\"}");
+                JObject bars;
+                do
+                    bars = Answer("GetBarsResponse");
+                while ((string)bars["RequestID"] != "b" + width || !bars["TimeSeries"].Any());
+                // the stand-in's daily bars are one week of March 2024: one bar of it in each wider width
+                Assert.Equal(start + " 00:00:00,182.50,184.76,180.05,181.61,4836000,\n", (string)bars["TimeSeries"].Single());
+            }
+        }
+
+        [Fact]
+        public void TicksAndTimeAndSalesBackFromTheRequestTime()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject ticks = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"t\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":5,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal(5, ticks["TimeSeries"].Count());
+            Assert.EndsWith("09:59:00,182.03,1500", (string)ticks["TimeSeries"][4]);
+            JObject sales = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"s\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":3,\"IsTimeAndSale\":true,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal("2024-03-06 09:59:00,182.03,1500,T,NONE", (string)sales["TimeSeries"].Last());
+        }
+
+        [Fact]
+        public void ClientDataFolderWildcardFileInfoRenameAndDelete()
+        {
+            Start();
+            string dir = "gw" + Guid.NewGuid().ToString("N");
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataCreateDirRequest\",\"ID\":\"d\",\"Branch\":1,\"Path\":\"" + dir + "\"}", "FileServiceResponse")["Success"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + dir + "/a.txt\",\"Data\":\"hello\"}", "FileServiceResponse");
+            Assert.Equal(5, (int)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"i\",\"Branch\":1,\"Path\":\"" + dir + "/a.txt\"}", "FileServiceResponse")["FileSize"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"v\",\"Branch\":1,\"Filename\":\"" + dir + "/c.csv\",\"Data\":\"1,2\"}", "FileServiceResponse");
+            Assert.Equal("a.txt\0", (string)Ask("{\"MsgName\":\"ClientDataDirExRequest\",\"ID\":\"l\",\"Branch\":1,\"Path\":\"" + dir + "/*.txt\"}", "FileServiceResponse")["Data"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataRenameRequest\",\"ID\":\"r\",\"Branch\":1,\"SourcePath\":\"" + dir + "/a.txt\",\"DestPath\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataDeleteRequest\",\"ID\":\"x\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"j\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["FileExists"]);
+        }
+
+        [Fact]
+        public void ConnectionDownReportedToTheClient()
+        {
+            Start();
+            server.Stop();
+            Assert.Equal("Connection Down", (string)Answer("ConnectionResponse")["Description"]);
+        }
+
+        [Fact]
         public void ServerInfoAndTime()
         {
             Start();
-            Assert.Equal("AspenServer stand-in", (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"]);
+            // the gateway asks the server's information right after the login: its name is there once the answer came
+            string name = null;
+            for (int i = 0; i < 50 && name == null; i++, System.Threading.Thread.Sleep(20))
+                name = (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"];
+            Assert.Equal("AspenServer stand-in", name);
             DateTime time = (DateTime)Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse")["ServerTime"];
             Assert.True(Math.Abs((time - DateTime.UtcNow).TotalMinutes) < 1);
         }
@@ -106,11 +205,17 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void XTickerRegistered()
+        public void XTickerRegisteredAndUnregistered()
         {
             Start();
             Assert.Equal(0, (int)Ask("{\"MsgName\":\"RegisterXTicker\",\"RequestID\":\"x\",\"XTickerID\":7,\"InstList\":\"IBM\"}", "XTickerResponse")["ErrorCode"]);
             Assert.Equal(7, (int)Answer("NotifyXTicker")["XTickerID"]);
+            JObject unregistered;
+            requests.Add("{\"MsgName\":\"UnRegisterXTicker\",\"RequestID\":\"u\",\"XTickerID\":7,\"InstList\":\"IBM\"}");
+            do
+                unregistered = Answer("XTickerResponse");
+            while ((string)unregistered["RequestID"] != "u");
+            Assert.Equal(0, (int)unregistered["ErrorCode"]);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace AspenServer
         private readonly Dictionary<string, byte[]> changedPasswords = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         private TcpListener listener;
         private volatile bool running;
+        private readonly List<TcpClient> clients = new List<TcpClient>();
 
         /// <summary>the pause between two ticks replayed to the XTickers of a session</summary>
         public int ReplayIntervalMs = 1000;
@@ -60,6 +61,13 @@ namespace AspenServer
         {
             running = false;
             listener.Stop();
+            // the server going down: its sessions' connections close with it
+            lock (clients)
+            {
+                foreach (TcpClient client in clients)
+                    client.Close();
+                clients.Clear();
+            }
         }
 
         private void AcceptLoop()
@@ -75,6 +83,8 @@ namespace AspenServer
                 {
                     return;
                 }
+                lock (clients)
+                    clients.Add(client);
                 var session = new Session(this, client);
                 new Thread(session.Run) { IsBackground = true, Name = "AspenServer session" }.Start();
             }
@@ -154,6 +164,10 @@ namespace AspenServer
         private const int MTAB_SYMBOL = 4, MTAB_TYPE = 46, MTAB_UNION_MASK = 74, MTAB_SCALE = 80, MTAB_HOL_ID = 82, MTAB_LAST = 93,
             MTAB_TRADE = 97, MTAB_BID = 101, MTAB_ASK = 105, MTAB_HIGH = 109, MTAB_LOW = 113, MTAB_PREV = 117, MTAB_OPEN = 125,
             MTAB_LAST_TIME = 129, MTAB_VOLUME = 141;
+        // the trading sessions (open, close: minutes since midnight, 2 bytes each; time zone 1 byte), at most four
+        private const int MTAB_OPN_CLS = 54, MTAB_OPN_CLS_SIZE = 5, MTAB_MAX_PERIODS = 4;
+        // the sessions' time zone: Aspen's zone 11 (GMT, no summer time), the clock of the data file's times
+        private const int TZ_GMT = 11;
         private const int TYPE_STOCK = 1, MASK_STOCK = 2;
         // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
         private const int NEWS_HANDLE_OFFSET = 17;
@@ -344,6 +358,9 @@ namespace AspenServer
                 case ServiceCode.GET_TICKS:
                     Ticks(new GetTicksRqst(rqst.Bytes));
                     break;
+                case ServiceCode.QMACROS:
+                    QMacro(new QMacrosRqst(rqst.Bytes));
+                    break;
                 case ServiceCode.GET_XTICKER:
                     XTicker(rqst);
                     break;
@@ -489,6 +506,25 @@ namespace AspenServer
                 Send(More(Answer(rqst, new GetBarsNativeResp(bars.Select(fields[i]).ToList(), rqst.Seqnum)), i < fields.Count - 1));
         }
 
+        /// <summary>
+        /// a quote macro "NAME@EXCHANGE" is the exchange's symbols: the length of the list, then the list
+        /// (symbols between commas, ending in a zero byte) compressed in one segment; any other macro is not found
+        /// </summary>
+        private void QMacro(QMacrosRqst rqst)
+        {
+            string name = rqst.MacroSymbol.ToUpperInvariant();
+            string exchange = name.IndexOf('@') > 0 ? name.Substring(name.LastIndexOf('@') + 1) : null;
+            List<string> symbols = server.Data.Symbols.Where(x => x.Exchange == exchange).Select(x => x.Symbol).ToList();
+            if (symbols.Count == 0)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            byte[] list = Encoding.ASCII.GetBytes(string.Join(",", symbols) + "\0");
+            Send(More(Answer(rqst, new QMacroResp(rqst.Seqnum, list.Length)), true));
+            Send(Answer(rqst, new QMacroResp(rqst.Seqnum, new Compression().compressedData(list), true, true)));
+        }
+
         /// <summary>a header, then one response for each selected item in the order of the select bits</summary>
         private void Ticks(GetTicksRqst rqst)
         {
@@ -501,18 +537,24 @@ namespace AspenServer
             List<Tick> all;
             server.Data.Ticks.TryGetValue(symbol.Symbol, out all);
             uint exclude = rqst.ExcludeMask;
-            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => t.Time >= rqst.StartTime && t.Time <= rqst.EndTime
+            // an end before the start asks backwards from the start: the newest tick first
+            bool reverse = rqst.EndTime < rqst.StartTime;
+            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => (reverse ? t.Time <= rqst.StartTime && t.Time >= rqst.EndTime : t.Time >= rqst.StartTime && t.Time <= rqst.EndTime)
                 && !(t.Bate == 'T' && (exclude & GetTicksRqst.EXCLUDE_TRADE) != 0)
                 && !(t.Bate == 'B' && (exclude & GetTicksRqst.EXCLUDE_BID) != 0)
                 && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)).ToList();
+            if (reverse)
+                ticks.Reverse();
             DateTime next = DateTime.MinValue;
             if (ticks.Count > rqst.MaxCount)
             {
                 next = ticks[(int)rqst.MaxCount].Time;
                 ticks = ticks.GetRange(0, (int)rqst.MaxCount);
             }
-            Send(More(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)), rqst.Selects != 0));
-            for (int bit = 1; bit <= 32; bit <<= 1)
+            // an empty last answer is its header alone (and the item of bit 32 when selected), as the client reads it (GetTickRespBatch.Add)
+            int first = ticks.Count == 0 && next == DateTime.MinValue ? 32 : 1;
+            Send(More(Answer(rqst, GetTicksResp.header(rqst.Seqnum, next, (uint)ticks.Count, 0, next == DateTime.MinValue)), (rqst.Selects & ~(first - 1)) != 0));
+            for (int bit = first; bit <= 32; bit <<= 1)
             {
                 if ((rqst.Selects & bit) == 0)
                     continue;
@@ -550,6 +592,13 @@ namespace AspenServer
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_UNION_MASK, MASK_STOCK);
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_SCALE, symbol.Units);
             b[CONTRACT_OFFSET + MTAB_HOL_ID] = (byte)symbol.HolidayId;
+            Exchange exchange = server.Data.Exchanges.FirstOrDefault(e => e.Name == symbol.Exchange);
+            for (int k = 0; exchange != null && k < exchange.Sessions.Length && k < MTAB_MAX_PERIODS; k++)
+            {
+                BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE, exchange.Sessions[k][0]);
+                BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE + 2, exchange.Sessions[k][1]);
+                b[CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE + 4] = TZ_GMT;
+            }
             Dictionary<string, long> f = server.Data.Fields(symbol);
             foreach (KeyValuePair<string, int> field in new Dictionary<string, int> { { "trade", MTAB_LAST }, { "bid", MTAB_BID }, { "ask", MTAB_ASK }, { "high", MTAB_HIGH },
                 { "low", MTAB_LOW }, { "prev", MTAB_PREV }, { "open", MTAB_OPEN }, { "volume", MTAB_VOLUME } })
@@ -865,9 +914,10 @@ namespace AspenServer
                 else if (type == ClientDataMsgType.DIR)
                 {
                     bool recursive = (rqst.QData & ClientDataRequest.QDATA_RECURSIVE) != 0;
+                    // the entries' paths from the branch's root, each ending in a zero byte (the gateway splits the listing so)
                     IEnumerable<string> names = Directory.EnumerateFileSystemEntries(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
-                        .Select(e => Path.GetRelativePath(path, e).Replace('\\', '/') + (Directory.Exists(e) ? "/" : ""));
-                    SendData(rqst, Encoding.UTF8.GetBytes(string.Join("\n", names)));
+                        .Select(e => Path.GetRelativePath(root, e).Replace('\\', '/') + (Directory.Exists(e) ? "/" : "") + "\0");
+                    SendData(rqst, Encoding.UTF8.GetBytes(string.Concat(names)));
                 }
                 else if (type == ClientDataMsgType.GET_FILE_INFO)
                 {
