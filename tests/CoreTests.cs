@@ -361,8 +361,7 @@ namespace Aspen.Tests
                 Assert.Same(msft, handler.FindInstrument("MSFT"));
                 Assert.True(SpinWait.SpinUntil(() => msft.State == InstState.FOUND && nope.State == InstState.NOT_FOUND, 5000));
                 Assert.Equal(1002, ((Instrument)msft).LookupInum);
-                Assert.True(SpinWait.SpinUntil(() => events.Count >= 2, 5000));
-                Assert.Contains(events, e => e.BaseInst == nope && e.WhatChanged == InstEventArgs.ChangedVals.INST_STATE && e.Message.Contains("NOPE"));
+                Assert.True(SpinWait.SpinUntil(() => System.Linq.Enumerable.Any(events, e => e.BaseInst == nope && e.WhatChanged == InstEventArgs.ChangedVals.INST_STATE && e.Message.Contains("NOPE")), 5000));
                 handler.Dispose();
             }
             finally
