@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Threading;
 using SelreVel.Core.Msg.asapClientRqst;
 using SelreVel.Core.Msg.asapServerResp;
 using SelreVel.Core.Msg.asapNotice;
 using SelreVel.Core.API.Util;
-using SelreVel.Core.API.Profiles;
 using SelreVel.Core.API.Main;
-using SelreVel.Core.Msg.asapNotice.attributes;
 
 namespace SelreVel.Core.API.News
 {

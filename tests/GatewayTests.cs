@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using AspenServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Aspen.Tests
+{
+    // The gateway's jobs run through Program's path (mellaRex.Program.Run: login, JSON requests in, JSON answers out)
+    // against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
+    [Collection("core")]
+    public class GatewayTests : IDisposable
+    {
+        private static readonly ServerData data = ServerData.Load(Path.Combine(AppContext.BaseDirectory, "data"));
+        private readonly AsapServer server = new AsapServer(data);
+        private readonly BlockingCollection<string> requests = new BlockingCollection<string>();
+        private readonly BlockingCollection<string> answers = new BlockingCollection<string>();
+        private Task<int> run;
+
+        private class LineReader : TextReader
+        {
+            private readonly BlockingCollection<string> lines;
+            public LineReader(BlockingCollection<string> lines) { this.lines = lines; }
+            public override string ReadLine() { try { return lines.Take(); } catch (InvalidOperationException) { return null; } }
+        }
+
+        private class LineWriter : TextWriter
+        {
+            private readonly BlockingCollection<string> lines;
+            public LineWriter(BlockingCollection<string> lines) { this.lines = lines; }
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
+            public override void WriteLine(string value) { lines.Add(value); }
+        }
+
+        public GatewayTests()
+        {
+            server.ReplayIntervalMs = 1;
+            server.Start(0);
+        }
+
+        public void Dispose()
+        {
+            requests.CompleteAdding();
+            if (run != null)
+                run.Wait(10000);
+            server.Stop();
+        }
+
+        private JObject Start(string password = "demo1234")
+        {
+            run = Task.Run(() => mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", password, null, new LineReader(requests), new LineWriter(answers)));
+            return Answer("ConnectionResponse");
+        }
+
+        private JObject Ask(string request, string answer)
+        {
+            requests.Add(request);
+            return Answer(answer);
+        }
+
+        private JObject Answer(string msgName)
+        {
+            string line;
+            while (answers.TryTake(out line, 10000))
+            {
+                JObject json = JObject.Parse(line);
+                if ((string)json["MsgName"] == msgName)
+                    return json;
+            }
+            throw new TimeoutException("no " + msgName);
+        }
+
+        [Fact]
+        public void LoginAndWrongPasswordRefused()
+        {
+            Assert.Equal(0, (int)Start()["ErrorCode"]);
+            var refused = new BlockingCollection<string>();
+            Assert.Equal(-2, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "wrong", null, new StringReader(""), new LineWriter(refused)));
+            Assert.Contains("\"ErrorCode\":-2", refused.Take());
+        }
+
+        [Fact]
+        public void PasswordChangedThenLoginWithTheNewOne()
+        {
+            Start();
+            Assert.Equal(0, (int)Ask("{\"MsgName\":\"ChangePasswordRequest\",\"LoginName\":\"demo\",\"Password\":\"demo1234\",\"NewPassword\":\"pw2024ok\"}", "ChangePasswordResponse")["ErrorCode"]);
+            Assert.Equal(0, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "pw2024ok", null, new StringReader(""), new LineWriter(new BlockingCollection<string>())));
+        }
+
+        [Fact]
+        public void QuoteFieldsUpdatedByTheServersTrades()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject update;
+            do
+                update = Answer("NotifyQuoteSymbol");
+            while (!((string)update["FieldValuePair"][0]).StartsWith("005") || !update.ToString().Contains("TRADE"));
+            Assert.Equal("IBM", (string)update["Symbol"]);
+        }
+
+        [Fact]
+        public void QuoteMacroExpandedToItsSymbols()
+        {
+            Start();
+            JObject macro = Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"TOP@NASDAQ\"]}", "GetSymbolResponse");
+            Assert.Equal("TOP@NASDAQ", (string)macro["LookupSymbol"]);
+            Assert.Equal(new[] { "MSFT" }, macro["Symbols"].ToObject<string[]>());
+        }
+
+        [Fact]
+        public void OneFiveAndFifteenMinuteBarsOfTheRequestedCount()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            Func<int, JToken> bars = width => Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"m" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":3,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse")["TimeSeries"];
+            // the stand-in's ticks end at 09:59: the bars are the last ones of the trading session before then, the newest last
+            Assert.StartsWith("2024-03-06 09:59:00,", (string)bars(1).Last());
+            Assert.Equal(new[] { "09:45", "09:50", "09:55" }, bars(5).Select(b => ((string)b).Substring(11, 5)));
+            Assert.Equal("2024-03-06 15:45:00,180.66,181.61,180.61,181.61,63700,\n", (string)bars(15).Last());
+        }
+
+        [Fact]
+        public void MonthlyQuarterlyAndYearlyBars()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            foreach (var (width, start) in new[] { (1442, "2024-03-01"), (1443, "2024-01-01"), (1444, "2024-01-01") })
+            {
+                requests.Add("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"b" + width + "\",\"Symbol\":\"IBM\",\"BarWidth\":" + width + ",\"BarBack\":2,\"RequestTime\":\"2024-03-06T16:00:00\"}");
+                JObject bars;
+                do
+                    bars = Answer("GetBarsResponse");
+                while ((string)bars["RequestID"] != "b" + width || !bars["TimeSeries"].Any());
+                // the stand-in's daily bars are one week of March 2024: one bar of it in each wider width
+                Assert.Equal(start + " 00:00:00,182.50,184.76,180.05,181.61,4836000,\n", (string)bars["TimeSeries"].Single());
+            }
+        }
+
+        [Fact]
+        public void TicksAndTimeAndSalesBackFromTheRequestTime()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JObject ticks = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"t\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":5,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal(5, ticks["TimeSeries"].Count());
+            Assert.EndsWith("09:59:00,182.03,1500", (string)ticks["TimeSeries"][4]);
+            JObject sales = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"s\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":3,\"IsTimeAndSale\":true,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal("2024-03-06 09:59:00,182.03,1500,T,NONE", (string)sales["TimeSeries"].Last());
+        }
+
+        [Fact]
+        public void ClientDataFolderWildcardFileInfoRenameAndDelete()
+        {
+            Start();
+            string dir = "gw" + Guid.NewGuid().ToString("N");
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataCreateDirRequest\",\"ID\":\"d\",\"Branch\":1,\"Path\":\"" + dir + "\"}", "FileServiceResponse")["Success"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + dir + "/a.txt\",\"Data\":\"hello\"}", "FileServiceResponse");
+            Assert.Equal(5, (int)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"i\",\"Branch\":1,\"Path\":\"" + dir + "/a.txt\"}", "FileServiceResponse")["FileSize"]);
+            Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"v\",\"Branch\":1,\"Filename\":\"" + dir + "/c.csv\",\"Data\":\"1,2\"}", "FileServiceResponse");
+            Assert.Equal("a.txt\0", (string)Ask("{\"MsgName\":\"ClientDataDirExRequest\",\"ID\":\"l\",\"Branch\":1,\"Path\":\"" + dir + "/*.txt\"}", "FileServiceResponse")["Data"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataRenameRequest\",\"ID\":\"r\",\"Branch\":1,\"SourcePath\":\"" + dir + "/a.txt\",\"DestPath\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataDeleteRequest\",\"ID\":\"x\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["Success"]);
+            Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileInfoRequest\",\"ID\":\"j\",\"Branch\":1,\"Path\":\"" + dir + "/b.txt\"}", "FileServiceResponse")["FileExists"]);
+        }
+
+        [Fact]
+        public void ConnectionDownReportedToTheClient()
+        {
+            Start();
+            server.Stop();
+            Assert.Equal("Connection Down", (string)Answer("ConnectionResponse")["Description"]);
+        }
+
+        [Fact]
+        public void ServerInfoAndTime()
+        {
+            Start();
+            // the gateway asks the server's information right after the login: its name is there once the answer came
+            string name = null;
+            for (int i = 0; i < 50 && name == null; i++, System.Threading.Thread.Sleep(20))
+                name = (string)Ask("{\"MsgName\":\"GetServerInfoRequest\"}", "GetServerInfoResponse")["ServerName"];
+            Assert.Equal("AspenServer stand-in", name);
+            DateTime time = (DateTime)Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse")["ServerTime"];
+            Assert.True(Math.Abs((time - DateTime.UtcNow).TotalMinutes) < 1);
+        }
+
+        [Fact]
+        public void QuotesThenDailyAndWeeklyBars()
+        {
+            Start();
+            JObject found = Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            Assert.Equal("IBM", (string)found["LookupSymbol"]);
+            Assert.Contains("000IBM", Answer("NotifyQuoteSymbol")["FieldValuePair"].ToObject<string[]>());
+
+            JObject daily = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"d\",\"Symbol\":\"IBM\",\"BarWidth\":1440,\"BarBack\":3,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal(new[] { "2024-03-04 00:00:00,182.50,184.46,182.49,184.28,1580800,\n", "2024-03-05 00:00:00,184.28,184.76,181.44,181.79,1620000,\n",
+                "2024-03-06 00:00:00,181.79,182.14,180.05,181.61,1635200,\n" }, daily["TimeSeries"].ToObject<string[]>());
+            JObject weekly = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"w\",\"Symbol\":\"IBM\",\"BarWidth\":1441,\"BarBack\":1,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
+            Assert.Equal("2024-03-04 00:00:00,182.50,184.76,180.05,181.61,4836000,\n", (string)weekly["TimeSeries"][0]);
+        }
+
+        [Fact]
+        public void XTickerRegisteredAndUnregistered()
+        {
+            Start();
+            Assert.Equal(0, (int)Ask("{\"MsgName\":\"RegisterXTicker\",\"RequestID\":\"x\",\"XTickerID\":7,\"InstList\":\"IBM\"}", "XTickerResponse")["ErrorCode"]);
+            Assert.Equal(7, (int)Answer("NotifyXTicker")["XTickerID"]);
+            JObject unregistered;
+            requests.Add("{\"MsgName\":\"UnRegisterXTicker\",\"RequestID\":\"u\",\"XTickerID\":7,\"InstList\":\"IBM\"}");
+            do
+                unregistered = Answer("XTickerResponse");
+            while ((string)unregistered["RequestID"] != "u");
+            Assert.Equal(0, (int)unregistered["ErrorCode"]);
+        }
+
+        [Fact]
+        public void FixedFormatPage()
+        {
+            Start();
+            JObject page = Ask("{\"MsgName\":\"GetFFRequest\",\"RequestID\":\"f\",\"Page\":100}", "GetFFResponse");
+            Assert.Equal("100", (string)page["PageNo"]);
+            Assert.StartsWith("MARKET OVERVIEW", (string)page["Data"]);
+        }
+
+        [Fact]
+        public void ClientDataWrittenReadAndAnUnknownFileAnsweredWithItsError()
+        {
+            Start();
+            string name = "gw" + Guid.NewGuid().ToString("N") + ".txt";
+            Assert.True((bool)Ask("{\"MsgName\":\"ClientDataWriteFileRequest\",\"ID\":\"w\",\"Branch\":1,\"Filename\":\"" + name + "\",\"Data\":\"hello\"}", "FileServiceResponse")["Success"]);
+            Assert.Equal("hello", (string)Ask("{\"MsgName\":\"ClientDataGetFileRequest\",\"ID\":\"r\",\"Branch\":1,\"Filename\":\"" + name + "\"}", "FileServiceResponse")["Data"]);
+            Assert.Contains(name, (string)Ask("{\"MsgName\":\"ClientDataDirRequest\",\"ID\":\"l\",\"Branch\":1,\"Path\":\"\"}", "FileServiceResponse")["Data"]);
+            Assert.False((bool)Ask("{\"MsgName\":\"ClientDataGetFileRequest\",\"ID\":\"u\",\"Branch\":1,\"Filename\":\"none.txt\"}", "FileServiceResponse")["Success"]);
+        }
+
+        [Fact]
+        public void BlackboxQuoteThenLogout()
+        {
+            Start();
+            JObject quote = Ask("{\"MsgName\":\"BlackboxRequest\",\"RequestID\":\"b\",\"TypeOfService\":1,\"Data\":\"IBM\",\"IsLast\":true}", "BlackboxResponse");
+            Assert.Equal("International Business Machines", (string)JObject.Parse((string)quote["Data"])["name"]);
+            Assert.Equal(-1, (int)Ask("{\"MsgName\":\"LogoutRequest\"}", "ConnectionResponse")["ErrorCode"]);
+        }
+    }
+}
