@@ -3,6 +3,8 @@ using System.Configuration;
 using System.IO;
 using System.Text;
 using ELNODOR.ChartAdapter;
+using ELNODOR.ChartAdapter.Message;
+using ELNODOR.MatrixAdapter;
 using IIQInvestService;
 using SelreVel.Logging;
 
@@ -11,8 +13,8 @@ namespace mellaRex
     /// <summary>
     /// The gateway's run, the web view's part: a ClientSession and its ServerHandler log in to the Aspen
     /// server; each JSON answer of the JsonString event goes out one a line; each line read is one client
-    /// request (JSON named by MsgName) handed to the ServerHandler method that serves it; the end of the
-    /// input stops it.
+    /// request (JSON named by MsgName) handed to the ServerHandler method that serves it, or, a chart or matrix
+    /// request, to the session's chart client (its answers go out as JSON too); the end of the input stops it.
     /// </summary>
     public static partial class Program
     {
@@ -86,22 +88,35 @@ namespace mellaRex
             }
             handler.CheckSocketConnection(session, false);
 
+            AMMatrixHub matrixHub = null;
             string line;
             while ((line = input.ReadLine()) != null)
             {
                 if (line.Trim().Length == 0)
                     continue;
                 string info;
-                BaseAspenMessage request = JSONTools.JSONToObject(line, out info);
+                object request = JSONTools.JSONToObject(line, out info);
                 if (request == null)
                 {
                     log.Error("Request not understood (" + info + "): " + line);
                     continue;
                 }
-                request.ClientSessionID = session.ClientID;
                 try
                 {
-                    Serve(handler, request);
+                    if (request is BravilioChartRequest)
+                        session.AspenChartClient.ProcessBravilioChartRequest((BravilioChartRequest)request);
+                    else if (request is BravilioMatrixRequest)
+                    {
+                        if (matrixHub == null)
+                            matrixHub = session.AspenChartClient.CreateMatrixHub(null);
+                        ((BravilioMatrixRequest)request).ClientSessionID = session.ClientID;
+                        matrixHub.ProcessBravilioMatrixRequest((BravilioMatrixRequest)request);
+                    }
+                    else
+                    {
+                        ((BaseAspenMessage)request).ClientSessionID = session.ClientID;
+                        Serve(handler, (BaseAspenMessage)request);
+                    }
                 }
                 catch (Exception ex)
                 {

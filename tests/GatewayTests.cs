@@ -246,5 +246,19 @@ namespace Aspen.Tests
             Assert.Equal("International Business Machines", (string)JObject.Parse((string)quote["Data"])["name"]);
             Assert.Equal(-1, (int)Ask("{\"MsgName\":\"LogoutRequest\"}", "ConnectionResponse")["ErrorCode"]);
         }
+
+        [Fact]
+        public void AChartTableOfASymbolAnsweredWithItsBars()
+        {
+            // a chart request goes to the session's chart client: its layer's daily bars come back as JSON
+            Start();
+            JObject update;
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C1\",\"Symbols\":[\"MSFT\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWindow\":{\"RefBarTime\":\"2024-03-06T00:00:00\",\"BarsBack\":3}}");
+            do
+                update = Answer("ChartLayerUpdate");
+            while (update["Layer"]["Times"].Count() != 3);
+            JToken candle = update["Layer"]["Panels"][0]["StudyGroups"][0]["Studies"][0];
+            Assert.Equal(data.Bars["MSFT"].GroupBy(b => b.Time.Date).Select(day => day.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>());
+        }
     }
 }

@@ -25,8 +25,8 @@ namespace mellaRex
             {
                 if (msg is string)
                     server.SendResponseToClient(new AspenChartJsonMessage() { AspenChartMsg = (string)msg });
-                else
-                    server.SendResponseToClient(new AspenChartMessage() { ChartMsg = msg });
+                else // as JSON at once: a quote's answer is reused once sent
+                    server.SendResponseToClient(new AspenChartJsonMessage() { AspenChartMsg = ConvertAspenObjectToJSON(new AspenChartMessage() { ChartMsg = msg, ClientSessionID = session.ClientID }) });
             };
             chartClient.Client.AttachConnection(
                 delegate (byte[] msg) { if (server.ServerSocket != null) server.ServerSocket.SendMessage(msg); },

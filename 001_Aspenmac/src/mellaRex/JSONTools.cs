@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IIQInvestService;
+using ELNODOR.ChartAdapter.Message;
 
 namespace mellaRex
 {
     /// <summary>
     /// The gateway's messages to and from the client as JSON: one object a message, its class named in
-    /// "MsgName". Only the message classes of the gateway (BaseAspenMessage and its kin) are known by name.
+    /// "MsgName". Only the message classes of the gateway (BaseAspenMessage and its kin) and the chart client's
+    /// chart and matrix requests are known by name.
     /// </summary>
     public static class JSONTools
     {
@@ -23,11 +25,12 @@ namespace mellaRex
                 if (_msgTypes == null)
                 {
                     var types = new Dictionary<string, Type>();
-                    foreach (var assembly in new[] { typeof(BaseAspenMessage).Assembly, typeof(JSONTools).Assembly })
+                    foreach (var assembly in new[] { typeof(BaseAspenMessage).Assembly, typeof(JSONTools).Assembly, typeof(BravilioChartRequest).Assembly })
                     {
                         foreach (Type t in assembly.GetTypes())
                         {
-                            if (typeof(BaseAspenMessage).IsAssignableFrom(t) && !t.IsAbstract)
+                            if ((typeof(BaseAspenMessage).IsAssignableFrom(t) || typeof(BravilioChartRequest).IsAssignableFrom(t)
+                                || typeof(BravilioMatrixRequest).IsAssignableFrom(t)) && !t.IsAbstract)
                                 types[t.Name] = t;
                         }
                     }
@@ -70,7 +73,7 @@ namespace mellaRex
         }
 
         /// <summary>The message a client's JSON line names in MsgName; null, with the reason in info, if none.</summary>
-        public static BaseAspenMessage JSONToObject(string json, out string info)
+        public static object JSONToObject(string json, out string info)
         {
             info = null;
             try
@@ -84,7 +87,7 @@ namespace mellaRex
                     return null;
                 }
                 obj.Remove(MSG_NAME);
-                return (BaseAspenMessage)obj.ToObject(type);
+                return obj.ToObject(type);
             }
             catch (Exception ex)
             {
