@@ -87,6 +87,8 @@ namespace mellaRex
                 return rc;
             }
             handler.CheckSocketConnection(session, false);
+            // the session's news service: its story and close requests go out with this handler's ID
+            handler.ThaiNewsHandler = new SelreVel.Core.API.ThaiNews.ThaiNewsHandler();
 
             AMMatrixHub matrixHub = null;
             string line;

@@ -219,6 +219,18 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void NewsStoryRequestedAndNewsSessionClosed()
+        {
+            Start();
+            JObject story = Ask("{\"MsgName\":\"StoryRequest\",\"NewsID\":\"00001389\",\"SessionID\":1,\"SEQ\":2}", "StoryResponse");
+            Assert.Equal(0, (int)story["ErrorCode"]);
+            Assert.Equal("IBM said on Wednesday it won a multi-year cloud contract.", (string)story["StoryText"]);
+            // the session's queries cancelled (not answered): the gateway serves on
+            requests.Add("{\"MsgName\":\"CloseNewsSessionRequest\",\"SessionID\":1}");
+            Assert.Equal(2, (int)Ask("{\"MsgName\":\"StoryRequest\",\"NewsID\":\"00001389\",\"SessionID\":1,\"SEQ\":2}", "StoryResponse")["TurnAround"]);
+        }
+
+        [Fact]
         public void FixedFormatPage()
         {
             Start();

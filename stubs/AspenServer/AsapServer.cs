@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
+using SelreVel.Core.API.ThaiNews;
 using SelreVel.Core.API.TimeServices;
 using SelreVel.Core.API.Util;
 using SelreVel.Core.Msg;
@@ -345,6 +346,9 @@ namespace AspenServer
                     var numbered = new GetNumberedStoryRqst(rqst.Bytes);
                     NewsStory byNumber = server.Data.News.FirstOrDefault(n => numbered.FeedID != 0 ? n.Feed == numbered.FeedID : n.Title == numbered.StoryName);
                     Story(rqst, byNumber, (seq, size) => new GetNumberedStoryResp(seq, size), (seq, segment) => new GetNumberedStoryResp(seq, segment));
+                    break;
+                case ServiceCode.THAI_NEWS:
+                    ThaiNews(rqst);
                     break;
                 case ServiceCode.GET_FF:
                     FixFormatPage(rqst);
@@ -698,6 +702,74 @@ namespace AspenServer
             Send(More(Answer(rqst, first(rqst.Seqnum, compressed.Length)), true));
             for (int offset = 0; offset < compressed.Length; offset += CD_MAX_DATA)
                 Send(More(Answer(rqst, segment(rqst.Seqnum, compressed.Skip(offset).Take(CD_MAX_DATA).ToArray())), offset + CD_MAX_DATA < compressed.Length));
+        }
+
+        /// <summary>a Thai news request (a TQ message after the header): a story request answered with the story of its
+        /// news ID (the story's id, 4 bytes big-endian; an unknown one: the story answer with TQ_NEWS_NOT_FOUND), a
+        /// close-service request acknowledged with its client ID; a query cancel is not answered</summary>
+        private void ThaiNews(BaseClientSynchRqst rqst)
+        {
+            var asked = new TQMessage(rqst.Bytes.Skip(AspenMsg.HEADER_LEN).ToArray());
+            TQMessage answer;
+            if (asked.getMessageType() == TQMessageType.StoryRequest)
+                answer = TQMessage.Story(asked, server.Data.News.FirstOrDefault(n => asked.NewsID.Length == 4 && n.Id == BytePacker.unpack4ByteNum(asked.NewsID, 0)));
+            else if (asked.getMessageType() == TQMessageType.CloseServiceRequest)
+                answer = TQMessage.Closed(asked);
+            else
+                return;
+            var resp = Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN + answer.Data.Length));
+            Array.Copy(answer.Data, 0, resp.Bytes, AspenMsg.HEADER_LEN, answer.Data.Length);
+            Send(resp);
+        }
+
+        /// <summary>a Thai news message in the core's TQ byte format: the fields of a request read, an answer written</summary>
+        private sealed class TQMessage : TQNewsMessageBase
+        {
+            private const int TQ_NEWS_NOT_FOUND = 1;
+            public readonly int ClientID, SessionID, QueryID;
+            public readonly byte[] NewsID;
+
+            /// <summary>a request: its client ID (the first field of each), and a story request's session, query and news ID</summary>
+            public TQMessage(byte[] data) : base(data)
+            {
+                ClientID = ReadInt();
+                if (data[0] != TQMessageType.StoryRequest)
+                    return;
+                SessionID = ReadInt();
+                QueryID = ReadInt();
+                NewsID = ReadBytes();
+            }
+
+            private TQMessage(int type, int clientID) : base(type)
+            {
+                WriteInt(clientID);
+            }
+
+            /// <summary>the story answer (TQStoryResp's fields), no highlights; story null: the error, no story</summary>
+            public static TQMessage Story(TQMessage asked, NewsStory story)
+            {
+                var answer = new TQMessage(TQMessageType.Story, asked.ClientID);
+                answer.WriteInt(asked.SessionID);
+                answer.WriteInt(asked.QueryID);
+                answer.WriteInt(story == null ? TQ_NEWS_NOT_FOUND : 0);
+                answer.WriteInt(story == null ? 0 : (int)(story.Time - DateTime.UnixEpoch).TotalSeconds);
+                answer.WriteString(story == null ? "" : story.Feed.ToString());
+                answer.WriteString(story == null ? "" : story.Title);
+                answer.WriteString("");
+                answer.WriteString(story == null ? "" : story.Categories);
+                answer.WriteString(story == null ? "" : string.Join(" ", story.Keywords));
+                answer.WriteString(story == null ? "" : story.Story);
+                answer.WriteBool(false);
+                answer.WriteInt(0);
+                answer.WriteInt(0);
+                return answer;
+            }
+
+            /// <summary>the close-service request acknowledged</summary>
+            public static TQMessage Closed(TQMessage asked)
+            {
+                return new TQMessage(TQMessageType.CloseServiceRequest, asked.ClientID);
+            }
         }
 
         /// <summary>the page asked (or the one after or before it, by the search mode), compressed</summary>
