@@ -125,6 +125,16 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void OneMinuteBarBuiltFromAllTheMinutesTicks()
+        {
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
+            JToken bars = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"m1\",\"Symbol\":\"IBM\",\"BarWidth\":1,\"BarBack\":1,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse")["TimeSeries"];
+            // the four trades of 09:59 in data/ticks.csv: open 181.94, high and close 182.03, low 181.92, 3100 shares
+            Assert.Equal("2024-03-06 09:59:00,181.94,182.03,181.92,182.03,3100,\n", (string)bars.Last());
+        }
+
+        [Fact]
         public void MonthlyQuarterlyAndYearlyBars()
         {
             Start();
@@ -147,8 +157,8 @@ namespace Aspen.Tests
             Start();
             Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}", "GetSymbolResponse");
             JObject ticks = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"t\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":5,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
-            Assert.Equal(5, ticks["TimeSeries"].Count());
-            Assert.EndsWith("09:59:00,182.03,1500", (string)ticks["TimeSeries"][4]);
+            Assert.Equal(8, ticks["TimeSeries"].Count()); // whole minutes back from the 5th tick: the four trades of 09:58 and of 09:59
+            Assert.EndsWith("09:59:00,182.03,1500", (string)ticks["TimeSeries"][7]);
             JObject sales = Ask("{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"s\",\"Symbol\":\"IBM\",\"BarWidth\":0,\"BarBack\":3,\"IsTimeAndSale\":true,\"RequestTime\":\"2024-03-06T16:00:00\"}", "GetBarsResponse");
             Assert.Equal("2024-03-06 09:59:00,182.03,1500,T,NONE", (string)sales["TimeSeries"].Last());
         }

@@ -302,7 +302,7 @@ namespace Aspen.Tests
             Assert.Equal(trades.Count, (int)count);
             Assert.Equal(trades[5].Price, prices[5]);
             Assert.Equal(trades[5].Volume, volumes[5]);
-            Assert.Equal(trades[5].Time, times[5]);
+            Assert.Equal(trades[5].Time.AddSeconds(-trades[5].Time.Second), times[5]); // tick times are whole minutes
             Assert.All(bates, b => Assert.Equal(AspenBate.BateCode.TRADE, b.MyBateCode));
         }
 

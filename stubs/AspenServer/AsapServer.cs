@@ -546,7 +546,9 @@ namespace AspenServer
             List<Tick> ticks = (all ?? new List<Tick>()).Where(t => (reverse ? t.Time <= rqst.StartTime && t.Time >= rqst.EndTime : t.Time >= rqst.StartTime && t.Time <= rqst.EndTime)
                 && !(t.Bate == 'T' && (exclude & GetTicksRqst.EXCLUDE_TRADE) != 0)
                 && !(t.Bate == 'B' && (exclude & GetTicksRqst.EXCLUDE_BID) != 0)
-                && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)).ToList();
+                && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)
+                // the instrument's trade rule: only its trades make bars
+                && !(t.Bate != 'T' && (exclude & GetTicksRqst.USE_TRULE) != 0)).ToList();
             if (reverse)
                 ticks.Reverse();
             DateTime next = DateTime.MinValue;

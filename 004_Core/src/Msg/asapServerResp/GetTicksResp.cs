@@ -9,7 +9,8 @@ namespace SelreVel.Core.Msg.asapServerResp
 	/// Server responses to GetTicksRqst. The first (header) response gives the time to ask from next
 	/// (0: none), the number of ticks and the next block, and in QData whether this block is the final one.
 	/// Then one response for each selected item, in the order of the select bits: prices (4 bytes each),
-	/// volumes (4 bytes), times (4 bytes minutes since 1900 and 2 bytes milliseconds in the minute), bates (4 bytes).
+	/// volumes (4 bytes), times (4 bytes minutes since 1900: the ticks of a minute share its time, as UpdateBarCache
+	/// builds them up one minute at a time), bates (4 bytes).
 	/// </summary>
 	internal class GetTicksResp : BaseServerSynchResp
 	{
@@ -20,7 +21,6 @@ namespace SelreVel.Core.Msg.asapServerResp
 		private const int DATA_OFFSET = 17;
 		private const int FINAL_BLOCK = 0x01;
 		private const int INT_LEN = 4;
-		private const int TIME_LEN = 6;
 
 		internal GetTicksResp (byte [] msg) : base (msg)
 		{
@@ -55,12 +55,9 @@ namespace SelreVel.Core.Msg.asapServerResp
 		/// <summary>the data response of the tick times</summary>
 		internal static GetTicksResp times (int seqNum, DateTime [] times)
 		{
-			var resp = new GetTicksResp (seqNum, times.Length * TIME_LEN);
-			for (int i = 0; i < times.Length; i++) {
-				int offset = DATA_OFFSET + i * TIME_LEN;
-				BytePacker.pack4ByteNum (resp.Bytes, offset, (int) AspenDate.getMinsSince1900 (times [i]));
-				BytePacker.pack2ByteNum (resp.Bytes, offset + 4, times [i].Second * 1000 + times [i].Millisecond);
-			}
+			var resp = new GetTicksResp (seqNum, times.Length * INT_LEN);
+			for (int i = 0; i < times.Length; i++)
+				BytePacker.pack4ByteNum (resp.Bytes, DATA_OFFSET + i * INT_LEN, (int) AspenDate.getMinsSince1900 (times [i]));
 			return resp;
 		}
 
@@ -102,11 +99,8 @@ namespace SelreVel.Core.Msg.asapServerResp
 		internal DateTime [] getTimes (uint count)
 		{
 			var times = new DateTime [count];
-			for (int i = 0; i < count; i++) {
-				int offset = DATA_OFFSET + i * TIME_LEN;
-				times [i] = AspenDate.minsSince1900Factory (BytePacker.unpack4ByteNum (Bytes, offset))
-					.AddMilliseconds (BytePacker.unpack2ByteNum (Bytes, offset + 4));
-			}
+			for (int i = 0; i < count; i++)
+				times [i] = AspenDate.minsSince1900Factory (BytePacker.unpack4ByteNum (Bytes, DATA_OFFSET + i * INT_LEN));
 			return times;
 		}
 
