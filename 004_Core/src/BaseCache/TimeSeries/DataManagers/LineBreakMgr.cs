@@ -64,20 +64,8 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
             if (curBar == null)
                 return ChangedVals.ERROR;
             int price;
-            if (method == BarWidthVal.PointAndFigureMethod.DAILY)
-            {
-                PlainBar bar = curBar as PlainBar;
-                if (bar == null)
-                    return ChangedVals.ERROR;
-                price = bar.Close;
-            }
-            else
-            {
-                TimeAndSalesTick tick = curBar as TimeAndSalesTick;
-                if (tick == null)
-                    return ChangedVals.ERROR;
-                price = tick.Price;
-            }
+            if (!PointAndFigureMgr.ClosePrice(curBar, method, out price))
+                return ChangedVals.ERROR;
             if (InstEnums.IsNotANumber(price))
                 return ChangedVals.NONE;
 

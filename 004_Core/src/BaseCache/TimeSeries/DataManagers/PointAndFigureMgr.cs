@@ -118,6 +118,30 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
             return ChangedVals.NO_CHANGE;
         }
 
+        /// <summary>
+        /// The price a Renko or line-break chart follows: a daily bar's close (daily method) or a tick's price;
+        /// false when the bar is not of the kind the method reads.
+        /// </summary>
+        internal static bool ClosePrice(BaseBar curBar, BarWidthVal.PointAndFigureMethod method, out int price)
+        {
+            price = 0;
+            if (method == BarWidthVal.PointAndFigureMethod.DAILY)
+            {
+                PlainBar bar = curBar as PlainBar;
+                if (bar == null)
+                    return false;
+                price = bar.Close;
+            }
+            else
+            {
+                TimeAndSalesTick tick = curBar as TimeAndSalesTick;
+                if (tick == null)
+                    return false;
+                price = tick.Price;
+            }
+            return true;
+        }
+
         /// <summary>The bar time of a new column: its own time, or a tick after the last column when they share a time.</summary>
         internal static DateTime NextTime(DateTime time, PriceUnitBar last)
         {
