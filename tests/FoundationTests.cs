@@ -48,6 +48,8 @@ namespace Aspen.Tests
         [Fact]
         public void ProgramStartsAndLeavesItsLog()
         {
+            // the gateway tests running beside this one may have made Program's log before Main set the level
+            LogManager.SetLogLevel(typeof(mellaRex.Program).FullName, LogLevel.Info);
             // nothing listens on port 1: the gateway's login cannot connect (ServerHandler.Start's -3)
             Assert.Equal(-3, mellaRex.Program.Main(new[] { "127.0.0.1:1" }));
             string today = Path.Combine(mellaRex.Config.LogFolder, "SelreVel_" + DateTime.Now.ToString("yyyyMMdd") + ".log");
