@@ -5,6 +5,7 @@ using System.Text;
 using ELNODOR.ChartAdapter;
 using ELNODOR.ChartAdapter.Message;
 using ELNODOR.MatrixAdapter;
+using ELNODOR.QuoteAdapter;
 using IIQInvestService;
 using SelreVel.Logging;
 
@@ -91,6 +92,7 @@ namespace mellaRex
             handler.ThaiNewsHandler = new SelreVel.Core.API.ThaiNews.ThaiNewsHandler();
 
             AMMatrixHub matrixHub = null;
+            AMQuoteHub quoteHub = null;
             string line;
             while ((line = input.ReadLine()) != null)
             {
@@ -113,6 +115,13 @@ namespace mellaRex
                             matrixHub = session.AspenChartClient.CreateMatrixHub(null);
                         ((BravilioMatrixRequest)request).ClientSessionID = session.ClientID;
                         matrixHub.ProcessBravilioMatrixRequest((BravilioMatrixRequest)request);
+                    }
+                    else if (request is BravilioQuoteRequest)
+                    {
+                        if (quoteHub == null)
+                            quoteHub = new AMQuoteHub(session.ClientID, session.AspenChartClient.Client, session.AspenChartClient);
+                        ((BravilioQuoteRequest)request).ClientSessionID = session.ClientID;
+                        quoteHub.ProcessBravilioQuoteRequest((BravilioQuoteRequest)request);
                     }
                     else
                     {

@@ -104,6 +104,17 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void QuotesOfTheChartClientWatched()
+        {
+            // a quote request goes to the session's quote hub: the watched fields come back as the quote manager's answers
+            Start();
+            requests.Add("{\"MsgName\":\"BravilioQuoteRequest\",\"CmdType\":\"WATCH_SYMBOLS\",\"Symbols\":[\"MSFT\"],\"Fields\":[0,5]}");
+            JObject quote = Answer("AspenQuoteDataResponse");
+            Assert.Equal("MSFT", (string)quote["Symbol"]);
+            Assert.Equal("MSFT", (string)quote["UpdatedFieldValuePairs"]["0"]);
+        }
+
+        [Fact]
         public void QuoteMacroExpandedToItsSymbols()
         {
             Start();
@@ -272,15 +283,18 @@ namespace Aspen.Tests
         [Fact]
         public void AChartTableOfASymbolAnsweredWithItsBars()
         {
-            // a chart request goes to the session's chart client: its layer's daily bars come back as JSON
+            // a chart request goes to the session's chart client: its layer's 5-minute bars come back as JSON
             Start();
             JObject update;
-            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C1\",\"Symbols\":[\"MSFT\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWindow\":{\"RefBarTime\":\"2024-03-06T00:00:00\",\"BarsBack\":3}}");
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C1\",\"Symbols\":[\"MSFT\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWidth\":{\"WidthType\":\"MINUTE\",\"BarWidth\":5},\"BarWindow\":{\"RefBarTime\":\"2024-03-06T16:00:00\",\"BarsBack\":3}}");
             do
                 update = Answer("ChartLayerUpdate");
-            while (update["Layer"]["Times"].Count() != 3);
+            while (update["Layer"]["Times"].Count() != 4);
+            Assert.Equal(5, (int)update["Layer"]["BarWidth"]["Width"]);
             JToken candle = update["Layer"]["Panels"][0]["StudyGroups"][0]["Studies"][0];
-            Assert.Equal(data.Bars["MSFT"].GroupBy(b => b.Time.Date).Select(day => day.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>());
+            var bars = data.Bars["MSFT"].Where(b => b.Time >= new DateTime(2024, 3, 6, 15, 50, 0) && b.Time.Date == new DateTime(2024, 3, 6)).GroupBy(b => b.Time.Minute / 5).ToList();
+            Assert.Equal(bars.Select(five => five.First().Open / 100.0), candle["Lines"].First()["Data"].ToObject<double[]>().Take(2));
+            Assert.Equal(bars.Select(five => five.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>().Take(2));
         }
     }
 }

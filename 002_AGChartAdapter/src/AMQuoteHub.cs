@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using ELNODOR.ChartAdapter;
+using ELNODOR.ChartAdapter.Message;
 
 namespace ELNODOR.QuoteAdapter
 {
@@ -30,6 +31,29 @@ namespace ELNODOR.QuoteAdapter
         internal void SendDataResponseToClient(object response)
         {
             this._chartClient.SendMsgToClient(response);
+        }
+
+        /// <summary>a quote request of the client; the end of watching without symbols ends all</summary>
+        public void ProcessBravilioQuoteRequest(BravilioQuoteRequest rqst)
+        {
+            switch (rqst.CmdType)
+            {
+                case QuoteCmd.WATCH_SYMBOLS:
+                    WatchSymbols(rqst.Symbols, rqst.Fields, rqst.IsSnapshot, rqst.IsFlexRealTime);
+                    break;
+                case QuoteCmd.ADD_WATCHING_SYMBOLS:
+                    AddWatchingSymbols(rqst.Symbols, rqst.Fields, rqst.IsSnapshot, rqst.IsFlexRealTime);
+                    break;
+                case QuoteCmd.END_SNAPSHOT_SYMBOLS:
+                    EndSnapshotSymbols(rqst.Symbols, rqst.Fields);
+                    break;
+                case QuoteCmd.END_WATCHING_SYMBOLS:
+                    if (rqst.Symbols == null)
+                        EndWatchingSymbols();
+                    else
+                        EndWatchingSymbols(rqst.Symbols, rqst.Fields);
+                    break;
+            }
         }
 
         public void WatchSymbols(IList<string> symbols, IList<int> fields, bool isSnapshot, bool isFlexRealTime)

@@ -4,13 +4,14 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IIQInvestService;
 using ELNODOR.ChartAdapter.Message;
+using SelreVel.Core.API.TSC;
 
 namespace mellaRex
 {
     /// <summary>
     /// The gateway's messages to and from the client as JSON: one object a message, its class named in
     /// "MsgName". Only the message classes of the gateway (BaseAspenMessage and its kin) and the chart client's
-    /// chart and matrix requests are known by name.
+    /// chart, quote and matrix requests are known by name.
     /// </summary>
     public static class JSONTools
     {
@@ -30,7 +31,7 @@ namespace mellaRex
                         foreach (Type t in assembly.GetTypes())
                         {
                             if ((typeof(BaseAspenMessage).IsAssignableFrom(t) || typeof(BravilioChartRequest).IsAssignableFrom(t)
-                                || typeof(BravilioMatrixRequest).IsAssignableFrom(t)) && !t.IsAbstract)
+                                || typeof(BravilioMatrixRequest).IsAssignableFrom(t) || t == typeof(BravilioQuoteRequest)) && !t.IsAbstract)
                                 types[t.Name] = t;
                         }
                     }
@@ -72,6 +73,31 @@ namespace mellaRex
             return json;
         }
 
+        /// <summary>a request's bar width, {"WidthType":"MINUTE","BarWidth":5} (and PFMethod, PFBoxSize, PFReversal for the price-unit
+        /// widths): BarWidthVal is made only through its constructors</summary>
+        private class BarWidthConverter : JsonConverter<BarWidthVal>
+        {
+            public override bool CanWrite
+            {
+                get { return false; }
+            }
+
+            public override BarWidthVal ReadJson(JsonReader reader, Type objectType, BarWidthVal existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null)
+                    return null;
+                JObject width = JObject.Load(reader);
+                return new BarWidthVal(width["WidthType"].ToObject<BarWidthVal.BarWidthType>(), (int?)width["BarWidth"] ?? 1,
+                    width["PFMethod"] == null ? BarWidthVal.DefaultPFMethod : width["PFMethod"].ToObject<BarWidthVal.PointAndFigureMethod>(),
+                    (decimal?)width["PFBoxSize"] ?? BarWidthVal.DefaultBoxSize, (int?)width["PFReversal"] ?? BarWidthVal.DefaultReversal);
+            }
+
+            public override void WriteJson(JsonWriter writer, BarWidthVal value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
         /// <summary>The message a client's JSON line names in MsgName; null, with the reason in info, if none.</summary>
         public static object JSONToObject(string json, out string info)
         {
@@ -87,7 +113,7 @@ namespace mellaRex
                     return null;
                 }
                 obj.Remove(MSG_NAME);
-                return obj.ToObject(type);
+                return obj.ToObject(type, JsonSerializer.Create(new JsonSerializerSettings { Converters = { new BarWidthConverter() } }));
             }
             catch (Exception ex)
             {
