@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -101,6 +102,45 @@ namespace Aspen.Tests
                 update = Answer("NotifyQuoteSymbol");
             while (!((string)update["FieldValuePair"][0]).StartsWith("005") || !update.ToString().Contains("TRADE"));
             Assert.Equal("IBM", (string)update["Symbol"]);
+        }
+
+        [Fact]
+        public void QuoteSymbolUnregisteredThenAllCleared()
+        {
+            // trades every 20 ms: an unregistered symbol's fields are no longer sent, and none after all are cleared
+            server.ReplayIntervalMs = 20;
+            Start();
+            requests.Add("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\",\"MSFT\"]}");
+            Func<string, JObject> trade = symbol =>
+            {
+                JObject update;
+                do
+                    update = Answer("NotifyQuoteSymbol");
+                while ((string)update["Symbol"] != symbol || !update.ToString().Contains("TRADE"));
+                return update;
+            };
+            trade("IBM");
+            requests.Add("{\"MsgName\":\"UnRegisterSymbol\",\"Symbol\":[\"IBM\"]}");
+            Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse");
+            Assert.Equal("MSFT", (string)trade("MSFT")["Symbol"]);
+            Answers(300); // the updates already under way
+            Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "NotifyQuoteSymbol" && (string)a["Symbol"] == "IBM");
+
+            requests.Add("{\"MsgName\":\"ClearAllRegisterQuoteSymbol\"}");
+            Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse");
+            Answers(300);
+            Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "NotifyQuoteSymbol");
+        }
+
+        // the answers that come within the time
+        private List<JObject> Answers(int milliseconds)
+        {
+            var list = new List<JObject>();
+            DateTime until = DateTime.Now.AddMilliseconds(milliseconds);
+            string line;
+            while (answers.TryTake(out line, Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds)))
+                list.Add(JObject.Parse(line));
+            return list;
         }
 
         [Fact]
