@@ -292,12 +292,17 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void FixedFormatPage()
+        public void FixedFormatPagesOfEachType()
         {
             Start();
             JObject page = Ask("{\"MsgName\":\"GetFFRequest\",\"RequestID\":\"f\",\"Page\":100}", "GetFFResponse");
             Assert.Equal("100", (string)page["PageNo"]);
             Assert.StartsWith("MARKET OVERVIEW", (string)page["Data"]);
+            // the page's type from its flags: quote, text, Thai, real-time quote, and none of these
+            Func<int, JObject> ask = number => Ask("{\"MsgName\":\"GetFFRequest\",\"RequestID\":\"f\",\"Page\":" + number + "}", "GetFFResponse");
+            Assert.Equal(new[] { "Quote Page", "Text Page", "Thai Fixed Format Page", "Real Time Quote Page", "Non-Specify" },
+                new[] { 100, 200, 300, 400, 500 }.Select(number => (string)ask(number)["PageType"]));
+            Assert.StartsWith("SET INDEX", (string)ask(300)["Data"]);
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace AspenServer
         private const int CD_DATA_OFFSET = 19;
         private const int CD_MAX_DATA = 8192;
         // GetFFRqst's and GetFFResp's layout: page, search mode, page type bit in the flags byte; a page (FFPageHolder's layout):
-        // page number (2), time (6), tag count (24), tags (26), body of 80-column rows (154)
+        // page number (2), time (6), wrap flags (10), gateway flags (14), tag count (24), tags (26), body of 80-column rows (154)
         private const int FF_PAGE_OFFSET = 17;
         private const int FF_MODE_OFFSET = 19;
         private const int FF_COMPRESSED_SIZE_OFFSET = 19;
@@ -143,6 +143,8 @@ namespace AspenServer
         private const int FF_PAGE_TYPE_MASK = 0x01;
         private const int PAGE_NUMBER_OFFSET = 2;
         private const int PAGE_TIME_OFFSET = 6;
+        private const int PAGE_WRAP_OFFSET = 10;
+        private const int PAGE_RTFFCSET_OFFSET = 14;
         private const int PAGE_BODY_OFFSET = 154;
         private const int PAGE_COLUMNS = 80;
         // GetExchangeInfoResp's layout: the main response (count, name and description block sizes), then one per exchange:
@@ -799,6 +801,8 @@ namespace AspenServer
             var raw = new byte[PAGE_BODY_OFFSET + page.Rows.Length * PAGE_COLUMNS];
             BytePacker.pack2ByteNum(raw, PAGE_NUMBER_OFFSET, page.Page);
             BytePacker.pack4ByteNum(raw, PAGE_TIME_OFFSET, (int)AspenDate.getMinsSince1900(page.Time));
+            BytePacker.pack2ByteNum(raw, PAGE_WRAP_OFFSET, page.Wrap);
+            BytePacker.pack2ByteNum(raw, PAGE_RTFFCSET_OFFSET, page.RtffCSet);
             for (int r = 0; r < page.Rows.Length; r++)
                 Encoding.Latin1.GetBytes(page.Rows[r].PadRight(PAGE_COLUMNS).Substring(0, PAGE_COLUMNS), 0, PAGE_COLUMNS, raw, PAGE_BODY_OFFSET + r * PAGE_COLUMNS);
             byte[] compressed = new Compression().compressedData(raw);

@@ -58,6 +58,8 @@ namespace AspenServer
         public int Page;
         public DateTime Time;
         public string[] Rows;
+        /// <summary>FFPageHolder's flags: wrap (bit 0 unicode, the wrap from bit 5), rtffcset (bit 0 quote page, bit 8 real-time, the character set from bit 9)</summary>
+        public int Wrap, RtffCSet;
     }
 
     public sealed class Exchange
@@ -105,7 +107,8 @@ namespace AspenServer
             foreach (JsonElement e in root.GetProperty("exchanges").EnumerateArray())
                 data.Exchanges.Add(new Exchange { Name = e.GetProperty("name").GetString(), Description = e.GetProperty("description").GetString(), HolidayId = e.GetProperty("holidayId").GetInt32(), Type = e.GetProperty("type").GetInt32(), Sessions = e.GetProperty("sessions").EnumerateArray().Select(x => x.EnumerateArray().Select(v => v.GetInt32()).ToArray()).ToArray() });
             foreach (JsonElement pg in root.GetProperty("pages").EnumerateArray())
-                data.Pages.Add(new FFPage { Page = pg.GetProperty("page").GetInt32(), Time = DateTime.ParseExact(pg.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Rows = pg.GetProperty("rows").EnumerateArray().Select(r => r.GetString()).ToArray() });
+                data.Pages.Add(new FFPage { Page = pg.GetProperty("page").GetInt32(), Time = DateTime.ParseExact(pg.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Rows = pg.GetProperty("rows").EnumerateArray().Select(r => r.GetString()).ToArray(),
+                    Wrap = pg.TryGetProperty("wrap", out JsonElement wrap) ? wrap.GetInt32() : 0, RtffCSet = pg.TryGetProperty("rtffcset", out JsonElement rtffcset) ? rtffcset.GetInt32() : 0 });
             data.Pages.Sort((a, b) => a.Page.CompareTo(b.Page));
             foreach (string[] f in ReadCsv(Path.Combine(folder, "bars-1min.csv")))
                 Add(data.Bars, f[0], new Bar { Time = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = int.Parse(f[2]), High = int.Parse(f[3]), Low = int.Parse(f[4]), Close = int.Parse(f[5]), Volume = long.Parse(f[6]) });
