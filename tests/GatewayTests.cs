@@ -85,11 +85,13 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void PasswordChangedThenLoginWithTheNewOne()
+        public void PasswordChangedThenLoginElsewhereWithTheNewOne()
         {
             Start();
             Assert.Equal(0, (int)Ask("{\"MsgName\":\"ChangePasswordRequest\",\"LoginName\":\"demo\",\"Password\":\"demo1234\",\"NewPassword\":\"pw2024ok\"}", "ChangePasswordResponse")["ErrorCode"]);
             Assert.Equal(0, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "pw2024ok", null, new StringReader(""), new LineWriter(new BlockingCollection<string>())));
+            // the server's closure notice: the first session is logged out
+            Assert.Equal("-1", (string)Answer("LogoutRequest")["LogoutCode"]);
         }
 
         [Fact]

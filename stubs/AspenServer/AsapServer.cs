@@ -29,6 +29,7 @@ namespace AspenServer
         private TcpListener listener;
         private volatile bool running;
         private readonly List<TcpClient> clients = new List<TcpClient>();
+        private readonly Dictionary<string, Session> logins = new Dictionary<string, Session>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>the pause between two ticks replayed to the XTickers of a session</summary>
         public int ReplayIntervalMs = 1000;
@@ -101,6 +102,19 @@ namespace AspenServer
                     return changed;
             }
             return HexUtils.convert(new Protect().mangle_pw(account.Password));
+        }
+
+        /// <summary>the session now logged in with the account: the one before it, if still on, is closed (logged in elsewhere)</summary>
+        internal void LoggedIn(Account account, Session session)
+        {
+            Session before;
+            lock (logins)
+            {
+                logins.TryGetValue(account.Login, out before);
+                logins[account.Login] = session;
+            }
+            if (before != null && before != session)
+                before.Close("Logged in elsewhere");
         }
 
         internal void ChangePassword(Account account, byte[] mangled)
@@ -232,6 +246,21 @@ namespace AspenServer
             catch (MsgException e)
             {
                 Console.Error.WriteLine("AspenServer: " + e.Message);
+            }
+            client.Close();
+        }
+
+        /// <summary>a ClosureNotice with its text, then the connection closed</summary>
+        internal void Close(string text)
+        {
+            var notice = new BaseServerNotice(ClosureNotice.TEXT_OFFSET + text.Length + 1) { NoticeType = Notice.CLOSURE_NOTICE };
+            BytePacker.writeString(notice.Bytes, text, ClosureNotice.TEXT_OFFSET, text.Length + 1);
+            try
+            {
+                Send(notice);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
             }
             client.Close();
         }
@@ -422,6 +451,7 @@ namespace AspenServer
                 server.ChangePassword(a, newPassword);
             account = a;
             Send(Answer(rqst, new ValidateResponse(rqst.Seqnum, a.Features, " " + a.Profile)));
+            server.LoggedIn(a, this);
         }
 
         private void ServerInfo(BaseClientSynchRqst rqst)
