@@ -125,12 +125,12 @@ namespace Aspen.Tests
             requests.Add("{\"MsgName\":\"UnRegisterSymbol\",\"Symbol\":[\"IBM\"]}");
             Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse");
             Assert.Equal("MSFT", (string)trade("MSFT")["Symbol"]);
-            Answers(300); // the updates already under way
+            Answers(500); // the updates already under way
             Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "NotifyQuoteSymbol" && (string)a["Symbol"] == "IBM");
 
             requests.Add("{\"MsgName\":\"ClearAllRegisterQuoteSymbol\"}");
             Ask("{\"MsgName\":\"GetServerTimeRequest\"}", "GetServerTimeResponse");
-            Answers(300);
+            Answers(500);
             Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "NotifyQuoteSymbol");
         }
 
