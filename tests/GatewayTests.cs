@@ -109,8 +109,8 @@ namespace Aspen.Tests
         [Fact]
         public void QuoteSymbolUnregisteredThenAllCleared()
         {
-            // trades every 20 ms: an unregistered symbol's fields are no longer sent, and none after all are cleared
-            server.ReplayIntervalMs = 20;
+            // trades every 40 ms: an unregistered symbol's fields are no longer sent, and none after all are cleared
+            server.ReplayIntervalMs = 40;
             Start();
             requests.Add("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\",\"MSFT\"]}");
             Func<string, JObject> trade = symbol =>
