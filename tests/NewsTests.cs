@@ -47,7 +47,8 @@ namespace Aspen.Tests
         public void HeadlinesOfASymbolAndAStory()
         {
             var events = new BlockingCollection<object>();
-            BatchNewsHandler handler = Handler(Category(NewsCategory.ALL_CODE), "ibm", events);
+            // no category: the all-stories one of the categories file (Support/NewsCategories.txt)
+            BatchNewsHandler handler = Handler(null, "ibm", events);
             object e;
             Assert.True(events.TryTake(out e, 5000));
             StoryInformation headline = Assert.Single(((NewsBatchArgs)e).Stories);

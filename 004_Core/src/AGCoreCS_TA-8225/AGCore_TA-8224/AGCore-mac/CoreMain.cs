@@ -341,7 +341,7 @@ namespace SelreVel.Core.API.Main
         private void SetupCommonDirectories()
         {
             // Setup install directories
-            installSupportDir = SUPPORT_DIR_NAME;
+            installSupportDir = System.IO.Path.Combine(AppContext.BaseDirectory, SUPPORT_DIR_NAME);
 
             // Setup User directories
             alarmSoundsDir = ALARM_SOUNDS_DIR;
