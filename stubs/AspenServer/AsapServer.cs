@@ -1079,7 +1079,7 @@ namespace AspenServer
             {
                 writePaths[seq] = pathOf(BytePacker.unpackString(rqst.Bytes, BaseClientDataRqst.DATA_OFFSET));
                 writes[seq] = new MemoryStream();
-                Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+                Send(More(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)), true));
                 return;
             }
             MemoryStream file;
@@ -1096,7 +1096,8 @@ namespace AspenServer
                 writes.Remove(seq);
                 writePaths.Remove(seq);
             }
-            Send(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)));
+            // the answer of the last segment is the final one
+            Send(More(Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN)), (rqst.QData & ClientDataRequest.LAST_REQ_SEQ) == 0));
         }
 
         /// <summary>data in segments; the SignalBit says "not final" on all but the last</summary>
