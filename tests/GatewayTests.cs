@@ -76,9 +76,12 @@ namespace Aspen.Tests
         }
 
         [Fact]
-        public void LoginAndWrongPasswordRefused()
+        public void LoginWithItsAlertAndWrongPasswordRefused()
         {
-            Assert.Equal(0, (int)Start()["ErrorCode"]);
+            run = Task.Run(() => mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "demo1234", null, new LineReader(requests), new LineWriter(answers)));
+            // the server's alert notice at login reaches the client, before the login's answer
+            Assert.Equal("Markets open at 09:30 New York time", (string)Answer("RedAlertMessage")["Text"]);
+            Assert.Equal(0, (int)Answer("ConnectionResponse")["ErrorCode"]);
             var refused = new BlockingCollection<string>();
             Assert.Equal(-2, mellaRex.Program.Run("127.0.0.1:" + server.Port, "demo", "wrong", null, new StringReader(""), new LineWriter(refused)));
             Assert.Contains("\"ErrorCode\":-2", refused.Take());

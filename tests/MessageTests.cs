@@ -198,7 +198,10 @@ namespace Aspen.Tests
         {
             var rqst = new ValidateLongUserRqst(login, password, newPassword, 0);
             Send(rqst);
-            return Answer<ValidateResponse>(rqst);
+            ValidateResponse validated = Answer<ValidateResponse>(rqst);
+            if (validated.wasSuccessful())
+                Assert.All(data.Alerts, alert => Assert.IsType<AlertNotice>(Read()));
+            return validated;
         }
 
         [Fact]

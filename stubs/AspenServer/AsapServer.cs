@@ -452,6 +452,22 @@ namespace AspenServer
             account = a;
             Send(Answer(rqst, new ValidateResponse(rqst.Seqnum, a.Features, " " + a.Profile)));
             server.LoggedIn(a, this);
+            for (int i = 0; i < server.Data.Alerts.Count; i++)
+                Send(Alert(i + 1, server.Data.Alerts[i]));
+        }
+
+        // AlertNotice's layout: handle (17), then the timeout (21), then the text ending in a zero byte; QData 1 shows it (0 erases)
+        private const int ALERT_HANDLE_OFFSET = 17;
+        private const int ALERT_TIMEOUT_OFFSET = 21;
+
+        private static BaseServerNotice Alert(int handle, string text)
+        {
+            byte[] bytes = Encoding.Latin1.GetBytes(text);
+            var notice = new BaseServerNotice(ALERT_TIMEOUT_OFFSET + 1 + bytes.Length + 1) { NoticeType = Notice.ALERT_NOTICE, QData = 1 };
+            BytePacker.pack4ByteNum(notice.Bytes, ALERT_HANDLE_OFFSET, handle);
+            notice.Bytes[ALERT_TIMEOUT_OFFSET] = 3; // the long timeout
+            Array.Copy(bytes, 0, notice.Bytes, ALERT_TIMEOUT_OFFSET + 1, bytes.Length);
+            return notice;
         }
 
         private void ServerInfo(BaseClientSynchRqst rqst)

@@ -86,6 +86,8 @@ namespace AspenServer
         public readonly List<HolidayList> Holidays = new List<HolidayList>();
         public readonly List<NewsStory> News = new List<NewsStory>();
         public readonly List<FFPage> Pages = new List<FFPage>();
+        /// <summary>the alerts sent to each session at its login ("source:text", optionally "|foreground|background")</summary>
+        public readonly List<string> Alerts = new List<string>();
         public readonly List<Exchange> Exchanges = new List<Exchange>();
         public readonly Dictionary<string, List<Bar>> Bars = new Dictionary<string, List<Bar>>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, List<Tick>> Ticks = new Dictionary<string, List<Tick>>(StringComparer.OrdinalIgnoreCase);
@@ -110,6 +112,8 @@ namespace AspenServer
                 data.Pages.Add(new FFPage { Page = pg.GetProperty("page").GetInt32(), Time = DateTime.ParseExact(pg.GetProperty("time").GetString(), "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Rows = pg.GetProperty("rows").EnumerateArray().Select(r => r.GetString()).ToArray(),
                     Wrap = pg.TryGetProperty("wrap", out JsonElement wrap) ? wrap.GetInt32() : 0, RtffCSet = pg.TryGetProperty("rtffcset", out JsonElement rtffcset) ? rtffcset.GetInt32() : 0 });
             data.Pages.Sort((a, b) => a.Page.CompareTo(b.Page));
+            if (root.TryGetProperty("alerts", out JsonElement alerts))
+                data.Alerts.AddRange(alerts.EnumerateArray().Select(a => a.GetString()));
             foreach (string[] f in ReadCsv(Path.Combine(folder, "bars-1min.csv")))
                 Add(data.Bars, f[0], new Bar { Time = DateTime.ParseExact(f[1], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = int.Parse(f[2]), High = int.Parse(f[3]), Low = int.Parse(f[4]), Close = int.Parse(f[5]), Volume = long.Parse(f[6]) });
             foreach (string[] f in ReadCsv(Path.Combine(folder, "ticks.csv")))
