@@ -60,6 +60,9 @@ namespace Aspen.Tests
             var story = (NewsStoryEventArgs)e;
             Assert.True(story.Success);
             Assert.Equal("IBM wins cloud contract\n\nIBM said on Wednesday it won a multi-year cloud contract.", story.Body);
+            handler.RequestFeedName("IBM wins cloud contract"); // the same story asked by its name (a numbered-story request)
+            Assert.True(events.TryTake(out e, 5000));
+            Assert.Equal(story.Body, ((NewsStoryEventArgs)e).Body);
             handler.Dispose();
         }
 
