@@ -156,23 +156,21 @@ namespace SelreVel.IO
         }
     }
 
-    internal class ClientDataFile : IAspenFile
+    /// <summary>A file or folder of the client data: what both do through the file system's handler.</summary>
+    internal abstract class ClientDataNode
     {
-        private readonly ClientDataFileSystem fileSystem;
-        private readonly string path;
+        protected readonly ClientDataFileSystem fileSystem;
+        protected readonly string path;
 
-        internal ClientDataFile(ClientDataFileSystem fileSystem, string path)
+        protected ClientDataNode(ClientDataFileSystem fileSystem, string path)
         {
             this.fileSystem = fileSystem;
             this.path = path;
         }
 
-        public bool IsDirectory { get { return false; } }
         public bool IsReadPermission { get { return true; } }
         public bool IsWritePermission { get { return true; } }
-        public string Extension { get { return Path.GetExtension(path); } }
         public string FullName { get { return path; } }
-        public string Name { get { return Path.GetFileName(path); } }
         public string Description { get { return path; } }
 
         public bool Delete(out string errString)
@@ -186,7 +184,26 @@ namespace SelreVel.IO
         {
             ClientDataResponse resp = fileSystem.Handler.ClientDataRename(ClientDataFileSystem.USER_BRANCH, path, newPath);
             errString = (resp != null && resp.Success) ? "" : "Can't rename " + path;
-            return errString.Length == 0 ? new ClientDataFile(fileSystem, newPath) : null;
+            return errString.Length == 0 ? At(newPath) : null;
+        }
+
+        /// <summary>the same kind of node at another path</summary>
+        protected abstract IAspenNode At(string newPath);
+    }
+
+    internal class ClientDataFile : ClientDataNode, IAspenFile
+    {
+        internal ClientDataFile(ClientDataFileSystem fileSystem, string path) : base(fileSystem, path)
+        {
+        }
+
+        public bool IsDirectory { get { return false; } }
+        public string Extension { get { return Path.GetExtension(path); } }
+        public string Name { get { return Path.GetFileName(path); } }
+
+        protected override IAspenNode At(string newPath)
+        {
+            return new ClientDataFile(fileSystem, newPath);
         }
 
         public byte[] ReadBytes()
@@ -236,37 +253,19 @@ namespace SelreVel.IO
         }
     }
 
-    internal class ClientDataDirectory : IAspenDirectory
+    internal class ClientDataDirectory : ClientDataNode, IAspenDirectory
     {
-        private readonly ClientDataFileSystem fileSystem;
-        private readonly string path;
-
-        internal ClientDataDirectory(ClientDataFileSystem fileSystem, string path)
+        internal ClientDataDirectory(ClientDataFileSystem fileSystem, string path) : base(fileSystem, path)
         {
-            this.fileSystem = fileSystem;
-            this.path = path;
         }
 
         public bool IsDirectory { get { return true; } }
-        public bool IsReadPermission { get { return true; } }
-        public bool IsWritePermission { get { return true; } }
         public string Extension { get { return ""; } }
-        public string FullName { get { return path; } }
         public string Name { get { return Path.GetFileName(path.TrimEnd('/')); } }
-        public string Description { get { return path; } }
 
-        public bool Delete(out string errString)
+        protected override IAspenNode At(string newPath)
         {
-            ClientDataResponse resp = fileSystem.Handler.ClientDataDelete(ClientDataFileSystem.USER_BRANCH, path);
-            errString = (resp != null && resp.Success) ? "" : "Can't delete " + path;
-            return errString.Length == 0;
-        }
-
-        public IAspenNode Rename(string newPath, out string errString)
-        {
-            ClientDataResponse resp = fileSystem.Handler.ClientDataRename(ClientDataFileSystem.USER_BRANCH, path, newPath);
-            errString = (resp != null && resp.Success) ? "" : "Can't rename " + path;
-            return errString.Length == 0 ? new ClientDataDirectory(fileSystem, newPath) : null;
+            return new ClientDataDirectory(fileSystem, newPath);
         }
 
         public List<IAspenNode> GetFileSystemEntries(out string errString)
