@@ -46,6 +46,20 @@ namespace SelreVel.Core.API.ClientData
             return new ClientDataResponse(resps.Count > 0 && resps.TrueForAll(r => r.wasSuccessful()));
         }
 
+        /// <summary>the data of all the answers' segments, one after another</summary>
+        private ClientDataResponse Data(BaseClientSynchRqst rqst)
+        {
+            List<ClientDataResp> resps = Ask(rqst);
+            if (resps.Count == 0 || !resps.TrueForAll(r => r.wasSuccessful()))
+                return new ClientDataResponse(false);
+            using (MemoryStream ms = new MemoryStream())
+            {
+                foreach (ClientDataResp resp in resps)
+                    ms.Write(resp.Data, 0, resp.Data.Length);
+                return new ClientDataResponse(ms.ToArray());
+            }
+        }
+
         public ClientDataResponse ClientDataWriteFile(int branch, string path, byte[] data)
         {
             foreach (ClientDataWriteFileRqst rqst in ClientDataWriteFileRqst.factory(branch, path, data))
@@ -59,15 +73,7 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataGetFile(int branch, string path)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataGetFileRqst(branch, path));
-            if (resps.Count == 0 || !resps.TrueForAll(r => r.wasSuccessful()))
-                return new ClientDataResponse(false);
-            using (MemoryStream ms = new MemoryStream())
-            {
-                foreach (ClientDataResp resp in resps)
-                    ms.Write(resp.Data, 0, resp.Data.Length);
-                return new ClientDataResponse(ms.ToArray());
-            }
+            return Data(new ClientDataGetFileRqst(branch, path));
         }
 
         public ClientDataResponse ClientDataGetFileInfo(int branch, string path)
@@ -91,15 +97,7 @@ namespace SelreVel.Core.API.ClientData
 
         public ClientDataResponse ClientDataDir(int branch, string path, bool recursive)
         {
-            List<ClientDataResp> resps = Ask(new ClientDataDirRqst(branch, path, recursive));
-            if (resps.Count == 0 || !resps.TrueForAll(r => r.wasSuccessful()))
-                return new ClientDataResponse(false);
-            using (MemoryStream ms = new MemoryStream())
-            {
-                foreach (ClientDataResp resp in resps)
-                    ms.Write(resp.Data, 0, resp.Data.Length);
-                return new ClientDataResponse(ms.ToArray());
-            }
+            return Data(new ClientDataDirRqst(branch, path, recursive));
         }
 
         public ClientDataResponse ClientDataCreateDir(int branch, string path)
