@@ -98,6 +98,9 @@ namespace mellaRex
             }
         }
 
+        /// <summary>the client's requests as read from their JSON</summary>
+        private static readonly JsonSerializer Reader = JsonSerializer.Create(new JsonSerializerSettings { Converters = { new BarWidthConverter() } });
+
         /// <summary>The message a client's JSON line names in MsgName; null, with the reason in info, if none.</summary>
         public static object JSONToObject(string json, out string info)
         {
@@ -113,7 +116,7 @@ namespace mellaRex
                     return null;
                 }
                 obj.Remove(MSG_NAME);
-                return obj.ToObject(type, JsonSerializer.Create(new JsonSerializerSettings { Converters = { new BarWidthConverter() } }));
+                return obj.ToObject(type, Reader);
             }
             catch (Exception ex)
             {
