@@ -191,6 +191,33 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void FiveMinuteBarsFromTicksAnsweredOnce()
+        {
+            // the day's first 5-minute bars, asked from 09:36: the minute forward of the start is asked once, and no more
+            Start();
+            Ask("{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"MSFT\"]}", "GetSymbolResponse");
+            string request = "{\"MsgName\":\"GetBarsRequest\",\"RequestID\":\"x5m\",\"Symbol\":\"MSFT\",\"BarWidth\":5,\"BarBack\":3,\"RequestTime\":\"2024-03-06T09:36:00\"}";
+            Assert.Equal(new[] { "09:30", "09:35" }, Ask(request, "GetBarsResponse")["TimeSeries"].Select(b => ((string)b).Substring(11, 5)));
+            Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "GetBarsResponse");
+        }
+
+        [Fact]
+        public void FundamentalsAnsweredSoASymbolRegisteredAgainHasItsFundamentalFields()
+        {
+            Start();
+            string register = "{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}";
+            Ask(register, "GetSymbolResponse");
+            Answers(500);
+            // the fields beside the instrument's data (time-and-sales ticks, news) are sent once the symbol has its fundamentals
+            requests.Add(register);
+            JObject fields;
+            do
+                fields = Answer("NotifyQuoteSymbol");
+            while (!fields["FieldValuePair"].Any(f => ((string)f).StartsWith("089")));
+            Assert.Contains("089False", fields["FieldValuePair"].ToObject<string[]>());
+        }
+
+        [Fact]
         public void MonthlyQuarterlyAndYearlyBars()
         {
             Start();

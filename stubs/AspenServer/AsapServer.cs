@@ -186,6 +186,9 @@ namespace AspenServer
         // the sessions' time zone: Aspen's zone 11 (GMT, no summer time), the clock of the data file's times
         private const int TZ_GMT = 11;
         private const int TYPE_STOCK = 1, MASK_STOCK = 2;
+        // GetFund's layout: the instrument number (25); GetFundResp's: the packed fundamentals (17)
+        private const int FUND_INUM_OFFSET = 25;
+        private const int FUND_DATA_OFFSET = 17;
         // NewsNotice's layout: story id, feed number, time, size, category/deletion/keyword counts, then categories, headline, keywords
         private const int NEWS_HANDLE_OFFSET = 17;
         private const int NEWS_NUMBER_OFFSET = 21;
@@ -357,6 +360,9 @@ namespace AspenServer
                 case ServiceCode.GET_SYMBOL:
                     SymbolInfo found = server.Data.FindSymbol(new GetSymbolRqst(rqst.Bytes).Symbol);
                     Send(found == null ? Failure(rqst, RetCodes.SubscriptionCCy) : Answer(rqst, new GetSymbolResp(rqst.Seqnum, found.Inum)));
+                    break;
+                case ServiceCode.GET_FUND:
+                    Fund(rqst);
                     break;
                 case ServiceCode.GET_NEWS_INDEX:
                     NewsIndex(new GetNewsIndexRqst(rqst.Bytes));
@@ -591,7 +597,7 @@ namespace AspenServer
             uint exclude = rqst.ExcludeMask;
             // an end before the start asks backwards from the start: the newest tick first
             bool reverse = rqst.EndTime < rqst.StartTime;
-            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => (reverse ? t.Time <= rqst.StartTime && t.Time >= rqst.EndTime : t.Time >= rqst.StartTime && t.Time <= rqst.EndTime)
+            List<Tick> ticks = (all ?? new List<Tick>()).Where(t => (reverse ? t.Time <= rqst.StartTime && t.Time >= rqst.EndTime : t.Time >= rqst.StartTime && t.Time < rqst.EndTime)
                 && !(t.Bate == 'T' && (exclude & GetTicksRqst.EXCLUDE_TRADE) != 0)
                 && !(t.Bate == 'B' && (exclude & GetTicksRqst.EXCLUDE_BID) != 0)
                 && !(t.Bate == 'A' && (exclude & GetTicksRqst.EXCLUDE_ASK) != 0)
@@ -670,6 +676,22 @@ namespace AspenServer
                     watched.Add(symbol.Inum);
                 StartReplay();
             }
+        }
+
+        /// <summary>the instrument's fundamentals in LegacyFundamentalData's packing: inum, symbol, then name and value pairs, each string ending in a zero byte</summary>
+        private void Fund(BaseClientSynchRqst rqst)
+        {
+            SymbolInfo symbol = server.Data.FindInum(BytePacker.unpack4ByteNum(rqst.Bytes, FUND_INUM_OFFSET));
+            if (symbol == null)
+            {
+                Send(Failure(rqst, RetCodes.SubscriptionCCy));
+                return;
+            }
+            byte[] strings = Encoding.Latin1.GetBytes(string.Concat(new[] { symbol.Symbol }.Concat(symbol.Fundamentals.SelectMany(f => new[] { f.Key, f.Value })).Select(t => t + "\0")));
+            var resp = Answer(rqst, new BaseServerSynchResp(FUND_DATA_OFFSET + 4 + strings.Length));
+            BytePacker.pack4ByteNum(resp.Bytes, FUND_DATA_OFFSET, symbol.Inum);
+            strings.CopyTo(resp.Bytes, FUND_DATA_OFFSET + 4);
+            Send(resp);
         }
 
         /// <summary>the main response, then each exchange with its trading sessions (minutes of the day)</summary>

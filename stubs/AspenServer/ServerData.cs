@@ -25,6 +25,8 @@ namespace AspenServer
         public string Exchange;
         public int Units;
         public int HolidayId;
+        /// <summary>the symbol's fundamentals, names and values (none where the data file gives none)</summary>
+        public Dictionary<string, string> Fundamentals;
     }
 
     public sealed class Bar
@@ -101,7 +103,8 @@ namespace AspenServer
             foreach (JsonElement a in root.GetProperty("accounts").EnumerateArray())
                 data.Accounts.Add(new Account { Login = a.GetProperty("login").GetString(), Password = a.GetProperty("password").GetString(), Features = a.GetProperty("features").GetInt32(), Profile = a.GetProperty("profile").GetString() });
             foreach (JsonElement s in root.GetProperty("symbols").EnumerateArray())
-                data.Symbols.Add(new SymbolInfo { Symbol = s.GetProperty("symbol").GetString(), Inum = s.GetProperty("inum").GetInt32(), Name = s.GetProperty("name").GetString(), Exchange = s.GetProperty("exchange").GetString(), Units = s.GetProperty("units").GetInt32(), HolidayId = s.GetProperty("holidayId").GetInt32() });
+                data.Symbols.Add(new SymbolInfo { Symbol = s.GetProperty("symbol").GetString(), Inum = s.GetProperty("inum").GetInt32(), Name = s.GetProperty("name").GetString(), Exchange = s.GetProperty("exchange").GetString(), Units = s.GetProperty("units").GetInt32(), HolidayId = s.GetProperty("holidayId").GetInt32(),
+                    Fundamentals = s.TryGetProperty("fundamentals", out JsonElement fund) ? fund.EnumerateObject().ToDictionary(f => f.Name, f => f.Value.GetString()) : new Dictionary<string, string>() });
             foreach (JsonElement h in root.GetProperty("holidays").EnumerateArray())
                 data.Holidays.Add(new HolidayList { Id = h.GetProperty("id").GetInt32(), Name = h.GetProperty("name").GetString(), Dates = h.GetProperty("dates").EnumerateArray().Select(d => DateTime.ParseExact(d.GetString(), "yyyy-MM-dd", CultureInfo.InvariantCulture)).ToArray() });
             foreach (JsonElement n in root.GetProperty("news").EnumerateArray())

@@ -467,7 +467,7 @@ namespace SelreVel.Core.BaseCache.Instruments
                         StringBuilder sb = new StringBuilder();
                         BaseFieldUpdate fieldUpdate = null;
                         var scale = AspenScale.scaleFactory(InstData.Scale);
-                        List<TimeAndSalesTick> ticks = mtabNew.NewTicksSinceLastUpdate(mtabOld);
+                        List<TimeAndSalesTick> ticks = mtabNew == null ? null : mtabNew.NewTicksSinceLastUpdate(mtabOld);
                         if (ticks != null && ticks.Count > 0)
                         {
                             for (int j = 0; j < ticks.Count; j++)
