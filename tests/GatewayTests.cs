@@ -346,5 +346,16 @@ namespace Aspen.Tests
             Assert.Equal(bars.Select(five => five.First().Open / 100.0), candle["Lines"].First()["Data"].ToObject<double[]>().Take(2));
             Assert.Equal(bars.Select(five => five.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>().Take(2));
         }
+
+        [Fact]
+        public void AChartOfAnUnknownSymbolAnsweredWithItsStateAndReason()
+        {
+            Start();
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C3\",\"Symbols\":[\"NOPE\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWidth\":{\"WidthType\":\"DAILY\",\"BarWidth\":1},\"BarWindow\":{\"RefBarTime\":\"2024-03-08T16:00:00\",\"BarsBack\":5}}");
+            JObject symbol = Answer("SymbolData");
+            Assert.Equal("NOPE", (string)symbol["Symbol"]);
+            Assert.Equal((int)SelreVel.Core.API.Instruments.InstState.NOT_FOUND, (int)symbol["State"]);
+            Assert.Equal("Symbol NOPE not found (107)", (string)symbol["ErrorMessage"]);
+        }
     }
 }

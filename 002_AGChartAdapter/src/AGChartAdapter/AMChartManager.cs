@@ -2,6 +2,7 @@ using System;
 
 using ELNODOR.ChartAdapter.Message;
 using SelreVel.Charts.DataModels;
+using SelreVel.Charts.Models;
 using SelreVel.Charts.ViewModels;
 using SelreVel.WebServer;
 
@@ -67,6 +68,18 @@ namespace ELNODOR.ChartAdapter
                 return;
             }
             this.amClient.SendMsgToClient(PrepareLayerUpdate(layer, flag));
+        }
+
+        /// <summary>The layer's symbols, with their state (an unknown one's reason), once an instrument of it changed.</summary>
+        public override void InstrumentChanged(int layer)
+        {
+            foreach (ChartExpression expr in Chart.Layer(layer).Expressions)
+                this.amClient.SendMsgToClient(PrepareSymbolUpdate(expr));
+        }
+
+        public override void SendPriceUpdate(ChartExpression expr, int layer, int panel)
+        {
+            this.amClient.SendMsgToClient(PreparePriceUpdate(expr));
         }
 
         /// <summary>The whole chart to the client.</summary>
