@@ -364,6 +364,8 @@ namespace Aspen.Tests
             Start();
             JObject update;
             requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C1\",\"Symbols\":[\"MSFT\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWidth\":{\"WidthType\":\"MINUTE\",\"BarWidth\":5},\"BarWindow\":{\"RefBarTime\":\"2024-03-06T16:00:00\",\"BarsBack\":3}}");
+            // the symbol's price, its contract's last trade, once its data came
+            Assert.Equal(data.Fields(data.FindSymbol("MSFT"))["trade"] / 100.0, (double)Answer("PriceData")["Price"]);
             do
                 update = Answer("ChartLayerUpdate");
             while (update["Layer"]["Times"].Count() != 4);

@@ -4,6 +4,7 @@ using System.Linq;
 using SelreVel.Charts.Models;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
+using SelreVel.Core.API.Price;
 using SelreVel.Core.API.TSC;
 using SelreVel.Core.API.Util;
 using SelreVel.Studies;
@@ -193,6 +194,17 @@ namespace SelreVel.Charts.ViewModels
             if (this.started && e.WhatChanged == InstEventArgs.ChangedVals.INST_DATA && e.BaseInst.InstData != null && this.watching.Add(expr))
             {
                 StartBars(e.BaseInst);
+            }
+            if (e.WhatChanged == InstEventArgs.ChangedVals.INST_DATA && e.BaseInst.InstData != null)
+            {
+                // the expression's price follows its instrument's last trade
+                AspenPrice price = new AspenPrice(e.BaseInst.InstData.Last, AspenScale.scaleFactory(e.BaseInst.InstData.Scale));
+                if (!price.Equals(expr.Price))
+                {
+                    expr.Price = price;
+                    if (PriceUpdateHandler != null)
+                        PriceUpdateHandler(expr, this.layerIndex, this.panels.FindIndex(p => p.MasterStudyGroup.Expression == expr));
+                }
             }
             if (InstrumentChangedHandler != null)
                 InstrumentChangedHandler(this.layerIndex);
