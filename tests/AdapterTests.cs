@@ -97,12 +97,10 @@ namespace Aspen.Tests
             Assert.Equal("MSFT", quote("MSFT").UpdatedFieldValuePairs[0]);
             Assert.True(SpinWait.SpinUntil(() => answers.OfType<AspenSymbolResponse>().Any(a => a.Symbol == "NOPE" && a.ErrorMessage != ""), 5000));
 
-            // a snapshot's values come when it ends (its data follows its state)
-            Assert.True(SpinWait.SpinUntil(() => answers.OfType<AspenSymbolResponse>().Any(a => a.Symbol == "IBM"), 5000));
-            Thread.Sleep(300);
-            Assert.Null(quote("IBM"));
+            // a snapshot's values come once it is watched, and again when it ends
+            Assert.True(SpinWait.SpinUntil(() => quote("IBM") != null, 5000));
             hub.EndSnapshotSymbols(new List<string> { "IBM" }, null);
-            Assert.Equal("IBM", quote("IBM").UpdatedFieldValuePairs[0]);
+            Assert.Equal(2, answers.OfType<AspenQuoteDataResponse>().Count(a => a.Symbol == "IBM"));
             hub.EndWatchingSymbols();
             AMClientManager.Instance.RemoveChartClient("S2");
         }
@@ -171,6 +169,7 @@ namespace Aspen.Tests
             Assert.True(SpinWait.SpinUntil(() => answers.OfType<ChartLayerUpdate>().Any(u => u.Layer.Times.Count == 3), 5000));
 
             chartClient.ProcessBravilioChartRequest(new AddStudyRequest { ChartID = "C2", StudyID = "VOLUME" });
+            Assert.True(SpinWait.SpinUntil(() => answers.OfType<ChartData>().Any(), 5000));
             StudyFullUpdate volume = (StudyFullUpdate)answers.OfType<ChartData>().Single().Layers[0].Panels[0].StudyGroups[0].Studies.Last();
             Assert.Equal("VOLUME", volume.ID);
             Assert.Equal(data.Bars["IBM"].GroupBy(b => b.Time.Date).Select(day => (double)day.Sum(b => b.Volume)), volume.Lines[0].Data);

@@ -160,6 +160,30 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void QuoteSnapshotAnsweredWithItsFieldsOnce()
+        {
+            // the symbol is found after it was asked: once watched, the snapshot's fields come, and no updates after them
+            Start();
+            requests.Add("{\"MsgName\":\"BravilioQuoteRequest\",\"CmdType\":\"WATCH_SYMBOLS\",\"Symbols\":[\"IBM\"],\"Fields\":[0,5,6],\"IsSnapshot\":true}");
+            Assert.Equal("IBM", (string)Answer("AspenQuoteDataResponse")["UpdatedFieldValuePairs"]["0"]);
+            Assert.DoesNotContain(Answers(1000), a => (string)a["MsgName"] == "AspenQuoteDataResponse");
+        }
+
+        [Fact]
+        public void QuoteDescriptionAndExchangeOfASymbol()
+        {
+            Start();
+            string register = "{\"MsgName\":\"RegisterQuoteSymbol\",\"symbol\":[\"IBM\"]}";
+            Ask(register, "GetSymbolResponse");
+            // the exchanges reach the session's core after its login: a symbol's fields answered before them name its exchange's number
+            var fields = new HashSet<string>();
+            for (int i = 0; i < 10 && !fields.Contains("025NYSE"); i++, requests.Add(register))
+                for (fields.Clear(); !fields.Any(f => f.StartsWith("026")); )
+                    fields.UnionWith(Answer("NotifyQuoteSymbol")["FieldValuePair"].ToObject<string[]>());
+            Assert.Superset(new HashSet<string> { "023International Business Machines", "025NYSE", "026New York Stock Exchange" }, fields);
+        }
+
+        [Fact]
         public void QuoteMacroExpandedToItsSymbols()
         {
             Start();
@@ -374,6 +398,17 @@ namespace Aspen.Tests
             var bars = data.Bars["MSFT"].Where(b => b.Time >= new DateTime(2024, 3, 6, 15, 50, 0) && b.Time.Date == new DateTime(2024, 3, 6)).GroupBy(b => b.Time.Minute / 5).ToList();
             Assert.Equal(bars.Select(five => five.First().Open / 100.0), candle["Lines"].First()["Data"].ToObject<double[]>().Take(2));
             Assert.Equal(bars.Select(five => five.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>().Take(2));
+        }
+
+        [Fact]
+        public void ADailyChartHasNoSlotOnTheServersHolidays()
+        {
+            Start();
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C2\",\"Symbols\":[\"IBM\"],\"StudyList\":[{\"StudyID\":\"CANDLE\"}],\"BarWidth\":{\"WidthType\":\"DAILY\",\"BarWidth\":1},\"BarWindow\":{\"RefBarTime\":\"2024-03-06T16:00:00\",\"BarsBack\":15}}");
+            List<DateTime> days = Answer("ChartLayerUpdate")["Layer"]["Times"].Select(t => DateTimeOffset.FromUnixTimeMilliseconds((long)t).UtcDateTime.Date).ToList();
+            // the weekdays back from March 6, without 2024-02-19 (Presidents' Day in the data's holidays)
+            Assert.Equal(new DateTime(2024, 2, 16), days[2]);
+            Assert.Equal(new DateTime(2024, 2, 20), days[3]);
         }
 
         [Fact]

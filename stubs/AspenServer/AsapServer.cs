@@ -162,7 +162,7 @@ namespace AspenServer
         private const int PAGE_BODY_OFFSET = 154;
         private const int PAGE_COLUMNS = 80;
         // GetExchangeInfoResp's layout: the main response (count, name and description block sizes), then one per exchange:
-        // index, holiday table, zone, filter, type, 4 open/close/duration sets, name and description
+        // index, exchange number, holiday id, filter, type, 4 open/close/duration sets, name and description
         private const int EX_COUNT_OFFSET = 17;
         private const int EX_NAME_BLOCK_OFFSET = 19;
         private const int EX_DESCRIPTION_BLOCK_OFFSET = 21;
@@ -174,11 +174,13 @@ namespace AspenServer
         private const int EX_OCA_OFFSET = 25;
         private const int EX_NAME_OFFSET = 49;
         // GetContractResp's layout: auto update (17), the contract (19) in the server's 512-byte master-table layout
-        // (LegacyInstrument): inum, symbol, type, union mask, scale, holiday id, last, trade, bid, ask, high, low, prev, open, last time, volume
+        // (LegacyInstrument): inum, symbol (its description after its zero byte), type, union mask, exchange, scale, holiday id, last, trade,
+        // bid, ask, high, low, prev, open, last time, volume
         private const int CONTRACT_AUTO_UPDATE_OFFSET = 17;
         private const int CONTRACT_OFFSET = 19;
         private const int MTAB_LEN = 512;
-        private const int MTAB_SYMBOL = 4, MTAB_TYPE = 46, MTAB_UNION_MASK = 74, MTAB_SCALE = 80, MTAB_HOL_ID = 82, MTAB_LAST = 93,
+        private const int MTAB_SYMBOL_LEN = 42;
+        private const int MTAB_SYMBOL = 4, MTAB_TYPE = 46, MTAB_UNION_MASK = 74, MTAB_EXCHANGE = 76, MTAB_SCALE = 80, MTAB_HOL_ID = 82, MTAB_LAST = 93,
             MTAB_TRADE = 97, MTAB_BID = 101, MTAB_ASK = 105, MTAB_HIGH = 109, MTAB_LOW = 113, MTAB_PREV = 117, MTAB_OPEN = 125,
             MTAB_LAST_TIME = 129, MTAB_VOLUME = 141;
         // the trading sessions (open, close: minutes since midnight, 2 bytes each; time zone 1 byte), at most four
@@ -647,12 +649,14 @@ namespace AspenServer
             byte[] b = resp.Bytes;
             BytePacker.pack2ByteNum(b, CONTRACT_AUTO_UPDATE_OFFSET, updates ? 1 : 0);
             BytePacker.pack4ByteNum(b, CONTRACT_OFFSET, symbol.Inum);
-            BytePacker.writeString(b, symbol.Symbol, CONTRACT_OFFSET + MTAB_SYMBOL, 42);
+            BytePacker.writeString(b, symbol.Symbol, CONTRACT_OFFSET + MTAB_SYMBOL, MTAB_SYMBOL_LEN);
+            BytePacker.writeString(b, symbol.Name, CONTRACT_OFFSET + MTAB_SYMBOL + symbol.Symbol.Length + 1, MTAB_SYMBOL_LEN - symbol.Symbol.Length - 1);
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_TYPE, TYPE_STOCK);
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_UNION_MASK, MASK_STOCK);
             BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_SCALE, symbol.Units);
             b[CONTRACT_OFFSET + MTAB_HOL_ID] = (byte)symbol.HolidayId;
             Exchange exchange = server.Data.Exchanges.FirstOrDefault(e => e.Name == symbol.Exchange);
+            BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_EXCHANGE, ExchangeNumber(exchange));
             for (int k = 0; exchange != null && k < exchange.Sessions.Length && k < MTAB_MAX_PERIODS; k++)
             {
                 BytePacker.pack2ByteNum(b, CONTRACT_OFFSET + MTAB_OPN_CLS + k * MTAB_OPN_CLS_SIZE, exchange.Sessions[k][0]);
@@ -694,6 +698,12 @@ namespace AspenServer
             Send(resp);
         }
 
+        /// <summary>an exchange's number: its place in the data file's list from 1 (0, an in-house exchange, for none)</summary>
+        private int ExchangeNumber(Exchange exchange)
+        {
+            return server.Data.Exchanges.IndexOf(exchange) + 1;
+        }
+
         /// <summary>the main response, then each exchange with its trading sessions (minutes of the day)</summary>
         private void ExchangeInfo(BaseClientSynchRqst rqst)
         {
@@ -708,8 +718,8 @@ namespace AspenServer
                 Exchange e = exchanges[i];
                 var resp = Answer(rqst, new BaseServerSynchResp(EX_NAME_OFFSET + e.Name.Length + 1 + e.Description.Length + 1));
                 BytePacker.pack2ByteNum(resp.Bytes, EX_INDEX_OFFSET, i);
-                BytePacker.pack2ByteNum(resp.Bytes, EX_EXCHANGE_OFFSET, e.HolidayId);
-                resp.Bytes[EX_HOLIDAY_ID_OFFSET] = (byte)i;
+                BytePacker.pack2ByteNum(resp.Bytes, EX_EXCHANGE_OFFSET, ExchangeNumber(e));
+                resp.Bytes[EX_HOLIDAY_ID_OFFSET] = (byte)e.HolidayId;
                 BytePacker.pack2ByteNum(resp.Bytes, EX_TYPE_OFFSET, e.Type);
                 for (int k = 0; k < 4; k++)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using SelreVel.Core.API.BarCaches;
+using SelreVel.Core.API.Exchange;
 using SelreVel.Core.API.Holiday;
 using SelreVel.Core.API.Instruments;
 using SelreVel.Core.API.Main;
@@ -199,6 +200,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     AddBarsResp((GetBarsResp)resp);
                 else if (resp is GetHolidaysResp)
                     HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
+                else if (resp.Rqst is GetExchangeInfoRqst)
+                    ExchangeCollection.Instance.Parse(resp as GetExchangeInfoResp ?? new GetExchangeInfoResp(resp.Bytes));
                 else if (resp.Rqst is GetSymbolRqst)
                     OnSymbolResp((GetSymbolRqst)resp.Rqst, resp);
                 else if (resp.Rqst is GetContractRqst)
@@ -412,6 +415,12 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                 return;
             inst.ApplyInstrumentData(data, inst.InstData == null, 0);
             NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_DATA, null);
+            if (inst.StillWatching && inst.State != InstState.WATCHING)
+            {
+                // watched before it was found: watched now that its contract came (as the gateway's contract answer does)
+                inst.SetWatching();
+                NotifyInstChanged(inst, InstEventArgs.ChangedVals.INST_STATE, null);
+            }
         }
 
         private void NotifyInstChanged(BaseInst inst, InstEventArgs.ChangedVals what, string message)

@@ -386,6 +386,9 @@ namespace SelreVel.Core.ServerConnection
 			SendMsgToServerDirectlyTCP (new GetServerVersionRqst (0));
 			SendMsgToServerDirectlyTCP (new GetServerTimeRqst (0));
 			SendMsgToServerDirectlyTCP (new GetServerInfoRqst (0));
+			// the holiday lists and the exchanges, read into HolidayCollection and ExchangeCollection (CacheMsgHandler)
+			SendMsgToServerDirectlyTCP (new GetHolidaysRqst (0));
+			SendMsgToServerDirectlyTCP (new GetExchangeInfoRqst (0));
 			lock (sendLock) {
 				while (waitingForValidation.Count > 0)
 					SendMsgToServerDirectlyTCP (waitingForValidation.Dequeue ());
