@@ -115,6 +115,12 @@ namespace ELNODOR.ChartAdapter
         /// <summary>a chart request of the client: a chart table made (or remade) for its symbols, a study added to a chart, a chart removed</summary>
         public void ProcessBravilioChartRequest(BravilioChartRequest rqst)
         {
+            // in turn on the core's thread, where the server's answers are handled: none comes before the chart that asks it is made
+            _client.CoreMain.CoreDQ.Enqueue(delegate (IAspenDisposable sender, object parms) { ProcessChartRequest(rqst); }, null, null);
+        }
+
+        private void ProcessChartRequest(BravilioChartRequest rqst)
+        {
             if (rqst is ChartTableRequest)
             {
                 ProcessChartTableRequest((ChartTableRequest)rqst);
