@@ -346,5 +346,26 @@ namespace Aspen.Tests
             Assert.Equal(bars.Select(five => five.First().Open / 100.0), candle["Lines"].First()["Data"].ToObject<double[]>().Take(2));
             Assert.Equal(bars.Select(five => five.Last().Close / 100.0), candle["Lines"].Last()["Data"].ToObject<double[]>().Take(2));
         }
+
+        private JObject ChartLayer(string studyID, string barWidth, string refBarTime, int widthType)
+        {
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C" + widthType + "\",\"Symbols\":[\"IBM\"],\"StudyList\":[{\"StudyID\":\"" + studyID + "\"}],\"BarWidth\":" + barWidth
+                + ",\"BarWindow\":{\"RefBarTime\":\"" + refBarTime + "\",\"BarsBack\":10}}");
+            JObject update;
+            do
+                update = Answer("ChartLayerUpdate");
+            while ((int)update["Layer"]["BarWidth"]["Type"] != widthType);
+            return update;
+        }
+
+        [Fact]
+        public void AChartOverAWindowWithoutBarsAnsweredWithItsTimes()
+        {
+            // the server has no bars on 2024-03-07: its empty answer fulfils the request, the window's ten minutes come back
+            Start();
+            JToken times = ChartLayer("CANDLE", "{\"WidthType\":\"MINUTE\",\"BarWidth\":1}", "2024-03-07T16:00:00", 1)["Layer"]["Times"];
+            Assert.Equal(new DateTimeOffset(2024, 3, 7, 15, 50, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), (double)times[0]);
+            Assert.Equal(new DateTimeOffset(2024, 3, 7, 15, 59, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), (double)times[9]);
+        }
     }
 }

@@ -170,7 +170,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                 && args.Type == RequestBarArgs.RqstType.StartEnd)
             {
                 // more on the server: splice what came and ask for the rest
-                args.Inst.SpliceBarCache(batch.Cache, args.StartTime, batch.NextStartTime, -1);
+                if (batch.Cache.Count > 0)
+                    args.Inst.SpliceBarCache(batch.Cache, args.StartTime, batch.NextStartTime, -1);
                 SendBarsRqst(new RequestBarArgs(args.Inst, batch.NextStartTime, args.EndTime, args.BarWidth, args.MessageID, args.Type),
                     batch.NextStartTime, args.EndTime, 0);
                 return;
@@ -182,8 +183,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
                     start = batch.Cache.OldestBar.Time;
                 if (args.Type == RequestBarArgs.RqstType.BarsFwd)
                     end = batch.Cache.NewestBar.Time;
+                args.Inst.SpliceBarCache(batch.Cache, start, end, args.MessageID);
             }
-            args.Inst.SpliceBarCache(batch.Cache, start, end, args.MessageID);
             args.Inst.BarRequestFulfilled(args.MessageID);
         }
 
