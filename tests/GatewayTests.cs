@@ -359,6 +359,18 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void RenkoKagiLineBreakAndTimeAndSalesChartsBuiltFromTheServersTicks()
+        {
+            // their bars are the server's ticks, asked as ticks: each chart answers with its bars
+            Start();
+            foreach (var (width, type) in new[] { ("RENKO", 11), ("KAGI", 12), ("LINE_BREAK", 13) })
+                Assert.NotEmpty(ChartLayer("CANDLE", "{\"WidthType\":\"" + width + "\",\"BarWidth\":1,\"PFBoxSize\":0.05}", "2024-03-06T16:00:00", type)["Layer"]["Times"]);
+            JObject sales = ChartLayer("TIC", "{\"WidthType\":\"TIME_AND_SALES\",\"BarWidth\":0}", "2024-03-06T16:00:00", 0);
+            // the time-and-sales chart: the last ten trades
+            Assert.Equal(data.Ticks["IBM"].Where(t => t.Bate == 'T').Select(t => t.Price / 100.0).TakeLast(10), sales["Layer"]["Panels"][0]["StudyGroups"][0]["Studies"][0]["Lines"][3]["Data"].ToObject<double[]>());
+        }
+
+        [Fact]
         public void AChartOverAWindowWithoutBarsAnsweredWithItsTimes()
         {
             // the server has no bars on 2024-03-07: its empty answer fulfils the request, the window's ten minutes come back

@@ -229,7 +229,7 @@ namespace AspenServer
                     AspenMsg msg;
                     while ((msg = splitter.nextMsg()) != null)
                     {
-                        if (!Handle(msg))
+                        if (!HandleOrFail(msg))
                         {
                             client.Close();
                             return;
@@ -292,6 +292,21 @@ namespace AspenServer
             var resp = Answer(rqst, new BaseServerSynchResp(AspenMsg.HEADER_LEN));
             resp.ServiceRetCode = (int)code;
             return resp;
+        }
+
+        /// <summary>a request that cannot be served is answered with a failure, as a service that the server lacks: the session and the server go on</summary>
+        private bool HandleOrFail(AspenMsg msg)
+        {
+            try
+            {
+                return Handle(msg);
+            }
+            catch (Exception e) when (msg is BaseClientSynchRqst && !(e is IOException || e is ObjectDisposedException))
+            {
+                Console.Error.WriteLine("AspenServer: can't serve " + msg + ": " + e.Message);
+                Send(Failure((BaseClientSynchRqst)msg, RetCodes.ServerUnavailable));
+                return true;
+            }
         }
 
         /// <returns>false when the session ends</returns>

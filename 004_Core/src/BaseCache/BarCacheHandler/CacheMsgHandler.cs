@@ -21,8 +21,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 {
     /// <summary>
     /// Between the instruments and the server: keeps the instruments of the core, turns their bar requests into
-    /// GetBarsRqst messages and the GetBarsResp answers back into bar caches spliced into the instruments, and
-    /// hands the other responses and notices to the handlers registered for them.
+    /// GetBarsRqst messages (GetTicksRqst for the time-and-sales and zero-minute widths) and the answers back into bar
+    /// caches spliced into the instruments, and hands the other responses and notices to the handlers registered for them.
     /// </summary>
     internal partial class CacheMsgHandler
     {
@@ -38,6 +38,7 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
             internal int[] Open, Close, High, Low, OpenInt, TicksOrVol;
             internal DateTime[] Times;
             internal BarCache Cache;
+            internal GetTickRespBatch Ticks;
         }
 
         /// <summary>How the bar updates of the instruments are paced.</summary>
@@ -115,10 +116,24 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 
         private void SendBarsRqst(RequestBarArgs args, DateTime start, DateTime end, uint maxBars)
         {
-            GetBarsRqst rqst = new GetBarsRqst(args.Inst.LookupInum, maxBars, start, end, ServerBarWidth(args.BarWidth), args.Inst.Id, args.MessageID.ToString());
             BarBatch batch = new BarBatch();
             batch.Args = args;
-            batch.Cache = new BarCache(coreMain, BarCache.BarWidthValOf(args.BarWidth));
+            BaseClientSynchRqst rqst;
+            if (args.BarWidth == BaseInst.PrimitiveBarWidth.TIME_AND_SALES || args.BarWidth == BaseInst.PrimitiveBarWidth.ZERO_MINUTE)
+            {
+                // no bars of these widths on the server: its ticks, asked as the gateway asks them (bars back: back from the reference time)
+                bool sales = args.BarWidth == BaseInst.PrimitiveBarWidth.TIME_AND_SALES, back = args.Type == RequestBarArgs.RqstType.BarsBack;
+                GetTicksRqst ticks = new GetTicksRqst(args.Inst.LookupInum, back ? end : start, back ? DateTime.MinValue : end, maxBars, sales ? (byte)30 : (byte)14, sales ? 22u : 32768u, args.Inst.Id, args.MessageID.ToString());
+                batch.Ticks = maxBars == 0 ? new GetTickRespBatch(coreMain, ticks, BarCache.BarWidthValOf(args.BarWidth))
+                    : new GetTickRespBatch(coreMain, ticks, BarCache.BarWidthValOf(args.BarWidth), maxBars, back);
+                batch.Cache = batch.Ticks.BatchBarCache;
+                rqst = ticks;
+            }
+            else
+            {
+                rqst = new GetBarsRqst(args.Inst.LookupInum, maxBars, start, end, ServerBarWidth(args.BarWidth), args.Inst.Id, args.MessageID.ToString());
+                batch.Cache = new BarCache(coreMain, BarCache.BarWidthValOf(args.BarWidth));
+            }
             barBatches[rqst] = batch;
             coreMain.MsgSender.SendMsgToServer(rqst);
         }
@@ -162,9 +177,31 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
             }
             if (batch.Field < 8 || resp.SignalBit)
                 return;
+            BatchRead(resp.Rqst, batch);
+        }
 
+        /// <summary>Reads one GetTicksResp of a batch: the header, then the selected items; a failure ends the request without ticks.</summary>
+        private void AddTicksResp(GetTicksResp resp)
+        {
+            BarBatch batch;
+            if (resp.Rqst == null || !barBatches.TryGetValue(resp.Rqst, out batch))
+                return;
+            if (resp.wasSuccessful())
+            {
+                batch.Ticks.Add(resp, coreMain.FlexLargeVol);
+                if (!batch.Ticks.IsCompletedBatch())
+                    return;
+                batch.Ticks.UpdateBarCache();
+                batch.NextStartTime = batch.Ticks.MoreDataOnServer() ? batch.Ticks.GetNextStartTime() : DateTime.MinValue;
+            }
+            BatchRead(resp.Rqst, batch);
+        }
+
+        /// <summary>A batch read whole: its bars go into the instrument's cache (none when it has none), the rest is asked for or the request fulfilled.</summary>
+        private void BatchRead(BaseClientSynchRqst rqst, BarBatch batch)
+        {
             BarBatch done;
-            barBatches.TryRemove(resp.Rqst, out done);
+            barBatches.TryRemove(rqst, out done);
             RequestBarArgs args = batch.Args;
             if (batch.NextStartTime != DateTime.MinValue && batch.NextStartTime <= args.EndTime
                 && args.Type == RequestBarArgs.RqstType.StartEnd)
@@ -198,6 +235,8 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
             {
                 if (resp is GetBarsResp)
                     AddBarsResp((GetBarsResp)resp);
+                else if (resp is GetTicksResp)
+                    AddTicksResp((GetTicksResp)resp);
                 else if (resp is GetHolidaysResp)
                     HolidayCollection.Instance.Parse((GetHolidaysResp)resp);
                 else if (resp.Rqst is GetSymbolRqst)
