@@ -421,5 +421,38 @@ namespace Aspen.Tests
             Assert.Equal((int)SelreVel.Core.API.Instruments.InstState.NOT_FOUND, (int)symbol["State"]);
             Assert.Equal("Symbol NOPE not found (107)", (string)symbol["ErrorMessage"]);
         }
+
+        private JObject ChartLayer(string studyID, string barWidth, string refBarTime, int widthType)
+        {
+            requests.Add("{\"MsgName\":\"ChartTableRequest\",\"ChartID\":\"C" + widthType + "\",\"Symbols\":[\"IBM\"],\"StudyList\":[{\"StudyID\":\"" + studyID + "\"}],\"BarWidth\":" + barWidth
+                + ",\"BarWindow\":{\"RefBarTime\":\"" + refBarTime + "\",\"BarsBack\":10}}");
+            JObject update;
+            do
+                update = Answer("ChartLayerUpdate");
+            while ((int)update["Layer"]["BarWidth"]["Type"] != widthType);
+            return update;
+        }
+
+        [Fact]
+        public void RenkoKagiLineBreakAndTimeAndSalesChartsBuiltFromTheServersTicks()
+        {
+            // their bars are the server's ticks, asked as ticks: each chart answers with its bars
+            Start();
+            foreach (var (width, type) in new[] { ("RENKO", 11), ("KAGI", 12), ("LINE_BREAK", 13) })
+                Assert.NotEmpty(ChartLayer("CANDLE", "{\"WidthType\":\"" + width + "\",\"BarWidth\":1,\"PFBoxSize\":0.05}", "2024-03-06T16:00:00", type)["Layer"]["Times"]);
+            JObject sales = ChartLayer("TIC", "{\"WidthType\":\"TIME_AND_SALES\",\"BarWidth\":0}", "2024-03-06T16:00:00", 0);
+            // the time-and-sales chart: the last ten trades
+            Assert.Equal(data.Ticks["IBM"].Where(t => t.Bate == 'T').Select(t => t.Price / 100.0).TakeLast(10), sales["Layer"]["Panels"][0]["StudyGroups"][0]["Studies"][0]["Lines"][3]["Data"].ToObject<double[]>());
+        }
+
+        [Fact]
+        public void AChartOverAWindowWithoutBarsAnsweredWithItsTimes()
+        {
+            // the server has no bars on 2024-03-07: its empty answer fulfils the request, the window's ten minutes come back
+            Start();
+            JToken times = ChartLayer("CANDLE", "{\"WidthType\":\"MINUTE\",\"BarWidth\":1}", "2024-03-07T16:00:00", 1)["Layer"]["Times"];
+            Assert.Equal(new DateTimeOffset(2024, 3, 7, 15, 50, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), (double)times[0]);
+            Assert.Equal(new DateTimeOffset(2024, 3, 7, 15, 59, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), (double)times[9]);
+        }
     }
 }
