@@ -63,7 +63,16 @@ namespace SelreVel.Core.API.Instruments {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode ();
+			unchecked {
+				int hash = 17;
+				hash = hash * 31 + Low;
+				hash = hash * 31 + Open;
+				hash = hash * 31 + High;
+				hash = hash * 31 + Close;
+				hash = hash * 31 + Ticks;
+				hash = hash * 31 + Time;
+				return hash;
+			}
 		}
 
 		public Int32 Low {
