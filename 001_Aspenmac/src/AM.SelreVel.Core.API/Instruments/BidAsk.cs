@@ -57,7 +57,14 @@ namespace SelreVel.Core.API.Instruments {
 		}
 
 		public override int GetHashCode() {
-			return base.GetHashCode ();
+			unchecked {
+				int hash = 17;
+				hash = hash * 31 + Delta;
+				hash = hash * 31 + Size;
+				hash = hash * 31 + TOD;
+				hash = hash * 31 + (Best ? 1 : 0);
+				return hash;
+			}
 		}
 
 		/// <summary>
