@@ -46,7 +46,7 @@ namespace SelreVel.Core.API.Instruments {
 				&& this.Yield ==  obj2.Yield;
 		}
 		public override int GetHashCode() {
-			return base.GetHashCode ();
+			return unchecked((Cents * 397) ^ (Doc * 31) ^ (Yield == 0f ? 0 : Yield.GetHashCode ()));
 		}
 
 		/// <summary>
