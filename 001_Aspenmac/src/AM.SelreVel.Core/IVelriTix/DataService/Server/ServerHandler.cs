@@ -674,7 +674,8 @@ namespace mellaRex
                 }
                 else
                 {
-                    getBarResp.TimeSeries = new List<string>();
+                    if (lstOfTimeSeries.Count == 0)
+                        getBarResp.TimeSeries = new List<string>();
                     getBarResp.Flag = 8;
                 }
                 
