@@ -129,7 +129,7 @@ namespace SelreVel.Core.API.Exchange
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return exchange.GetHashCode();
         }
 
         #region IComparable Members
