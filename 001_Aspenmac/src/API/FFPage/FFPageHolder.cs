@@ -110,7 +110,7 @@ namespace SelreVel.Core.API.FFPage
             //Get the Actual Body
             for (int x = 0; x < numOfBytes; x++)
             {
-                bodyCache[x] = (char)(sbyte)myData[BODY_OFFSET + x];
+                bodyCache[x] = (char)myData[BODY_OFFSET + x];
             }
 
             //Get the remaining FEED info - 4 bytes
