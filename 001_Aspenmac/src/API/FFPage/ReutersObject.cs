@@ -59,7 +59,13 @@ namespace SelreVel.Core.API.FFPage
                                 }
                             }
 
-                            index2 = int.Parse((new string(line[x + 1 + extraChar], 1)));
+                            int digitStart = x + 1 + extraChar;
+                            int digitEnd = digitStart;
+                            while (digitEnd < line.Length && line[digitEnd] >= '0' && line[digitEnd] <= '9')
+                            {
+                                digitEnd++;
+                            }
+                            index2 = int.Parse(line.Substring(digitStart, digitEnd - digitStart));
 
                             while ((line[x] != 0) && (line[x] != '`'))
                             {
