@@ -98,10 +98,10 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 			(int adjustment)
 		{
 			return new PlainBar (Time) {
-				open = open + adjustment,
-				high = high + adjustment,
-				low = low + adjustment,
-				close = close + adjustment,
+				open = open == int.MinValue ? open : open + adjustment,
+				high = high == int.MinValue ? high : high + adjustment,
+				low = low == int.MinValue ? low : low + adjustment,
+				close = close == int.MinValue ? close : close + adjustment,
 				ticksOrVol = this.ticksOrVol,
 				openInt = this.openInt,
 				buyVol = this.buyVol,

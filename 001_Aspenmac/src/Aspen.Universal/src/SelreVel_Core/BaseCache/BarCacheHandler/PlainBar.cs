@@ -68,10 +68,10 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
         {
             return new PlainBar(this.Time)
             {
-                open = open + adjustment,
-                high = high + adjustment,
-                low = low + adjustment,
-                close = close + adjustment,
+                open = open == int.MinValue ? open : open + adjustment,
+                high = high == int.MinValue ? high : high + adjustment,
+                low = low == int.MinValue ? low : low + adjustment,
+                close = close == int.MinValue ? close : close + adjustment,
                 ticksOrVol = ticksOrVol,
                 openInt = openInt
             };
