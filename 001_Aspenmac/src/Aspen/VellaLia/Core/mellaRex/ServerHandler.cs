@@ -449,7 +449,7 @@ namespace mellaRex
                 if (pageno != string.Empty)
                 {
                     int page = ffbuffer.Page;
-                    if (page > 10)
+                    if (page.ToString().Length > 2)
                     {
                         short num2 = short.Parse(page.ToString().Substring(2, page.ToString().Length - 2));
                         response.PageNo = pageno + num2.ToString();
