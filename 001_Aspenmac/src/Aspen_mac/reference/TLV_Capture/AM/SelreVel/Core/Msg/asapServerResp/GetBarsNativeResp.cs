@@ -54,7 +54,7 @@ namespace SelreVel.Core.Msg.asapServerResp {
 		} // end constructor
 
 		 
-		internal GetBarsNativeResp(String str, int seqOfNative) : base(COUNT_OFFSET + str.Length, seqOfNative) {
+		internal GetBarsNativeResp(String str, int seqOfNative) : base(COUNT_OFFSET + str.Length + 1, seqOfNative) {
              BytePacker.writeString(Bytes, str, COUNT_OFFSET, str.Length + 1);
              char[] delim = new char[] { '\u007c' };
              BytePacker.unpackString(Bytes, COUNT_OFFSET).Split(delim);
