@@ -473,7 +473,7 @@ namespace AspenServer
             if (newPassword.Any(b => b != 0))
                 server.ChangePassword(a, newPassword);
             account = a;
-            Send(Answer(rqst, new ValidateResponse(rqst.Seqnum, a.Features, " " + a.Profile)));
+            Send(Answer(rqst, new ValidateResponse(rqst.Seqnum, a.Features, a.Profile)));
             server.LoggedIn(a, this);
             for (int i = 0; i < server.Data.Alerts.Count; i++)
                 Send(Alert(i + 1, server.Data.Alerts[i]));

@@ -34,7 +34,7 @@ namespace SelreVel.Core.Msg.asapServerResp {
 
 		internal string ProfileLabel {
 			get {
-				return BytePacker.unpackString(Bytes, LABEL_OFFSET + 1); 
+				return BytePacker.unpackString(Bytes, LABEL_OFFSET); 
 			}
 		}
 
