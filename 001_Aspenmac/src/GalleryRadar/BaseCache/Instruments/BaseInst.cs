@@ -496,7 +496,8 @@ namespace SelreVel.Core.BaseCache.Instruments
 
         private void ProcessFieldChange(InstFieldUpdate[] fieldUpdateArray)
         {
-            _eOnNotifyFieldChange(fieldUpdateArray);
+            OnFieldChanged handler = _eOnNotifyFieldChange;
+            if (handler != null) handler(fieldUpdateArray);
         }
 
         public BaseFieldUpdate GetUpdateField(InstField field)
