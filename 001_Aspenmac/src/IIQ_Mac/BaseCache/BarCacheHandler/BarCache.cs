@@ -396,11 +396,11 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler {
                 // when splicing primitive bars, the instrument has trouble adding bars with exactly the same times, so the end times
                 // should be one minute later
                 BaseBar newestBar = newCache.NewestBar;
-                if ((IndexExactlyOnDate(newestBar.Time) >= 0) && (endTime <= newestBar.Time)) {
+                if (newestBar != null && (IndexExactlyOnDate(newestBar.Time) >= 0) && (endTime <= newestBar.Time)) {
                     endTime = newestBar.Time.AddMinutes(1);
                 }
                 BaseBar oldestBar = newCache.OldestBar;
-                if (oldestBar.Time < startTime) {
+                if (oldestBar != null && oldestBar.Time < startTime) {
                     startTime = oldestBar.Time;
                 }
                 RemoveBars(startTime, endTime);
