@@ -1537,7 +1537,7 @@ namespace SelreVel.Core.BaseCache.Instruments.Legacy
 		}
 		internal override void SetExchNum(int value)
 		{
-			BytePacker.pack2ByteNum(myRawData, value, EXCHANGE_OFFSET);
+			BytePacker.pack2ByteNum(myRawData, EXCHANGE_OFFSET, value);
 		}
 		public override InstrumentType InstType
 		{
@@ -2381,6 +2381,7 @@ namespace SelreVel.Core.BaseCache.Instruments.Legacy
 			{
 				xlists &= ~HIGH52_ALERT_MASK;
 			}
+			flushXlistsField();
 		}
 
 		public override bool Low52Alert
@@ -2411,6 +2412,7 @@ namespace SelreVel.Core.BaseCache.Instruments.Legacy
 			{
 				xlists &= ~LOW52_ALERT_MASK;
 			}
+			flushXlistsField();
 		}
 		public override bool InBasket
 		{
