@@ -34,7 +34,7 @@ namespace SelreVel.Core.Msg.asapServerResp {
 
 		internal string MenuChoice {
 			get {
-				return BytePacker.unpackString (Bytes, NAME_OFFSET + Name.Length);
+				return BytePacker.unpackString (Bytes, NAME_OFFSET + Name.Length + 1);
 			}
 		}
 		#endregion
