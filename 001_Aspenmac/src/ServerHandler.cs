@@ -277,6 +277,7 @@ namespace mellaRex
 					{
 						pbClone.Open = pb.Open;
 						pbClone.Low = pb.Low;
+						pbClone.TicksOrVol = 0;
 					}
 					
 					if (pb.High > pbClone.High)
@@ -288,7 +289,10 @@ namespace mellaRex
 						pbClone.Low = pb.Low;
 					}
 					pbClone.Close = pb.Close;
-					pbClone.TicksOrVol = pb.TicksOrVol;
+					if (pb.TicksOrVol > 0)
+					{
+						pbClone.TicksOrVol += pb.TicksOrVol;
+					}
 					pbClone.OpenInterest = pb.OpenInterest;
 					}
 				if (startTimeOfBar == endTimeOfBar||startTimeOfBar>endTimeOfBar)
