@@ -206,6 +206,7 @@ namespace mellaRex
                 }
                 baseInst.RemoveCurrentWatch(removeStockList);
             }
+            baseInst._eOnNotifyFieldChange -= baseInst__eOnNotifyFieldChange;
             baseInst._eOnNotifyFieldChange += baseInst__eOnNotifyFieldChange;
             baseInst.SetInstrumentData(data);
 
@@ -395,6 +396,7 @@ namespace mellaRex
                 }
                 inst.SetWatching();
 
+                inst._eOnNotifyFieldChange -= baseInst__eOnNotifyFieldChange;
                 inst._eOnNotifyFieldChange += baseInst__eOnNotifyFieldChange;
                 inst.SetInstrumentData(data);
 
