@@ -562,6 +562,11 @@ namespace mellaRex
 					List<string> names = new List<string>(list.Count);
 					foreach (QMacroOptList optItem in list)
 						names.Add(optItem.Symbol);
+					data.ErrorCode = 0;
+					data.ErrorMessage = "Valid";
+					data.LookupSymbol = request.MacroSymbol;
+					data.Symbols = names;
+					this.SendDataJsonToNative(this.ClientSession, data);
 				}
 				else
 				{
