@@ -66,13 +66,15 @@ namespace VellaLia
                 catch (Exception ex)
                 {
                    
-                    var alert = new NSAlert()
-                    {
-                        AlertStyle = NSAlertStyle.Critical,
-                        MessageText = "Error",
-                        InformativeText = string.Format("Parse result failed: {0}", ex.ToString()),
-                    };
-                    alert.RunModal();
+                    this.BeginInvokeOnMainThread(delegate () {
+                        var alert = new NSAlert()
+                        {
+                            AlertStyle = NSAlertStyle.Critical,
+                            MessageText = "Error",
+                            InformativeText = string.Format("Parse result failed: {0}", ex.ToString()),
+                        };
+                        alert.RunModal();
+                    });
                     return;
                 }
                 var listEnableString = new List<string>();
@@ -108,14 +110,16 @@ namespace VellaLia
             }
             else
             {
-                var alert = new NSAlert()
-                {
-                    AlertStyle = NSAlertStyle.Critical,
-                    MessageText = "Error",
-                    InformativeText = string.Format("Get debug failed: {0}", strErrorMessage),
-                };
-                alert.RunModal();
-                this.DismissViewController(this);
+                this.BeginInvokeOnMainThread(delegate () {
+                    var alert = new NSAlert()
+                    {
+                        AlertStyle = NSAlertStyle.Critical,
+                        MessageText = "Error",
+                        InformativeText = string.Format("Get debug failed: {0}", strErrorMessage),
+                    };
+                    alert.RunModal();
+                    this.DismissViewController(this);
+                });
             }
         }
        
