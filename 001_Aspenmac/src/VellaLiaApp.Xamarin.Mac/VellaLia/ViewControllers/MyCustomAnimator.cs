@@ -26,6 +26,7 @@ namespace VellaLia
             presentedController.View.WantsLayer = true;
             presentedController.View.AlphaValue = 0.0f;
             initiatingController.View.AddSubview(presentedController.View);
+            ((NSView)presentedController.View.Animator).AlphaValue = 1.0f;
         }
 
         void ReleaseDesignerOutlets()
