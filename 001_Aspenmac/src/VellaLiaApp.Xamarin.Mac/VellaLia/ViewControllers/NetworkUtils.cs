@@ -49,8 +49,8 @@ namespace VellaLia
                         var port = proxy.Port;
                         var protocol = (string.Compare(proxy.Scheme, "http", StringComparison.OrdinalIgnoreCase) == 0) ? SecProtocol.Http : SecProtocol.Https;
                         var passwordData = Encoding.UTF8.GetBytes(strPassword);
-                        SecKeyChain.AddInternetPassword(proxyHost, strUsername, passwordData, SecProtocol.Http, (short)port, null, SecAuthenticationType.Default, null);
-                        SecKeyChain.AddInternetPassword(proxyHost, strUsername, passwordData, SecProtocol.Https, (short)port, null, SecAuthenticationType.Default, null);
+                        AddOrReplaceInternetPassword(proxyHost, strUsername, passwordData, SecProtocol.Http, (short)port);
+                        AddOrReplaceInternetPassword(proxyHost, strUsername, passwordData, SecProtocol.Https, (short)port);
                     }
                 }
                 return true;
@@ -59,6 +59,18 @@ namespace VellaLia
             {
             }
             return false;
+        }
+
+        private static SecStatusCode AddOrReplaceInternetPassword(string server, string account, byte[] passwordData, SecProtocol protocol, short port)
+        {
+            var status = SecKeyChain.AddInternetPassword(server, account, passwordData, protocol, port, null, SecAuthenticationType.Default, null);
+            if (status == SecStatusCode.DuplicateItem)
+            {
+                var query = new SecRecord(SecKind.InternetPassword) { Server = server, Account = account, Protocol = protocol, Port = port };
+                SecKeyChain.Remove(query);
+                status = SecKeyChain.AddInternetPassword(server, account, passwordData, protocol, port, null, SecAuthenticationType.Default, null);
+            }
+            return status;
         }
 
         public static bool GetProxySettings(ref System.Uri proxyURI)
