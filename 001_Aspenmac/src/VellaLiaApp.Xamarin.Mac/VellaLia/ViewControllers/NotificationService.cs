@@ -42,6 +42,11 @@ namespace VellaLia
         {
             await DownloadAndAttachNotificationImageIfNeeded();
 
+            if (ContentHandler == null)
+            {
+                return;
+            }
+
             ContentHandler(BestAttemptContent);
 
             CleanUp();
@@ -49,7 +54,8 @@ namespace VellaLia
 
         private async Task DownloadAndAttachNotificationImageIfNeeded()
         {
-            var userInfo = BestAttemptContent.UserInfo;
+            var content = BestAttemptContent;
+            var userInfo = content.UserInfo;
             NSString NotificationIcon = "NotificationIcon";
             var messageID = "";
             // Check if NotificationIcon exists
@@ -71,7 +77,7 @@ namespace VellaLia
                 // Checks if there is a standard fall back message first
                 if (userInfo.ContainsKey(new NSString("FallbackText")))
                 {
-                    this.BestAttemptContent.Body = userInfo["FallbackText"].ToString();
+                    content.Body = userInfo["FallbackText"].ToString();
                 }
 
                 // Checks if there is a fall back url
@@ -113,7 +119,7 @@ namespace VellaLia
                 NSUrl attachmentURL = new NSUrl(filePath, false);
                 var notificationAttachment = UNNotificationAttachment.FromIdentifier(id, attachmentURL, options, out err);
 
-                BestAttemptContent.Attachments = new UNNotificationAttachment[] { notificationAttachment };
+                content.Attachments = new UNNotificationAttachment[] { notificationAttachment };
             }
         }
 
