@@ -93,7 +93,7 @@ namespace SelreVel.Core.API.Price {
 			if (isDateField) {
 				return time.ToShortDateString ();
 			} else {
-				if (TOD < 0) {
+				if (TOD < 0 && TOD != int.MinValue) {
 					return "-" + time.ToString (AspenDate.TimePattern ());
 				} else {
 					return time.ToString (AspenDate.TimePattern ());
