@@ -123,7 +123,7 @@ namespace ELNODOR.QuoteAdapter
 
         public void RemoveExtension(string symbol)
         {
-            foreach (String symExt in _extensionSymbolDict.Keys)
+            foreach (String symExt in _extensionSymbolDict.Keys.ToList())
             {
                 if(_extensionSymbolDict[symExt] ==  symbol)
                 {
