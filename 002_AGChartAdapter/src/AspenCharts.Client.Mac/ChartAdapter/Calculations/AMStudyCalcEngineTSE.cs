@@ -439,7 +439,7 @@ namespace ELNODOR.ChartAdapter
 
 						bool isTickOrTNS = layer.IsTickOrTNS;
 
-						if (isTickOrTNS)
+						if (!isTickOrTNS)
 						{
 							rtKey = AMStudyCacheState.Instance.RTKey(amChart.ChartID, layer.LayerIndex,
 								expression.Instrument.Symbol, width, barWidth);
