@@ -317,7 +317,7 @@ namespace SelreVel.WebServer
 					DirectionLine directionLine = studyLine as DirectionLine;
 					TextLine textLine = studyLine as TextLine;
 					if (directionLine != null && directionLine.DirectionArray != null) {
-						List<double> dataset = new List<double> (directionLine.DirectionArray.Count - chgBar);
+						List<double> dataset = new List<double> (Math.Max (0, directionLine.DirectionArray.Count - chgBar));
 						studyLineUpd.Data = dataset;
 
 						for (int j = chgBar; j < directionLine.DirectionArray.Count; ++j) {
