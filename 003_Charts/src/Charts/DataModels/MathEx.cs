@@ -6,8 +6,7 @@ namespace SelreVel.Charts
 		//-----------------------------------------------------------------------
 		public static double Ceiling( double n, double div )
 		{
-			if ( n > 0 ) n += div - 0.5;
-			return ( (int)(n/div) ) * div;
+			return System.Math.Ceiling( n/div ) * div;
 		}
 	
 		//-----------------------------------------------------------------------
@@ -27,8 +26,7 @@ namespace SelreVel.Charts
 		//-----------------------------------------------------------------------
 		public static double Floor( double n, double div )
 		{
-			if ( n < 0 ) n += 0.5 - div;
-			return ( (long)(n/div) ) * div;
+			return System.Math.Floor( n/div ) * div;
 		}
 	
 		//-----------------------------------------------------------------------
