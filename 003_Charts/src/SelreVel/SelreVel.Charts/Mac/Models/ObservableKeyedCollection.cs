@@ -30,6 +30,20 @@ namespace SelreVel.Collections.ObjectModel
             this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
+        protected override void SetItem(int index, TValue item)
+        {
+            var oldItem = this[index];
+            base.SetItem(index, item);
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
+        }
+
+        protected override void ClearItems()
+        {
+            base.ClearItems();
+            this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             if (this.PropertyChanged != null)
