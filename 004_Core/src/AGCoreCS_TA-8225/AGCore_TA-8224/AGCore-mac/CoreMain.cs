@@ -742,7 +742,7 @@ namespace SelreVel.Core.API.Main
         {
             if (initializationComplete)
             {
-                cacheMsgHandler.SendTimeSeriesSvcRqst(jsonData);
+                MyCacheMsgHandler.SendTimeSeriesSvcRqst(jsonData);
             }
         }
 
