@@ -75,7 +75,7 @@ namespace SelreVel.Core.API.Price
         {
             if (IsGap)
             {
-                return 0;
+                return 0L;
             }
             else
             {
