@@ -41,6 +41,10 @@ namespace SelreVel.Core.API.Price
             {
                 return 1;
             }
+            else if (IsGap)
+            {
+                return 0;
+            }
             else
             {
                 return splitInfo.CompareTo(sif.splitInfo);
