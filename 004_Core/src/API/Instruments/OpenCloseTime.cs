@@ -74,7 +74,7 @@ namespace SelreVel.Core.API.Instruments
         /// <summary>The length of the session in minutes.</summary>
         public int Duration
         {
-            get { return SpansMidnight ? close + 1440 - open : close - open; }
+            get { return IsEmpty ? 0 : SpansMidnight ? close + 1440 - open : close - open; }
         }
 
         /// <summary>True when the minute of the day (in the session's time zone) lies in the session.</summary>
