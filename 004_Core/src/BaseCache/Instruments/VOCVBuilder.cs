@@ -89,7 +89,11 @@ namespace SelreVel.Core.BaseCache.Instruments
                     AspenTimeZoneInfo tz = AspenTimeZoneInfo.GetAspenTimeZone(oc.TimeZone != 0 ? oc.TimeZone : timeZone);
                     DateTime openLocal = day.AddMinutes(oc.Open);
                     DateTime closeLocal = day.AddMinutes(oc.SpansMidnight ? oc.Close + 1440 : oc.Close);
-                    vocvs.Add(new VOCV(i, AspenTimeZoneInfo.ConvertToUTC(tz, openLocal), AspenTimeZoneInfo.ConvertToUTC(tz, closeLocal)));
+                    DateTime openUtc = AspenTimeZoneInfo.ConvertToUTC(tz, openLocal);
+                    DateTime closeUtc = AspenTimeZoneInfo.ConvertToUTC(tz, closeLocal);
+                    if (closeUtc < minDate || openUtc > maxDate)
+                        continue;
+                    vocvs.Add(new VOCV(i, openUtc, closeUtc));
                 }
             }
             vocvs.Sort((a, b) => a.Open.CompareTo(b.Open));
