@@ -44,8 +44,8 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
         }
 
         /// <summary>
-        /// The price a line against the direction of the last one must break: the low (rising lines) or high
-        /// (falling lines) of the line reversal lines back; none while there are fewer lines.
+        /// The price a line against the direction of the last one must break: the lowest low (rising lines) or
+        /// highest high (falling lines) of the last reversal lines; none while there are fewer lines.
         /// </summary>
         internal static int BorderLine(List<PriceUnitBar> lines, int reversal)
         {
@@ -55,8 +55,10 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
             bool up = endLine.Dir == DirectionField.Direction.UP;
             if (reversal < 1 || lines.Count < reversal)
                 return up ? Int32.MinValue : Int32.MaxValue;
-            PriceUnitBar reversalLine = lines[lines.Count - reversal];
-            return up ? reversalLine.Low(1) : reversalLine.High(1);
+            int border = up ? Int32.MaxValue : Int32.MinValue;
+            for (int i = lines.Count - reversal; i < lines.Count; ++i)
+                border = up ? Math.Min(border, lines[i].Low(1)) : Math.Max(border, lines[i].High(1));
+            return border;
         }
 
         internal ChangedVals AddTick(ref PriceUnitBar endLine, BaseBar curBar, BarWidthVal.PointAndFigureMethod method, int borderLine)

@@ -542,9 +542,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 
             if (reversalBar != null)
             {
-                borderLine = (endBar.Dir == DirectionField.Direction.UP)
-                             ? reversalBar.Low(1)
-                             : reversalBar.High(1);
+                borderLine = LineBreakMgr.BorderLine(cachedBars, reversal);
             }
             else
             {
