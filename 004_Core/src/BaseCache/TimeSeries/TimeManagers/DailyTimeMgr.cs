@@ -160,13 +160,25 @@ namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers
 
             // after the last bar: a new period when the live chart moved into one
             DateTime last = timeArray[timeArray.Count - 1];
-            if (RefBarTime == DateTime.MaxValue && IsTradingDay(date) && PeriodKey(date, 1) != PeriodKey(last, 0))
+            long dateOrdinal = barWidthVal.WidthType == BarWidthVal.BarWidthType.DAILY ? TradingDaysAfter(last, date) + 1 : 1;
+            if (RefBarTime == DateTime.MaxValue && IsTradingDay(date) && PeriodKey(date, dateOrdinal) != PeriodKey(last, 1))
             {
                 timeArray.Add(date);
                 CurBarTime = date;
                 return timeArray.Count - 1;
             }
             return timeArray.Count - 1;
+        }
+
+        private long TradingDaysAfter(DateTime from, DateTime to)
+        {
+            long count = 0;
+            for (DateTime d = from.AddDays(1); d <= to; d = d.AddDays(1))
+            {
+                if (IsTradingDay(d))
+                    count++;
+            }
+            return count;
         }
 
         protected override void InitializeCurrentTicks()
