@@ -254,7 +254,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
                                         break;
 
                                     //Combine only
-                                    if (bar.Time >= barWidthTime && bar.Time > accState.EndCombineBarTime)
+                                    if (bar.Time >= barWidthTime && (isFromScratch || bar.Time > accState.EndCombineBarTime))
                                     {     
                                         totBuyVol += bar.ActualBuyVolume;
                                         totSellVol += bar.ActualSellVolume;
