@@ -172,6 +172,11 @@ namespace SelreVel.Core.API.News
                 if (!System.IO.File.Exists(fullpath))
                 {
                     loadErrorString = "File \"" + fullpath + "\" not found.";
+                    if (newsCategoryFactory == null)
+                    {
+                        newsCategoryFactory = new NewsCategoryFactory();
+                        newsCategoryFactory.CreateAllCategories();
+                    }
                     return false;
                 }
                 using (System.IO.StreamReader sr = new System.IO.StreamReader(fullpath, Encoding.Default))
