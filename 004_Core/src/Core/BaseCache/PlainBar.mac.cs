@@ -105,7 +105,9 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler
 				ticksOrVol = this.ticksOrVol,
 				openInt = this.openInt,
 				buyVol = this.buyVol,
-				sellVol = this.sellVol
+				sellVol = this.sellVol,
+				atoVol = this.atoVol,
+				totVol = this.totVol
 			};
 		}
 
