@@ -824,7 +824,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 						// When they do we want to rebuild when our last data set is back.
 						if (args.RequestID == 0)
 						{
-							RebuildData();
+							HandleDataResponse();
 						}
 						break;
 					case BarCacheEventArgs.ChangedVals.REQUEST_SATISFIED:

@@ -157,7 +157,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
                 resendNeeded = true;
             }
             if (BarWindow.RefBarTime != DateTime.MaxValue && BarWindow.BarsForward > barsForwardFound &&
-                newBarsForwardFound)
+                newBarsForwardFound && barsForwardMultiplier < MAX_BARS_BACK_MULTIPLIER)
             {
                 barsForwardMultiplier *= 2;
                 resendNeeded = true;
@@ -676,7 +676,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
                     case BarCacheEventArgs.ChangedVals.REPLACE:
                         if (eventArgs.RequestID == 0)
                         {
-                            RebuildData();
+                            HandleDataResponse();
                         }
                         break;
                     case BarCacheEventArgs.ChangedVals.REQUEST_SATISFIED:

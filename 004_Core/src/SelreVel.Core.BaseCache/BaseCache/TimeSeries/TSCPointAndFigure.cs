@@ -824,7 +824,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 
 					case BarCacheEventArgs.ChangedVals.REPLACE: 
 						if (args.RequestID == 0)
-							RebuildData();
+							HandleDataResponse();
 						
 						break;
 					case BarCacheEventArgs.ChangedVals.REQUEST_SATISFIED:

@@ -172,7 +172,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 
             if (this.BarWindow.RefBarTime != DateTime.MaxValue &&
                 this.BarWindow.BarsForward > this.barsForwardFound &&
-                gotNewForward)
+                gotNewForward && this.barsForwardMultiplier < MAX_BARS_BACK_MULTIPLIER)
             {
                 this.barsForwardMultiplier *= 2;
                 needsRefresh = true;
