@@ -364,7 +364,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
             if (API.Util.InstEnums.IsNotANumber(barIndex))
                 return null;
 
-            long maxBarVol = Int64.MaxValue;
+            long maxBarVol = Int32.MaxValue;
             bool update = true;
             tsc.curRefBarIndex = tsc.timeMgr.RefBarIndex;
             if (barIndex < tsc.curRefBarIndex - tsc.BarWindow.BarsBack)
