@@ -525,6 +525,11 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 
             BaseBar bar = eventArgs.CurBarCache[eventArgs.CurBar];
             List<PriceUnitBar> cachedBars = this.fullBarSet[instIx];
+            if (cachedBars == null)
+            {
+                cachedBars = new List<PriceUnitBar>();
+                this.fullBarSet[instIx] = cachedBars;
+            }
             PriceUnitBar endBar = null;
             PriceUnitBar reversalBar = null;
             int reversal = this.BarWidth.PFReversal;
@@ -546,7 +551,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
             }
             else
             {
-                borderLine = (endBar.Dir == DirectionField.Direction.UP)
+                borderLine = (endBar == null || endBar.Dir == DirectionField.Direction.UP)
                              ? Int32.MinValue
                              : Int32.MaxValue;
             }
