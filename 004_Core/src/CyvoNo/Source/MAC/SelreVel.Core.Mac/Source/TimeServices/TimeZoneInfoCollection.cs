@@ -181,10 +181,6 @@ namespace SelreVel.Core.TimeServices
 		{
 			TimeZoneInfo localTimeZone = TimeZoneInfo.Local;
 			int localBaseUTCOffset = localTimeZone.BaseUtcOffset.Hours * 60 + localTimeZone.BaseUtcOffset.Minutes;
-			if (localBaseUTCOffset < 0)
-			{
-				localBaseUTCOffset = localBaseUTCOffset * -1;
-			}
 
 			for (int i = 1; i < this.aspenTimeZoneSet.Length; i++)
 			{
