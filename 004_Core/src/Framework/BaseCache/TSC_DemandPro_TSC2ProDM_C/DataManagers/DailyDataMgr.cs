@@ -227,7 +227,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries.DataManagers
                         doubleList[expectedResultIndx] = atoBar.ActualAtoVolume;
                 }
 
-                while (doubleList.Count < maxTimeIndx) doubleList.Add(double.NaN);
+                while (doubleList.Count <= maxTimeIndx) doubleList.Add(double.NaN);
             }
         }
 
