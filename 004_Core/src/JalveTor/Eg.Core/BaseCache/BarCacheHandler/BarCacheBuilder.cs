@@ -282,6 +282,9 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler {
                 case BaseInst.PrimitiveBarWidth.DAILY:
                     refBarTime = cachedDTP.StartDate.AddDays(-1);
                     break;
+                default:
+                    refBarTime = cachedDTP.StartDate;
+                    break;
             }
         }
 
@@ -389,6 +392,9 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler {
                   break;
                 case BaseInst.PrimitiveBarWidth.DAILY :
                     refBarTime = cachedDTP.EndDate.AddDays(1);
+                    break;
+                default:
+                    refBarTime = cachedDTP.EndDate;
                     break;
             }
         }
@@ -807,7 +813,7 @@ namespace SelreVel.Core.BaseCache.BarCacheHandler {
             PlainBar cBar = (PlainBar) this.DailyCache.NewestBar;
 
             DateTime upDOCDate = newData.UpDOC.Date;
-            if (upDOCDate == DateTime.MinValue || upDOCDate == DateTime.MaxValue) {
+            if (upDOCDate == DateTime.MinValue || upDOCDate == DateTime.MaxValue.Date) {
                 return null;
             }
             if (HolidayCollection.Instance.isHoliday(newData.HolidayID, upDOCDate)) {
