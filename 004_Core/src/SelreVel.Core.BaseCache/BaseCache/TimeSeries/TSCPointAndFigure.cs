@@ -197,7 +197,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 			}
 
             if ( (BarWindow.RefBarTime != DateTime.MaxValue) && 
-                 (BarWindow.BarsForward > barsForwardFound) && forwardResult)
+                 (BarWindow.BarsForward > barsForwardFound) && forwardResult && barsForwardMultiplier < MAX_BARS_BACK_MULTIPLIER)
 			{
 				barsForwardMultiplier *= 2;
                 results = true;
