@@ -195,7 +195,8 @@ namespace SelreVel.Core.BaseCache.TimeSeries
 				retry = true;
 			}
 			if ((BarWindow.RefBarTime != DateTime.MaxValue) &&
-			    (BarWindow.BarsForward > barsForwardFound) && (newForwardFound == true))
+			    (BarWindow.BarsForward > barsForwardFound) && (newForwardFound == true) &&
+			    (barsForwardMultiplier < MAX_BARS_BACK_MULTIPLIER))
 			{
 				barsForwardMultiplier *= 2;
 				retry = true;
