@@ -50,6 +50,7 @@ namespace SelreVel.Core.API.Config
         /// 
         public GlobalConfig(GlobalConfig that)
         {
+            this.fileSystem = that.fileSystem;
             SetFromGlobalConfig(that);
         }
 
