@@ -78,7 +78,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers
                 return compositeTimeArray[indx];
             }
 
-            if (updateTime < compositeTimeArray[0])
+            if (compositeTimeArray.Count == 0 || updateTime < compositeTimeArray[0])
             {
                 return DateTime.MinValue;
             }
@@ -99,6 +99,11 @@ namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers
         protected override int ProcessNewTick(DateTime updateTime)
         {
             updateTime = GetCompositeTime(updateTime);
+
+            if (timeArray.Count == 0)
+            {
+                return Int32.MinValue;
+            }
 
             if (updateTime > timeArray[timeArray.Count - 1])
             {
