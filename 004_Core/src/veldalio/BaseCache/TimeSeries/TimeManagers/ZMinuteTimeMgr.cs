@@ -196,7 +196,7 @@ namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers
 
                     // Is this tick in the same day as the last tick
                     // This is needed so that tick form the (overnight?) last session can be included in the build
-                    bool needNextDateForMinBoundry = prevMinOfDay < dayBoundry && !(currMinOfDay < dayBoundry);
+                    bool needNextDateForMinBoundry = prevTime != DateTime.MaxValue && prevMinOfDay < dayBoundry && !(currMinOfDay < dayBoundry);
 
                     // The minute we are in is not completed volume is still short
                     if (volumeUsed < targetBarVolume && !needNextDateForMinBoundry)
@@ -211,6 +211,10 @@ namespace SelreVel.Core.BaseCache.TimeSeries.TimeManagers
                             partialTickVol = volumeUsed - targetBarVolume;
                             prevTime = currTime;
                             currTime = DateTime.MaxValue;
+                            if (partialTickVol > 0)
+                            {
+                                currIndx--;
+                            }
                         }
 
                     }
