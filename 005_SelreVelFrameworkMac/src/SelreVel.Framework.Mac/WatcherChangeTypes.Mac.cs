@@ -5,10 +5,10 @@ namespace SelreVel.IO
     [Flags]
     public enum WatcherChangeTypes
     {
-        Created = 0,
-        Deleted = 1,
-        Changed = 2,
-        Renamed = 3,
-        All = 3
+        Created = 1,
+        Deleted = 2,
+        Changed = 4,
+        Renamed = 8,
+        All = Created | Deleted | Changed | Renamed
     };
 }
