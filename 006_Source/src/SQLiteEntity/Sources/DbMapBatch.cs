@@ -330,16 +330,18 @@ namespace SQLiteEntity
 		/// </summary>
 		private void ProcessDbBatchThread ()
 		{         
-			while (_runningBatch) {
+			while (_runningBatch || !_mapQueue.IsEmpty) {
 				DbMapBatchContext dbCtx = null;
-				while (_mapQueue.TryDequeue (out dbCtx) && _runningBatch) {
+				while (_mapQueue.TryDequeue (out dbCtx)) {
 					if (dbCtx.State == BatchState.Add || dbCtx.State == BatchState.Update) {
 						ProcessDbInsertOrUpdate (dbCtx);
 					} else if (dbCtx.State == BatchState.Remove) {
 						ProcessDbRemove (dbCtx);
 					}
 				}
-				_batchEvent.WaitOne ();
+				if (_runningBatch) {
+					_batchEvent.WaitOne ();
+				}
 			}
 			_mapQueue = null;
 		}
@@ -508,7 +510,7 @@ namespace SQLiteEntity
 					symbolId = 0;
 					fileSymbolCount=1;
 
-				}else if (_symbolEntities.Count() >= MAX_SYMBOLS_IN_CACHE) {
+				}else if (_symbolEntities.Count() >= MAX_SYMBOLS_IN_CACHE && !_symbolEntities.ContainsKey (encryptionSymbol)) {
 					//remove oldes symbol
 					var oldestSymbol = _symbolInfoEntites.Select (item => item.Value)
 						.Where (itemData => !_watchingSymbols.Keys.Contains (DbUtilities.DecryptSymbol (itemData.EncryptSymbol)))
@@ -814,6 +816,9 @@ namespace SQLiteEntity
                 _fileBatch.Clear();
             }
             System.Threading.Thread.Sleep (50);
+			if (_batchThread != null) {
+				_batchThread.Join ();
+			}
 			_dbMapConnection.Close ();
 		}
 		#endregion

@@ -77,11 +77,11 @@ namespace SQLiteEntity
 
         private void ProcessBatchThread()
         {
-            while (_runningBatch)
+            while (_runningBatch || !_delete && !_itemQueue.IsEmpty)
             {
                
                 DbBatchContext dbCtx = null;
-                while (_itemQueue.TryDequeue(out dbCtx) && _runningBatch)
+                while (!_delete && _itemQueue.TryDequeue(out dbCtx))
                 {
                     //add, update, remove, delete or execute
                     if (dbCtx.State == BatchState.Add || dbCtx.State == BatchState.Update) AddOrUpdateItem(dbCtx);
@@ -91,7 +91,7 @@ namespace SQLiteEntity
 
                 }
                 
-                _batchEvent.WaitOne();
+                if (_runningBatch) _batchEvent.WaitOne();
 
             }
 
