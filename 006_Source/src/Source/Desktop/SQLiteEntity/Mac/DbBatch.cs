@@ -163,6 +163,7 @@ namespace SQLiteEntity
             catch (Exception e)
             {
                 Console.WriteLine("[DbBatch] RemoveItem error:{0}", e.Message);
+                _dbConnection.Rollback();
                 result = false;
             }
 
@@ -208,6 +209,7 @@ namespace SQLiteEntity
             {
                 result = false;
                 Console.WriteLine("[DbBatch] Execute error:{0}", e.Message);
+                _dbConnection.Rollback();
             }
             return result;
         }
@@ -216,7 +218,7 @@ namespace SQLiteEntity
         {
             _runningBatch = false;
             _batchEvent.Set();
-            Thread.Sleep(50);
+            if (Thread.CurrentThread != _batchThread) _batchThread.Join();
             _dbConnection.Close();
         }
     }
