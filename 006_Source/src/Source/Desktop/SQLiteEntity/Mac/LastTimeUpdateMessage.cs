@@ -48,7 +48,7 @@ namespace SelreVel.SQLiteEntity.Message
             ext.BarWidthType = getBarsReq.BarType;
             ext.BarWidthVal = getBarsReq.BarWidth;
             ext.LastTimeUpdate = dbStudyCache.LastTimeUpdate;
-            if (dbStudyCache.TimeSeries != null && dbStudyCache.BuyVolumeSeries.Count > 0 && dbStudyCache.BuyVolumeSeries.Count == dbStudyCache.SellVolumeSeries.Count)
+            if (dbStudyCache.TimeSeries != null && dbStudyCache.BuyVolumeSeries != null && dbStudyCache.SellVolumeSeries != null && dbStudyCache.BuyVolumeSeries.Count > 0 && dbStudyCache.BuyVolumeSeries.Count == dbStudyCache.SellVolumeSeries.Count)
             {
                 ext.BarDateTime = dbStudyCache.TimeSeries[dbStudyCache.BuyVolumeSeries.Count - 1];
             }
