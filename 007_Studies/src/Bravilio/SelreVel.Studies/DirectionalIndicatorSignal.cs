@@ -128,6 +128,9 @@ namespace SelreVel.Studies
            
             if (config.CheckADXRange)
             {
+                var adxParameters = (DirectionalMovementParameters)ADX.Parameters;
+                adxParameters.AverageType = config.AverageType;
+                adxParameters.Period = config.Period;
                 ADX.Calculate(cache);
                 
 
