@@ -61,7 +61,7 @@ namespace SelreVel.Studies
             //---------------------------------------
             int count = MathEx.Min(highs.Count, lows.Count, opens.Count, closes.Count);
             List<double> outputAD = new List<double>(count);
-            double currentClose = 0;
+            double currentClose = double.NaN;
 
             //---------------------------------------
             // Calculate the AD.
