@@ -113,7 +113,7 @@ namespace SelreVel.Studies
                 }
                 else
                 {
-                    lastIndex = lastBar;
+                    lastIndex = closes.Count;
                 }
             }
             else
