@@ -478,7 +478,7 @@ namespace SelreVel.Studies
             List<double> output = new List<double>(count);
             for (int i = 0; i < input.Count; i++)
             {
-                if (double.IsNaN(input[i]) || scalar == 0)
+                if (double.IsNaN(input[i]) || input[i] == 0 || scalar == 0)
                 {
                     output.Add(double.NaN);
                 }
