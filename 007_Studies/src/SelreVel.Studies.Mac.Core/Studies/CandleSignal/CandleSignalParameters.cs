@@ -143,6 +143,7 @@ namespace SelreVel.Studies
             }
         }
 
+        [DataMember]
         public int TrendMethod
         {
             get
