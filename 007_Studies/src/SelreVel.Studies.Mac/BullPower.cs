@@ -205,11 +205,11 @@ namespace SelreVel.Studies
 					}
 					else
 					{
-						if (prevClose > 0)
+						if (prevClose > open)
 						{
 							power = Math.Max(high - open, close - low);
 						}
-						else if (prevClose > 0)
+						else if (prevClose < open)
 						{
 							power = Math.Max(open - prevClose, high - low);
 						}

@@ -263,7 +263,7 @@ namespace SelreVel.Studies
 								}
 								else
 								{
-									if (prevClose < 0)
+									if (prevClose < open)
 									{
 										item = Math.Max(open - low, high - close);
 									}
