@@ -130,9 +130,9 @@ namespace SelreVel.Studies
                 {
                     DateTime currentDateTime = cache.EnableTSE ? (cache as StudyCacheDynamic).RealTimeDateTime : cache.TimeSeries[cache.RefBar];
                     AspenScale scale = AspenScale.scaleFactory(cache.Instrument.InstData.Scale);
-                    int instBoxSize = Function.ComputeFeedPrice(boxSize, scale);
+                    int instBoxSize = Math.Max(1, Function.ComputeFeedPrice(boxSize, scale));
                     int instReversal = instBoxSize * param.ReversalPercent / 100;
-                    int instOpenPercent = instBoxSize * param.OpenPercent / 100;
+                    int instOpenPercent = Math.Max(1, instBoxSize * param.OpenPercent / 100);
 
                     List<PriceUnitBar> priceUnitBars = BuildBarsFromPlainBars(cache, 0, cache.CloseSeries.Count, instBoxSize, instReversal, instOpenPercent, scale);
                     CompleteOutput(cache, priceUnitBars, currentDateTime, instBoxSize, scale, High, Low, Direction);
