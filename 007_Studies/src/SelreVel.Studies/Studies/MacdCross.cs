@@ -68,7 +68,7 @@ namespace SelreVel.Studies
             DefaultScale = AspenScale.AspenScaleDecimal4;
 
             Lines.Add(new TextLine(Resources.MacdCross_Label));
-            Lines.Add(new StudyLine(Resources.AD, 1f, ThemeColor.LimeGreen, PlotType.Line));
+            Lines.Add(new StudyLine(Resources.BarsCount, 1f, ThemeColor.LimeGreen, PlotType.NotDrawn));
 
             GenerateSubStudy();
 
