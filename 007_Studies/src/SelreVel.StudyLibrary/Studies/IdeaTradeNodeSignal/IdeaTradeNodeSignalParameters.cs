@@ -45,6 +45,7 @@ namespace SelreVel.Studies
         /// Gets or sets the RSI over bought.
         /// </summary>
         /// <value>The RSI over bought.</value>
+        [DataMember]
         public double RSIOverBought
         {
             get { return rsiOverBought; }
@@ -55,6 +56,7 @@ namespace SelreVel.Studies
         /// Gets or sets the RSI over sold.
         /// </summary>
         /// <value>The RSI over sold.</value>
+        [DataMember]
         public double RSIOverSold
         {
             get { return rsiOverSold; }
@@ -65,6 +67,7 @@ namespace SelreVel.Studies
         /// Gets or sets the m ACD over bought.
         /// </summary>
         /// <value>The m ACD over bought.</value>
+        [DataMember]
         public double MACDOverBought
         {
             get { return macdOverBought; }
@@ -75,6 +78,7 @@ namespace SelreVel.Studies
         /// Gets or sets the m ACD over sold.
         /// </summary>
         /// <value>The m ACD over sold.</value>
+        [DataMember]
         public double MACDOverSold
         {
             get { return macdOverSold; }
