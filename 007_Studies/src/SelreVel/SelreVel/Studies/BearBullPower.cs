@@ -207,7 +207,7 @@ namespace SelreVel.Studies
 				double item;
 				if (!Double.IsNaN(high) && !Double.IsNaN(low) && !Double.IsNaN(open) && !Double.IsNaN(close) && !Double.IsNaN(prevClose))
 				{
-					if (prevClose < open)
+					if (close < open)
 					{
 						if (prevClose > open)
 						{
