@@ -190,7 +190,7 @@ namespace SelreVel.Studies
 				else
 				{
 					Array.Sort(depthArray);
-					int permil = (int)(((100.0 - per) / 2 * dept + 0.5) / 100);
+					int permil = (int)((100.0 - per) / 2 * dept / 100 + 0.5);
 					double high = depthArray[dept - permil - 1];
 					double low = depthArray[permil];
 					double avg = output[i];
