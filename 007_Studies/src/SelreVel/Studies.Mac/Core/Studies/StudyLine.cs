@@ -361,7 +361,7 @@ namespace SelreVel.Studies
 		{
 			get
 			{
-				return model.PlotType == PlotType.NotDrawn;
+				return model.PlotType != PlotType.NotDrawn;
 			}
 		}
 
