@@ -48,6 +48,11 @@ namespace SelreVel.Studies
             {
                 copy.currentLabel = String.Copy(currentLabel);
             }
+
+            if(altColors != null)
+            {
+                copy.altColors = new List<AltColorType>(altColors);
+            }
             return copy;
         }
 
@@ -341,7 +346,7 @@ namespace SelreVel.Studies
         {
             get
             {
-                return plotType == PlotType.NotDrawn;
+                return plotType != PlotType.NotDrawn;
             }
         }
     }
