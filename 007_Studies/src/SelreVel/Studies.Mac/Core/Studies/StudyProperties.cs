@@ -54,6 +54,12 @@ namespace SelreVel.Studies
             get { return autoColor; }
             set { autoColor = value; }
         }
+
+		[OnDeserializing]
+		private void OnDeserializing(StreamingContext context)
+		{
+			autoColor = true;
+		}
 		
 		public virtual StudyProperties Clone()
 		{
