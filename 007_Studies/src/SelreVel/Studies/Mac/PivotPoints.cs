@@ -99,8 +99,8 @@ namespace SelreVel.Studies
                 {
                     if (FirstInst != null)
                     {
-                        FirstTSC.EndWatching(FirstInstUpdate.Instrument);
-                        RemoveDbCache(FirstInstUpdate.Instrument.Symbol);
+                        FirstTSC.EndWatching(FirstInst);
+                        RemoveDbCache(FirstInst.Symbol);
                     }
                     if (cache.Instrument != null)
                     {
