@@ -84,7 +84,15 @@ namespace SelreVel.Studies
                         {
                             old = myPrice[jj++];
                         } while (double.IsNaN(old));
-                        diff = Math.Sqrt(Math.Pow(price - old, 2) + Math.Pow(dPeriod, 2)) / price * 100;
+                        double path = 0;
+                        double prev = old;
+                        for (int kk = jj; kk <= cc; kk++)
+                        {
+                            if (double.IsNaN(myPrice[kk])) continue;
+                            path += Math.Sqrt(Math.Pow(myPrice[kk] - prev, 2) + 1);
+                            prev = myPrice[kk];
+                        }
+                        diff = Math.Sqrt(Math.Pow(price - old, 2) + Math.Pow(dPeriod, 2)) / path * 100;
                         if (price < old) diff = -diff;
                     }
                     else
