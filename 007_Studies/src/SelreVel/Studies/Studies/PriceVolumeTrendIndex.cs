@@ -41,12 +41,14 @@ namespace SelreVel.Studies
 			List<double> pvt = new List<double>(density);
 			double now;
 			double prev = 0.0f;
-			double oldClose = 1.0f;
+			double oldClose = double.NaN;
 
 			for (int i = 0; i < density; i++)
 			{
 				double close = closeSeries[i];
 				double volume = volumeSeries[i];
+				if (Double.IsNaN(oldClose))
+					oldClose = close;
 				if (!Double.IsNaN(close) && !Double.IsNaN(volume) && i > 0)
 				{
 					now = ((close - oldClose) / oldClose) * volume + prev;
