@@ -961,8 +961,7 @@ namespace SelreVel.Studies
 			highSeries = series;
 
 			// Clear calculateSeries
-			if (averageStudy != null)
-				ClearCalculateSeries();
+			ClearCalculateSeries();
 		}
 
 		public override void SetCloseSeries(IList<double> series)
@@ -973,6 +972,7 @@ namespace SelreVel.Studies
 		public override void SetLowSeries(IList<double> series)
 		{
 			lowSeries = series;
+			ClearCalculateSeries();
 		}
 
 		public override void SetOpenSeries(IList<double> series)
