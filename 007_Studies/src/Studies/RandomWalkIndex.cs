@@ -105,7 +105,7 @@ namespace SelreVel.Studies
 							double rwiVal;
 							if (!double.IsNaN(prevLow))
 							{
-								rwiVal = (curHigh - prevLow)/curAtr*sqt;
+								rwiVal = (curHigh - prevLow)/(curAtr*sqt);
 								if (double.IsNaN(hi))
 								{
 									hi = rwiVal;
@@ -119,7 +119,7 @@ namespace SelreVel.Studies
 
 							if (!double.IsNaN(prevHigh))
 							{
-								rwiVal = (prevHigh - curLow)/curAtr*sqt;
+								rwiVal = (prevHigh - curLow)/(curAtr*sqt);
 
 								if (double.IsInfinity(rwiVal))
 									rwiVal = double.NaN;
