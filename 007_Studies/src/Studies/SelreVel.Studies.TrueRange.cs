@@ -77,8 +77,8 @@ namespace SelreVel.Studies
             d3 = 0.0;
           num4 = MathEx.Max(num5, d2, d3);
         }
-        doubleList2.Add(num2);
-        doubleList3.Add(num3);
+        doubleList2.Add(double.IsNaN(d1) ? num2 : Math.Max(num2, d1));
+        doubleList3.Add(double.IsNaN(d1) ? num3 : Math.Min(num3, d1));
         doubleList1.Add(num4);
         if (!double.IsNaN(num1))
           d1 = num1;
