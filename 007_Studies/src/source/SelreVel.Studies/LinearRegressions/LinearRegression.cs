@@ -177,9 +177,9 @@ namespace SelreVel.Studies
                     sumOfPriceByTime += currentData * i;
                     if (method == LinearRegressionMethod.Quadratic)
                     {
-                        partialSumOfTimeCubed += i * i * i;
+                        partialSumOfTimeCubed += (double)i * i * i;
                         partialSumOfPrice += currentData * i * i;
-                        partialSumOfTimeQuad += i * i * i * i;
+                        partialSumOfTimeQuad += (double)i * i * i * i;
                     }
 
                     if (nActual >= P)
@@ -238,8 +238,8 @@ namespace SelreVel.Studies
                         sumOfPriceByTime -= F * remove;
                         if (method == LinearRegressionMethod.Quadratic)
                         {
-                            partialSumOfTimeCubed -= remove * remove * remove;
-                            partialSumOfTimeQuad -= remove * remove * remove * remove;
+                            partialSumOfTimeCubed -= (double)remove * remove * remove;
+                            partialSumOfTimeQuad -= (double)remove * remove * remove * remove;
                             partialSumOfPrice -= F * remove * remove;
                         }
                     }
@@ -474,9 +474,9 @@ namespace SelreVel.Studies
                     tempYObs = 0;
                     tempXObs = period + 1;
 
-                    for (precompensation = whole; (precompensation - wholecompensation >= 0) && (precompensation > whole - wholecompensation - period); --precompensation)
+                    for (precompensation = whole; (precompensation >= 0) && (precompensation > whole - wholecompensation - period); --precompensation)
                     {
-                        partialSum = input[precompensation - wholecompensation];
+                        partialSum = input[precompensation];
                         // NaN indicates an invalid pattern observation (e.g., missing data)
                         if (!double.IsNaN(partialSum))
                         {
