@@ -77,7 +77,7 @@ namespace SelreVel.Studies
                     double y = sumXSqr[i] * sumY[i] - sumX[i] * sumX[i];
                     double x = sumXSqr[i] * sumX2[i] - sumX[i] * sumXY[i];
 
-                    if (x != 0.0d && y != 0.0d)
+                    if (y != 0.0d)
                         result.Add(x / y);
                     else
                         result.Add(double.NaN);

@@ -82,7 +82,7 @@ namespace SelreVel.Studies
                     denominator = sumValids[j] * sumXsquares[j] - sumXs[j] * sumXs[j];
                     numerator = sumValids[j] * sumXYs[j] - sumXs[j] * sumYs[j];
 
-                    if (numerator != 0 && denominator != 0)
+                    if (denominator != 0)
                         intermediate = numerator / denominator;
                     else
                         intermediate = double.NaN;
