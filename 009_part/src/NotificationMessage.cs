@@ -349,6 +349,7 @@ namespace TSNS
 	[DataContract]
 	public class BroadcastMessageLogs : BaseNotificationMessage
 	{
+		[DataMember]
 		public int ErrorCode;
 		[DataMember]
 		public List<BroadcastMessageLog> Logs = new List<BroadcastMessageLog>();
@@ -441,6 +442,7 @@ namespace TSNS
 	[DataContract]
 	public class RestartPushNotificationService : BaseNotificationMessage
 	{
+		[DataMember]
 		public String Name2Sent;
 	}
 	[Serializable]
