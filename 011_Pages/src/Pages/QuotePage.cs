@@ -315,9 +315,21 @@ namespace SelreVel.Quotes
         {
             if (instHandler != null)
             {
-                instHandler.EndWatching(symbol.Instrument);
-                watchList.Remove(symbol.Instrument);
-                instruments.Remove(symbol.Instrument);
+                if (symbol.IsQMacro)
+                {
+                    foreach (IInstrument inst in symbol.InstrumentList)
+                    {
+                        instHandler.EndWatching(inst);
+                        watchList.Remove(inst);
+                        instruments.Remove(inst);
+                    }
+                }
+                else
+                {
+                    instHandler.EndWatching(symbol.Instrument);
+                    watchList.Remove(symbol.Instrument);
+                    instruments.Remove(symbol.Instrument);
+                }
             }
         }
 
@@ -372,7 +384,7 @@ namespace SelreVel.Quotes
                 return;
             if (e.State == QMacro.QMacroState.STATE_READY)
             {
-                if (pendingSymbols.Contains(qMacro.Symbol))
+                if (pendingSymbols != null && pendingSymbols.Contains(qMacro.Symbol))
                 {
                     Symbol sym = pendingSymbols[qMacro.Symbol];
                     // List<IInstrument>(ICollection<IInstrument>)
