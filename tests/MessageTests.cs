@@ -146,6 +146,16 @@ namespace Aspen.Tests
             splitter.addBytes(new byte[] { 0, 4, 0, (byte)Msg.ServerSynch, 0, 0 }, 0, 6);
             Assert.Throws<MsgException>(() => splitter.nextMsg());
         }
+
+        [Fact]
+        public void FixFormatPageBodyKeepsItsLettersAbove127()
+        {
+            // a page as the server packs it: its 80-column rows of one byte a letter from offset 154
+            string row = "Caf\u00e9 M\u00fcnchen  \u00a3 120.50".PadRight(80);
+            byte[] page = new byte[154 + 80];
+            System.Text.Encoding.Latin1.GetBytes(row, 0, 80, page, 154);
+            Assert.Equal(row, new string(new SelreVel.Core.API.FFPage.FFPageHolder(page).Body));
+        }
     }
 
     // The core's messages against the Aspen server stand-in (stubs/AspenServer) on a free loopback port.
