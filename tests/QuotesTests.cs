@@ -31,6 +31,11 @@ namespace Aspen.Tests
                 Symbols = "," + symbol;
             }
 
+            internal void Unwatch(string symbol)
+            {
+                RemoveSymbol(symbol);
+            }
+
             protected override void OnInstChanged(object sender, InstEventArgs e)
             {
                 base.OnInstChanged(sender, e);
@@ -73,6 +78,16 @@ namespace Aspen.Tests
             Assert.True(SpinWait.SpinUntil(() => page.Instruments.Length == 1, 5000));
             Assert.Equal(new List<string> { "IBM" }, page.GetWatchedSymbol());
             Assert.Equal("IBM", page.Instruments[0].LookupSymbol);
+        }
+
+        [Fact]
+        public void AQuoteMacroRemovedFromAPageTakesItsInstrumentsAlong()
+        {
+            var page = new FieldsPage(core);
+            page.Symbols = "TOP@NASDAQ,IBM";
+            Assert.True(SpinWait.SpinUntil(() => page.Instruments.Length == 2, 5000));
+            page.Unwatch("TOP@NASDAQ");
+            Assert.Equal(new[] { "IBM" }, page.Instruments.Select(i => i.LookupSymbol));
         }
 
         [Fact]
