@@ -79,6 +79,14 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void AnErrorCodeOfTheLogsIsWrittenAndReadBack()
+        {
+            string error = null;
+            string json = JSONTools.ObjectToJSON(new BroadcastMessageLogs { ErrorCode = -1 }, ref error);
+            Assert.Equal(-1, ((BroadcastMessageLogs)JSONTools.JSONToObject(json, ref error)).ErrorCode);
+        }
+
+        [Fact]
         public void ForeignTypeInTheJsonIsRefused()
         {
             string error = null;
