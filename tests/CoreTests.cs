@@ -155,6 +155,27 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void ALiveBarOfThreeTradingDaysTakesTheTicksOfItsDays()
+        {
+            SelreVel.Core.BaseCache.TimeSeries.TimeManagers.DailyTimeMgr days = new SelreVel.Core.BaseCache.TimeSeries.TimeManagers.DailyTimeMgr(
+                new BarWindowState(DateTime.MaxValue, 5, 0), new BarWidthVal(BarWidthVal.BarWidthType.DAILY, 3), Core().TimeKeeper, null, null,
+                SelreVel.Core.BaseCache.TimeSeries.TimeManagers.DayOfWeekMap.WEEKDAYS);
+            days.Initialize();
+            int bars = days.TimeArray.Count;
+            List<DateTime> after = new List<DateTime>();
+            for (DateTime d = days.TimeArray[bars - 1].AddDays(1); after.Count < 3; d = d.AddDays(1))
+            {
+                if (days.IsTradingDay(d))
+                    after.Add(d);
+            }
+            // the last bar holds its first day and the two after it; the third day after it opens a new bar
+            Assert.Equal(bars - 1, days.InsertUpdateNewTick(after[0].AddHours(15)));
+            Assert.Equal(bars - 1, days.InsertUpdateNewTick(after[1].AddHours(15)));
+            Assert.Equal(bars, days.InsertUpdateNewTick(after[2].AddHours(15)));
+            Assert.Equal(bars + 1, days.TimeArray.Count);
+        }
+
+        [Fact]
         public void FiveMinuteBarsFromOneMinuteDataWithinTheSession()
         {
             // session 9:30 to 16:00 in Aspen time zone 11 (UTC); trades from 9:25 to 10:04, the first five minutes before the open.
@@ -232,6 +253,23 @@ namespace Aspen.Tests
             Assert.Equal(105.0, lb.OpenSeries[last]);
             Assert.Equal(102.0, lb.CloseSeries[last]);
             Assert.Equal(DirectionField.Direction.UP, lb.DirectionSeries[last - 1].Dir);
+        }
+
+        [Fact]
+        public void ALineAgainstTheLastOnesMustPassTheFarEndOfTheReversalLines()
+        {
+            // three-line break of closes 100, 101, 102, 103, 99 (a line down), 102.50: the last three lines reach 103, no line up
+            BarCache closes = new BarCache(BarWidthVal.DailyBarWidth);
+            DateTime d = new DateTime(2024, 3, 4);
+            foreach (int c in new[] { 10000, 10100, 10200, 10300, 9900, 10250 })
+            {
+                closes.AddBar(Bar(d, c, c, c, c, 10));
+                d = d.AddDays(d.DayOfWeek == DayOfWeek.Friday ? 3 : 1);
+            }
+            List<PriceUnitBar> lines = new SelreVel.Core.BaseCache.TimeSeries.DataManagers.LineBreakMgr().BuildBarsFromCache(closes, 0,
+                closes.Count - 1, BarWidthVal.PointAndFigureMethod.DAILY, 3);
+            Assert.Equal(5, lines.Count);
+            Assert.Equal(DirectionField.Direction.DOWN, lines[4].Dir);
         }
 
         [Fact]
