@@ -337,6 +337,27 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void EquitickAndEquivolumeBarsHoldTheirSizeFromTheFirstBar()
+        {
+            // a Monday in the session: nine trades of two lots, ten seconds apart, rising a cent each; bars of three trades
+            Instrument inst = MakeInstrument("EQTICK", 0, 570, 960, 11);
+            DateTime day = new DateTime(2024, 7, 8);
+            BarCache ticks = new BarCache(BarWidthVal.ZeroMinuteBarWidth);
+            for (int i = 0; i < 9; i++)
+                ticks.AddBar(new TimeAndSalesTick(day.AddMinutes(600).AddSeconds(10 * i), 10000 + i, 2, AspenBate.TradeBate));
+            inst.SpliceBarCache(ticks, day, day.AddDays(1), 0);
+
+            DataEventArgs e = Series(inst, new BarWidthVal(BarWidthVal.BarWidthType.EQUITICK, 3), DateTime.MaxValue, 10, TSCDescriptor.LAST);
+            InstUpdate u = e.InstUpdates[0];
+            // the first bar closes at its third trade, as do the next ones
+            Assert.Equal(new[] { 100.02, 100.05, 100.08 }, u.CloseSeries);
+
+            // bars of three lots from trades of two: a trade that fills a bar starts the next with its excess
+            u = Series(inst, new BarWidthVal(BarWidthVal.BarWidthType.EQUIVOL, 3), DateTime.MaxValue, 10, TSCDescriptor.LAST).InstUpdates[0];
+            Assert.Equal(new[] { 100.01, 100.02, 100.04, 100.05, 100.07, 100.08 }, u.CloseSeries);
+        }
+
+        [Fact]
         public void ARenkoBrickTurnsExactlyAtTheReversal()
         {
             SelreVel.Core.BaseCache.TimeSeries.DataManagers.RenkoMgr renko = new SelreVel.Core.BaseCache.TimeSeries.DataManagers.RenkoMgr();
