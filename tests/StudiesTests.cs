@@ -225,6 +225,35 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void BearPowerOfADownBarIsItsRange()
+        {
+            var study = new BearPower();
+            ((BearBullPowerParameters)study.Parameters).Method = BearBullPowerType.Gimelfarb;
+
+            // Bar 1 opens at 12 and closes down at 11, its low at 9.
+            study.Calculate(Cache(new[] { 12, 12.5 }, new double[] { 12, 9 }, new double[] { 12, 11 }));
+
+            Equal(new[] { double.NaN, 3.5 }, study.Output);
+        }
+
+        [Fact]
+        public void BomarBandsLeaveOutTheOneJump()
+        {
+            var study = new BomarBands();
+            var parms = (BomarParameters)study.Parameters;
+            parms.Price = DataSeries.Close;
+            parms.AveragePeriod = 1;
+            parms.VolatilityPeriod = 2;
+            var close = Enumerable.Repeat(100.0, 15).Concat(Enumerable.Repeat(110.0, 6)).ToArray();
+
+            study.Calculate(Cache(close));
+
+            // 92 percent of the last 15 bars lie at the average: the one jump to 110 is left out of both bands.
+            Assert.Equal(110, study.TopLine.DataArray[20], 6);
+            Assert.Equal(110, study.BottomLine.DataArray[20], 6);
+        }
+
+        [Fact]
         public void CandleSignalFindsTheDoji()
         {
             var study = new CandleSignal();
