@@ -177,6 +177,54 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void TrueLowTakesInTheCloseBeforeAGapUp()
+        {
+            var study = new TrueRange();
+
+            study.Calculate(Cache(High, Low, Close));
+
+            // Bar 4 opens after a close of 9, under its low of 11.
+            Equal(new double[] { 8, 9, 10, 9, 9 }, study.TrueLow.DataArray);
+        }
+
+        [Fact]
+        public void RandomWalkIndexDividesByTheRootOfTheLookback()
+        {
+            var study = new RandomWalkIndex { Parameters = new PeriodParameters(2) };
+
+            study.Calculate(Cache(High, Low, Close));
+
+            // Average true ranges 2, 2, 2.5, 3.25 from bar 1; bars 3 and 4 look two bars past bars 0 and 1.
+            Equal(new[] { double.NaN, double.NaN, double.NaN, 4 / (2.5 * Math.Sqrt(2)), 4 / (3.25 * Math.Sqrt(2)) }, study.HighLine.DataArray);
+        }
+
+        [Fact]
+        public void PriceVolumeTrendStartsFromTheFirstClose()
+        {
+            var study = new PriceVolumeTrendIndex();
+
+            study.Calculate(Cache(10, 11, 11, 10));
+
+            // Volumes 1000, 1037, 1074, 1111: +10% of 1037, then nothing, then -1/11 of 1111.
+            Equal(new[] { double.NaN, 103.7, 103.7, 2.7 }, study.Output);
+        }
+
+        [Fact]
+        public void PolarizedFractalEfficiencyOfAStraightRunIsAHundred()
+        {
+            var study = new PolarizedFractalEfficiency();
+            var parms = (PolarizedFractalEfficiency.PolarizedFractalEfficiencyParameters)study.Parameters;
+            parms.PfePeriod = 3;
+            parms.AveragePeriod = 1;
+            parms.AverageType = MovingAverageType.Simple;
+
+            study.Calculate(Cache(1, 2, 3, 4, 3));
+
+            // Bar 4: straight from 2 to 3 over three bars, sqrt(1 + 9), along a path of three steps of sqrt(2).
+            Equal(new[] { double.NaN, double.NaN, double.NaN, 100, Math.Sqrt(10) / (3 * Math.Sqrt(2)) * 100 }, study.Output);
+        }
+
+        [Fact]
         public void LinearRegressionFitsTheLastPeriodBars()
         {
             var study = new LinearRegression();
@@ -186,6 +234,35 @@ namespace Aspen.Tests
 
             // Over the last five closes (1, 3, 2, 5, 4): slope 0.8, through 3 at the middle bar.
             Equal(new[] { 0.6, 1.4, 2.2, 3.0, 3.8, 4.6 }, study.Output);
+        }
+
+        [Fact]
+        public void QuadraticRegressionFollowsAParabolaPastTwoHundredBars()
+        {
+            var study = new LinearRegression();
+            var parms = (LinearRegressionParameters)study.Parameters;
+            parms.Period = 5;
+            parms.Method = LinearRegressionMethod.Quadratic;
+            var close = Enumerable.Range(0, 300).Select(i => 100 + 0.001 * (i - 150) * (i - 150)).ToArray();
+
+            study.Calculate(Cache(close));
+
+            Assert.Equal(close[299], study.Output[299], 6);
+        }
+
+        [Fact]
+        public void FlatPricesHaveTheirLevelAsInterceptAndNoSlope()
+        {
+            var intercept = new LinearRegressionIntercept();
+            ((LinearRegressionInterceptParameters)intercept.Parameters).Period = 3;
+            var slope = new LinearRegressionSlope();
+            ((LinearRegressionSlopeParameters)slope.Parameters).Period = 3;
+
+            intercept.Calculate(Cache(5, 5, 5, 5, 5));
+            slope.Calculate(Cache(5, 5, 5, 5, 5));
+
+            Equal(new[] { double.NaN, double.NaN, double.NaN, 5, 5 }, intercept.Output);
+            Equal(new[] { double.NaN, double.NaN, double.NaN, 0, 0 }, slope.Output);
         }
 
         [Fact]
