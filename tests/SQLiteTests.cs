@@ -106,6 +106,28 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void LookupsJustBeforeTheCacheIsClosedAreKeptForTheNextStart()
+        {
+            string[] symbols = Enumerable.Range(0, 20).Select(i => "K" + i).ToArray();
+            foreach (string symbol in symbols)
+            {
+                GetBarsRequestMessage request = Store(symbol, 1, 2, 3);
+                Assert.True(SpinWait.SpinUntil(() => manager.QueryLocalDBStudyCache(request, false, false)?.CloseSeries.Count == 3, 5000));
+            }
+            foreach (string symbol in symbols)
+            {
+                manager.LookupLocalDB(Daily(symbol, 3));
+            }
+            manager.Dispose();
+
+            using (SQLiteManager reopened = new SQLiteManager())
+            {
+                string request = reopened.PreValidateLastEditTime(false);
+                Assert.Equal(symbols.OrderBy(s => s), JsonConvert.DeserializeObject<ValidateLastEditRequestMessage>(request).LastEditOfSymbols.Keys.OrderBy(s => s));
+            }
+        }
+
+        [Fact]
         public void StaleSymbolsAreClearedAndBarsPastTheMaximumDropped()
         {
             Store("STALE", 1, 2);
