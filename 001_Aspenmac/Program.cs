@@ -6,8 +6,7 @@ namespace mellaRex
 {
     /// <summary>
     /// The program's start: reads the settings into <see cref="Config"/>, sets up the log,
-    /// logs its start and stop, and runs the gateway between them (ProgramGateway.cs,
-    /// ../shared/PLAN.md, "How it starts here").
+    /// logs its start and stop, and runs the gateway between them (ProgramGateway.cs).
     /// Usage: Aspenmac [server [login password [new password]]]
     /// </summary>
     public static partial class Program

@@ -12,7 +12,7 @@ namespace SelreVel.Core.API.Instruments
     /// A page's or a study's access to the core's instruments: finds the instrument of a symbol (looked up on the
     /// server when the core has none yet), watches instruments with the quote fields wanted, and tells its caller
     /// (on its dispatcher when it has one) when an instrument it found changes state or data.
-    /// (Quote macros join this class with issue 5's QMacroBuilder.)
+    /// (Quote macros join this class with QMacroBuilder.)
     /// </summary>
     public partial class InstrumentHandler : IAspenDisposable
     {
