@@ -221,10 +221,10 @@ namespace mellaRex
             }
         }
 
-        public void ProcessCreateDir(ClientDataCreateDirRequest downloadFileReq)
+        public void ProcessCreateDir(ClientDataCreateDirRequest createDirReq)
         {
-            SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst(downloadFileReq.Branch, downloadFileReq.Path);
-            cd.RequestID = downloadFileReq.ID;
+            SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst cd = new SelreVel.Core.Msg.asapClientRqst.ClientDataCreateDirRqst(createDirReq.Branch, createDirReq.Path);
+            cd.RequestID = createDirReq.ID;
             SendDataToServer(cd);
         }
 

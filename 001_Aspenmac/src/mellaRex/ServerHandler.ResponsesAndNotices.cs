@@ -660,7 +660,7 @@ namespace mellaRex
 			return (ServerSocket == null) ? false : ServerSocket.SendMessage(msg.Bytes);
 		}
 
-		public void ProcessLogout(LogoutRequest serverInfoReq)
+		public void ProcessLogout(LogoutRequest logoutReq)
 		{
 			ClientCloseSSL response = new ClientCloseSSL();
 			SendDataToServer(response);
