@@ -531,30 +531,16 @@ namespace SelreVel.Core.BaseCache.TimeSeries
                 this.fullBarSet[instIx] = cachedBars;
             }
             PriceUnitBar endBar = null;
-            PriceUnitBar reversalBar = null;
             int reversal = this.BarWidth.PFReversal;
             //now the cachedBars object should be loaded with something in both
             //NEW_BAR and CUR_BAR_CHG cases.  Avoid call to ts mgr, since most of
             //the time the cached bar is a repeat instance anyway.
-            if (cachedBars != null && cachedBars.Count > 0)
+            if (cachedBars.Count > 0)
             {
                 endBar = cachedBars[cachedBars.Count - 1];
-                if (cachedBars.Count >= reversal)
-                    reversalBar = cachedBars[cachedBars.Count - reversal];
             }
             AspenScale scale = AspenScale.scaleFactory(inst.InstData.Scale);
-            int borderLine;
-
-            if (reversalBar != null)
-            {
-                borderLine = LineBreakMgr.BorderLine(cachedBars, reversal);
-            }
-            else
-            {
-                borderLine = (endBar == null || endBar.Dir == DirectionField.Direction.UP)
-                             ? Int32.MinValue
-                             : Int32.MaxValue;
-            }
+            int borderLine = LineBreakMgr.BorderLine(cachedBars, reversal);
 
             LineBreakMgr.ChangedVals chgVal = this.tlbMgr.AddTick(ref endBar, bar, BarWidth.PFMethod, borderLine);
             if ((chgVal == LineBreakMgr.ChangedVals.ERROR) || (chgVal == LineBreakMgr.ChangedVals.NONE))
