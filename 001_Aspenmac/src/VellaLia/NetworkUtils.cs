@@ -61,7 +61,7 @@ namespace VellaLia
             return false;
         }
 
-        private static SecStatusCode AddOrReplaceInternetPassword(string server, string account, byte[] passwordData, SecProtocol protocol, short port)
+        internal static SecStatusCode AddOrReplaceInternetPassword(string server, string account, byte[] passwordData, SecProtocol protocol, short port)
         {
             var status = SecKeyChain.AddInternetPassword(server, account, passwordData, protocol, port, null, SecAuthenticationType.Default, null);
             if (status == SecStatusCode.DuplicateItem)

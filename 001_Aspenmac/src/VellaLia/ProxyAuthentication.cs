@@ -59,8 +59,8 @@ namespace VellaLia
                 var port = proxy.Port;
                 var protocol = (string.Compare(proxy.Scheme, "http", StringComparison.OrdinalIgnoreCase) == 0) ? SecProtocol.Http : SecProtocol.Https;
                 var passwordData = Encoding.UTF8.GetBytes(ProxyPassword.StringValue);
-                var httpStatus = SaveInternetPassword(proxyHost, ProxyUsername.StringValue.Trim(), passwordData, SecProtocol.Http, port);
-                var httpsStatus = SaveInternetPassword(proxyHost, ProxyUsername.StringValue.Trim(), passwordData, SecProtocol.Https, port);
+                var httpStatus = NetworkUtils.AddOrReplaceInternetPassword(proxyHost, ProxyUsername.StringValue.Trim(), passwordData, SecProtocol.Http, (short)port);
+                var httpsStatus = NetworkUtils.AddOrReplaceInternetPassword(proxyHost, ProxyUsername.StringValue.Trim(), passwordData, SecProtocol.Https, (short)port);
                 if(_eOnSaveProxySettingSuccess != null && httpStatus == SecStatusCode.Success && httpsStatus == SecStatusCode.Success)
                 {
                     System.Threading.ThreadPool.QueueUserWorkItem(_eOnSaveProxySettingSuccess.Invoke);
@@ -68,18 +68,6 @@ namespace VellaLia
             }
             
             DismissController(this);
-        }
-
-        private static SecStatusCode SaveInternetPassword(string host, string account, byte[] passwordData, SecProtocol protocol, int port)
-        {
-            var status = SecKeyChain.AddInternetPassword(host, account, passwordData, protocol, (short)port, null, SecAuthenticationType.Default, null);
-            if (status == SecStatusCode.DuplicateItem)
-            {
-                var query = new SecRecord(SecKind.InternetPassword) { Server = host, Account = account, Protocol = protocol, Port = port };
-                SecKeyChain.Remove(query);
-                status = SecKeyChain.AddInternetPassword(host, account, passwordData, protocol, (short)port, null, SecAuthenticationType.Default, null);
-            }
-            return status;
         }
 
         #region Outlet
