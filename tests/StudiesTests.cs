@@ -372,5 +372,19 @@ namespace Aspen.Tests
             double f3 = 0.5 * Math.Log(0.67 / 1.33), x4 = 0.66 * 0.25 + 0.67 * -0.33;
             Equal(new[] { double.NaN, double.NaN, 0, f3, 0.5 * Math.Log((1 + x4) / (1 - x4)) + 0.5 * f3 }, study.FisherLine.DataArray);
         }
+
+        [Fact]
+        public void RenkoReversalAndOpenPercentOutliveASaveAndLoad()
+        {
+            var parms = new RenkoParameters { ReversalPercent = 50, OpenPercent = 200 };
+            var ser = new System.Runtime.Serialization.DataContractSerializer(typeof(RenkoParameters));
+            var stream = new System.IO.MemoryStream();
+            ser.WriteObject(stream, parms);
+            stream.Position = 0;
+
+            var loaded = (RenkoParameters)ser.ReadObject(stream);
+            Assert.Equal(50, loaded.ReversalPercent);
+            Assert.Equal(200, loaded.OpenPercent);
+        }
     }
 }

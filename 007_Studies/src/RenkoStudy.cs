@@ -418,6 +418,7 @@ namespace SelreVel.Studies
         /// <summary>
         /// Percentage of (box size) by which price has to move opposite to the current box to trigger a reversal.
         /// </summary>
+        [DataMember]
         public int ReversalPercent
         {
             get { return reversalPercent; }
@@ -430,6 +431,7 @@ namespace SelreVel.Studies
         /// <summary>
         /// Percentage of (box size) by which price has to extend the current box before opening new box of the same direction.
         /// </summary>
+        [DataMember]
         public int OpenPercent
         {
             get { return openPercent; }
