@@ -386,5 +386,13 @@ namespace Aspen.Tests
             Assert.Equal(50, loaded.ReversalPercent);
             Assert.Equal(200, loaded.OpenPercent);
         }
+
+        [Fact]
+        public void ACandleClosingAboveItsOpenIsWhite()
+        {
+            Assert.True(CandlestickAnatomy.IsWhiteBody(10, 12));
+            Assert.False(CandlestickAnatomy.IsBlackBody(10, 12));
+            Assert.True(CandlestickAnatomy.IsBlackBody(12, 10));
+        }
     }
 }

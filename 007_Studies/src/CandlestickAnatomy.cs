@@ -23,7 +23,7 @@ namespace SelreVel.Studies
 
 		public static double GetRealBodyLength(double open, double close)
 		{
-			return (open - close);
+			return (close - open);
 		}
 
 		public static bool IsWhiteBody(double open, double close)
