@@ -306,6 +306,12 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void AGapOfSplitInfoHasAnEmptyValue()
+        {
+            Assert.Equal("", SplitInfoField.Gap.ToPrimitiveObject());
+        }
+
+        [Fact]
         public void ABarThatBeginsOnAHolidayIsDatedByItsFirstTradingDay()
         {
             LoadHolidays(HOLIDAY, LABOR_DAY);

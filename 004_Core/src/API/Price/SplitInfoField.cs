@@ -55,7 +55,7 @@ namespace SelreVel.Core.API.Price
 
         public override Object ToPrimitiveObject()
         {
-            return this.SplitInfoValue.ToString();
+            return IsGap ? (object)"" : this.SplitInfoValue.ToString();
         }
 
         public override string ToString()
