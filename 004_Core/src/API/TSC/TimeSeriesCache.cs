@@ -248,11 +248,11 @@ namespace SelreVel.Core.API.TSC
                 return;
             isDisposed = true;
             newBarTimer.Dispose();
-            TSCBarTypeBase old = barType;
+            // the bar type as it stands once an action the queue may be running is done
             BarQueue.EnqueueEvenIfDisposed((sender, parms) =>
             {
-                if (old != null)
-                    old.Dispose();
+                if (barType != null)
+                    barType.Dispose();
             }, this, null);
         }
 
