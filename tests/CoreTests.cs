@@ -312,6 +312,23 @@ namespace Aspen.Tests
         }
 
         [Fact]
+        public void TheInfoOfAFileHoldsItsSizeAndKind()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aspen-info-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "sub"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "a.txt"), "hello");
+            SelreVel.IO.IAspenFileSystem fs = SelreVel.IO.FileSystemManager.CreateServerFileSystem(new SelreVel.IO.LocalClientDataHandler(dir));
+            string err;
+
+            SelreVel.IO.AspenFileInfo info = fs.GetFileInfo("a.txt", out err);
+            Assert.Equal(5, info.FileSize);
+            Assert.False(info.IsDirectory);
+            Assert.NotEqual(0, info.ModDateHigh);
+            Assert.True(fs.GetFileInfo("sub", out err).IsDirectory);
+            System.IO.Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void ABarThatBeginsOnAHolidayIsDatedByItsFirstTradingDay()
         {
             LoadHolidays(HOLIDAY, LABOR_DAY);

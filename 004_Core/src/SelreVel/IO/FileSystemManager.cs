@@ -99,7 +99,7 @@ namespace SelreVel.IO
         {
             ClientDataResponse resp = handler.ClientDataGetFileInfo(USER_BRANCH, path);
             errString = (resp != null && resp.Success && resp.FileExists) ? "" : "No such file: " + path;
-            return errString.Length == 0 ? new AspenFileInfo() : null;
+            return errString.Length == 0 ? new AspenFileInfo(resp.IsDirectory, resp.ModDateLow, resp.ModDateHigh, resp.FileSize) : null;
         }
 
         public IAspenDirectory CreateDirectory(string path, out string errString)
