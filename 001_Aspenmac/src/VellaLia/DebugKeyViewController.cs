@@ -60,8 +60,8 @@ namespace VellaLia
                 {
                     JObject joResult = JObject.Parse(strResult);
 
-                    strEnbaleDebugKey = (string)joResult[DebugKeyViewController.DEBUG_KEY_ENABLE_FIELDNAME];
-                    strDisableDebugKey = (string)joResult[DebugKeyViewController.DEBUG_KEY_DISABLE_FIELDNAME];
+                    strEnbaleDebugKey = (string)joResult[DebugKeyViewController.DEBUG_KEY_ENABLE_FIELDNAME] ?? "";
+                    strDisableDebugKey = (string)joResult[DebugKeyViewController.DEBUG_KEY_DISABLE_FIELDNAME] ?? "";
                 }
                 catch (Exception ex)
                 {
